@@ -4,10 +4,11 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 
 using Core.Ads;
-using Core.Analytics.Dispatcher;
+using Core.Analytics;
+using static Core.Analytics.Dispatcher;
 using Core.Utils.WebImage;
 
-using EvrarioObjects;
+using KangaObjects;
 
 using UI;
 
@@ -35,7 +36,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
 
     private AudioSource m_audioSource;
 
-    private Evrario.CrossPromotionLocation m_adLocation;
+    private Kanga.CrossPromotionLocation m_adLocation;
 
 
     /// <summary>
@@ -83,7 +84,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
     {
         m_visualDependencies = visualDependencies;
 
-        m_adLocation = Core.Utils.MonoSingleton<Evrario.CrossPromotionManager>.Instance.GetLocationSettings(location);
+        m_adLocation = Core.Utils.MonoSingleton<Kanga.CrossPromotionManager>.Instance.GetLocationSettings(location);
 
         // Keeps the player running while the app is unfocused, so video playback and wait
         // coroutines continue.
@@ -286,7 +287,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
         }
         else
         {
-            GameSettings gameSettings = Core.Utils.MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
+            GameSettings gameSettings = Core.Utils.MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
             GameSettings.CrossPromotionSettings cpSettings = gameSettings.crossPromotionSettings;
             StartCoroutine(WaitTime(cpSettings.ambientImageBackupDisplayTime));
         }
@@ -324,7 +325,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
                     m_imageLoading = false;
                     m_texture = null;
                 },
-                null, GetInstanceID().ToString(), Evrario.CrossPromotionManager.MaxWaitTime
+                null, GetInstanceID().ToString(), Kanga.CrossPromotionManager.MaxWaitTime
                 );
         }
     }
@@ -404,7 +405,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
 
             // Time.deltaTime is in seconds, so MaxWaitTime is compared here as seconds; on timeout
             // the image is shown as a fallback.
-            if (timer > Evrario.CrossPromotionManager.MaxWaitTime)
+            if (timer > Kanga.CrossPromotionManager.MaxWaitTime)
             {
                 m_videoPlayer.Stop();
                 StartCoroutine(StartStaticAd());

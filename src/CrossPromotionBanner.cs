@@ -1,10 +1,10 @@
-using Core.Analytics.Dispatcher;
+using Core.Analytics;
+using static Core.Analytics.Dispatcher;
 using Core.Ads;
 using Core.Events;
 using Core.Utils;
-using Ads;
 
-using Evrario.Market;
+using Kanga.Market;
 
 using UI;
 using System.Collections.Generic;
@@ -57,7 +57,7 @@ public class CrossPromotionBanner : BaseBehaviour
     {
         base.Start();
 
-        if (Core.Utils.MonoSingleton<Evrario.CrossPromotionManager>.Instance.CanShowCrossPromotionAtLocation(s_bannerLocation))
+        if (Core.Utils.MonoSingleton<Kanga.CrossPromotionManager>.Instance.CanShowCrossPromotionAtLocation(s_bannerLocation))
         {
             m_crossPromotion = GetComponent<CrossPromotion>();
 
@@ -149,7 +149,7 @@ public class CrossPromotionBanner : BaseBehaviour
             return false;
         }
 
-        Evrario.CrossPromotionLocation location = Core.Utils.MonoSingleton<Evrario.CrossPromotionManager>.Instance.GetLocationSettings(s_bannerLocation);
+        Kanga.CrossPromotionLocation location = Core.Utils.MonoSingleton<Kanga.CrossPromotionManager>.Instance.GetLocationSettings(s_bannerLocation);
 
         bool canShow = location != null && location.CanShow() && location.CanShow_AdsBetween();
         

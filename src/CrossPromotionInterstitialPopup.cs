@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
 
-using Core.Analytics.Dispatcher;
+using Core.Analytics;
+using static Core.Analytics.Dispatcher;
 using Core.Ads;
 using Core.Audio;
 using Core.Utils;
 
-using EvrarioObjects;
+using KangaObjects;
 
-using Evrario;
-using Evrario.Market;
+using Kanga;
+using Kanga.Market;
 
 
 
@@ -176,7 +177,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
             return false;
         }
 
-        Evrario.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_bootLocation);
+        Kanga.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_bootLocation);
 
         bool canShow = location != null && location.CanShow_BootsBetween();
 
@@ -198,7 +199,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
 
     public static void OtherInsterstitialShown()
     {
-        Evrario.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
+        Kanga.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
 
         if (location != null)
         {
@@ -210,7 +211,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
 
     public static bool IsCrossPromotionCoolingDown()
     {
-        Evrario.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
+        Kanga.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
 
         long cpCooldownMS = location.GetIntParam("coolDown");
         long lastShownTimestampSec = Core.Utils.SaveDataManager.GetLong("interstitial_shown_timestamp", 0);
@@ -239,7 +240,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
             return false;
         }
 
-        Evrario.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
+        Kanga.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
 
         bool canShow = location != null && location.CanShow() && location.CanShow_AdsBetween();
 

@@ -1,4 +1,4 @@
-using Evrario.Market;
+using Kanga.Market;
 using UnityEngine;
 using UI;
 using Core.XP;
@@ -28,8 +28,8 @@ public class CustomiseButton : Core.Utils.BaseBehaviour
 		bool seenFTUE = Core.Utils.SaveDataManager.GetBool("has_seen_ftue");
 		if(m_ftue != null && !seenFTUE)
 		{
-			EvrarioObjects.GameSettings gameSettings = Evrario.GameSettingsManager.Instance.GetGameSettings();
-			EvrarioObjects.GameSettings.XPSystemSettings levelSettings = gameSettings.xpSystemSettings;
+			KangaObjects.GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
+			KangaObjects.GameSettings.XPSystemSettings levelSettings = gameSettings.xpSystemSettings;
 
 			if(Core.XP.XPManager.Instance.GetLevel() >= levelSettings.forceFTUEAfterXLevels)
 			{

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using Core.Audio;
 using Core.Localisation;
 using Core.Utils;
-using Facebook.Unity;
-using EvrarioObjects;
+using KangaObjects;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,7 +43,7 @@ public class CustomiseScreen : UI.XPBarScreen
 
 		m_catagoryCells = new List<Category>();
 
-		GameSettings gameSettings = Evrario.GameSettingsManager.Instance.GetGameSettings();
+		GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
 		GameSettings.XPSystemSettings levelSettings = gameSettings.xpSystemSettings;
 
 		// Content height is one cell height plus spacing per category, minus one trailing spacing,
@@ -100,7 +99,7 @@ public class CustomiseScreen : UI.XPBarScreen
 		Core.Events.GeneralEvents.SystemBackPressed -= OnBackButtonPressed;
 	}
 
-	private void SpawnCatagory(List<EvrarioObjects.InventoryItem> items, string title)
+	private void SpawnCatagory(List<KangaObjects.InventoryItem> items, string title)
 	{
 		GameObject gameObject = Instantiate(m_catagoryGO, m_horzontalScrollTransform.transform);
 		Category categoryBase = gameObject.GetComponent<Category>();

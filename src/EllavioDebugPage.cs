@@ -85,7 +85,7 @@ public class EllavioDebugPage : MonoBehaviour
         m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("Version:1.0.7.1210", Color.black, 14, TextAnchor.MiddleCenter));
         // The PlayerHandler instance is read when the page is built.
         m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("PlayerID: " + Core.Utils.MonoSingleton<PlayerHandler>.Instance.GetPlayerID(), Color.black, 14, TextAnchor.MiddleCenter));
-        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("Editor Version: " + Core.Utils.Application.GetApplicationVersion(), Color.black, 14, TextAnchor.MiddleCenter));
+        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("Editor Version: " + Application.version, Color.black, 14, TextAnchor.MiddleCenter));
     }
 
     /// <summary>

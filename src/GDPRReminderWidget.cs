@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 
 using Core.GDPR;
-using Core.Platform;
 using Core.Analytics;
 using Core.Utils;
 using UI;

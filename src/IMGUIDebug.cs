@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Core.Utils;
-using Core.Log;
 using System.Linq;
 
 public class IMGUIDebug : BaseBehaviour

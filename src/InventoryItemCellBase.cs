@@ -1,4 +1,4 @@
-using Evrario.Market;
+using Kanga.Market;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -36,7 +36,7 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 
 	private CellState m_state;
 
-	private EvrarioObjects.InventoryItem m_item;
+	private KangaObjects.InventoryItem m_item;
 	private InventoryItemAccessor m_itemInfo;
 	private bool m_watchVideoToEquip;
 
@@ -44,7 +44,7 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 	/// Call to set-up the cell
 	/// </summary>
 	/// <param name="item">Item to use to configure cell</param>
-	public virtual void Config(EvrarioObjects.InventoryItem item, bool watchVideoToEquip=false)
+	public virtual void Config(KangaObjects.InventoryItem item, bool watchVideoToEquip=false)
 	{
 		m_item = item;
 		m_watchVideoToEquip = watchVideoToEquip;
@@ -82,7 +82,7 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 		}
 	}
 
-	private bool IsItemUnlocked(EvrarioObjects.InventoryItem item)
+	private bool IsItemUnlocked(KangaObjects.InventoryItem item)
 	{
 		return InventoryItemManager.Instance.GetPlayerOwnsInventoryItem(item);
 	}
@@ -199,6 +199,18 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 	public void SetState(CellState state)
 	{
 		m_state = state;
+	}
+
+	private void CheckRewardVideoToEquip()
+	{
+		if (m_watchVideoToEquip && !Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds())
+		{
+			Core.Ads.AdsManager.Instance.ShowUserRequestedAd(OnVideoToEquipAdFinished, CUSTOMISE_SCREEN_EQUIP_REWARD_AD);
+		}
+		else
+		{
+			EquipItem();
+		}
 	}
 
 	private void OnVideoToEquipAdFinished(Core.Ads.AdsManager.VideoResult result)

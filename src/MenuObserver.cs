@@ -4,9 +4,8 @@ using Core.Localisation;
 using Core.Utils;
 using UI;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
-using Evrario;
+using Kanga;
 
 /// <summary>
 /// Tracks the last value of each trigger and notifies observers whose interests match, either at

@@ -120,7 +120,7 @@ public class MissionHandler :BaseBehaviour
 
     bool ShouldQuestsBeRandom()
     {
-        EvrarioObjects.GameSettings settings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
+        KangaObjects.GameSettings settings = MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
         if (settings != null && settings.questSettings != null && settings.questSettings.shouldQuestsBeRandom)
         {
             return true;

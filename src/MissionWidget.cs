@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Advertising;
 using Core.Ads;
 using Core.Analytics;
 using Core.Localisation;

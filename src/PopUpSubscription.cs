@@ -5,9 +5,9 @@ using Core.Analytics;
 using Core.Audio;
 using Core.Localisation;
 using Core.Utils;
-using Evrario;
-using EvrarioObjects;
-using Evrario.Market;
+using Kanga;
+using KangaObjects;
+using Kanga.Market;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,10 +4,6 @@ using KangaRequests;
 using Kanga;
 using Core.Utils;
 
-/// <summary>
-/// Unlike the other servers there is no constructor here, so m_delegate keeps the value it starts
-/// with.
-/// </summary>
 public class PostcardServer : BaseServer {
     public interface IDelegate {
         void GetPostcardsSuccess(ResponseObjectHandler objHandler);
@@ -15,6 +11,11 @@ public class PostcardServer : BaseServer {
     }
 
     IDelegate m_delegate;
+
+    public PostcardServer(IDelegate myDelegate) : base(myDelegate as Core.Utils.RequestBaseBehaviour)
+    {
+        m_delegate = myDelegate;
+    }
 
     public void GetPostcards()
     {

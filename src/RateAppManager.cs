@@ -82,13 +82,13 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
     protected override void Awake()
     {
         base.Awake();
-        Evrario.Utils.EvrarioEvents.GameSettingsUpdated += HandleRecievedGameSettings;
+        Kanga.Utils.KangaEvents.GameSettingsUpdated += HandleRecievedGameSettings;
     }
 
     void HandleRecievedGameSettings()
     {
         // Unsubscribes on the first update so interests are registered only once per run.
-        Evrario.Utils.EvrarioEvents.GameSettingsUpdated -= HandleRecievedGameSettings;
+        Kanga.Utils.KangaEvents.GameSettingsUpdated -= HandleRecievedGameSettings;
         RetrieveSettings();
     }
 
@@ -97,7 +97,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
         // A reviewed app registers no interests, so the rating prompt never arms again.
         if (m_appReviewed)
             return;
-        EvrarioObjects.GameSettings gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
+        KangaObjects.GameSettings gameSettings = MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
 
         MenuObserver.Interest[] interests = new MenuObserver.Interest[NUM_INTERESTS];
 
@@ -197,7 +197,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
     private string AppStoreURL()
     {
         string url = "";
-        EvrarioObjects.GameSettings gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
+        KangaObjects.GameSettings gameSettings = MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
         if (Application.platform == RuntimePlatform.Android)
         {
             url = gameSettings.links.appstoreAndroidURL;

@@ -1,13 +1,12 @@
 using UnityEngine;
 
-using Evrario;
-using Evrario.Data;
+using Kanga;
 using Core;
 using Core.Audio;
 using Core.Utils;
 using Core.Localisation;
-using Evrario.Market;
-using EvrarioObjects;
+using Kanga.Market;
+using KangaObjects;
 using UnityEngine.UI;
 using Core.Analytics;
 

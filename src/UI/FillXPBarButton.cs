@@ -90,7 +90,7 @@ namespace UI
 		/// </summary>
 		public void TryShowButton(int xpToGive)
 		{
-			EvrarioObjects.GameSettings gameSettings = Evrario.GameSettingsManager.Instance.GetGameSettings();
+			KangaObjects.GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
 
 			int xpRequiredToLevelUp = Core.XP.XPManager.Instance.GetXPRequiredToLevelUp();
 			int xpRangeDifToShowButton = gameSettings.xpSystemSettings.videoForLevelUpXPRange;

@@ -283,7 +283,7 @@ namespace UI
 		/// Duplicate URLs are skipped. Location strings are matched case-sensitively against the
 		/// enum names, and anything unmatched, including NONE, becomes ANY.
 		/// </summary>
-		void AddPostcardRequest(EvrarioObjects.PostcardData data)
+		void AddPostcardRequest(KangaObjects.PostcardData data)
 		{
 			string url = FullPath(data.unityAssetBundleURL);
 
@@ -333,13 +333,13 @@ namespace UI
 		/// Requests are added in server order, and that order decides which postcard is displayed
 		/// first in TryToShowMessage.
 		/// </summary>
-		public void GetPostcardsSuccess(Evrario.ResponseObjectHandler objHandler)
+		public void GetPostcardsSuccess(Kanga.ResponseObjectHandler objHandler)
 		{
 			string[] order = objHandler.GetOrder();
 
 			for (int i = 0; i < order.Length; i++)
 			{
-				EvrarioObjects.PostcardData endUserMessageData = objHandler.GetHit<EvrarioObjects.PostcardData>(order[i]);
+				KangaObjects.PostcardData endUserMessageData = objHandler.GetHit<KangaObjects.PostcardData>(order[i]);
 				AddPostcardRequest(endUserMessageData);
 			}
 

@@ -3,15 +3,16 @@ using UnityEngine;
 using UnityEngine.Analytics;
 using Core.Utils;
 using Core.Ads;
-using Evrario;
-using Evrario.Utils;
-using EvrarioObjects;
-using EvrarioServer;
+using Kanga;
+using Kanga.Utils;
+using KangaObjects;
+using KangaServer;
 using Core.GDPR;
 using UI.Popups;
 
 namespace Core.GDPR
 {
+    using Analytics = UnityEngine.Analytics.Analytics;
     /// <summary>
     /// Consent is fine when the player is outside the consent region, or when both the device
     /// tracking flag and the answer for the current form version are true; ads, analytics and
@@ -44,7 +45,7 @@ namespace Core.GDPR
 
             // Settings can change after start, so the region check and server sync run again on
             // each update.
-            EvrarioEvents.GameSettingsUpdated += HandleGameSettingsUpdated;
+            KangaEvents.GameSettingsUpdated += HandleGameSettingsUpdated;
 
             // first we need to find out about EU
             CheckEUCountry();

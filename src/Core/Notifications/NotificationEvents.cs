@@ -1,5 +1,5 @@
 using Core.Debugging;
-using EvrarioObjects;
+using KangaObjects;
 
 namespace Core.Notifications
 {

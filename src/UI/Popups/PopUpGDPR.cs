@@ -3,7 +3,7 @@ using Core;
 using Core.GDPR;
 using Core.Localisation;
 using Core.Utils;
-using EvrarioServer;
+using KangaServer;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -81,7 +81,7 @@ namespace UI.Popups
                 }
             }
 
-            EvrarioObjects.GameSettings settings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
+            KangaObjects.GameSettings settings = MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
             // The no-thanks button and footer are shown only when the settings allow declining.
             m_noThanks.gameObject.SetActive(settings.gdpr.allowNoConsent);
             m_footer.gameObject.SetActive(settings.gdpr.allowNoConsent);
@@ -90,7 +90,7 @@ namespace UI.Popups
 
         public void OnLinkPressed(string link)
         {
-            EvrarioObjects.GameSettings settings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
+            KangaObjects.GameSettings settings = MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
             List<Core.Analytics.Dispatcher.Param> parms = new List<Core.Analytics.Dispatcher.Param>();
             parms.Add(new Core.Analytics.Dispatcher.Param("version", m_data.version));
             parms.Add(new Core.Analytics.Dispatcher.Param("no_consent_allowed", settings.gdpr.allowNoConsent));
@@ -137,7 +137,7 @@ namespace UI.Popups
                 m_acceptGroup.SetActive(false);
                 m_revokeGroup.SetActive(true);
                 m_noThanks.SetActive(false);
-                EvrarioObjects.GameSettings settings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
+                KangaObjects.GameSettings settings = MonoSingleton<Kanga.GameSettingsManager>.Instance.GetGameSettings();
                 Core.Analytics.Dispatcher.SendEvent("gdpr_I_agree_ok_pressed", "no_consent_allowed", settings.gdpr.allowNoConsent);
             }
             else

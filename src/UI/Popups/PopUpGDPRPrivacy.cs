@@ -1,10 +1,10 @@
-using EvrarioServer;
+using KangaServer;
 using Core.Analytics;
 using Core.GDPR;
 using Core.Localisation;
 using Core.Utils;
-using EvrarioObjects;
-using Evrario;
+using KangaObjects;
+using Kanga;
 using UnityEngine;
 using UnityEngine.UI;
 

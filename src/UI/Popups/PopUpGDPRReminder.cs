@@ -1,10 +1,9 @@
 using System.Collections;
 using Core.Analytics;
 using Core.Utils;
-using EvrarioObjects;
-using Evrario;
+using KangaObjects;
+using Kanga;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace UI.Popups

@@ -1,0 +1,33 @@
+// Starts the game in the engine and server stand-ins on a fresh device folder, as the example does.
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Games.Tests
+{
+	public static class GameRun
+	{
+		/// <summary>
+		/// A new device folder, the stand-ins reset, and nothing started yet.
+		/// </summary>
+		public static string NewDevice()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "games-tests", Guid.NewGuid().ToString("N"));
+			Engine.Reset(folder);
+			Kanga.StandIn.Backend.Reset();
+			return folder;
+		}
+
+		/// <summary>
+		/// Puts the Bootstrap prefab in the scene on the current device and runs the given time.
+		/// </summary>
+		public static void Boot(float seconds = 1f)
+		{
+			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Bootstrap"), null);
+			Engine.Run(seconds);
+		}
+	}
+}
