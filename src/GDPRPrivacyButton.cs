@@ -17,5 +17,6 @@ public class GDPRPrivacyButton : BaseBehaviour
 
     public void OnPrivacyButtonPressed()
     {
+        PopupBase.ShowPopup<UI.Popups.PopUpGDPRPrivacy>(UI.Popups.PopUpGDPRPrivacy.PREFAB_NAME, null);
     }
 }

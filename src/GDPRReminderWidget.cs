@@ -93,6 +93,8 @@ public class GDPRReminderWidget : BaseBehaviour
 
 	public void OnPrivacyButtonPressed()
     {
+        PopupBase.ShowPopup<UI.Popups.PopUpGDPRPrivacy>(UI.Popups.PopUpGDPRPrivacy.PREFAB_NAME, null);
+        ClosePopup();
 	}
 
     private void OnCloseAnimFinished()

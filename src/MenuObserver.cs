@@ -58,7 +58,7 @@ public class MenuObserver : MonoSingleton<MenuObserver>
 
     ScreenID m_currentScreen;
 
-    Trigger[] m_firedTriggers;
+    Trigger[] m_firedTriggers = new Trigger[(int)Triggers.NUM_TRIGGERS];
 
     private class WaitingObserver
     {
@@ -69,8 +69,8 @@ public class MenuObserver : MonoSingleton<MenuObserver>
     }
 
     
-    List<WaitingObserver> m_waitingObservers;
-    public List<Observer> m_observers;
+    List<WaitingObserver> m_waitingObservers = new List<WaitingObserver>();
+    public List<Observer> m_observers = new List<Observer>();
 
     protected override void Init()
     {

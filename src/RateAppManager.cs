@@ -16,7 +16,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
 
     const int NUM_INTERESTS = 4;
 
-    TriggerGroup[] m_triggers;
+    TriggerGroup[] m_triggers = new TriggerGroup[NUM_INTERESTS];
     int m_sessionsSinceRatingNotNow = 0;
 
     ScreenID m_popupScreen = ScreenID.NONE;
@@ -112,7 +112,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
         interests[0] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.SESSIONS_SINCE_UPDATE, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingSessionsSinceUpdate - 1, m_triggers[0]);
         interests[1] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.SESSIONS_SINCE_RATING_NOT_NOW, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingsessionsSinceNotNow - 1, m_triggers[1]);
         interests[2] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.TIMES_HIGHSCORE_BEATEN, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingTimesHighScoreBeaten - 1, m_triggers[2]);
-        interests[3] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.COMPLETED_CHALLENGE, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingChallenges - 1, m_triggers[2]);
+        interests[3] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.COMPLETED_CHALLENGE, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingChallenges - 1, m_triggers[3]);
         
         
         MenuObserver.Observer observer = new MenuObserver.Observer();

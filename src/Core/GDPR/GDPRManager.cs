@@ -21,6 +21,7 @@ namespace Core.GDPR
     public class GDPRManager : MonoSingleton<GDPRManager>
     {
         public const string DEVICE_CONSENT = "device_constent";
+        private const string REMINDER_CHECKS = "gdpr_reminder_checks";
 
         private const string CONSENTED = "consented";
         private const string REFUSED = "refused";
@@ -107,6 +108,20 @@ namespace Core.GDPR
 
         public void CheckGPDR()
         {
+            if (IsItTimeForGPDR())
+            {
+                if (IsGDPROneTap())
+                {
+                    PopupBase.ShowPopup<PopUpGDPROneTap>(PopUpGDPROneTap.PREFAB_NAME, PopupClosed).Configure();
+                }
+                else
+                {
+                    PopupBase.ShowPopup<PopUpGDPR>(PopUpGDPR.PREFAB_NAME, PopupClosed).Configure(m_data);
+                }
+                m_popupShown = true;
+                return;
+            }
+
             if (TryShowGDPRReminder())
             {
                 return;
@@ -387,8 +402,44 @@ namespace Core.GDPR
         }
 
 
+        /// <summary>
+        /// Only a player who has answered is reminded, on every ShowReminderEveryX()-th check unless
+        /// forced; returns whether a reminder was shown.
+        /// </summary>
         public bool TryShowGDPRReminder(bool forceShow = false)
         {
+            if (!HasAnsweredGDPR())
+            {
+                return false;
+            }
+
+            if (!forceShow)
+            {
+                int checks = SaveDataManager.GetInt(REMINDER_CHECKS, 0) + 1;
+                SaveDataManager.SetInt(REMINDER_CHECKS, checks);
+                if (checks % ShowReminderEveryX() != 0)
+                {
+                    return false;
+                }
+            }
+
+            if (IsReminderLocationMiddleOfScreen())
+            {
+                PopupBase.ShowPopup<PopUpGDPRReminder>(PopUpGDPRReminder.PREFAB_NAME).Config(IsAutoClose(), AutoCloseTime());
+                return true;
+            }
+
+            GDPRReminderWidget widget = GDPRReminderWidget.Show();
+            if (widget == null)
+            {
+                return false;
+            }
+            RectTransform rect = widget.transform as RectTransform;
+            float y = IsReminderLocationTop() ? 1f : 0f;
+            rect.anchorMin = new Vector2(0f, y);
+            rect.anchorMax = new Vector2(1f, y);
+            rect.pivot = new Vector2(0.5f, y);
+            widget.Config(IsAutoClose(), AutoCloseTime());
             return true;
         }
 

@@ -35,7 +35,7 @@ namespace UI.Popups
         GDPRServer m_server;
 
         Color m_textOkStartColor;
-        List<Text> m_text;
+        List<Text> m_text = new List<Text>();
 
         protected override void Awake()
         {

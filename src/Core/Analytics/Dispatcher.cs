@@ -1,0 +1,75 @@
+using System;
+using System.Globalization;
+using System.Text;
+
+namespace Core.Analytics
+{
+    /// <summary>
+    /// Sends analytics events. No analytics service is linked in, so an event is printed to
+    /// standard output as one line: "Analytics: event name=value ...".
+    /// </summary>
+    public static class Dispatcher
+    {
+        /// <summary>
+        /// Event names that are not in Events.
+        /// </summary>
+        public static class EventKey
+        {
+            public const string COSTMETICS_CHANGED = "cosmetics_changed";
+        }
+
+        /// <summary>
+        /// One named value of an event (a string, number or bool).
+        /// </summary>
+        public class Param
+        {
+            internal readonly string m_name;
+            internal readonly object m_value;
+
+            public Param(string name, object value)
+            {
+                m_name = name;
+                m_value = value;
+            }
+        }
+
+        public static void SendEvent(string eventName, params Param[] parameters)
+        {
+            StringBuilder line = new StringBuilder("Analytics: ");
+            line.Append(eventName);
+            if (parameters != null)
+            {
+                foreach (Param parameter in parameters)
+                {
+                    if (parameter == null)
+                    {
+                        continue;
+                    }
+                    line.Append(' ');
+                    line.Append(parameter.m_name);
+                    line.Append('=');
+                    line.Append(FormatValue(parameter.m_value));
+                }
+            }
+            Console.Out.WriteLine(line.ToString());
+        }
+
+        public static void SendEvent(string eventName, string paramName, object paramValue)
+        {
+            SendEvent(eventName, new Param(paramName, paramValue));
+        }
+
+        private static string FormatValue(object value)
+        {
+            if (value == null)
+            {
+                return "null";
+            }
+            if (value is bool)
+            {
+                return (bool)value ? "true" : "false";
+            }
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+    }
+}

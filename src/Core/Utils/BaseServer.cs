@@ -1,0 +1,36 @@
+using System.Threading;
+
+namespace Core.Utils
+{
+    /// <summary>
+    /// Base of the server wrappers. Requests made through one wrapper share a request group: the
+    /// requesting component's instance id, or an id of this wrapper's own when it has none.
+    /// </summary>
+    public class BaseServer
+    {
+        private static int s_serverCount = 0;
+
+        private readonly string m_requestGroup;
+
+        protected BaseServer() : this(null)
+        {
+        }
+
+        protected BaseServer(RequestBaseBehaviour requester)
+        {
+            if (requester != null)
+            {
+                m_requestGroup = requester.GetInstanceID().ToString();
+            }
+            else
+            {
+                m_requestGroup = "server_" + Interlocked.Increment(ref s_serverCount);
+            }
+        }
+
+        protected string GetRequestGroup()
+        {
+            return m_requestGroup;
+        }
+    }
+}

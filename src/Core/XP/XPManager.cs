@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using Core.Utils;
+using Kanga.Market;
+using KangaObjects;
+using UnityEngine;
+
+namespace Core.XP
+{
+    /// <summary>
+    /// Keeps the player's XP level and the XP gained towards the next level in save data. Levels are
+    /// numbered from 1 and each takes the xpToComplete of its entry in xpSystemSettings.xpLevelSettings.
+    /// </summary>
+    public class XPManager : MonoSingleton<XPManager>
+    {
+        private const string KEY_LEVEL = "xp_level";
+        private const string KEY_XP = "xp_current";
+        private const int FIRST_LEVEL = 1;
+
+        public int GetLevel()
+        {
+            return SaveDataManager.GetInt(KEY_LEVEL, FIRST_LEVEL);
+        }
+
+        /// <summary>
+        /// The XP still missing to finish the current level, e.g. 30 of 100 gained gives 70. It is 0
+        /// when no level settings exist.
+        /// </summary>
+        public int GetXPRequiredToLevelUp()
+        {
+            int xpToComplete = GetXPToComplete(GetLevel());
+            return System.Math.Max(0, xpToComplete - GetXP());
+        }
+
+        /// <summary>
+        /// Whether giving this XP would finish the current level.
+        /// </summary>
+        public bool WillLevelUp(int xp)
+        {
+            int xpToComplete = GetXPToComplete(GetLevel());
+            return xpToComplete > 0 && GetXP() + xp >= xpToComplete;
+        }
+
+        /// <summary>
+        /// Adds the XP. Each time the level's xpToComplete is reached the level goes up and the rest is
+        /// carried into the next level, so one large gift can pass several levels.
+        /// </summary>
+        public void GiveXP(int xp)
+        {
+            if (xp <= 0)
+            {
+                return;
+            }
+
+            int level = GetLevel();
+            int current = GetXP() + xp;
+            int xpToComplete = GetXPToComplete(level);
+
+            while (xpToComplete > 0 && current >= xpToComplete)
+            {
+                current -= xpToComplete;
+                level++;
+                Debug.Log("XPManager: reached level " + level);
+                xpToComplete = GetXPToComplete(level);
+            }
+
+            SaveDataManager.SetInt(KEY_LEVEL, level);
+            SaveDataManager.SetInt(KEY_XP, current);
+        }
+
+        /// <summary>
+        /// The inventory items of the category, less those whose group is listed in
+        /// groupIDsToExcludeFromCustomisationScreen.
+        /// </summary>
+        public List<InventoryItem> GetAllInventoryItemsForCustomisation(string category)
+        {
+            List<InventoryItem> result = new List<InventoryItem>();
+            IEnumerable<InventoryItem> allItems = InventoryItemManager.Instance.GetInventoryItems();
+            if (allItems == null)
+            {
+                return result;
+            }
+
+            string[] excludedGroups = null;
+            GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
+            if (gameSettings != null && gameSettings.xpSystemSettings != null)
+            {
+                excludedGroups = gameSettings.xpSystemSettings.groupIDsToExcludeFromCustomisationScreen;
+            }
+
+            foreach (InventoryItem item in allItems)
+            {
+                if (item == null || item.categoryID != category)
+                {
+                    continue;
+                }
+
+                if (excludedGroups != null && System.Array.IndexOf(excludedGroups, item.groupID) >= 0)
+                {
+                    continue;
+                }
+
+                result.Add(item);
+            }
+
+            return result;
+        }
+
+        private int GetXP()
+        {
+            return SaveDataManager.GetInt(KEY_XP, 0);
+        }
+
+        /// <summary>
+        /// The xpToComplete of the entry whose levelNumber is the level; a level without its own entry
+        /// (e.g. past the end of the list) takes the last entry's value. 0 when there are no level
+        /// settings.
+        /// </summary>
+        private int GetXPToComplete(int level)
+        {
+            GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
+            if (gameSettings == null || gameSettings.xpSystemSettings == null)
+            {
+                return 0;
+            }
+
+            GameSettings.XPLevelSettings[] levels = gameSettings.xpSystemSettings.xpLevelSettings;
+            if (levels == null || levels.Length == 0)
+            {
+                return 0;
+            }
+
+            for (int i = 0; i < levels.Length; i++)
+            {
+                if (levels[i] != null && levels[i].levelNumber == level)
+                {
+                    return levels[i].xpToComplete;
+                }
+            }
+
+            GameSettings.XPLevelSettings last = levels[levels.Length - 1];
+            return last != null ? last.xpToComplete : 0;
+        }
+    }
+}

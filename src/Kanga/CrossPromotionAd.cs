@@ -1,0 +1,30 @@
+namespace Kanga
+{
+    /// <summary>
+    /// One cross-promotion ad: an image and/or a video (URLs; an ad with neither is an empty slot),
+    /// the URL its press opens, how long an image or empty slot stays (timer, ms) and how many
+    /// extra times it plays before the next ad (loopCount; negative repeats it forever).
+    /// </summary>
+    [System.Serializable]
+    public class CrossPromotionAd : ServerObjectBase
+    {
+        public string name;
+        public string image;
+        public string video;
+        public string actionUrl;
+        public long timer;
+        public int loopCount;
+
+        #region Mappings
+        protected override void AddMappings()
+        {
+            AddMapping<string>("name", () => this.name, false);
+            AddMapping<string>("image", () => this.image, false);
+            AddMapping<string>("video", () => this.video, false);
+            AddMapping<string>("actionUrl", () => this.actionUrl, false);
+            AddMapping<long>("timer", () => this.timer, false);
+            AddMapping<int>("loopCount", () => this.loopCount, false);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,219 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+using Core.Debugging;
+using Core.Utils;
+using KangaObjects;
+using KangaServer;
+
+namespace Kanga.Market
+{
+    /// <summary>
+    /// Holds the store's products, fetched when the manager is first asked for, and buys them: the
+    /// app store takes the payment, then the server checks the receipt. Bought subscriptions and
+    /// no-ads products are remembered in save data.
+    /// </summary>
+    public class ProductManager : MonoSingleton<ProductManager>, ProductServer.IDelegate, PurchaseServer.IDelegate
+    {
+        public enum PurchaseResult
+        {
+            SUCCESS,
+            FAILED,
+            CANCELLED
+        }
+
+        /// <summary>
+        /// Save data key of a bought product; the sub-key is its product code (and its client ID).
+        /// </summary>
+        private const string PURCHASED_KEY = "purchased_product";
+
+        private ProductServer m_productServer;
+        private PurchaseServer m_purchaseServer;
+
+        /// <summary>
+        /// The game's own product set, asked for the no-ads product and for purchases it knows of.
+        /// </summary>
+        private Products m_gameProducts = new Products();
+
+        private List<Product> m_products = new List<Product>();
+
+        /// <summary>
+        /// One purchase at a time: the server's answer carries no product, so the pending one is
+        /// kept here until PurchaseSuccess or PurchaseFail.
+        /// </summary>
+        private Product m_pendingProduct;
+        private Action<Product, PurchaseResult> m_pendingCallback;
+
+        protected override void Init()
+        {
+            m_productServer = new ProductServer(this);
+            m_purchaseServer = new PurchaseServer(this);
+            m_productServer.GetProducts();
+        }
+
+        #region Products
+        public Product GetProductWithClientID(string clientId)
+        {
+            return m_products.Find(product => product.clientID == clientId);
+        }
+
+        public Product GetProductFromProductCode(string productCode)
+        {
+            return m_products.Find(product => product.productCode == productCode);
+        }
+
+        /// <summary>
+        /// subscriptionSettings.productID, or androidProductID on Android; the game's product set
+        /// answers when the settings name none.
+        /// </summary>
+        public string GetSubscriptionProductID()
+        {
+            GameSettings.SubscriptionSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings().subscriptionSettings;
+            string productID = null;
+            if (settings != null)
+            {
+                productID = Application.platform == RuntimePlatform.Android ? settings.androidProductID : settings.productID;
+            }
+            return string.IsNullOrEmpty(productID) ? m_gameProducts.GetSubscriptionProductID() : productID;
+        }
+
+        public bool HasPurchasedSubscription()
+        {
+            return IsPurchased(GetSubscriptionProductID());
+        }
+
+        /// <summary>
+        /// Ads are off after a no-ads purchase (the game's product set says so, or its no-ads
+        /// product was bought here) and while a subscription is held.
+        /// </summary>
+        public bool HasPurchasedNoAds()
+        {
+            return m_gameProducts.HasPurchasedNoAds() || IsPurchased(m_gameProducts.GetNoAdsProduct()) || HasPurchasedSubscription();
+        }
+        #endregion
+        //--------------------------------------------------------------------------------------------//
+
+
+        #region Purchase
+        /// <summary>
+        /// productId is a product code or a client ID. The callback gets CANCELLED when the store
+        /// is not paid, SUCCESS or FAILED by the server's answer on the receipt, and FAILED at once
+        /// for an unknown product or while another purchase is pending.
+        /// </summary>
+        public void BuyProduct(string productId, Action<Product, PurchaseResult> callback)
+        {
+            Product product = GetProductFromProductCode(productId) ?? GetProductWithClientID(productId);
+            if (product == null || m_pendingCallback != null)
+            {
+                Debugger.Log("BuyProduct refused: " + productId, Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
+                if (callback != null)
+                {
+                    callback(product, PurchaseResult.FAILED);
+                }
+                return;
+            }
+
+            m_pendingProduct = product;
+            m_pendingCallback = callback;
+            Store.AppStore.Purchase(product.productCode, StorePurchaseAnswered);
+        }
+
+        private void StorePurchaseAnswered(bool paid, string receipt, string transactionId)
+        {
+            if (!paid)
+            {
+                FinishPurchase(PurchaseResult.CANCELLED);
+                return;
+            }
+
+            string subscriptionID = GetSubscriptionProductID();
+            if (m_pendingProduct.productCode == subscriptionID || m_pendingProduct.clientID == subscriptionID)
+            {
+                m_purchaseServer.PurchaseAppStoreSubscription(m_pendingProduct.productCode, transactionId, receipt);
+            }
+            else
+            {
+                m_purchaseServer.PurchaseAppStoreProduct(m_pendingProduct.productCode, receipt, false, m_pendingProduct.localizedPrice, m_pendingProduct.currencyCode);
+            }
+        }
+
+        public void PurchaseSuccess(ResponseObjectHandler objHandler)
+        {
+            if (m_pendingProduct != null)
+            {
+                SetPurchased(m_pendingProduct.productCode);
+                SetPurchased(m_pendingProduct.clientID);
+            }
+            FinishPurchase(PurchaseResult.SUCCESS);
+        }
+
+        public void PurchaseFail(Hashtable errorTable)
+        {
+            FinishPurchase(PurchaseResult.FAILED);
+        }
+
+        private void FinishPurchase(PurchaseResult result)
+        {
+            Product product = m_pendingProduct;
+            Action<Product, PurchaseResult> callback = m_pendingCallback;
+            m_pendingProduct = null;
+            m_pendingCallback = null;
+
+            Debugger.Log("Purchase " + (product == null ? "?" : product.productCode) + ": " + result, Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
+            if (callback != null)
+            {
+                callback(product, result);
+            }
+        }
+
+        private bool IsPurchased(string productId)
+        {
+            return !string.IsNullOrEmpty(productId) && SaveDataManager.GetBool(PURCHASED_KEY, productId, false);
+        }
+
+        private void SetPurchased(string productId)
+        {
+            if (!string.IsNullOrEmpty(productId))
+            {
+                SaveDataManager.SetBool(PURCHASED_KEY, productId, true);
+            }
+        }
+        #endregion
+        //--------------------------------------------------------------------------------------------//
+
+
+        #region Server delegate
+        public void GetProductsCacheSuccess(ResponseObjectHandler objHandler)
+        {
+            SetProducts(objHandler);
+        }
+
+        public void GetProductsSuccess(ResponseObjectHandler objHandler)
+        {
+            SetProducts(objHandler);
+        }
+
+        public void GetProductsFail()
+        {
+            Debugger.Log("Products request failed", Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
+        }
+
+        private void SetProducts(ResponseObjectHandler objHandler)
+        {
+            List<Product> products = new List<Product>();
+            for (int i = 0; i < objHandler.GetNumHits(); i++)
+            {
+                Product product = objHandler.GetHitFromIndex<Product>(i);
+                if (product != null)
+                {
+                    products.Add(product);
+                }
+            }
+            m_products = products;
+            MarketEvents.SendProductsFetched();
+        }
+        #endregion
+    }
+}

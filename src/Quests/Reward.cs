@@ -1,0 +1,15 @@
+namespace Quests
+{
+    /// <summary>
+    /// What a quest gives when it is complete: an amount of the game's coin.
+    /// </summary>
+    public class Reward
+    {
+        internal Reward(int ammount)
+        {
+            Ammount = ammount;
+        }
+
+        public int Ammount { get; private set; }
+    }
+}

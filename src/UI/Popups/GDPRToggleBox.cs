@@ -1,0 +1,63 @@
+using System;
+using Core.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UI.Popups
+{
+    /// <summary>
+    /// A described on/off switch of the GDPR popups. Its button (wired to OnTogglePressed) flips the
+    /// status and reports the new one to the callback.
+    /// </summary>
+    public class GDPRToggleBox : BaseBehaviour
+    {
+        [SerializeField] private Text m_description = null;
+        [SerializeField] private GameObject m_onIndicator = null;
+        [SerializeField] private GameObject m_offIndicator = null;
+
+        private bool m_status;
+        private Action<bool> m_callback;
+
+        public void Config(bool status, string description, Action<bool> callback)
+        {
+            m_callback = callback;
+
+            if (m_description != null)
+            {
+                m_description.text = description;
+            }
+
+            SetStatus(status);
+        }
+
+        public bool GetStatus()
+        {
+            return m_status;
+        }
+
+        public void OnTogglePressed()
+        {
+            SetStatus(!m_status);
+
+            if (m_callback != null)
+            {
+                m_callback(m_status);
+            }
+        }
+
+        private void SetStatus(bool status)
+        {
+            m_status = status;
+
+            if (m_onIndicator != null)
+            {
+                m_onIndicator.SetActive(status);
+            }
+
+            if (m_offIndicator != null)
+            {
+                m_offIndicator.SetActive(!status);
+            }
+        }
+    }
+}

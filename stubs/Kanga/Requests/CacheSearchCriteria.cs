@@ -1,0 +1,14 @@
+// Stand-in for the Kanga SDK's search criteria: the document type a query asks for.
+using System;
+
+namespace KangaRequests
+{
+    public class CacheSearchCriteria
+    {
+        /// <summary>
+        /// Matched against the stored documents by the type's Name (e.g. "Product").
+        /// </summary>
+        public Type type;
+        public bool includeInServerResponse = true;
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for the Kanga SDK's server component: the saved auth details and the app version check.
+using UnityEngine;
+using Kanga.StandIn;
+
+namespace Kanga
+{
+    /// <summary>
+    /// Reached as MonoSingleton&lt;Server&gt;.Instance. On creation it loads the saved auth and
+    /// compares Application.version with the version saved by the last run, then saves it.
+    /// </summary>
+    public class Server : MonoBehaviour
+    {
+        private const string VERSION_KEY = "kanga_app_version";
+
+        private AuthDetails m_authDetails;
+        private bool m_isNewVersion;
+
+        public AuthDetails AuthDetails
+        {
+            get
+            {
+                Load();
+                return m_authDetails;
+            }
+        }
+
+        /// <summary>
+        /// True when this run's version differs from the last run's (also on the first run).
+        /// </summary>
+        public bool IsNewVersion
+        {
+            get
+            {
+                Load();
+                return m_isNewVersion;
+            }
+        }
+
+        private void Awake()
+        {
+            Load();
+        }
+
+        private void Load()
+        {
+            if (m_authDetails != null)
+            {
+                return;
+            }
+            m_authDetails = new AuthDetails();
+            m_authDetails.Load(Backend.GameId);
+
+            string lastVersion = PlayerPrefs.GetString(VERSION_KEY, string.Empty);
+            m_isNewVersion = lastVersion != Application.version;
+            PlayerPrefs.SetString(VERSION_KEY, Application.version);
+            PlayerPrefs.Save();
+        }
+    }
+}

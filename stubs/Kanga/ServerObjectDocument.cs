@@ -1,0 +1,39 @@
+// Stand-in for the Kanga SDK's stored document: a server object with its id and last update time.
+using System;
+
+namespace Kanga
+{
+    /// <summary>
+    /// A document as the server stores it: "objectID" and "updatedAt" (milliseconds) are mapped
+    /// before the subclass's own keys.
+    /// </summary>
+    [Serializable]
+    public class ServerObjectDocument : ServerObjectBase
+    {
+        public string objectID;
+        public long updatedAt;
+
+        /// <summary>
+        /// Newer when updated later than the other document; any document is newer than none or
+        /// than an object without an update time.
+        /// </summary>
+        public override bool IsNewer(ServerObjectBase other)
+        {
+            ServerObjectDocument document = other as ServerObjectDocument;
+            if (document == null)
+            {
+                return true;
+            }
+            return this.updatedAt > document.updatedAt;
+        }
+
+        #region Mappings
+        protected override void AddMappings()
+        {
+            base.AddMappings();
+            AddMapping<string>("objectID", () => this.objectID, false);
+            AddMapping<long>("updatedAt", () => this.updatedAt, false);
+        }
+        #endregion
+    }
+}

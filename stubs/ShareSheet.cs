@@ -1,0 +1,19 @@
+// Stand-in for the device's share sheet: records what was shared
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The device's share sheet. The stand-in prints each share and keeps the last one for tests.
+/// </summary>
+public static class ShareSheet
+{
+    public static Texture2D LastImage { get; private set; }
+    public static string LastText { get; private set; }
+
+    public static void Share(Texture2D image, string text)
+    {
+        LastImage = image;
+        LastText = text;
+        Console.WriteLine("ShareSheet: shared " + (image != null ? "an image" : "no image") + " with text " + (text ?? "(none)"));
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the Unity engine: the Unity Analytics and Performance Reporting switches (plain flags; nothing is sent)
+namespace UnityEngine.Analytics
+{
+    public static class Analytics
+    {
+        public static bool enabled { get; set; } = true;
+
+        public static bool deviceStatsEnabled { get; set; } = true;
+
+        public static bool limitUserTracking { get; set; }
+
+        internal static void ResetDefaults()
+        {
+            enabled = true;
+            deviceStatsEnabled = true;
+            limitUserTracking = false;
+            PerformanceReporting.enabled = true;
+        }
+    }
+
+    public static class PerformanceReporting
+    {
+        public static bool enabled { get; set; } = true;
+    }
+}
