@@ -50,13 +50,12 @@ public class GraphicUtils
         {
             Ease.EaseFunction easeFunction = Ease.GetEase(easeType);
             float time = 0.0f;
-            // The last step can pass duration by up to one frame, so the curve is read slightly
-            // past its end. The assignment after the loop then lands exactly on the target.
+            // Time is capped at duration, so the last step reads the curve's end, not past it.
             while (time < duration)
             {
                 // Time is advanced before the curve is evaluated, so the first value written is
                 // one frame in, not the start value.
-                time += Time.deltaTime;
+                time = Mathf.Min(time + Time.deltaTime, duration);
                 SetGraphicAlpha(image, easeFunction(time, initialAlpha, targetAlpha - initialAlpha, duration));
                 yield return new WaitForEndOfFrame();
             }
@@ -287,7 +286,7 @@ public class GraphicUtils
             float time = 0.0f;
             while (time < duration)
             {
-                time += Time.deltaTime;
+                time = Mathf.Min(time + Time.deltaTime, duration);
                 canvasG.alpha = easeFunction(time, initialAlpha, targetAlpha - initialAlpha, duration);
                 yield return new WaitForEndOfFrame();
             }
@@ -322,7 +321,7 @@ public class GraphicUtils
             float time = 0.0f;
             while (time < duration)
             {
-                time += Time.deltaTime;
+                time = Mathf.Min(time + Time.deltaTime, duration);
                 SetSpriteAlpha(image, easeFunction(time, initialAlpha, targetAlpha - initialAlpha, duration));
                 yield return new WaitForEndOfFrame();
             }

@@ -274,13 +274,13 @@ public class MenuObserver : MonoSingleton<MenuObserver>
             // GREATER 3 fires from the fourth session onward.
             if (interestTrigger.trigger == firedTrigger.trigger && (triggerCondition || interestTrigger.value == -1))
             {
-                // NONE means notify on any screen. Otherwise the notification is queued, and a
-                // trigger that fires repeatedly while the player is elsewhere queues duplicates.
+                // NONE means notify on any screen. Otherwise the notification is queued once until
+                // its screen is current, however often the trigger fires meanwhile.
                 if (interest.screen == ScreenID.NONE || m_currentScreen == interest.screen)
                 {
                     observer.observerInterface.Notify(interest.data);
                 }
-                else
+                else if (!m_waitingObservers.Exists(item => item.observerInterface == observer.observerInterface && item.data == interest.data && item.screen == interest.screen))
                 {
                     WaitingObserver waitingObserver = new WaitingObserver();
                     waitingObserver.name = observer.name;

@@ -28,6 +28,14 @@ public class PlayerHandler : MonoSingleton<PlayerHandler>, PlayerServer.IDelegat
     }
 
     /// <summary>
+    /// The player as the server last answered; null until it answers.
+    /// </summary>
+    public Player GetPlayer()
+    {
+        return m_player;
+    }
+
+    /// <summary>
     /// The id the server gave the player: the held player's, else the saved auth details' (empty
     /// until the player is created).
     /// </summary>

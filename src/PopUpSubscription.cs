@@ -32,15 +32,15 @@ public class PopUpSubscription : PopupBase
 	protected static bool s_shownThisSession;
 
 	/// <summary>
-	/// Both the price text and the small print are filled here, so the subscription product must
-	/// already be known to ProductManager before the popup spawns.
+	/// Both the price text and the small print are filled here; the price is left out while
+	/// ProductManager does not know the subscription product yet.
 	/// </summary>
 	protected override void Awake()
 	{
 		base.Awake();
 		GameSettings gameSettings = GameSettingsManager.Instance.GetGameSettings();
 		Product productWithClientID = ProductManager.Instance.GetProductWithClientID(ProductManager.Instance.GetSubscriptionProductID());
-		m_priceString.text = string.Format(TextManager.Get("SubscriptionPopup.SmallButtonText"), gameSettings.subscriptionSettings.trialPeriodLength, productWithClientID.localizedPrice);
+		m_priceString.text = string.Format(TextManager.Get("SubscriptionPopup.SmallButtonText"), gameSettings.subscriptionSettings.trialPeriodLength, productWithClientID?.localizedPrice);
 		m_smallPrint.text = TextManager.Get("SubscriptionPopup.SmallPrintAndroid");
 	}
 
@@ -72,10 +72,11 @@ public class PopUpSubscription : PopupBase
 			children[i] = m_listItems.transform.GetChild(i);
 		}
 		// All children are read into the array first, because SetSiblingIndex moves a child and
-		// would shift GetChild results if it ran inside the same loop.
+		// would shift GetChild results if it ran inside the same loop. Place j gets child order[j],
+		// filled from the top so each move leaves the places above it as set.
 		for (int j = 0; j < m_listItems.transform.childCount; j++)
 		{
-			children[j].SetSiblingIndex(order[j]);
+			children[order[j]].SetSiblingIndex(j);
 		}
 		if (m_termsAndPrivacyLink != null)
 		{

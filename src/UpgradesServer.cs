@@ -3,16 +3,16 @@ using Kanga;
 using KangaRequests;
 using Core.Utils;
 
-/// <summary>
-/// m_delegate is never assigned in this class, so GotUpgrades relies on it being set before a
-/// response comes back.
-/// </summary>
 public class UpgradesServer : BaseServer {
     public interface IDelegate {
         void GotUpgrades(KangaUpgrade[] upgrades, bool cached);
     }
 
     IDelegate m_delegate;
+
+    public UpgradesServer(IDelegate myDelegate) : base(myDelegate as Core.Utils.RequestBaseBehaviour) {
+        this.m_delegate = myDelegate;
+    }
 
     public void RequestUpgrades() {
         CacheSearchCriteria searchCriteria = new CacheSearchCriteria();
@@ -21,9 +21,8 @@ public class UpgradesServer : BaseServer {
         BaseOptions requestOptions = new BaseOptions();
         // The cache time is in milliseconds: 60 * 5 * 1000 = 300000 ms, i.e. 5 minutes.
         requestOptions.cacheTimeOut = 60 * 5 * 1000;
-        // HandleRequestSuccess fills both success slots and HandleCacheSuccess is never passed, so
-        // GotUpgrades always gets cached = false.
-        Upgrades.GetUpgrades(requestOptions, searchCriteria, HandleRequestFail, HandleRequestSuccess, HandleRequestSuccess);
+        // A cached answer comes first with cached = true, then the server's with cached = false.
+        Upgrades.GetUpgrades(requestOptions, searchCriteria, HandleRequestFail, HandleRequestSuccess, HandleCacheSuccess);
     }
 
     private void HandleCacheSuccess(ResponseObjectHandler objHandler) {

@@ -186,7 +186,7 @@ namespace UI
 		/// </summary>
 		void LoadAssetSuccessDisplay(string url, Object ob)
 		{
-			GameObject go = (GameObject)ob;
+			GameObject go = ob as GameObject;
 			ClearRequestPending(url);
 
 			if (go == null) return;

@@ -5,8 +5,7 @@ using Kanga.StandIn;
 namespace Kanga
 {
     /// <summary>
-    /// Reached as MonoSingleton&lt;Server&gt;.Instance. On creation it loads the saved auth and
-    /// compares Application.version with the version saved by the last run, then saves it.
+    /// Reached as MonoSingleton&lt;Server&gt;.Instance; compares Application.version with the last run's, then saves it.
     /// </summary>
     public class Server : MonoBehaviour
     {
@@ -47,11 +46,8 @@ namespace Kanga
             {
                 return;
             }
-            m_authDetails = new AuthDetails();
-            m_authDetails.Load(Backend.GameId);
-
-            string lastVersion = PlayerPrefs.GetString(VERSION_KEY, string.Empty);
-            m_isNewVersion = lastVersion != Application.version;
+            m_authDetails = new AuthDetails(Backend.GameId);
+            m_isNewVersion = PlayerPrefs.GetString(VERSION_KEY, string.Empty) != Application.version;
             PlayerPrefs.SetString(VERSION_KEY, Application.version);
             PlayerPrefs.Save();
         }

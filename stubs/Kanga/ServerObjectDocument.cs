@@ -3,10 +3,6 @@ using System;
 
 namespace Kanga
 {
-    /// <summary>
-    /// A document as the server stores it: "objectID" and "updatedAt" (milliseconds) are mapped
-    /// before the subclass's own keys.
-    /// </summary>
     [Serializable]
     public class ServerObjectDocument : ServerObjectBase
     {
@@ -14,17 +10,12 @@ namespace Kanga
         public long updatedAt;
 
         /// <summary>
-        /// Newer when updated later than the other document; any document is newer than none or
-        /// than an object without an update time.
+        /// Newer when updated later than the other document; any document is newer than a non-document.
         /// </summary>
         public override bool IsNewer(ServerObjectBase other)
         {
             ServerObjectDocument document = other as ServerObjectDocument;
-            if (document == null)
-            {
-                return true;
-            }
-            return this.updatedAt > document.updatedAt;
+            return document == null || this.updatedAt > document.updatedAt;
         }
 
         #region Mappings

@@ -8,27 +8,20 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
+        IPhonePlayer,
+        Android,
+        LinuxPlayer,
     }
 
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork,
     }
 
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception,
@@ -36,23 +29,16 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Escape = 27,
+        Escape,
     }
 
-    /// <summary>
-    /// The running app: what the host set about the device, opened URLs, the log event.
-    /// </summary>
+    // The running app: what the host set about the device, opened URLs, the log event.
     public class Application
     {
-        private const string ADVERTISING_ID_KEY = "UnityStandIn.AdvertisingIdentifier";
-
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
 
-        /// <summary>
-        /// Raised by every Debug.Log, LogWarning and LogError, and for exceptions the engine caught.
-        /// </summary>
+        // Raised by Debug.Log, LogWarning and LogError, and for exceptions the engine caught.
         public static event LogCallback logMessageReceived;
 
         public static bool runInBackground { get; set; }
@@ -67,17 +53,9 @@ namespace UnityEngine
             get { return Engine.Platform; }
         }
 
-        /// <summary>
-        /// The device folder; it exists once asked for.
-        /// </summary>
         public static string persistentDataPath
         {
-            get
-            {
-                string path = Engine.PersistentDataPath;
-                Directory.CreateDirectory(path);
-                return path;
-            }
+            get { return Directory.CreateDirectory(Engine.PersistentDataPath).FullName; }
         }
 
         public static string version
@@ -85,30 +63,20 @@ namespace UnityEngine
             get { return Engine.Version; }
         }
 
-        /// <summary>
-        /// Nothing leaves the machine: the URL is printed and recorded in Engine.OpenedUrls.
-        /// </summary>
+        // Nothing leaves the machine: the URL is printed and kept in Engine.OpenedUrls.
         public static void OpenURL(string url)
         {
             Console.Out.WriteLine("OpenURL: " + url);
             Engine.OpenedUrls.Add(url);
         }
 
-        /// <summary>
-        /// Answers at once with this device's stand-in id (made once, kept in PlayerPrefs) and
-        /// Engine.TrackingEnabled.
-        /// </summary>
+        // Answers at once with this device's stand-in id (kept in PlayerPrefs) and Engine.TrackingEnabled.
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod)
         {
-            if (delegateMethod == null)
-            {
-                return false;
-            }
-            string id = PlayerPrefs.GetString(ADVERTISING_ID_KEY, string.Empty);
+            string id = PlayerPrefs.GetString("UnityStandIn.AdvertisingIdentifier", string.Empty);
             if (id.Length == 0)
             {
-                id = Guid.NewGuid().ToString();
-                PlayerPrefs.SetString(ADVERTISING_ID_KEY, id);
+                PlayerPrefs.SetString("UnityStandIn.AdvertisingIdentifier", id = Guid.NewGuid().ToString());
             }
             delegateMethod(id, Engine.TrackingEnabled, null);
             return true;
@@ -116,11 +84,7 @@ namespace UnityEngine
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            LogCallback handlers = logMessageReceived;
-            if (handlers != null)
-            {
-                handlers(condition, stackTrace, type);
-            }
+            logMessageReceived?.Invoke(condition, stackTrace, type);
         }
 
         internal static void ResetDefaults()
@@ -130,9 +94,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// Log output: printed to standard output and raised as Application.logMessageReceived.
-    /// </summary>
+    // Printed to standard output and raised as Application.logMessageReceived.
     public class Debug
     {
         public static bool isDebugBuild
@@ -142,93 +104,53 @@ namespace UnityEngine
 
         public static void Log(object message)
         {
-            Write(LogType.Log, message == null ? "Null" : message.ToString());
+            Write(LogType.Log, message);
         }
 
         public static void LogWarning(object message)
         {
-            Write(LogType.Warning, message == null ? "Null" : message.ToString());
+            Write(LogType.Warning, message);
         }
 
         public static void LogError(object message)
         {
-            Write(LogType.Error, message == null ? "Null" : message.ToString());
+            Write(LogType.Error, message);
         }
 
-        /// <summary>
-        /// An exception a script threw into the engine (a message, coroutine, Invoke or click): it is
-        /// logged and the engine goes on, as Unity does.
-        /// </summary>
+        // An exception a script threw into the engine: logged, and the engine goes on.
         internal static void LogException(Exception exception)
         {
-            string condition = exception.GetType().Name + ": " + exception.Message;
             Console.Out.WriteLine("Exception: " + exception);
-            Application.RaiseLog(condition, exception.StackTrace ?? string.Empty, LogType.Exception);
+            Application.RaiseLog(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? string.Empty, LogType.Exception);
         }
 
-        private static void Write(LogType type, string text)
+        private static void Write(LogType type, object message)
         {
+            string text = (message ?? "Null").ToString();
             Console.Out.WriteLine(type == LogType.Log ? text : type + ": " + text);
             // The caller's frames, without file names.
             Application.RaiseLog(text, new StackTrace(2, false).ToString(), type);
         }
     }
 
-    /// <summary>
-    /// A portrait phone screen.
-    /// </summary>
+    // A portrait phone screen.
     public sealed class Screen
     {
-        private const int WIDTH = 1080;
-        private const int HEIGHT = 1920;
-
         public static int width
         {
-            get { return WIDTH; }
-        }
-
-        public static int height
-        {
-            get { return HEIGHT; }
+            get { return 1080; }
         }
     }
 
-    /// <summary>
-    /// Keys: only the device's back key (Escape), pressed by the host with Engine.Back().
-    /// </summary>
+    // Only the back key (Escape), pressed by the host with Engine.Back().
     public class Input
     {
-        private static bool s_backQueued;
-        private static bool s_backDown;
+        internal static bool s_backQueued;
+        internal static bool s_backDown;
 
-        /// <summary>
-        /// True during the frame after Engine.Back() for KeyCode.Escape.
-        /// </summary>
         public static bool GetKeyDown(KeyCode key)
         {
             return key == KeyCode.Escape && s_backDown;
-        }
-
-        internal static void QueueBack()
-        {
-            s_backQueued = true;
-        }
-
-        internal static void BeginFrame()
-        {
-            s_backDown = s_backQueued;
-            s_backQueued = false;
-        }
-
-        internal static void EndFrame()
-        {
-            s_backDown = false;
-        }
-
-        internal static void Reset()
-        {
-            s_backQueued = false;
-            s_backDown = false;
         }
     }
 }

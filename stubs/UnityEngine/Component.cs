@@ -4,9 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// A part of a GameObject.
-    /// </summary>
     public class Component : Object
     {
         internal GameObject m_gameObject;
@@ -18,23 +15,7 @@ namespace UnityEngine
 
         public Transform transform
         {
-            get { return ReferenceEquals(m_gameObject, null) ? null : m_gameObject.transform; }
-        }
-
-        internal override string NameValue
-        {
-            get { return ReferenceEquals(m_gameObject, null) ? base.NameValue : m_gameObject.name; }
-            set
-            {
-                if (ReferenceEquals(m_gameObject, null))
-                {
-                    base.NameValue = value;
-                }
-                else
-                {
-                    m_gameObject.name = value;
-                }
-            }
+            get { return m_gameObject.transform; }
         }
 
         public T GetComponent<T>()
@@ -42,14 +23,11 @@ namespace UnityEngine
             return m_gameObject.GetComponent<T>();
         }
 
-        /// <summary>
-        /// This object first, then its children depth first; active objects only.
-        /// </summary>
+        // This object first, then its children depth first; active objects only.
         public T GetComponentInChildren<T>()
         {
-            List<T> found = new List<T>();
-            Collect(m_gameObject, false, true, found);
-            return found.Count > 0 ? found[0] : default(T);
+            T[] found = GetComponentsInChildren<T>();
+            return found.Length > 0 ? found[0] : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -60,42 +38,32 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
-            Collect(m_gameObject, includeInactive, false, found);
+            Collect(m_gameObject, includeInactive, found);
             return found.ToArray();
         }
 
-        private static bool Collect<T>(GameObject go, bool includeInactive, bool firstOnly, List<T> found)
+        private static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !go.IsActiveChain)
+            if (includeInactive || go.IsActiveChain)
             {
-                return false;
-            }
-            foreach (Component component in go.Components)
-            {
-                if (component is T match)
+                foreach (Component component in go.Components)
                 {
-                    found.Add(match);
-                    if (firstOnly)
+                    if (component is T match)
                     {
-                        return true;
+                        found.Add(match);
                     }
                 }
-            }
-            foreach (Transform child in go.transform.Children)
-            {
-                if (Collect(child.gameObject, includeInactive, firstOnly, found))
+                foreach (Transform child in go.transform.Children)
                 {
-                    return true;
+                    Collect(child.gameObject, includeInactive, found);
                 }
             }
-            return false;
         }
     }
 
     /// <summary>
-    /// A component that can be enabled and disabled; the engine sends it the Unity messages
-    /// (Awake, OnEnable, Start, Update, OnGUI, OnDisable, OnDestroy, OnApplicationPause) that its
-    /// class declares.
+    /// The engine sends it the Unity messages its class declares (Awake, OnEnable, Start, Update,
+    /// OnGUI, OnDisable, OnDestroy, OnApplicationPause).
     /// </summary>
     public class Behaviour : Component
     {
@@ -111,25 +79,18 @@ namespace UnityEngine
             get { return m_enabled; }
             set
             {
-                if (m_enabled == value)
+                if (m_enabled != value)
                 {
-                    return;
+                    m_enabled = value;
+                    Lifecycle.EnabledChanged(this);
                 }
-                m_enabled = value;
-                Lifecycle.EnabledChanged(this);
             }
         }
     }
 
-    /// <summary>
-    /// Base of the game's scripts: adds coroutines and Invoke.
-    /// </summary>
     public class MonoBehaviour : Behaviour
     {
-        /// <summary>
-        /// Runs routine to its first yield at once; the engine resumes it on later frames while
-        /// this object stays active.
-        /// </summary>
+        // Runs to the first yield at once; later frames resume it while this object stays active.
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return Scheduler.Start(this, routine);
@@ -145,9 +106,7 @@ namespace UnityEngine
             Scheduler.StopAll(this);
         }
 
-        /// <summary>
-        /// Calls the method methodName (any access, no parameters) after time seconds of scaled time.
-        /// </summary>
+        // Calls the parameterless method methodName (any access) after time seconds of scaled time.
         public void Invoke(string methodName, float time)
         {
             Scheduler.Invoke(this, methodName, time);

@@ -11,28 +11,17 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>
-    /// A running coroutine; yield it from another coroutine to wait until it ends.
-    /// </summary>
+    // Yield it from another coroutine to wait until it ends.
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Wait
-        {
-            None,
-            NextFrame,
-            Seconds,
-            EndOfFrame,
-            Routine,
-        }
-
         internal readonly MonoBehaviour m_owner;
         internal readonly IEnumerator m_routine;
         internal readonly bool m_nested;
         internal bool m_done;
-        internal Wait m_wait;
+        // What it waits for: null (a later frame), WaitForSeconds, WaitForEndOfFrame or a Coroutine.
+        internal object m_wait;
         internal int m_waitFrame;
         internal float m_resumeTime;
-        internal Coroutine m_inner;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, bool nested)
         {
@@ -42,9 +31,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// Waits the given seconds of scaled time.
-    /// </summary>
+    // Scaled time.
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float m_seconds;
@@ -55,53 +42,36 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// Waits until the end of the current frame (after OnGUI, before the destroys).
-    /// </summary>
+    // After OnGUI, before the destroys.
     public sealed class WaitForEndOfFrame : YieldInstruction
     {
     }
 
-    /// <summary>
-    /// Runs the coroutines and pending Invokes of every MonoBehaviour on the engine's frames.
-    /// </summary>
     internal static class Scheduler
     {
-        private sealed class PendingInvoke
-        {
-            public MonoBehaviour owner;
-            public MethodInfo method;
-            public float dueTime;
-            public int frame;
-        }
-
         private static readonly List<Coroutine> s_running = new List<Coroutine>();
-        private static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
+        private static readonly List<(MonoBehaviour owner, MethodInfo method, float dueTime, int frame)> s_invokes = new List<(MonoBehaviour, MethodInfo, float, int)>();
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine == null)
+            if (!owner.gameObject.activeInHierarchy)
             {
-                Debug.LogError("StartCoroutine: the routine is null.");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            if (!Object.IsAlive(owner) || !owner.gameObject.activeInHierarchy)
-            {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
-                return null;
-            }
-            Coroutine coroutine = new Coroutine(owner, routine, false);
+            return Run(new Coroutine(owner, routine, false));
+        }
+
+        private static Coroutine Run(Coroutine coroutine)
+        {
             s_running.Add(coroutine);
             Step(coroutine);
             return coroutine;
         }
 
-        /// <summary>
-        /// Runs coroutine to its next yield and records what it waits for.
-        /// </summary>
+        // Runs to the next yield and records what it waits for.
         private static void Step(Coroutine coroutine)
         {
-            coroutine.m_wait = Coroutine.Wait.None;
             bool more;
             try
             {
@@ -119,116 +89,61 @@ namespace UnityEngine
             }
             if (!more)
             {
-                Finish(coroutine);
+                coroutine.m_done = true;
+                s_running.Remove(coroutine);
+                foreach (Coroutine waiting in s_running.ToArray())
+                {
+                    if (!waiting.m_done && waiting.m_wait == coroutine)
+                    {
+                        Step(waiting);
+                    }
+                }
                 return;
             }
-            coroutine.m_waitFrame = Engine.FrameCount;
             object current = coroutine.m_routine.Current;
-            if (current is WaitForSeconds wait)
+            coroutine.m_waitFrame = Engine.FrameCount;
+            coroutine.m_resumeTime = Time.time + (current is WaitForSeconds wait ? wait.m_seconds : 0);
+            coroutine.m_wait = current is Coroutine other && other.m_done ? null : current;
+            if (current is IEnumerator nested)
             {
-                coroutine.m_wait = Coroutine.Wait.Seconds;
-                coroutine.m_resumeTime = Time.time + wait.m_seconds;
-            }
-            else if (current is WaitForEndOfFrame)
-            {
-                coroutine.m_wait = Coroutine.Wait.EndOfFrame;
-            }
-            else if (current is Coroutine other && !other.m_done)
-            {
-                coroutine.m_wait = Coroutine.Wait.Routine;
-                coroutine.m_inner = other;
-            }
-            else if (current is IEnumerator nested)
-            {
-                // The nested routine starts at once; when it ends, this one goes on at once.
+                // It starts at once; when it ends, this one goes on at once.
                 Coroutine inner = new Coroutine(coroutine.m_owner, nested, true);
-                coroutine.m_wait = Coroutine.Wait.Routine;
-                coroutine.m_inner = inner;
-                s_running.Add(inner);
-                Step(inner);
-            }
-            else
-            {
-                coroutine.m_wait = Coroutine.Wait.NextFrame;
-            }
-        }
-
-        private static void Finish(Coroutine coroutine)
-        {
-            coroutine.m_done = true;
-            s_running.Remove(coroutine);
-            foreach (Coroutine waiting in s_running.ToArray())
-            {
-                if (!waiting.m_done && waiting.m_wait == Coroutine.Wait.Routine && waiting.m_inner == coroutine)
-                {
-                    Step(waiting);
-                }
+                coroutine.m_wait = inner;
+                Run(inner);
             }
         }
 
         internal static void Stop(Coroutine coroutine)
         {
-            if (coroutine == null || coroutine.m_done)
+            if (coroutine != null && !coroutine.m_done)
             {
-                return;
-            }
-            coroutine.m_done = true;
-            s_running.Remove(coroutine);
-            if (coroutine.m_wait == Coroutine.Wait.Routine && coroutine.m_inner.m_nested)
-            {
-                Stop(coroutine.m_inner);
+                coroutine.m_done = true;
+                s_running.Remove(coroutine);
+                if (coroutine.m_wait is Coroutine inner && inner.m_nested)
+                {
+                    Stop(inner);
+                }
             }
         }
 
         internal static void StopAll(MonoBehaviour owner)
         {
-            foreach (Coroutine coroutine in s_running.ToArray())
-            {
-                if (ReferenceEquals(coroutine.m_owner, owner))
-                {
-                    Stop(coroutine);
-                }
-            }
+            s_running.FindAll(coroutine => ReferenceEquals(coroutine.m_owner, owner)).ForEach(Stop);
         }
 
-        /// <summary>
-        /// After Update: resumes the coroutines waiting for a later frame, for elapsed seconds or
-        /// for a coroutine that was stopped.
-        /// </summary>
+        // After Update: resumes what waits for a later frame, elapsed seconds or a stopped coroutine.
         internal static void RunFrame()
         {
             foreach (Coroutine coroutine in s_running.ToArray())
             {
-                if (coroutine.m_done)
-                {
-                    continue;
-                }
-                if (!Object.IsAlive(coroutine.m_owner) || !coroutine.m_owner.gameObject.activeInHierarchy)
+                if (!coroutine.m_owner.gameObject.activeInHierarchy)
                 {
                     Stop(coroutine);
-                    continue;
                 }
-                bool laterFrame = Engine.FrameCount > coroutine.m_waitFrame;
-                switch (coroutine.m_wait)
+                else if (!coroutine.m_done && !(coroutine.m_wait is WaitForEndOfFrame)
+                    && (coroutine.m_wait is Coroutine inner ? inner.m_done : Engine.FrameCount > coroutine.m_waitFrame && Time.time >= coroutine.m_resumeTime))
                 {
-                    case Coroutine.Wait.NextFrame:
-                        if (laterFrame)
-                        {
-                            Step(coroutine);
-                        }
-                        break;
-                    case Coroutine.Wait.Seconds:
-                        if (laterFrame && Time.time >= coroutine.m_resumeTime)
-                        {
-                            Step(coroutine);
-                        }
-                        break;
-                    case Coroutine.Wait.Routine:
-                        if (coroutine.m_inner.m_done)
-                        {
-                            Step(coroutine);
-                        }
-                        break;
+                    Step(coroutine);
                 }
             }
         }
@@ -237,7 +152,7 @@ namespace UnityEngine
         {
             foreach (Coroutine coroutine in s_running.ToArray())
             {
-                if (!coroutine.m_done && coroutine.m_wait == Coroutine.Wait.EndOfFrame)
+                if (!coroutine.m_done && coroutine.m_wait is WaitForEndOfFrame)
                 {
                     Step(coroutine);
                 }
@@ -246,43 +161,30 @@ namespace UnityEngine
 
         internal static void Invoke(MonoBehaviour owner, string methodName, float time)
         {
-            MethodInfo method = null;
-            for (Type type = owner.GetType(); type != null && method == null; type = type.BaseType)
-            {
-                method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-            }
+            MethodInfo method = Lifecycle.FindMethod(owner.GetType(), methodName);
             if (method == null)
             {
                 Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + methodName + " couldn't be called.");
                 return;
             }
-            PendingInvoke invoke = new PendingInvoke();
-            invoke.owner = owner;
-            invoke.method = method;
-            invoke.dueTime = Time.time + time;
-            invoke.frame = Engine.FrameCount;
-            s_invokes.Add(invoke);
+            s_invokes.Add((owner, method, Time.time + time, Engine.FrameCount));
         }
 
+        // Due Invokes run, also on inactive objects; a destroyed owner drops its own.
         internal static void RunInvokes()
         {
-            foreach (PendingInvoke invoke in s_invokes.ToArray())
+            foreach (var invoke in s_invokes.ToArray())
             {
-                if (!Object.IsAlive(invoke.owner))
-                {
-                    s_invokes.Remove(invoke);
-                    continue;
-                }
                 if (Engine.FrameCount > invoke.frame && Time.time >= invoke.dueTime)
                 {
                     s_invokes.Remove(invoke);
                     try
                     {
-                        invoke.method.Invoke(invoke.owner, null);
+                        invoke.method.Invoke(invoke.owner, BindingFlags.DoNotWrapExceptions, null, null, null);
                     }
-                    catch (TargetInvocationException exception)
+                    catch (Exception exception)
                     {
-                        Debug.LogException(exception.InnerException ?? exception);
+                        Debug.LogException(exception);
                     }
                 }
             }
@@ -295,10 +197,7 @@ namespace UnityEngine
 
         internal static void Clear()
         {
-            foreach (Coroutine coroutine in s_running)
-            {
-                coroutine.m_done = true;
-            }
+            s_running.ForEach(coroutine => coroutine.m_done = true);
             s_running.Clear();
             s_invokes.Clear();
         }

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: textures, sprites, Camera, SpriteRenderer, AudioSource and the VideoPlayer; art is a blank placeholder and nothing is drawn or heard
-using System.Collections.Generic;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -7,74 +6,34 @@ namespace UnityEngine
     public enum TextureFormat
     {
         RGB24 = 3,
-        RGBA32 = 4,
     }
 
-    /// <summary>
-    /// An image of a size; its pixels are blank.
-    /// </summary>
+    // An image of a size; its pixels are blank.
     public class Texture : Object
     {
-        internal int m_width;
-        internal int m_height;
-
-        internal Texture()
+        internal Texture(int width, int height)
         {
+            this.width = width;
+            this.height = height;
         }
 
-        public int width
-        {
-            get { return m_width; }
-        }
+        public int width { get; }
 
-        public int height
-        {
-            get { return m_height; }
-        }
+        public int height { get; }
     }
 
     public sealed class Texture2D : Texture
     {
-        private readonly TextureFormat m_format;
-        private readonly Color[] m_pixels;
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : base(width, height)
         {
-            m_width = width;
-            m_height = height;
-            m_format = textureFormat;
-            m_pixels = new Color[width * height];
         }
 
-        /// <summary>
-        /// Copies a rectangle of the active render texture (or the screen) to (destX, destY); what
-        /// it reads is blank (black, opaque without an alpha channel).
-        /// </summary>
+        // Copies from RenderTexture.active (or the screen): nothing is drawn, so the pixels stay blank.
         public void ReadPixels(Rect source, int destX, int destY)
         {
-            int sourceWidth = RenderTexture.active != null ? RenderTexture.active.width : Screen.width;
-            int sourceHeight = RenderTexture.active != null ? RenderTexture.active.height : Screen.height;
-            int w = (int)source.width;
-            int h = (int)source.height;
-            if (source.x < 0 || source.y < 0 || source.x + w > sourceWidth || source.y + h > sourceHeight
-                || destX < 0 || destY < 0 || destX + w > m_width || destY + h > m_height)
-            {
-                Debug.LogError("Trying to read pixel out of bounds");
-                return;
-            }
-            Color blank = m_format == TextureFormat.RGB24 ? Color.black : Color.clear;
-            for (int y = 0; y < h; y++)
-            {
-                for (int x = 0; x < w; x++)
-                {
-                    m_pixels[(destY + y) * m_width + destX + x] = blank;
-                }
-            }
         }
 
-        /// <summary>
-        /// Unity uploads the pixels to the graphics card here; the stand-in has none.
-        /// </summary>
+        // No graphics card to upload to.
         public void Apply()
         {
         }
@@ -82,22 +41,12 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private static RenderTexture s_active;
-
-        public RenderTexture(int width, int height, int depth)
+        public RenderTexture(int width, int height, int depth) : base(width, height)
         {
-            m_width = width;
-            m_height = height;
         }
 
-        /// <summary>
-        /// The render target ReadPixels copies from; null is the screen.
-        /// </summary>
-        public static RenderTexture active
-        {
-            get { return s_active; }
-            set { s_active = value; }
-        }
+        // What ReadPixels copies from; null is the screen.
+        public static RenderTexture active { get; set; }
     }
 
     public sealed class Sprite : Object
@@ -109,18 +58,9 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        [SerializeField]
-        private RenderTexture m_targetTexture;
+        public RenderTexture targetTexture { get; set; }
 
-        public RenderTexture targetTexture
-        {
-            get { return m_targetTexture; }
-            set { m_targetTexture = value; }
-        }
-
-        /// <summary>
-        /// Nothing is drawn: the target keeps its blank pixels.
-        /// </summary>
+        // Nothing is drawn: the target keeps its blank pixels.
         public void Render()
         {
         }
@@ -128,65 +68,19 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Component
     {
-        [SerializeField]
-        private Color m_color = Color.white;
-
-        public Color color
-        {
-            get { return m_color; }
-            set { m_color = value; }
-        }
+        [field: SerializeField]
+        public Color color { get; set; } = Color.white;
     }
 
-    /// <summary>
-    /// A sound player without sound: Play makes it playing until it is disabled.
-    /// </summary>
+    // No sound.
     public sealed class AudioSource : Behaviour
     {
-        [SerializeField]
-        private bool m_mute;
-        [SerializeField]
-        private bool m_playOnAwake = true;
-        private bool m_playing;
+        public bool mute { get; set; }
 
-        public bool mute
-        {
-            get { return m_mute; }
-            set { m_mute = value; }
-        }
-
-        public bool playOnAwake
-        {
-            get { return m_playOnAwake; }
-            set { m_playOnAwake = value; }
-        }
-
-        public bool isPlaying
-        {
-            get { return m_playing; }
-        }
+        public bool playOnAwake { get; set; } = true;
 
         public void Play()
         {
-            if (!enabled || !gameObject.activeInHierarchy)
-            {
-                Debug.LogWarning("Can not play a disabled audio source");
-                return;
-            }
-            m_playing = true;
-        }
-
-        private void OnEnable()
-        {
-            if (m_playOnAwake)
-            {
-                Play();
-            }
-        }
-
-        private void OnDisable()
-        {
-            m_playing = false;
         }
     }
 }
@@ -203,8 +97,6 @@ namespace UnityEngine.Video
     {
         None,
         AudioSource,
-        Direct,
-        APIOnly,
     }
 
     /// <summary>
@@ -214,147 +106,73 @@ namespace UnityEngine.Video
     public sealed class VideoPlayer : Behaviour
     {
         private const int CLIP_FRAMES = 60;
-        private const int CLIP_WIDTH = 640;
-        private const int CLIP_HEIGHT = 360;
 
-        [SerializeField]
-        private bool m_playOnAwake = true;
-        [SerializeField]
-        private VideoAudioOutputMode m_audioOutputMode = VideoAudioOutputMode.Direct;
-        [SerializeField]
-        private VideoSource m_source = VideoSource.VideoClip;
-        [SerializeField]
-        private string m_url = string.Empty;
-
-        private readonly Dictionary<ushort, bool> m_audioTracks = new Dictionary<ushort, bool>();
-        private readonly Dictionary<ushort, AudioSource> m_audioTargets = new Dictionary<ushort, AudioSource>();
-        private bool m_preparing;
-        private int m_prepareFrame;
-        private bool m_prepared;
+        private int m_prepareFrame = -1;
         private bool m_playWhenPrepared;
-        private bool m_playing;
-        private long m_frame = -1;
-        private Texture m_texture;
 
-        public bool playOnAwake
-        {
-            get { return m_playOnAwake; }
-            set { m_playOnAwake = value; }
-        }
+        public bool playOnAwake { get; set; } = true;
 
-        public VideoAudioOutputMode audioOutputMode
-        {
-            get { return m_audioOutputMode; }
-            set { m_audioOutputMode = value; }
-        }
+        public VideoAudioOutputMode audioOutputMode { get; set; }
 
-        public VideoSource source
-        {
-            get { return m_source; }
-            set { m_source = value; }
-        }
+        public VideoSource source { get; set; }
 
-        public string url
-        {
-            get { return m_url; }
-            set { m_url = value ?? string.Empty; }
-        }
+        public string url { get; set; } = string.Empty;
 
-        public bool isPrepared
-        {
-            get { return m_prepared; }
-        }
+        public bool isPrepared { get; private set; }
 
-        public bool isPlaying
-        {
-            get { return m_playing; }
-        }
+        public bool isPlaying { get; private set; }
 
-        /// <summary>
-        /// The blank frame texture, there once prepared.
-        /// </summary>
-        public Texture texture
-        {
-            get { return m_texture; }
-        }
+        // The blank frame texture, there once prepared.
+        public Texture texture { get; private set; }
 
         public ulong frameCount
         {
-            get { return m_prepared ? (ulong)CLIP_FRAMES : 0; }
+            get { return isPrepared ? (ulong)CLIP_FRAMES : 0; }
         }
 
-        /// <summary>
-        /// The frame shown: -1 before playing, then 0 to frameCount - 1; setting it seeks.
-        /// </summary>
-        public long frame
-        {
-            get { return m_frame; }
-            set
-            {
-                if (m_prepared)
-                {
-                    m_frame = value < 0 ? 0 : value >= CLIP_FRAMES ? CLIP_FRAMES - 1 : value;
-                }
-            }
-        }
+        // -1 before playing, then 0 to frameCount - 1.
+        public long frame { get; private set; } = -1;
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled)
         {
-            m_audioTracks[trackIndex] = enabled;
         }
 
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source)
         {
-            m_audioTargets[trackIndex] = source;
         }
 
         public void Prepare()
         {
-            if (m_prepared || m_preparing)
+            if (!isPrepared && m_prepareFrame < 0)
             {
-                return;
+                m_prepareFrame = Engine.FrameCount;
             }
-            m_preparing = true;
-            m_prepareFrame = Engine.FrameCount;
         }
 
-        /// <summary>
-        /// Starts at once when prepared, else prepares first and starts then.
-        /// </summary>
+        // At once when prepared, else once prepared.
         public void Play()
         {
-            if (!m_prepared)
+            m_playWhenPrepared = !isPrepared;
+            Prepare();
+            if (isPrepared && !isPlaying)
             {
-                m_playWhenPrepared = true;
-                Prepare();
-                return;
-            }
-            if (!m_playing)
-            {
-                m_playing = true;
-                if (m_frame < 0 || m_frame >= CLIP_FRAMES - 1)
-                {
-                    m_frame = 0;
-                }
+                isPlaying = true;
+                frame = frame < 0 || frame >= CLIP_FRAMES - 1 ? 0 : frame;
             }
         }
 
-        /// <summary>
-        /// Stops and releases the clip: it must be prepared again.
-        /// </summary>
+        // Releases the clip: it must be prepared again.
         public void Stop()
         {
-            m_playing = false;
-            m_preparing = false;
-            m_prepared = false;
-            m_playWhenPrepared = false;
-            m_frame = -1;
-            m_texture = null;
+            isPlaying = isPrepared = m_playWhenPrepared = false;
+            m_prepareFrame = -1;
+            frame = -1;
+            texture = null;
         }
 
         private void OnEnable()
         {
-            if (m_playOnAwake && m_source == VideoSource.Url && m_url.Length > 0)
+            if (playOnAwake && source == VideoSource.Url && url.Length > 0)
             {
                 Play();
             }
@@ -367,31 +185,19 @@ namespace UnityEngine.Video
 
         private void Update()
         {
-            if (m_preparing)
+            if (!isPrepared && m_prepareFrame >= 0 && Engine.FrameCount > m_prepareFrame)
             {
-                if (Engine.FrameCount > m_prepareFrame)
+                isPrepared = true;
+                texture = new RenderTexture(640, 360, 0);
+                if (m_playWhenPrepared)
                 {
-                    m_preparing = false;
-                    m_prepared = true;
-                    m_texture = new RenderTexture(CLIP_WIDTH, CLIP_HEIGHT, 0);
-                    if (m_playWhenPrepared)
-                    {
-                        m_playWhenPrepared = false;
-                        Play();
-                    }
+                    Play();
                 }
-                return;
             }
-            if (m_playing)
+            else if (isPlaying)
             {
-                if (m_frame + 1 >= CLIP_FRAMES)
-                {
-                    m_playing = false;
-                }
-                else
-                {
-                    m_frame++;
-                }
+                isPlaying = frame + 1 < CLIP_FRAMES;
+                frame += isPlaying ? 1 : 0;
             }
         }
     }

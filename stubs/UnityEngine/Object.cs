@@ -1,39 +1,27 @@
 // Stand-in for the Unity engine: Object, the base of every engine object (identity, name, Destroy, Instantiate, Unity-style null)
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     /// <summary>
-    /// Base of everything the engine owns. A destroyed object compares equal to null and is false as
-    /// a bool, as in Unity, although the C# reference stays valid.
+    /// A destroyed object compares equal to null and is false as a bool, as in Unity.
     /// </summary>
     public class Object
     {
         private static int s_nextInstanceId;
 
-        private readonly int m_instanceId;
+        private readonly int m_instanceId = ++s_nextInstanceId;
         private string m_name = string.Empty;
         internal bool m_destroyed;
 
-        public Object()
-        {
-            m_instanceId = ++s_nextInstanceId;
-        }
-
         public string name
         {
-            get { return NameValue; }
-            set { NameValue = value; }
+            get { return Named.m_name; }
+            set { Named.m_name = value ?? string.Empty; }
         }
 
-        /// <summary>
-        /// Components answer with their GameObject's name.
-        /// </summary>
-        internal virtual string NameValue
+        // Components share their GameObject's name.
+        private Object Named
         {
-            get { return m_name; }
-            set { m_name = value ?? string.Empty; }
+            get { return this is Component component ? component.gameObject : this; }
         }
 
         public int GetInstanceID()
@@ -41,29 +29,15 @@ namespace UnityEngine
             return m_instanceId;
         }
 
-        /// <summary>
-        /// Queues obj for destruction at the end of the current frame (OnDisable, then OnDestroy).
-        /// </summary>
+        // Done at the end of the frame.
         public static void Destroy(Object obj)
         {
             Lifecycle.QueueDestroy(obj);
         }
 
-        /// <summary>
-        /// The stand-in loads no scenes, so every root object already survives; like Unity, it warns
-        /// about objects that are not roots.
-        /// </summary>
+        // No scene is ever unloaded: every object survives already.
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject go = target as GameObject;
-            if (ReferenceEquals(go, null) && target is Component)
-            {
-                go = ((Component)target).gameObject;
-            }
-            if (IsAlive(go) && !ReferenceEquals(go.transform.parent, null))
-            {
-                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
-            }
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -71,18 +45,11 @@ namespace UnityEngine
             return Instantiate(original, parent, false);
         }
 
-        /// <summary>
-        /// Clones original's whole GameObject hierarchy under parent and returns the clone of
-        /// original (the GameObject, or the matching component).
-        /// </summary>
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Cloning.Instantiate(original, parent, worldPositionStays);
         }
 
-        /// <summary>
-        /// The first component of type T (or GameObject) on an active object of the scene.
-        /// </summary>
         public static T FindObjectOfType<T>() where T : Object
         {
             return Lifecycle.FindObjectOfType(typeof(T)) as T;
@@ -95,13 +62,7 @@ namespace UnityEngine
 
         public static bool operator ==(Object x, Object y)
         {
-            bool xNull = !IsAlive(x);
-            bool yNull = !IsAlive(y);
-            if (xNull || yNull)
-            {
-                return xNull && yNull;
-            }
-            return ReferenceEquals(x, y);
+            return IsAlive(x) || IsAlive(y) ? ReferenceEquals(x, y) : true;
         }
 
         public static bool operator !=(Object x, Object y)
@@ -111,11 +72,7 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            if (other != null && !(other is Object))
-            {
-                return false;
-            }
-            return this == (Object)other;
+            return (other == null || other is Object) && this == (Object)other;
         }
 
         public override int GetHashCode()
@@ -128,9 +85,6 @@ namespace UnityEngine
             return name + " (" + GetType().FullName + ")";
         }
 
-        /// <summary>
-        /// True for a real reference to an object that was not destroyed.
-        /// </summary>
         internal static bool IsAlive(Object obj)
         {
             return !ReferenceEquals(obj, null) && !obj.m_destroyed;

@@ -13,11 +13,7 @@ namespace UnityEngine
     /// </summary>
     public sealed class Resources
     {
-        private const string FOLDER = "Resources";
-        private const string PREFAB_EXTENSION = ".prefab.json";
-        private static readonly string[] TEXT_EXTENSIONS = { ".json", ".txt" };
-
-        private static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
+        internal static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
 
         private Resources()
         {
@@ -25,97 +21,42 @@ namespace UnityEngine
 
         public static Object Load(string path)
         {
-            return Load(path, typeof(Object));
+            return Load<Object>(path);
         }
 
-        /// <summary>
-        /// A GameObject prefab (or the T on its root), or a TextAsset.
-        /// </summary>
         public static T Load<T>(string path) where T : Object
         {
-            return Load(path, typeof(T)) as T;
+            string basePath = Path.Combine(Engine.AppFolder, "Resources", path);
+            Object prefab = typeof(T) == typeof(TextAsset) ? null : Cached(basePath + ".prefab.json", Prefab.Load);
+            return (prefab ?? Cached(basePath + ".json", ReadText) ?? Cached(basePath + ".txt", ReadText)) as T;
         }
 
-        private static Object Load(string path, Type type)
+        private static Object ReadText(string file)
         {
-            string basePath = Path.Combine(Engine.AppFolder, FOLDER, path.Replace('/', Path.DirectorySeparatorChar));
-            if (type != typeof(TextAsset))
-            {
-                GameObject prefab = Cached(basePath + PREFAB_EXTENSION, file => Prefab.Load(file)) as GameObject;
-                if (!ReferenceEquals(prefab, null))
-                {
-                    return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : prefab;
-                }
-            }
-            if (type == typeof(TextAsset) || type == typeof(Object))
-            {
-                foreach (string extension in TEXT_EXTENSIONS)
-                {
-                    Object text = Cached(basePath + extension, file => new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllText(file)));
-                    if (!ReferenceEquals(text, null))
-                    {
-                        return text;
-                    }
-                }
-            }
-            return null;
+            return new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file) };
         }
 
         private static Object Cached(string file, Func<string, Object> read)
         {
             Object asset;
-            if (s_cache.TryGetValue(file, out asset) && Object.IsAlive(asset))
+            if ((!s_cache.TryGetValue(file, out asset) || !asset) && File.Exists(file))
             {
-                return asset;
+                s_cache[file] = asset = read(file);
             }
-            if (!File.Exists(file))
-            {
-                return null;
-            }
-            asset = read(file);
-            s_cache[file] = asset;
             return asset;
-        }
-
-        /// <summary>
-        /// Forgets (and destroys) every loaded asset.
-        /// </summary>
-        internal static void ClearCache()
-        {
-            foreach (Object asset in s_cache.Values)
-            {
-                if (asset is GameObject template)
-                {
-                    Lifecycle.DestroyTemplate(template);
-                }
-                else
-                {
-                    asset.m_destroyed = true;
-                }
-            }
-            s_cache.Clear();
         }
     }
 
     public class TextAsset : Object
     {
-        private readonly string m_text;
-
-        internal TextAsset(string name, string text)
+        internal TextAsset()
         {
-            this.name = name;
-            m_text = text;
         }
 
-        public string text
-        {
-            get { return m_text; }
-        }
+        public string text { get; internal set; }
     }
 
-    /// <summary>
-    /// A bundle file holding one prefab in the stand-in's JSON prefab format.
-    /// </summary>
+    // A bundle file holding one prefab in the stand-in's JSON prefab format.
     public class AssetBundle : Object
     {
         private GameObject m_prefab;
@@ -124,52 +65,16 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>
-        /// The bundle in the file at path, or null (with an error) when there is none.
-        /// </summary>
         public static AssetBundle LoadFromFile(string path)
         {
-            if (!File.Exists(path))
-            {
-                Debug.LogError("Unable to open archive file: " + path);
-                return null;
-            }
-            AssetBundle bundle = new AssetBundle();
-            bundle.name = Path.GetFileName(path);
-            bundle.m_prefab = Prefab.Load(path);
-            return bundle;
+            return File.Exists(path) ? new AssetBundle { m_prefab = Prefab.Load(path) } : null;
         }
 
-        /// <summary>
-        /// The bundle's prefab template when name (without folders or extension, any case) is its
-        /// name; else null.
-        /// </summary>
+        // The prefab when name (without folders or extension, any case) is its name; else null.
         public Object LoadAsset(string name)
         {
-            if (!Object.IsAlive(m_prefab) || name == null)
-            {
-                return null;
-            }
-            string assetName = Path.GetFileName(name);
-            int dot = assetName.IndexOf('.');
-            if (dot >= 0)
-            {
-                assetName = assetName.Substring(0, dot);
-            }
-            return string.Equals(assetName, m_prefab.name, StringComparison.OrdinalIgnoreCase) ? m_prefab : null;
-        }
-
-        /// <summary>
-        /// Closes the bundle (it becomes null); with unloadAllLoadedObjects its prefab is destroyed too.
-        /// </summary>
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects)
-            {
-                Lifecycle.DestroyTemplate(m_prefab);
-            }
-            m_prefab = null;
-            m_destroyed = true;
+            bool match = string.Equals(Path.GetFileName(name).Split('.')[0], m_prefab.name, StringComparison.OrdinalIgnoreCase);
+            return match ? m_prefab : null;
         }
     }
 }

@@ -1,27 +1,28 @@
 // Stand-in for the Unity engine: Transform and RectTransform (hierarchy, sibling order, plain position values)
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// Place of an object in the hierarchy: parent, children in order, local position and scale.
-    /// The world position is the parent's world position plus the local position (rotation and
-    /// scale are not modelled: nothing is drawn).
+    /// Parent, children in order, local position and scale. The world position is the parent's
+    /// plus the local one (no rotation or scale: nothing is drawn).
     /// </summary>
     public class Transform : Component, IEnumerable
     {
         private Transform m_parent;
-        private readonly List<Transform> m_children = new List<Transform>();
-
-        [SerializeField]
-        private Vector3 m_localPosition;
-        [SerializeField]
-        private Vector3 m_localScale = Vector3.one;
+        internal readonly List<Transform> m_children = new List<Transform>();
 
         internal Transform()
         {
         }
+
+        [field: SerializeField]
+        public Vector3 localPosition { get; set; }
+
+        [field: SerializeField]
+        public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
 
         public Transform parent
         {
@@ -31,37 +32,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get
-            {
-                if (ReferenceEquals(m_parent, null))
-                {
-                    return m_localPosition;
-                }
-                Vector3 origin = m_parent.position;
-                return new Vector3(origin.x + m_localPosition.x, origin.y + m_localPosition.y, origin.z + m_localPosition.z);
-            }
-            set
-            {
-                if (ReferenceEquals(m_parent, null))
-                {
-                    m_localPosition = value;
-                    return;
-                }
-                Vector3 origin = m_parent.position;
-                m_localPosition = new Vector3(value.x - origin.x, value.y - origin.y, value.z - origin.z);
-            }
-        }
-
-        public Vector3 localPosition
-        {
-            get { return m_localPosition; }
-            set { m_localPosition = value; }
-        }
-
-        public Vector3 localScale
-        {
-            get { return m_localScale; }
-            set { m_localScale = value; }
+            get { return ReferenceEquals(m_parent, null) ? localPosition : Add(m_parent.position, localPosition, 1); }
+            set { localPosition = ReferenceEquals(m_parent, null) ? value : Add(value, m_parent.position, -1); }
         }
 
         public int childCount
@@ -74,50 +46,26 @@ namespace UnityEngine
             return m_children[index];
         }
 
-        /// <summary>
-        /// Moves this object to the end of parent's children (null: a root of the scene). Moving
-        /// under an inactive parent, or out of one, sends OnDisable or OnEnable.
-        /// </summary>
+        // Moves to the end of parent's children (null: a root); activity changes send their messages.
         public void SetParent(Transform parent, bool worldPositionStays)
         {
-            for (Transform up = parent; !ReferenceEquals(up, null); up = up.m_parent)
-            {
-                if (ReferenceEquals(up, this))
-                {
-                    Debug.LogError("Cannot make " + name + " a child of itself or of one of its children.");
-                    return;
-                }
-            }
-            GameObject go = gameObject;
-            bool wasActive = go.activeInHierarchy;
+            bool wasActive = gameObject.activeInHierarchy;
             Vector3 world = position;
             SetParentInternal(parent);
             if (worldPositionStays)
             {
                 position = world;
             }
-            Lifecycle.ActiveChanged(go, wasActive);
-        }
-
-        public int GetSiblingIndex()
-        {
-            return ReferenceEquals(m_parent, null) ? Lifecycle.Roots.IndexOf(gameObject) : m_parent.m_children.IndexOf(this);
+            Lifecycle.ActiveChanged(gameObject, wasActive);
         }
 
         public void SetSiblingIndex(int index)
         {
-            List<Transform> siblings = ReferenceEquals(m_parent, null) ? null : m_parent.m_children;
-            if (siblings == null)
+            List<Transform> siblings = Siblings;
+            if (siblings.Remove(this))
             {
-                Lifecycle.SetRootIndex(gameObject, index);
-                return;
+                siblings.Insert(Math.Clamp(index, 0, siblings.Count), this);
             }
-            siblings.Remove(this);
-            if (index < 0)
-            {
-                index = 0;
-            }
-            siblings.Insert(index > siblings.Count ? siblings.Count : index, this);
         }
 
         public void SetAsLastSibling()
@@ -125,28 +73,13 @@ namespace UnityEngine
             SetSiblingIndex(int.MaxValue);
         }
 
-        /// <summary>
-        /// The child at a path of names joined by '/', inactive children included.
-        /// </summary>
+        // The child at a path of names joined by '/', inactive ones included.
         public Transform Find(string n)
         {
             Transform current = this;
             foreach (string part in n.Split('/'))
             {
-                Transform next = null;
-                foreach (Transform child in current.m_children)
-                {
-                    if (child.name == part)
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-                if (ReferenceEquals(next, null))
-                {
-                    return null;
-                }
-                current = next;
+                current = current?.m_children.Find(child => child.name == part);
             }
             return current;
         }
@@ -156,110 +89,67 @@ namespace UnityEngine
             return m_children.ToArray().GetEnumerator();
         }
 
-        internal List<Transform> Children
+        // The parent's children, or the scene's roots.
+        internal List<Transform> Siblings
         {
-            get { return m_children; }
+            get { return ReferenceEquals(m_parent, null) ? Lifecycle.Roots : m_parent.m_children; }
         }
 
-        /// <summary>
-        /// Re-links this object without messages: out of its old parent (or the scene's roots),
-        /// into the end of parent's children (or the roots).
-        /// </summary>
+        // Re-links without messages; a template root stays out of the scene.
         internal void SetParentInternal(Transform parent)
         {
-            if (ReferenceEquals(m_parent, null))
-            {
-                Lifecycle.RemoveRoot(gameObject);
-            }
-            else
-            {
-                m_parent.m_children.Remove(this);
-            }
+            Siblings.Remove(this);
             m_parent = parent;
-            if (ReferenceEquals(parent, null))
+            if (!ReferenceEquals(parent, null) || !gameObject.m_isTemplate)
             {
-                if (!gameObject.m_isTemplate)
-                {
-                    Lifecycle.AddRoot(gameObject);
-                }
-            }
-            else
-            {
-                parent.m_children.Add(this);
+                Siblings.Add(this);
             }
         }
 
-        /// <summary>
-        /// Hands this transform's place and values to replacement (a Transform swapped for a
-        /// RectTransform or back).
-        /// </summary>
+        // Hands this transform's place, values and children to replacement.
         internal void MoveInto(Transform replacement)
         {
             replacement.m_parent = m_parent;
-            replacement.m_localPosition = m_localPosition;
-            replacement.m_localScale = m_localScale;
-            if (!ReferenceEquals(m_parent, null))
+            replacement.localPosition = localPosition;
+            replacement.localScale = localScale;
+            int index = Siblings.IndexOf(this);
+            if (index >= 0)
             {
-                m_parent.m_children[m_parent.m_children.IndexOf(this)] = replacement;
+                Siblings[index] = replacement;
             }
             foreach (Transform child in m_children)
             {
                 child.m_parent = replacement;
-                replacement.m_children.Add(child);
             }
-            m_children.Clear();
-            m_parent = null;
+            replacement.m_children.AddRange(m_children);
+        }
+
+        private static Vector3 Add(Vector3 a, Vector3 b, float sign)
+        {
+            return new Vector3(a.x + sign * b.x, a.y + sign * b.y, a.z + sign * b.z);
         }
     }
 
-    /// <summary>
-    /// The transform of UI objects: plain layout values.
-    /// </summary>
+    // The transform of UI objects: plain layout values.
     public sealed class RectTransform : Transform
     {
-        [SerializeField]
-        private Vector2 m_sizeDelta = new Vector2(100, 100);
-        [SerializeField]
-        private Vector2 m_anchoredPosition;
-        [SerializeField]
-        private Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
-        [SerializeField]
-        private Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
-        [SerializeField]
-        private Vector2 m_pivot = new Vector2(0.5f, 0.5f);
-
         internal RectTransform()
         {
         }
 
-        public Vector2 sizeDelta
-        {
-            get { return m_sizeDelta; }
-            set { m_sizeDelta = value; }
-        }
+        [field: SerializeField]
+        public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
 
-        public Vector2 anchoredPosition
-        {
-            get { return m_anchoredPosition; }
-            set { m_anchoredPosition = value; }
-        }
+        [field: SerializeField]
+        public Vector2 anchoredPosition { get; set; }
 
-        public Vector2 anchorMin
-        {
-            get { return m_anchorMin; }
-            set { m_anchorMin = value; }
-        }
+        [field: SerializeField]
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMax
-        {
-            get { return m_anchorMax; }
-            set { m_anchorMax = value; }
-        }
+        [field: SerializeField]
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 
-        public Vector2 pivot
-        {
-            get { return m_pivot; }
-            set { m_pivot = value; }
-        }
+        [field: SerializeField]
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
     }
 }

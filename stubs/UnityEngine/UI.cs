@@ -9,70 +9,42 @@ namespace UnityEngine.UI
         [SerializeField]
         private Color m_color = Color.white;
 
-        public virtual Color color
+        public Color color
         {
             get { return m_color; }
             set { m_color = value; }
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    /// <summary>
-    /// A label; Engine.Show() prints the text of each active one.
-    /// </summary>
-    public class Text : MaskableGraphic
+    // Engine.Show() prints the text of each active one.
+    public class Text : Graphic
     {
         [SerializeField]
         private string m_text = string.Empty;
-        [SerializeField]
-        private int m_fontSize = 14;
-        [SerializeField]
-        private TextAnchor m_alignment = TextAnchor.UpperLeft;
 
-        public virtual string text
+        public string text
         {
             get { return m_text; }
             set { m_text = value ?? string.Empty; }
         }
 
-        public int fontSize
-        {
-            get { return m_fontSize; }
-            set { m_fontSize = value; }
-        }
+        [field: SerializeField]
+        public int fontSize { get; set; } = 14;
 
-        public TextAnchor alignment
-        {
-            get { return m_alignment; }
-            set { m_alignment = value; }
-        }
+        [field: SerializeField]
+        public TextAnchor alignment { get; set; }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
-        [SerializeField]
-        private Sprite m_sprite;
-
-        public Sprite sprite
-        {
-            get { return m_sprite; }
-            set { m_sprite = value; }
-        }
+        [field: SerializeField]
+        public Sprite sprite { get; set; }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
-        [SerializeField]
-        private Texture m_texture;
-
-        public Texture texture
-        {
-            get { return m_texture; }
-            set { m_texture = value; }
-        }
+        [field: SerializeField]
+        public Texture texture { get; set; }
     }
 
     public class Selectable : MonoBehaviour
@@ -87,9 +59,7 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>
-    /// Engine.Click(path) invokes onClick of an active, interactable Button.
-    /// </summary>
+    // Engine.Click(path) invokes onClick of an active, interactable one.
     public class Button : Selectable
     {
         [Serializable]
@@ -103,7 +73,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick
         {
             get { return m_onClick; }
-            set { m_onClick = value; }
         }
     }
 
@@ -112,15 +81,6 @@ namespace UnityEngine.UI
         public enum ContentType
         {
             Standard,
-            Autocorrected,
-            IntegerNumber,
-            DecimalNumber,
-            Alphanumeric,
-            Name,
-            EmailAddress,
-            Password,
-            Pin,
-            Custom,
         }
 
         [Serializable]
@@ -131,8 +91,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private string m_text = string.Empty;
         [SerializeField]
-        private ContentType m_contentType = ContentType.Standard;
-        [SerializeField]
         private SubmitEvent m_onEndEdit = new SubmitEvent();
 
         public string text
@@ -141,16 +99,12 @@ namespace UnityEngine.UI
             set { m_text = value ?? string.Empty; }
         }
 
-        public ContentType contentType
-        {
-            get { return m_contentType; }
-            set { m_contentType = value; }
-        }
+        [field: SerializeField]
+        public ContentType contentType { get; set; }
 
         public SubmitEvent onEndEdit
         {
             get { return m_onEndEdit; }
-            set { m_onEndEdit = value; }
         }
     }
 
@@ -159,54 +113,30 @@ namespace UnityEngine.UI
         [SerializeField]
         private float m_verticalNormalizedPosition = 1.0f;
 
-        /// <summary>
-        /// 0 is the bottom, 1 the top.
-        /// </summary>
+        // 0 is the bottom, 1 the top.
         public float verticalNormalizedPosition
         {
             get { return m_verticalNormalizedPosition; }
-            set { m_verticalNormalizedPosition = Mathf.Clamp01(value); }
+            set { m_verticalNormalizedPosition = Mathf.Clamp(value, 0, 1); }
         }
     }
 
-    public abstract class LayoutGroup : MonoBehaviour
+    public class VerticalLayoutGroup : MonoBehaviour
     {
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    public class GridLayoutGroup : MonoBehaviour
     {
-    }
+        [field: SerializeField]
+        public Vector2 cellSize { get; set; } = new Vector2(100, 100);
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class GridLayoutGroup : LayoutGroup
-    {
-        [SerializeField]
-        private Vector2 m_cellSize = new Vector2(100, 100);
-        [SerializeField]
-        private Vector2 m_spacing = Vector2.zero;
-
-        public Vector2 cellSize
-        {
-            get { return m_cellSize; }
-            set { m_cellSize = value; }
-        }
-
-        public Vector2 spacing
-        {
-            get { return m_spacing; }
-            set { m_spacing = value; }
-        }
+        [field: SerializeField]
+        public Vector2 spacing { get; set; }
     }
 }
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// The root of a UI.
-    /// </summary>
     public sealed class Canvas : Behaviour
     {
     }
@@ -219,7 +149,7 @@ namespace UnityEngine
         public float alpha
         {
             get { return m_alpha; }
-            set { m_alpha = Mathf.Clamp01(value); }
+            set { m_alpha = Mathf.Clamp(value, 0, 1); }
         }
     }
 }

@@ -18,7 +18,21 @@ namespace Games.Tests
 			string folder = Path.Combine(Path.GetTempPath(), "games-tests", Guid.NewGuid().ToString("N"));
 			Engine.Reset(folder);
 			Kanga.StandIn.Backend.Reset();
+			CachePostcard("postcards/welcome");
 			return folder;
+		}
+
+		/// <summary>
+		/// Puts the postcard prefab in the bundle cache for the postcard at that server path, so no
+		/// run reaches the remote postcard host; returns the cached file.
+		/// </summary>
+		public static string CachePostcard(string bundlePath)
+		{
+			string url = "https://s3-eu-west-1.amazonaws.com/ellavio-dev/" + bundlePath;
+			string cached = Path.Combine(Application.persistentDataPath, "AssetBundles", Core.Utils.StringExtensions.CalculateMD5Hash(url));
+			Directory.CreateDirectory(Path.GetDirectoryName(cached));
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources", "Prefabs", "Postcard.prefab.json"), cached, true);
+			return cached;
 		}
 
 		/// <summary>

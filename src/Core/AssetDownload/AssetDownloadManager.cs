@@ -138,6 +138,9 @@ namespace Core.AssetDownload
                 }
 
                 UnityEngine.Object asset = bundle.LoadAsset(assetName);
+                // The loaded asset stays; the bundle is closed so it can be loaded or deleted again.
+                bundle.Unload(false);
+
                 if (asset == null)
                 {
                     error = "the bundle has no asset " + assetName;

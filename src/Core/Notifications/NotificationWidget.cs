@@ -16,10 +16,16 @@ namespace Core.Notifications
         private Notification[] m_notifications = new Notification[0];
 
         /// <summary>
-        /// Announced notifications not cleared yet (item ids by location), shared by every widget,
-        /// so a widget made after an announcement still shows its badge.
+        /// Announced notifications not cleared yet (item ids by location), recorded from the first
+        /// use of the type on, so a widget enabled after an announcement still shows its badge.
         /// </summary>
         private static Dictionary<string, HashSet<string>> s_announced = new Dictionary<string, HashSet<string>>();
+
+        static NotificationWidget()
+        {
+            NotificationEvents.AddLocalNotification += RecordNotification;
+            NotificationEvents.ClearNotificationsLocation += ClearLocation;
+        }
 
         #region Overrides
         protected override void OnEnable()
@@ -50,7 +56,7 @@ namespace Core.Notifications
 
 
         #region Events
-        private void HandleAddLocalNotification(string item, string location)
+        private static void RecordNotification(string item, string location)
         {
             string key = location != null ? location : string.Empty;
 
@@ -61,14 +67,21 @@ namespace Core.Notifications
                 s_announced[key] = items;
             }
             items.Add(item);
+        }
 
+        private static void ClearLocation(string location)
+        {
+            s_announced.Remove(location != null ? location : string.Empty);
+        }
+
+        // Subscribed after the static record, so the record is up to date when these run.
+        private void HandleAddLocalNotification(string item, string location)
+        {
             RefreshBadge();
         }
 
         private void HandleClearNotificationsLocation(string location)
         {
-            s_announced.Remove(location != null ? location : string.Empty);
-
             RefreshBadge();
         }
 

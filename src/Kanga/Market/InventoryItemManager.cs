@@ -46,6 +46,21 @@ namespace Kanga.Market
             return m_inventoryItems;
         }
 
+        public List<InventoryGroup> GetInventoryGroups()
+        {
+            return m_inventoryGroups;
+        }
+
+        public List<InventoryCategory> GetInventoryCategories()
+        {
+            return m_inventoryCategories;
+        }
+
+        public List<ItemRarity> GetItemRarities()
+        {
+            return m_itemRarities;
+        }
+
         public bool GetPlayerOwnsInventoryItem(InventoryItem item)
         {
             return item != null && m_ownedItems != null && item.clientID != null && m_ownedItems.Contains(item.clientID);

@@ -85,12 +85,11 @@ namespace Kanga.Market
         }
 
         /// <summary>
-        /// Ads are off after a no-ads purchase (the game's product set says so, or its no-ads
-        /// product was bought here) and while a subscription is held.
+        /// The game's product set answers whether its no-ads product is bought.
         /// </summary>
         public bool HasPurchasedNoAds()
         {
-            return m_gameProducts.HasPurchasedNoAds() || IsPurchased(m_gameProducts.GetNoAdsProduct()) || HasPurchasedSubscription();
+            return m_gameProducts.HasPurchasedNoAds();
         }
         #endregion
         //--------------------------------------------------------------------------------------------//

@@ -9,9 +9,7 @@ namespace KangaRequests
     public static class Consents
     {
         /// <summary>
-        /// Stores {consentID, status "consented"/"refused", deviceTime} in the authenticated
-        /// player's GDPRConsentRecord, replacing an earlier answer to the same consent; the
-        /// answer's hit 0 is that record.
+        /// Stores {consentID, status "consented"/"refused", deviceTime} in the player's GDPRConsentRecord (hit 0).
         /// </summary>
         public static void Update(string consentID, bool agreed, long deviceTime, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback)
         {

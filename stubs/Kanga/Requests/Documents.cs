@@ -9,8 +9,7 @@ namespace KangaRequests
     public static class Documents
     {
         /// <summary>
-        /// Hits are the stored documents of searchCriteria.type (matched by the type's Name,
-        /// e.g. "GameSettings").
+        /// Hits: the stored documents of searchCriteria.type (matched by the type's Name, e.g. "GameSettings").
         /// </summary>
         public static void GetDocuments(BaseOptions options, CacheSearchCriteria searchCriteria, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {

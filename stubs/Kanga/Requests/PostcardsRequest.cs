@@ -8,9 +8,6 @@ namespace KangaRequests
 {
     public static class PostcardsRequest
     {
-        /// <summary>
-        /// Hits are the documents of searchCriteria.type (PostcardData) in stored order.
-        /// </summary>
         public static void GetPostcards(BaseOptions options, CacheSearchCriteria searchCriteria, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
             Backend.Query("PostcardsRequest.GetPostcards", options, searchCriteria, null, failCallback, successCallback, cacheSuccessCallback);

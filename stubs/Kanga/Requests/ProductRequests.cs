@@ -13,7 +13,7 @@ namespace KangaRequests
         }
 
         /// <summary>
-        /// Hits are the Product documents; helperCriteria add ProductCategory documents.
+        /// Hits: the Product documents; helperCriteria add ProductCategory documents.
         /// </summary>
         public static void GetProducts(GetProductsOptions options, CacheSearchCriteria searchCriteria, CacheSearchCriteria[] helperCriteria, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the Kanga SDK's subscription purchase request.
 using System;
 using System.Collections;
+using System.Text.Json.Nodes;
 using Kanga;
 using Kanga.StandIn;
 
@@ -10,34 +11,21 @@ namespace KangaRequests
     {
         public class SubscriptionOptions
         {
-            internal readonly string store;
-            internal readonly string transactionID;
-            internal readonly string payload;
+            internal readonly JsonObject m_purchase;
 
             public SubscriptionOptions(string store, string transactionID, string payload)
             {
-                this.store = store;
-                this.transactionID = transactionID;
-                this.payload = payload;
+                m_purchase = new JsonObject { ["store"] = store, ["transactionID"] = transactionID, ["payload"] = payload, ["subscription"] = true };
             }
         }
 
         /// <summary>
-        /// Succeeds when the receipt payload is not empty: the answer's hit 0 is the stored
-        /// Purchase record, its helper objects the Product documents of productID. Nothing is
-        /// cached for this request, so cacheSuccessCallback is never called.
+        /// Succeeds when the receipt payload is not empty: hit 0 is the stored Purchase record. Not cached.
         /// </summary>
         public static void Purchase(SubscriptionOptions options, string productID, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
-            Hashtable purchase = new Hashtable();
+            JsonObject purchase = (JsonObject)options.m_purchase.DeepClone();
             purchase["productID"] = productID;
-            if (options != null)
-            {
-                purchase["store"] = options.store;
-                purchase["transactionID"] = options.transactionID;
-                purchase["payload"] = options.payload;
-            }
-            purchase["subscription"] = true;
             Backend.Purchase("Subscriptions.Purchase", purchase, failCallback, successCallback);
         }
     }

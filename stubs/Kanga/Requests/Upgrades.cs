@@ -8,9 +8,6 @@ namespace KangaRequests
 {
     public static class Upgrades
     {
-        /// <summary>
-        /// Hits are the documents of searchCriteria.type (KangaUpgrade) in stored order.
-        /// </summary>
         public static void GetUpgrades(BaseOptions options, CacheSearchCriteria searchCriteria, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
             Backend.Query("Upgrades.GetUpgrades", options, searchCriteria, null, failCallback, successCallback, cacheSuccessCallback);

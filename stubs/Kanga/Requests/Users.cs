@@ -1,6 +1,8 @@
 // Stand-in for the Kanga SDK's user requests: create, fetch and update players.
 using System;
 using System.Collections;
+using System.Linq;
+using System.Text.Json.Nodes;
 using Kanga;
 using Kanga.StandIn;
 
@@ -10,11 +12,11 @@ namespace KangaRequests
     {
         public class UsersOptions
         {
-            internal readonly string[] userIds;
+            internal readonly string[] m_userIds;
 
             public UsersOptions(string[] userIds)
             {
-                this.userIds = userIds;
+                m_userIds = userIds;
             }
         }
 
@@ -23,39 +25,39 @@ namespace KangaRequests
         /// </summary>
         public class UpdateOptions
         {
-            internal readonly string countryCode;
-            internal readonly string advertisingID;
-            internal readonly string vendorID;
-            internal readonly string notificationToken;
+            internal readonly JsonObject m_changes = new JsonObject();
 
             public UpdateOptions(string countryCode = null, string advertisingID = null, string vendorID = null, string notificationToken = null)
             {
-                this.countryCode = countryCode;
-                this.advertisingID = advertisingID;
-                this.vendorID = vendorID;
-                this.notificationToken = notificationToken;
+                string[] keys = { "countryCode", "advertisingID", "vendorID", "notificationToken" };
+                string[] values = { countryCode, advertisingID, vendorID, notificationToken };
+                for (int i = 0; i < keys.Length; ++i)
+                {
+                    if (values[i] != null)
+                    {
+                        m_changes[keys[i]] = values[i];
+                    }
+                }
             }
         }
 
         /// <summary>
-        /// acquisition is the game's Player.Acquisition (a server object; the SDK stand-in cannot
-        /// name the game's type); its mapped fields are stored on the player as "acquisition".
+        /// acquisition is the game's Player.Acquisition; its mapped fields are stored on the player as "acquisition".
         /// </summary>
         public class UpdatePlayerAcquisitionDataOptions
         {
-            internal readonly string playerID;
-            internal readonly ServerObjectBase acquisition;
+            internal readonly string m_playerID;
+            internal readonly ServerObjectBase m_acquisition;
 
             public UpdatePlayerAcquisitionDataOptions(string playerID, ServerObjectBase acquisition)
             {
-                this.playerID = playerID;
-                this.acquisition = acquisition;
+                m_playerID = playerID;
+                m_acquisition = acquisition;
             }
         }
 
         /// <summary>
-        /// The answer's hit 0 is the new Player; its auth details (for AuthDetails.SaveAuth) hold
-        /// the player id and the game id.
+        /// Hit 0 is the new Player; the answer's auth details (for AuthDetails.SaveAuth) hold its id and the game id.
         /// </summary>
         public static void CreateUser(string languageCode, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Hashtable abGroup = null)
         {
@@ -63,42 +65,26 @@ namespace KangaRequests
         }
 
         /// <summary>
-        /// Hits are the players in the order asked; helper objects are their GDPRConsentRecords.
-        /// Nothing is cached for this request, so cacheSuccessCallback is never called.
+        /// Not cached, so cacheSuccessCallback is never called.
         /// </summary>
         public static void GetUsers(UsersOptions options, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
-            Backend.GetUsers(options == null ? null : options.userIds, failCallback, successCallback);
+            Backend.GetUsers(options?.m_userIds, failCallback, successCallback);
         }
 
         /// <summary>
-        /// Updates the authenticated player; the answer's hit 0 is the updated Player. Nothing is
-        /// cached for this request, so cacheSuccessCallback is never called.
+        /// Updates the authenticated player; not cached, so cacheSuccessCallback is never called.
         /// </summary>
         public static void UpdateUser(UpdateOptions options, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
-            Hashtable changes = new Hashtable();
-            if (options != null)
-            {
-                AddChange(changes, "countryCode", options.countryCode);
-                AddChange(changes, "advertisingID", options.advertisingID);
-                AddChange(changes, "vendorID", options.vendorID);
-                AddChange(changes, "notificationToken", options.notificationToken);
-            }
-            Backend.UpdateUser(changes, failCallback, successCallback);
+            JsonObject changes = options == null ? new JsonObject() : options.m_changes;
+            Backend.UpdatePlayer("UpdateUser" + string.Concat(changes.Select(change => " " + change.Key + "=" + change.Value)), null, changes, failCallback, successCallback);
         }
 
         public static void UpdatePlayerAcquisitionData(UpdatePlayerAcquisitionDataOptions options, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback)
         {
-            Backend.UpdateAcquisition(options == null ? null : options.playerID, options == null ? null : options.acquisition, failCallback, successCallback);
-        }
-
-        private static void AddChange(Hashtable changes, string key, string value)
-        {
-            if (value != null)
-            {
-                changes[key] = value;
-            }
+            JsonObject changes = new JsonObject { ["acquisition"] = options.m_acquisition?.ToJson() };
+            Backend.UpdatePlayer("UpdatePlayerAcquisitionData " + options.m_playerID, options.m_playerID ?? string.Empty, changes, failCallback, successCallback);
         }
     }
 }
