@@ -52,18 +52,17 @@ public class CrossPromotionInterstitialPopup : PopupBase
     protected override void Start()
     {
         base.Start();
+        // The previous states are saved before anything is turned off or the popup closes, so
+        // Close restores the user's own settings.
+        m_prevStateOfBannerAds = MonoSingleton<AdsManager>.Instance.AreBannerAdsEnabled();
+        m_prevStateOfSFX = MonoSingleton<AudioManager>.Instance.SFXEnabled;
+        m_prevStateOfMusic = MonoSingleton<AudioManager>.Instance.MusicEnabled;
         if (m_settingsNotFoundError || !m_crossPromotion.HasVideosToShow())
         {
             Close();
         }
         else
         {
-            // The previous states are saved before anything is turned off, so Close restores the
-            // user's own settings.
-            m_prevStateOfBannerAds = MonoSingleton<AdsManager>.Instance.AreBannerAdsEnabled();
-            m_prevStateOfSFX = MonoSingleton<AudioManager>.Instance.SFXEnabled;
-            m_prevStateOfMusic = MonoSingleton<AudioManager>.Instance.MusicEnabled;
-
             MonoSingleton<AudioManager>.Instance.SetMusicEnable(false, false);
             MonoSingleton<AudioManager>.Instance.SetSFXEnable(false, false);
             MonoSingleton<AdsManager>.Instance.EnableBannerAds(false);
@@ -120,8 +119,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
 
     protected override void Close()
     {
-        // Runs even on the early close from Start, when the saved states still hold their defaults
-        // (false).
+        // Runs even on the early close from Start, which puts back the states Start read.
         MonoSingleton<AdsManager>.Instance.EnableBannerAds(m_prevStateOfBannerAds);
         MonoSingleton<AudioManager>.Instance.SetMusicEnable(m_prevStateOfMusic, false);
         MonoSingleton<AudioManager>.Instance.SetSFXEnable(m_prevStateOfSFX, false);

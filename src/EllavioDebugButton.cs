@@ -26,6 +26,8 @@ public class EllavioDebugButton : MonoBehaviour
         // callback twice per click.
         m_button.onClick.AddListener(OnButtonClicked);
         m_buttonDesc.text =  settings.m_buttonDesc;
+        // Named after its label, so each button of a page has its own hierarchy path.
+        gameObject.name = settings.m_buttonDesc;
         m_buttonImage.color = settings.m_buttonColour;
         m_buttonDesc.color = settings.m_textColour;
     }

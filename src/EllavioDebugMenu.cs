@@ -84,13 +84,20 @@ public class EllavioDebugMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Deletes the debug menu
+    /// Builds the pages in a development build, else deletes the debug menu
     /// </summary>
     protected virtual void Start()
     {
-        // This class removes its own GameObject on its first frame, which also runs OnDestroy; a
-        // subclass that keeps the menu must override Start without calling this base version.
-        Destroy(gameObject);
+        // Outside a development build the menu removes its own GameObject on its first frame, which
+        // also runs OnDestroy.
+        if (!Debug.isDebugBuild)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        AddCorePages();
+        AddProjectPages();
+        SetActivePage();
     }
 
     /// <summary>
@@ -166,14 +173,14 @@ public class EllavioDebugMenu : MonoBehaviour
     /// </summary>
     public void PrevPagePressed()
     {
-        // Previous from page 0 wraps to the last page; with no pages the index becomes -1.
+        // Previous from page 0 wraps to the last page; with no pages the index stays 0.
         if (m_currentPage > 0)
         {
             m_currentPage--;
         }
         else
         {
-            m_currentPage = m_pages.Count - 1;
+            m_currentPage = Mathf.Max(m_pages.Count - 1, 0);
         }
 
         SetActivePage();
@@ -184,7 +191,7 @@ public class EllavioDebugMenu : MonoBehaviour
     /// </summary>
     public void NextPagePressed()
     {
-        // Next from the last page wraps to 0, which also recovers the -1 left by an empty list.
+        // Next from the last page wraps to 0.
         if (m_currentPage < m_pages.Count - 1)
         {
             m_currentPage++;

@@ -7,8 +7,8 @@ public class IMGUIDebug : BaseBehaviour
 {
     private const int TOGGLE_WIDTH = 25;
 
-    private List<string>    m_logNames;
-    private List<string>    m_logContents;
+    private List<string>    m_logNames = new List<string> { "Log" };
+    private List<string>    m_logContents = new List<string> { string.Empty };
 
     private bool m_display;
     private bool m_started;
@@ -100,7 +100,7 @@ public class IMGUIDebug : BaseBehaviour
             m_display = !m_display;
 
             // Force game to pause
-            if (Time.timeScale != 0)
+            if (m_display)
             {
                 m_timeScale = Time.timeScale;
             }

@@ -38,15 +38,16 @@ public class MissionHandler :BaseBehaviour
     protected override void OnEnable()
     {
         base.OnEnable();
-        if (QuestSystem.Instance.Active)
+        // Instance may create the system here, whose activation event has then built the widget.
+        if (QuestSystem.Instance.Active && m_widget == null)
         {
+            //Init();
         }
     }
 
     protected override void OnDisable()
     {
-        // The widget is destroyed when the handler is disabled. Only the QuestSystemActivated
-        // event builds it again.
+        // The widget is destroyed when the handler is disabled, and OnEnable builds it again.
         if (m_widget != null)
         {
             Destroy(m_widget.gameObject);

@@ -57,6 +57,8 @@ namespace UI
 			foreach (InventoryItem item in items)
 			{
 				InventoryItemCellBase cell = Instantiate(m_cellTemplate, parent);
+				// Named after its item, so each cell has its own path.
+				cell.gameObject.name = item.clientID;
 				cell.gameObject.SetActive(true);
 				cell.Config(item, watchVideoToEquip);
 				m_cells.Add(cell);

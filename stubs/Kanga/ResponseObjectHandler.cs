@@ -2,7 +2,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
-using Kanga.StandIn;
 
 namespace Kanga
 {
@@ -17,6 +16,7 @@ namespace Kanga
         internal string m_summary;
         internal string m_authGameId;
         internal string m_authPlayerId;
+        internal double m_answeredAtMs;
 
         internal ResponseObjectHandler()
         {
@@ -79,7 +79,7 @@ namespace Kanga
         /// </summary>
         public string GetHitJson(int index)
         {
-            return index >= 0 && index < m_hits.Count ? m_hits[index].ToJsonString(Json.Options) : null;
+            return index >= 0 && index < m_hits.Count ? m_hits[index].ToJsonString() : null;
         }
 
         private static T Create<T>(JsonObject document)

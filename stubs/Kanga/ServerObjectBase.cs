@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Kanga.StandIn;
 
 namespace Kanga
 {
@@ -44,7 +43,7 @@ namespace Kanga
 
         public void FromJson(string json)
         {
-            Fill(Json.Parse(json));
+            Fill(JsonNode.Parse(json).AsObject());
         }
 
         #region Stand-in mapping
@@ -92,7 +91,7 @@ namespace Kanga
             foreach (KeyValuePair<string, FieldInfo> mapping in Mappings())
             {
                 object value = mapping.Value.GetValue(this);
-                data[mapping.Key] = value is ServerObjectBase serverObject ? serverObject.ToJson() : JsonSerializer.SerializeToNode(value, mapping.Value.FieldType, Json.Options);
+                data[mapping.Key] = value is ServerObjectBase serverObject ? serverObject.ToJson() : JsonSerializer.SerializeToNode(value, mapping.Value.FieldType);
             }
             return data;
         }
@@ -118,7 +117,7 @@ namespace Kanga
                 }
                 return array;
             }
-            return node.Deserialize(type, Json.Options);
+            return node.Deserialize(type);
         }
         #endregion
     }

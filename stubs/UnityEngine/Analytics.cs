@@ -11,10 +11,8 @@ namespace UnityEngine.Analytics
 
         internal static void ResetDefaults()
         {
-            enabled = true;
-            deviceStatsEnabled = true;
+            enabled = deviceStatsEnabled = PerformanceReporting.enabled = true;
             limitUserTracking = false;
-            PerformanceReporting.enabled = true;
         }
     }
 

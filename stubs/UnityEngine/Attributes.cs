@@ -3,25 +3,18 @@ using System;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// Makes a non-public field serialized: Instantiate copies it and a prefab may set it.
-    /// </summary>
+    // A non-public field Instantiate copies and a prefab may set.
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }
 
-    /// <summary>
-    /// An inspector heading above a field; it has no effect in the stand-in.
-    /// </summary>
+    // An inspector heading; no effect here.
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 }

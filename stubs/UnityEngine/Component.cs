@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Component, Behaviour and MonoBehaviour (component lookups, enabled, coroutines)
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -37,27 +38,8 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            List<T> found = new List<T>();
-            Collect(m_gameObject, includeInactive, found);
-            return found.ToArray();
-        }
-
-        private static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
-        {
-            if (includeInactive || go.IsActiveChain)
-            {
-                foreach (Component component in go.Components)
-                {
-                    if (component is T match)
-                    {
-                        found.Add(match);
-                    }
-                }
-                foreach (Transform child in go.transform.Children)
-                {
-                    Collect(child.gameObject, includeInactive, found);
-                }
-            }
+            List<GameObject> objects = includeInactive || m_gameObject.IsActiveChain ? Lifecycle.Hierarchy(m_gameObject, !includeInactive) : new List<GameObject>();
+            return objects.SelectMany(go => go.m_components).OfType<T>().ToArray();
         }
     }
 
@@ -79,10 +61,14 @@ namespace UnityEngine
             get { return m_enabled; }
             set
             {
-                if (m_enabled != value)
+                m_enabled = value;
+                if (value)
                 {
-                    m_enabled = value;
-                    Lifecycle.EnabledChanged(this);
+                    Lifecycle.Enable(this);
+                }
+                else
+                {
+                    Lifecycle.Disable(this);
                 }
             }
         }

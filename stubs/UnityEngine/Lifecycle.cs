@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -18,58 +19,24 @@ namespace UnityEngine
         // go and its descendants, depth first; with activeOnly, only those active with go.
         internal static List<GameObject> Hierarchy(GameObject go, bool activeOnly)
         {
-            List<GameObject> objects = new List<GameObject> { go };
-            foreach (Transform child in go.transform.m_children)
-            {
-                if (!activeOnly || child.gameObject.activeSelf)
-                {
-                    objects.AddRange(Hierarchy(child.gameObject, activeOnly));
-                }
-            }
-            return objects;
+            return go.transform.m_children.Where(child => !activeOnly || child.gameObject.activeSelf)
+                .SelectMany(child => Hierarchy(child.gameObject, activeOnly)).Prepend(go).ToList();
         }
 
         // Every object active in the scene, in hierarchy order.
         internal static List<GameObject> ActiveObjects()
         {
-            List<GameObject> objects = new List<GameObject>();
-            foreach (Transform root in Roots.ToArray())
-            {
-                if (root.gameObject.activeSelf)
-                {
-                    objects.AddRange(Hierarchy(root.gameObject, true));
-                }
-            }
-            return objects;
+            return Roots.ToArray().Where(root => root.gameObject.activeSelf).SelectMany(root => Hierarchy(root.gameObject, true)).ToList();
         }
 
         internal static List<Behaviour> ActiveBehaviours()
         {
-            List<Behaviour> behaviours = new List<Behaviour>();
-            foreach (GameObject go in ActiveObjects())
-            {
-                foreach (Component component in go.m_components)
-                {
-                    if (component is Behaviour behaviour && behaviour.enabled)
-                    {
-                        behaviours.Add(behaviour);
-                    }
-                }
-            }
-            return behaviours;
+            return ActiveObjects().SelectMany(go => go.m_components).OfType<Behaviour>().Where(behaviour => behaviour.enabled).ToList();
         }
 
         internal static Object FindObjectOfType(Type type)
         {
-            foreach (GameObject go in ActiveObjects())
-            {
-                Component component = go.GetComponent(type);
-                if (!ReferenceEquals(component, null))
-                {
-                    return component;
-                }
-            }
-            return null;
+            return ActiveObjects().Select(go => go.GetComponent(type)).FirstOrDefault(component => !ReferenceEquals(component, null));
         }
         #endregion
 
@@ -135,18 +102,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void EnabledChanged(Behaviour behaviour)
-        {
-            if (behaviour.enabled)
-            {
-                Enable(behaviour);
-            }
-            else
-            {
-                Disable(behaviour);
-            }
-        }
-
         // After go's active state or parent changed; deactivated objects' coroutines stop.
         internal static void ActiveChanged(GameObject go, bool wasActive)
         {
@@ -155,23 +110,16 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (GameObject target in Hierarchy(go, true))
+            foreach (Behaviour behaviour in Hierarchy(go, true).SelectMany(target => target.m_components.ToArray()).OfType<Behaviour>())
             {
-                foreach (Component component in target.m_components.ToArray())
+                if (isActive)
                 {
-                    if (!(component is Behaviour behaviour))
-                    {
-                        continue;
-                    }
-                    if (isActive)
-                    {
-                        Enable(behaviour);
-                    }
-                    else
-                    {
-                        Disable(behaviour);
-                        (behaviour as MonoBehaviour)?.StopAllCoroutines();
-                    }
+                    Enable(behaviour);
+                }
+                else
+                {
+                    Disable(behaviour);
+                    (behaviour as MonoBehaviour)?.StopAllCoroutines();
                 }
             }
         }
@@ -203,34 +151,18 @@ namespace UnityEngine
         // OnDisable for all, then per component its coroutines and Invokes stop and OnDestroy.
         private static void DestroyNow(Object obj)
         {
-            List<Object> objects = new List<Object>();
-            if (obj is GameObject go)
+            List<Object> objects = obj is GameObject go
+                ? Hierarchy(go, false).SelectMany(target => target.m_components.Cast<Object>().Prepend(target)).ToList()
+                : new List<Object> { obj };
+            objects.OfType<Behaviour>().ToList().ForEach(Disable);
+            foreach (Behaviour behaviour in objects.OfType<Behaviour>())
             {
-                foreach (GameObject target in Hierarchy(go, false))
-                {
-                    objects.Add(target);
-                    objects.AddRange(target.m_components);
-                }
-            }
-            else
-            {
-                objects.Add(obj);
-            }
-            foreach (Object target in objects)
-            {
-                if (target is Behaviour behaviour)
-                {
-                    Disable(behaviour);
-                }
-            }
-            foreach (Object target in objects)
-            {
-                if (target is MonoBehaviour mono)
+                if (behaviour is MonoBehaviour mono)
                 {
                     Scheduler.StopAll(mono);
                     Scheduler.CancelInvokes(mono);
                 }
-                if (target is Behaviour behaviour && behaviour.m_awoken)
+                if (behaviour.m_awoken)
                 {
                     Send(behaviour, "OnDestroy");
                 }
@@ -243,23 +175,19 @@ namespace UnityEngine
             {
                 component.gameObject.m_components.Remove(component);
             }
-            foreach (Object target in objects)
-            {
-                target.m_destroyed = true;
-            }
+            objects.ForEach(target => target.m_destroyed = true);
         }
 
-        // Reset: every object of the scene is destroyed at once, without messages.
+        // At once, without messages.
+        internal static void MarkDestroyed(GameObject root)
+        {
+            Hierarchy(root, false).SelectMany(go => go.m_components.Cast<Object>().Prepend(go)).ToList().ForEach(target => target.m_destroyed = true);
+        }
+
+        // Reset: every object of the scene is destroyed at once.
         internal static void Clear()
         {
-            foreach (Transform root in Roots)
-            {
-                foreach (GameObject go in Hierarchy(root.gameObject, false))
-                {
-                    go.m_components.ForEach(component => component.m_destroyed = true);
-                    go.m_destroyed = true;
-                }
-            }
+            Roots.ForEach(root => MarkDestroyed(root.gameObject));
             Roots.Clear();
             s_destroyQueue.Clear();
         }

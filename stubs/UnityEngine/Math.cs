@@ -10,6 +10,11 @@ namespace UnityEngine
             return Math.Min(a, b);
         }
 
+        public static float Min(float a, float b)
+        {
+            return Math.Min(a, b);
+        }
+
         public static float Clamp(float value, float min, float max)
         {
             return value < min ? min : value > max ? max : value;
@@ -99,6 +104,11 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
             this.z = z;
+        }
+
+        public static Vector3 zero
+        {
+            get { return new Vector3(0, 0, 0); }
         }
     }
 

@@ -7,12 +7,13 @@ using UnityEngine.StandIn;
 namespace UnityEngine
 {
     /// <summary>
-    /// Each key holds an int or a string; the file (a JSON object) is rewritten on every change and
-    /// read again after Engine.Reset.
+    /// Each key holds an int or a string; the file (one JSON object) is rewritten on every change
+    /// and read again when the device folder changes.
     /// </summary>
     public class PlayerPrefs
     {
-        private static Dictionary<string, object> s_values;
+        private static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
+        private static string s_loadedFrom;
 
         public static int GetInt(string key, int defaultValue)
         {
@@ -26,25 +27,27 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value)
         {
-            Set(key, value);
+            Values[key] = value;
+            Save();
         }
 
         public static void SetString(string key, string value)
         {
-            Set(key, value ?? string.Empty);
+            Values[key] = value ?? string.Empty;
+            Save();
         }
 
         public static void Save()
         {
-            Set(null, null);
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(Values, new JsonSerializerOptions { WriteIndented = true }));
         }
 
         internal static void Reload()
         {
-            s_values = null;
+            s_loadedFrom = null;
         }
 
-        private static string File
+        private static string FilePath
         {
             get { return Path.Combine(Engine.PersistentDataPath, "PlayerPrefs.json"); }
         }
@@ -53,32 +56,23 @@ namespace UnityEngine
         {
             get
             {
-                if (s_values == null)
+                if (s_loadedFrom != Engine.PersistentDataPath)
                 {
-                    s_values = new Dictionary<string, object>();
-                    if (System.IO.File.Exists(File))
+                    s_loadedFrom = Engine.PersistentDataPath;
+                    s_values.Clear();
+                    if (File.Exists(FilePath))
                     {
-                        using (JsonDocument document = JsonDocument.Parse(System.IO.File.ReadAllText(File)))
+                        using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(FilePath)))
                         {
                             foreach (JsonProperty property in document.RootElement.EnumerateObject())
                             {
-                                s_values[property.Name] = property.Value.ValueKind == JsonValueKind.Number ? property.Value.GetInt32() : property.Value.GetString();
+                                s_values[property.Name] = property.Value.ValueKind == JsonValueKind.Number ? (object)property.Value.GetInt32() : property.Value.GetString();
                             }
                         }
                     }
                 }
                 return s_values;
             }
-        }
-
-        // A null key only writes the file.
-        private static void Set(string key, object value)
-        {
-            if (key != null)
-            {
-                Values[key] = value;
-            }
-            System.IO.File.WriteAllText(File, JsonSerializer.Serialize(Values, new JsonSerializerOptions { WriteIndented = true }));
         }
     }
 }

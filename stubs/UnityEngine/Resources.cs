@@ -73,8 +73,19 @@ namespace UnityEngine
         // The prefab when name (without folders or extension, any case) is its name; else null.
         public Object LoadAsset(string name)
         {
-            bool match = string.Equals(Path.GetFileName(name).Split('.')[0], m_prefab.name, StringComparison.OrdinalIgnoreCase);
+            bool match = m_prefab && string.Equals(Path.GetFileName(name).Split('.')[0], m_prefab.name, StringComparison.OrdinalIgnoreCase);
             return match ? m_prefab : null;
+        }
+
+        // Closes the bundle; with unloadAllLoadedObjects its prefab is destroyed too.
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects)
+            {
+                Lifecycle.MarkDestroyed(m_prefab);
+            }
+            m_prefab = null;
+            m_destroyed = true;
         }
     }
 }

@@ -73,6 +73,7 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick
         {
             get { return m_onClick; }
+            set { m_onClick = value; }
         }
     }
 
@@ -105,6 +106,7 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit
         {
             get { return m_onEndEdit; }
+            set { m_onEndEdit = value; }
         }
     }
 

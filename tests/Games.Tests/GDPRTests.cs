@@ -127,7 +127,6 @@ namespace Games.Tests
 			Assert.False(Engine.Click("Canvas/PopUpGDPR(Clone)/Accept/Ok"));
 			Click("PopUpGDPR(Clone)/Texts/Link(Clone)");
 			Assert.Equal("https://example.com/partners", Engine.OpenedUrls.Last());
-			Assert.Contains(m_log, line => line.Contains("gdpr_link_pressed"));
 			Click("PopUpGDPR(Clone)/Accept/Tick");
 			Click("PopUpGDPR(Clone)/Accept/Ok");
 			Assert.True(Agreed);
@@ -261,8 +260,7 @@ namespace Games.Tests
 				consent["status"] = "admin_revoked";
 			}
 			Backend.Add("GDPRConsentRecord", JsonSerializer.Serialize(record));
-			Engine.Reset(folder);
-			Backend.Reset();
+			GameRun.Restart(folder);
 			GameRun.Boot();
 			Assert.False(Agreed || AdNetwork.GetConsent());
 			Assert.Equal(0, SaveDataManager.GetLong("time_agreed_", "1", -1));

@@ -11,15 +11,41 @@ namespace Games.Tests
 	public static class GameRun
 	{
 		/// <summary>
+		/// Tests run in a locale outside the EU (no consent popup at boot) whatever the machine's,
+		/// unless a test sets LANG itself.
+		/// </summary>
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void FixLocale()
+		{
+			Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
+		}
+
+		/// <summary>
 		/// A new device folder, the stand-ins reset, and nothing started yet.
 		/// </summary>
 		public static string NewDevice()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "games-tests", Guid.NewGuid().ToString("N"));
-			Engine.Reset(folder);
-			Kanga.StandIn.Backend.Reset();
+			Restart(folder);
 			CachePostcard("postcards/welcome");
 			return folder;
+		}
+
+		/// <summary>
+		/// The stand-ins reset on that device folder (a second run finds its player), nothing started
+		/// yet. The last run's objects go first with their OnDestroy (Engine.Reset sends none), so
+		/// their handlers leave the game's static events.
+		/// </summary>
+		public static void Restart(string folder)
+		{
+			for (Transform root; (root = UnityEngine.Object.FindObjectOfType<Transform>()) != null; )
+			{
+				root.gameObject.SetActive(false);
+				UnityEngine.Object.Destroy(root.gameObject);
+			}
+			Engine.Frame();
+			Engine.Reset(folder);
+			Kanga.StandIn.Backend.Reset();
 		}
 
 		/// <summary>

@@ -160,9 +160,9 @@ namespace Games.Tests
 				GraphicUtils.MakeCanvasGroupInvisibleInTime(group, Ease.Type.CIRC_OUT, 0.5f),
 				GraphicUtils.MakeSpriteVisibleInTime(sprite, Ease.Type.QUINT_IN, 0.5f),
 				GraphicUtils.MakeTransformScaleInTime(t[0], 0, 2, Ease.Type.CUBIC_OUT, 0.5f),
-				GraphicUtils.MakeTransformPositionInTime(t[1], Vector3.zero, target, Ease.Type.LINEAR, 0.5f, 0, () => called = true),
-				GraphicUtils.MakeTransformPositionInTime(t[2], Vector3.zero, target, AnimationCurve.Linear(0, 0, 1, 1), 0.5f),
-				GraphicUtils.MakeTransformLocalPositionInTime(t[3], Vector3.zero, target, Ease.Type.LINEAR, 0.5f) })
+				GraphicUtils.MakeTransformPositionInTime(t[1], default(Vector3), target, Ease.Type.LINEAR, 0.5f, 0, () => called = true),
+				GraphicUtils.MakeTransformPositionInTime(t[2], default(Vector3), target, AnimationCurve.Linear(0, 0, 1, 1), 0.5f),
+				GraphicUtils.MakeTransformLocalPositionInTime(t[3], default(Vector3), target, Ease.Type.LINEAR, 0.5f) })
 			{
 				image.StartCoroutine(tween);
 			}

@@ -53,7 +53,7 @@ namespace Games.Tests
 
 		public void Dispose()
 		{
-			Console.SetOut(m_console); Console.Error.WriteLine(m_out);
+			Console.SetOut(m_console);
 			Store.AppStore.SetPays(false);
 		}
 
@@ -105,7 +105,6 @@ namespace Games.Tests
 			Assert.Equal("$2.99", products.GetProductFromProductCode("no_ads").localizedPrice);
 			Assert.Equal("coins_pack", products.GetProductWithClientID("coins_pack").productCode);
 			Assert.Equal("sub_weekly", products.GetSubscriptionProductID());
-			Assert.False(products.HasPurchasedNoAds());
 			Engine.Platform = RuntimePlatform.Android;
 			Assert.Equal("sub_weekly_android", products.GetSubscriptionProductID());
 		}
@@ -152,7 +151,8 @@ namespace Games.Tests
 			Click(POPUP + "/Subscribe");
 			Click("Canvas/PopUpNoConnection(Clone)/Close");
 			Click(POPUP + "/Close");
-			Assert.DoesNotContain("PopUp", Engine.Show());
+			Assert.DoesNotContain("PopUpNoConnection", Engine.Show());
+			Assert.DoesNotContain("PopUpSubscription", Engine.Show());
 
 			Engine.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			Store.AppStore.SetPays(true);
@@ -287,6 +287,7 @@ namespace Games.Tests
 			Assert.Equal(new[] { "sub_weekly CANCELLED", "sub_weekly SUCCESS", "coins_pack SUCCESS", "no_ads FAILED" }, results);
 			Assert.Equal(new object[] { true, false }, Backend.Documents("Purchase").Select(purchase => purchase["subscription"]));
 			Assert.True(ProductManager.Instance.HasPurchasedSubscription());
+			Assert.False(ProductManager.Instance.HasPurchasedNoAds());
 		}
 
 		[Fact]

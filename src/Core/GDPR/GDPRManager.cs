@@ -151,6 +151,12 @@ namespace Core.GDPR
 
         #region Setup
 
+        protected override void OnDestroy()
+        {
+            KangaEvents.GameSettingsUpdated -= HandleGameSettingsUpdated;
+            base.OnDestroy();
+        }
+
         private void PopupClosed(int button)
         {
             // The answer is reread from storage and the button is ignored; m_data must be set

@@ -12,8 +12,8 @@ namespace Kanga.Market
 {
     /// <summary>
     /// Holds the store's products, fetched when the manager is first asked for, and buys them: the
-    /// app store takes the payment, then the server checks the receipt. Bought subscriptions and
-    /// no-ads products are remembered in save data.
+    /// app store takes the payment, then the server checks the receipt. Bought products are
+    /// remembered in save data.
     /// </summary>
     public class ProductManager : MonoSingleton<ProductManager>, ProductServer.IDelegate, PurchaseServer.IDelegate
     {
@@ -33,7 +33,8 @@ namespace Kanga.Market
         private PurchaseServer m_purchaseServer;
 
         /// <summary>
-        /// The game's own product set, asked for the no-ads product and for purchases it knows of.
+        /// The game's own product set, asked whether no ads are bought and for the subscription
+        /// product when the settings name none.
         /// </summary>
         private Products m_gameProducts = new Products();
 

@@ -12,25 +12,21 @@ using KangaRequests;
 namespace Kanga.StandIn
 {
     /// <summary>
-    /// Documents (JSON objects with an "objectID") by type name: the seed Kanga/ServerData.json beside the app,
-    /// plus what the server made or the host added, saved in "&lt;device folder&gt;.kanga.json". A document with a
-    /// "playerID" is seen only by that player. Answers come one frame later in request order; offline every
-    /// request fails, though a cached answer still comes.
+    /// Documents (JSON objects with an "objectID") by type name: the seed Kanga/ServerData.json, plus what the server
+    /// made or the host added, saved in "&lt;device folder&gt;.kanga.json". A document with a "playerID" is seen only by
+    /// that player. Answers come one frame later in request order; offline every request fails.
     /// </summary>
     public static class Backend
     {
-        private const string ABOUT_KEY = "_about";
         private const string OBJECT_ID = "objectID";
         private const string PLAYER_ID = "playerID";
         private const string PLAYER_TYPE = "Player";
         private const string CONSENT_RECORD_TYPE = "GDPRConsentRecord";
 
         private static readonly Dictionary<string, List<JsonObject>> s_documents = new Dictionary<string, List<JsonObject>>();
-        /// <summary>
-        /// The seed's own documents: the ones not saved for the device.
-        /// </summary>
+        // The seed's own documents, not saved for the device.
         private static readonly HashSet<JsonObject> s_seed = new HashSet<JsonObject>();
-        private static readonly Dictionary<string, (double answeredAtMs, ResponseObjectHandler answer)> s_cache = new Dictionary<string, (double, ResponseObjectHandler)>();
+        private static readonly Dictionary<string, ResponseObjectHandler> s_cache = new Dictionary<string, ResponseObjectHandler>();
         private static string s_gameId = string.Empty;
         private static string s_sessionPlayerId;
         private static bool s_loaded;
@@ -38,8 +34,8 @@ namespace Kanga.StandIn
 
         #region Host API
         /// <summary>
-        /// Forgets everything (documents, cache, undelivered answers, the session player), reloads the seed,
-        /// then the documents saved beside the current device folder.
+        /// Forgets everything (documents, cache, undelivered answers, the session player), reloads the seed, then
+        /// the documents saved beside the device folder.
         /// </summary>
         public static void Reset()
         {
@@ -48,37 +44,61 @@ namespace Kanga.StandIn
             s_cache.Clear();
             Pump.Clear();
             s_sessionPlayerId = null;
-            s_gameId = string.Empty;
             s_loaded = true;
             s_loadedFor = Application.persistentDataPath;
-            Load(Path.Combine(AppContext.BaseDirectory, "Kanga", "ServerData.json"), true);
-            Load(StorePath(), false);
+            JsonObject seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Kanga", "ServerData.json"))).AsObject();
+            s_gameId = (string)seed["gameId"];
+            Load(seed, true);
+            if (File.Exists(StorePath()))
+            {
+                Load(JsonNode.Parse(File.ReadAllText(StorePath())).AsObject(), false);
+            }
         }
 
         /// <summary>
-        /// Adds a document, or replaces the one with its objectID (one without gets a new id).
+        /// Adds a document, or replaces the one with its objectID.
         /// </summary>
         public static void Add(string typeName, string json)
         {
             EnsureLoaded();
-            Put(typeName, Json.Parse(json));
-            Save();
+            Save(typeName, JsonNode.Parse(json).AsObject());
         }
 
-        /// <summary>
-        /// Copies of every stored document of that type (all players'), in stored order.
-        /// </summary>
         public static List<Hashtable> Documents(string typeName)
         {
             EnsureLoaded();
-            return GetList(typeName).ConvertAll(document => (Hashtable)Json.ToPlain(JsonSerializer.SerializeToElement(document)));
+            return GetList(typeName).ConvertAll(document => (Hashtable)ToPlain(JsonSerializer.SerializeToElement(document)));
+        }
+
+        /// <summary>
+        /// Objects become Hashtables, arrays ArrayLists; whole numbers int when they fit, else long, others double.
+        /// </summary>
+        private static object ToPlain(JsonElement element)
+        {
+            switch (element.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    Hashtable table = new Hashtable();
+                    foreach (JsonProperty property in element.EnumerateObject())
+                    {
+                        table[property.Name] = ToPlain(property.Value);
+                    }
+                    return table;
+                case JsonValueKind.Array:
+                    return new ArrayList(element.EnumerateArray().Select(ToPlain).ToArray());
+                case JsonValueKind.String:
+                    return element.GetString();
+                case JsonValueKind.Number:
+                    return element.TryGetInt32(out int intValue) ? intValue : element.TryGetInt64(out long longValue) ? (object)longValue : element.GetDouble();
+                case JsonValueKind.Null:
+                    return null;
+                default:
+                    return element.GetBoolean();
+            }
         }
         #endregion
 
-        #region SDK side
-        /// <summary>
-        /// The seed's game id, the one every CreateUser answer carries.
-        /// </summary>
+        #region Requests
         internal static string GameId
         {
             get
@@ -102,22 +122,21 @@ namespace Kanga.StandIn
             Action<Hashtable> fail, Action<ResponseObjectHandler> success, Action<ResponseObjectHandler> cacheSuccess)
         {
             EnsureLoaded();
-            string typeName = searchCriteria?.type?.Name;
-            List<string> helperTypes = (helperCriteria ?? new CacheSearchCriteria[0]).Where(helper => helper?.type != null).Select(helper => helper.type.Name).ToList();
+            string typeName = searchCriteria.type.Name;
+            string[] helperTypes = (helperCriteria ?? new CacheSearchCriteria[0]).Select(helper => helper.type.Name).ToArray();
             string playerId = CurrentPlayerId();
-            string label = request + " " + (typeName ?? "(no type)");
+            string label = request + " " + typeName;
             Send(label, () =>
             {
-                if (typeName == null)
-                {
-                    return Fail("The search criteria has no type.");
-                }
                 ResponseObjectHandler answer = new ResponseObjectHandler();
                 Visible(typeName, playerId).ForEach(answer.AddHit);
-                helperTypes.ForEach(helperType => Visible(helperType, playerId).ForEach(document => answer.AddHelper(helperType, document)));
+                foreach (string helperType in helperTypes)
+                {
+                    Visible(helperType, playerId).ForEach(document => answer.AddHelper(helperType, document));
+                }
                 answer.m_summary = Count(answer.m_hits.Count, "hit") + string.Concat(answer.m_helpers.Select(pair => ", " + Count(pair.Value.Count, pair.Key)));
                 return answer;
-            }, fail, success, cacheSuccess, options == null ? 0 : options.cacheTimeOut, label + "|" + string.Join(",", helperTypes) + "|" + playerId);
+            }, fail, success, cacheSuccess, options.cacheTimeOut, label + "|" + string.Join(",", helperTypes) + "|" + playerId);
         }
 
         internal static void CreateUser(string languageCode, Hashtable abGroup, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
@@ -125,15 +144,11 @@ namespace Kanga.StandIn
             JsonNode abGroupCopy = JsonSerializer.SerializeToNode(abGroup);
             Send("CreateUser", () =>
             {
-                long now = Now();
-                JsonObject player = new JsonObject { [OBJECT_ID] = NewId(), ["languageCode"] = languageCode, ["countryCode"] = null, ["advertisingID"] = null,
-                    ["vendorID"] = null, ["notificationToken"] = null, ["createdAt"] = now, ["updatedAt"] = now };
+                JsonObject player = Save(PLAYER_TYPE, new JsonObject { [OBJECT_ID] = NewId(), ["languageCode"] = languageCode, ["createdAt"] = Now(), ["updatedAt"] = Now() });
                 if (abGroupCopy != null)
                 {
                     player["abGroup"] = abGroupCopy;
                 }
-                Put(PLAYER_TYPE, player);
-                Save();
                 ResponseObjectHandler answer = Answer(player, "player " + player[OBJECT_ID]);
                 answer.m_authGameId = s_gameId;
                 answer.m_authPlayerId = (string)player[OBJECT_ID];
@@ -142,49 +157,40 @@ namespace Kanga.StandIn
         }
 
         /// <summary>
-        /// Hits: the players in the order asked; helper objects: their GDPRConsentRecords.
+        /// Hits: the players asked for; helper objects: their GDPRConsentRecords.
         /// </summary>
         internal static void GetUsers(string[] userIds, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
         {
-            string[] ids = userIds == null ? new string[0] : (string[])userIds.Clone();
-            Send("GetUsers " + string.Join(",", ids), () =>
+            Send("GetUsers " + string.Join(",", userIds), () =>
             {
-                ResponseObjectHandler answer = new ResponseObjectHandler { m_summary = Count(ids.Length, "player") };
-                foreach (string id in ids)
+                ResponseObjectHandler answer = new ResponseObjectHandler { m_summary = Count(userIds.Length, "player") };
+                foreach (string id in userIds)
                 {
-                    JsonObject player = Find(PLAYER_TYPE, id);
-                    if (player == null)
+                    if (Find(PLAYER_TYPE, id) == null)
                     {
                         return Fail("No player " + id + ".");
                     }
-                    answer.AddHit(player);
-                    GetList(CONSENT_RECORD_TYPE).FindAll(record => id == (string)record[PLAYER_ID]).ForEach(record => answer.AddHelper(CONSENT_RECORD_TYPE, record));
+                    answer.AddHit(Find(PLAYER_TYPE, id));
+                    Owned(CONSENT_RECORD_TYPE, id).ForEach(record => answer.AddHelper(CONSENT_RECORD_TYPE, record));
                 }
-                return ids.Length == 0 ? Fail("No user ids were given.") : answer;
+                return answer;
             }, fail, success);
         }
 
         /// <summary>
-        /// Sets the changed keys on the player (the authenticated one when playerId is null); the hit is the player.
+        /// Sets the changed keys on the player (the authenticated one when playerId is null).
         /// </summary>
         internal static void UpdatePlayer(string label, string playerId, JsonObject changes, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
         {
-            Send(label, () =>
+            Send(label, () => WithPlayer(playerId, player =>
             {
-                string id = playerId ?? CurrentPlayerId();
-                JsonObject player = Find(PLAYER_TYPE, id);
-                if (player == null)
-                {
-                    return Fail("No player " + id + ".");
-                }
                 foreach (KeyValuePair<string, JsonNode> change in changes)
                 {
                     player[change.Key] = change.Value?.DeepClone();
                 }
                 player["updatedAt"] = Now();
-                Save();
-                return Answer(player, "player " + id);
-            }, fail, success);
+                return Answer(Save(PLAYER_TYPE, player), "player " + player[OBJECT_ID]);
+            }), fail, success);
         }
 
         /// <summary>
@@ -193,25 +199,16 @@ namespace Kanga.StandIn
         internal static void Purchase(string request, JsonObject purchase, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
         {
             string productId = (string)purchase["productID"];
-            Send(request + " " + productId, () =>
-            {
-                if (string.IsNullOrEmpty((string)purchase["payload"]))
+            Send(request + " " + productId, () => string.IsNullOrEmpty((string)purchase["payload"])
+                ? Fail("The purchase of " + productId + " has no receipt payload.")
+                : WithPlayer(null, player =>
                 {
-                    return Fail("The purchase of " + productId + " has no receipt payload.");
-                }
-                string playerId = CurrentPlayerId();
-                if (Find(PLAYER_TYPE, playerId) == null)
-                {
-                    return Fail("No player " + playerId + ".");
-                }
-                JsonObject record = (JsonObject)purchase.DeepClone();
-                record[OBJECT_ID] = NewId();
-                record[PLAYER_ID] = playerId;
-                record["purchasedAt"] = Now();
-                Put("Purchase", record);
-                Save();
-                return Answer(record, "purchase " + record[OBJECT_ID]);
-            }, fail, success);
+                    JsonObject record = (JsonObject)purchase.DeepClone();
+                    record[OBJECT_ID] = NewId();
+                    record[PLAYER_ID] = (string)player[OBJECT_ID];
+                    record["purchasedAt"] = Now();
+                    return Answer(Save("Purchase", record), "purchase " + record[OBJECT_ID]);
+                }), fail, success);
         }
 
         /// <summary>
@@ -220,50 +217,39 @@ namespace Kanga.StandIn
         internal static void UpdateConsent(string consentID, bool agreed, long deviceTime, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
         {
             string status = agreed ? "consented" : "refused";
-            Send("Consents.Update " + consentID + " " + status, () =>
+            Send("Consents.Update " + consentID + " " + status, () => WithPlayer(null, player =>
             {
-                string playerId = CurrentPlayerId();
-                if (Find(PLAYER_TYPE, playerId) == null)
-                {
-                    return Fail("No player " + playerId + ".");
-                }
-                JsonObject record = GetList(CONSENT_RECORD_TYPE).LastOrDefault(stored => playerId == (string)stored[PLAYER_ID]);
-                if (record == null)
-                {
-                    record = new JsonObject { [OBJECT_ID] = NewId(), [PLAYER_ID] = playerId };
-                    Put(CONSENT_RECORD_TYPE, record);
-                }
+                string playerId = (string)player[OBJECT_ID];
+                JsonObject record = Owned(CONSENT_RECORD_TYPE, playerId).LastOrDefault() ?? new JsonObject { [OBJECT_ID] = NewId(), [PLAYER_ID] = playerId };
                 if (!(record["consents"] is JsonArray))
                 {
                     record["consents"] = new JsonArray();
                 }
                 JsonArray consents = (JsonArray)record["consents"];
-                consents.RemoveAll(consent => consent is JsonObject stored && consentID == (string)stored["consentID"]);
+                consents.RemoveAll(consent => consentID == (string)consent["consentID"]);
                 consents.Add(new JsonObject { ["consentID"] = consentID, ["status"] = status, ["deviceTime"] = deviceTime });
                 record["updatedAt"] = Now();
-                Save();
-                return Answer(record, "player " + playerId);
-            }, fail, success);
+                return Answer(Save(CONSENT_RECORD_TYPE, record), "player " + playerId);
+            }), fail, success);
         }
         #endregion
 
         #region Answers
         /// <summary>
-        /// The one answer path: handle runs on the next frame (in request order) and answers through fail or
-        /// success. With cacheTimeOut &gt; 0 and the same query answered within that many ms, cacheSuccess gets
-        /// that answer first.
+        /// The one answer path: handle runs on the next frame, in request order, and answers through fail or success.
+        /// When the same query was answered within cacheTimeOut ms, cacheSuccess gets that answer first.
         /// </summary>
         private static void Send(string label, Func<ResponseObjectHandler> handle, Action<Hashtable> fail, Action<ResponseObjectHandler> success,
             Action<ResponseObjectHandler> cacheSuccess = null, int cacheTimeOut = 0, string cacheKey = null)
         {
             EnsureLoaded();
-            (double answeredAtMs, ResponseObjectHandler answer) cached;
-            if (cacheSuccess != null && cacheTimeOut > 0 && s_cache.TryGetValue(cacheKey, out cached) && Pump.NowMs - cached.answeredAtMs <= cacheTimeOut)
+            ResponseObjectHandler cached;
+            if (cacheSuccess != null && cacheTimeOut > 0 && s_cache.TryGetValue(cacheKey, out cached) && Pump.NowMs - cached.m_answeredAtMs <= cacheTimeOut)
             {
                 Pump.NextFrame(() =>
                 {
-                    Debug.Log("Kanga: " + label + " -> cached " + cached.answer.m_summary);
-                    cacheSuccess(cached.answer);
+                    Debug.Log("Kanga: " + label + " -> cached " + cached.m_summary);
+                    cacheSuccess(cached);
                 });
             }
             Pump.NextFrame(() =>
@@ -275,9 +261,10 @@ namespace Kanga.StandIn
                     fail?.Invoke(answer.m_error);
                     return;
                 }
+                answer.m_answeredAtMs = Pump.NowMs;
                 if (cacheKey != null)
                 {
-                    s_cache[cacheKey] = (Pump.NowMs, answer);
+                    s_cache[cacheKey] = answer;
                 }
                 success?.Invoke(answer);
             });
@@ -296,7 +283,17 @@ namespace Kanga.StandIn
         }
 
         /// <summary>
-        /// The player requests act for: the one given to Handler.Initialize, else the one this device saved.
+        /// handle's answer for the player (the one requests act for when playerId is null), a failure when none.
+        /// </summary>
+        private static ResponseObjectHandler WithPlayer(string playerId, Func<JsonObject, ResponseObjectHandler> handle)
+        {
+            string id = playerId ?? CurrentPlayerId();
+            JsonObject player = Find(PLAYER_TYPE, id);
+            return player == null ? Fail("No player " + id + ".") : handle(player);
+        }
+
+        /// <summary>
+        /// The player given to Handler.Initialize, else the one this device saved.
         /// </summary>
         private static string CurrentPlayerId()
         {
@@ -304,11 +301,16 @@ namespace Kanga.StandIn
         }
 
         /// <summary>
-        /// The documents of a type a player may see: shared ones and that player's own.
+        /// The documents a player may see: shared ones and that player's own.
         /// </summary>
         private static List<JsonObject> Visible(string typeName, string playerId)
         {
-            return GetList(typeName).FindAll(document => string.IsNullOrEmpty((string)document[PLAYER_ID]) || playerId == (string)document[PLAYER_ID]);
+            return GetList(typeName).FindAll(document => document[PLAYER_ID] == null || playerId == (string)document[PLAYER_ID]);
+        }
+
+        private static List<JsonObject> Owned(string typeName, string playerId)
+        {
+            return GetList(typeName).FindAll(document => playerId == (string)document[PLAYER_ID]);
         }
 
         private static string Count(int count, string what)
@@ -338,64 +340,39 @@ namespace Kanga.StandIn
 
         private static JsonObject Find(string typeName, string objectId)
         {
-            return string.IsNullOrEmpty(objectId) ? null : GetList(typeName).Find(document => objectId == (string)document[OBJECT_ID]);
-        }
-
-        private static void Put(string typeName, JsonObject document)
-        {
-            if (string.IsNullOrEmpty((string)document[OBJECT_ID]))
-            {
-                document[OBJECT_ID] = NewId();
-            }
-            List<JsonObject> list = GetList(typeName);
-            int index = list.FindIndex(stored => (string)document[OBJECT_ID] == (string)stored[OBJECT_ID]);
-            if (index >= 0)
-            {
-                list[index] = document;
-            }
-            else
-            {
-                list.Add(document);
-            }
+            return GetList(typeName).Find(document => !string.IsNullOrEmpty(objectId) && objectId == (string)document[OBJECT_ID]);
         }
 
         /// <summary>
-        /// Reads a file of typeName: [documents]; a seed document without an id gets a fixed one ("Type-1").
+        /// Adds the document (a new id when it has none) or replaces the one with its id.
         /// </summary>
-        private static void Load(string path, bool seed)
+        private static JsonObject Put(string typeName, JsonObject document)
         {
-            if (path == null || !File.Exists(path))
+            document[OBJECT_ID] = (string)document[OBJECT_ID] ?? NewId();
+            List<JsonObject> list = GetList(typeName);
+            int index = list.FindIndex(stored => (string)document[OBJECT_ID] == (string)stored[OBJECT_ID]);
+            if (index < 0)
             {
-                if (seed)
-                {
-                    Debug.LogWarning("Kanga: no server data at Kanga/ServerData.json; the server starts empty");
-                }
-                return;
+                list.Add(document);
             }
-            JsonObject data;
-            try
+            else
             {
-                data = Json.Parse(File.ReadAllText(path));
+                list[index] = document;
             }
-            catch (Exception exception)
-            {
-                Debug.LogError("Kanga: cannot read " + Path.GetFileName(path) + ": " + exception.Message);
-                return;
-            }
-            if (seed)
-            {
-                s_gameId = (string)data["gameId"] ?? string.Empty;
-            }
+            return document;
+        }
+
+        /// <summary>
+        /// Reads typeName: [documents]; a seed document without an id gets a fixed one ("Type-1").
+        /// </summary>
+        private static void Load(JsonObject data, bool seed)
+        {
             foreach (KeyValuePair<string, JsonNode> entry in data)
             {
-                JsonArray documents = entry.Key == ABOUT_KEY ? null : entry.Value as JsonArray;
+                JsonArray documents = entry.Value as JsonArray;
                 for (int i = 0; documents != null && i < documents.Count; ++i)
                 {
-                    if (!(documents[i] is JsonObject document))
-                    {
-                        continue;
-                    }
-                    document = (JsonObject)document.DeepClone();
+                    JsonObject document = (JsonObject)documents[i].DeepClone();
                     if (seed)
                     {
                         document[OBJECT_ID] = (string)document[OBJECT_ID] ?? entry.Key + "-" + (i + 1);
@@ -408,27 +385,26 @@ namespace Kanga.StandIn
 
         private static string StorePath()
         {
-            string folder = Application.persistentDataPath;
-            return string.IsNullOrEmpty(folder) ? null : folder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + ".kanga.json";
+            return Application.persistentDataPath.TrimEnd('/', '\\') + ".kanga.json";
         }
 
-        private static void Save()
+        /// <summary>
+        /// Stores the document, then writes every document the seed does not hold to the device's file.
+        /// </summary>
+        private static JsonObject Save(string typeName, JsonObject document)
         {
-            string path = StorePath();
-            if (path == null)
+            Put(typeName, document);
+            JsonObject file = new JsonObject { ["_about"] = "Stand-in game server data saved for the device folder of the same name" };
+            foreach (string name in s_documents.Keys.OrderBy(name => name, StringComparer.Ordinal))
             {
-                return;
-            }
-            JsonObject file = new JsonObject { [ABOUT_KEY] = "Stand-in game server data saved for the device folder of the same name" };
-            foreach (string typeName in s_documents.Keys.OrderBy(name => name, StringComparer.Ordinal))
-            {
-                JsonNode[] saved = s_documents[typeName].Where(document => !s_seed.Contains(document)).Select(document => document.DeepClone()).ToArray();
+                JsonNode[] saved = s_documents[name].Where(stored => !s_seed.Contains(stored)).Select(stored => stored.DeepClone()).ToArray();
                 if (saved.Length > 0)
                 {
-                    file[typeName] = new JsonArray(saved);
+                    file[name] = new JsonArray(saved);
                 }
             }
-            File.WriteAllText(path, file.ToJsonString(new JsonSerializerOptions(Json.Options) { WriteIndented = true }));
+            File.WriteAllText(StorePath(), file.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+            return document;
         }
 
         private static string NewId()
