@@ -41,7 +41,7 @@ public class MissionHandler :BaseBehaviour
         // Instance may create the system here, whose activation event has then built the widget.
         if (QuestSystem.Instance.Active && m_widget == null)
         {
-            //Init();
+            Init();
         }
     }
 

@@ -1,10 +1,7 @@
-// Stand-in for the device's share sheet: records what was shared
+// Stand-in for the device share sheet: prints each share and keeps the last one.
 using System;
 using UnityEngine;
 
-/// <summary>
-/// The device's share sheet. The stand-in prints each share and keeps the last one for tests.
-/// </summary>
 public static class ShareSheet
 {
     public static Texture2D LastImage { get; private set; }

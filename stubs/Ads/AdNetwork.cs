@@ -1,12 +1,9 @@
-// Stand-in for the ad network SDK: ads load when the internet is reachable and play to their end at once.
+// Stand-in for the ad network SDK: with internet, ads load and play to their end at once.
 using System;
 using UnityEngine;
 
 namespace Ads
 {
-    /// <summary>
-    /// Nothing is shown; each call prints what the network did.
-    /// </summary>
     public static class AdNetwork
     {
         private static bool s_consent;
@@ -30,13 +27,9 @@ namespace Ads
 
         public static void LoadBanner(Action<bool> loaded)
         {
-            bool available = IsAdAvailable();
-            s_bannerShown = available;
-            Debug.Log("Ads: banner " + (available ? "loaded" : "failed to load"));
-            if (loaded != null)
-            {
-                loaded(available);
-            }
+            s_bannerShown = IsAdAvailable();
+            Debug.Log("Ads: banner " + (s_bannerShown ? "loaded" : "failed to load"));
+            loaded?.Invoke(s_bannerShown);
         }
 
         public static void DestroyBanner()
@@ -55,22 +48,18 @@ namespace Ads
 
         public static void ShowInterstitial(string location, Action<bool> finished)
         {
-            Show("interstitial", location, finished);
+            Show("interstitial " + location, finished);
         }
 
         public static void ShowRewardedVideo(string location, Action<bool> finished)
         {
-            Show("rewarded video", location, finished);
+            Show("rewarded video " + location, finished);
         }
 
-        private static void Show(string kind, string location, Action<bool> finished)
+        private static void Show(string what, Action<bool> finished)
         {
-            bool shown = IsAdAvailable();
-            Debug.Log("Ads: " + kind + " " + location + (shown ? " shown" : " failed"));
-            if (finished != null)
-            {
-                finished(shown);
-            }
+            Debug.Log("Ads: " + what + (IsAdAvailable() ? " shown" : " failed"));
+            finished?.Invoke(IsAdAvailable());
         }
     }
 }

@@ -17,9 +17,7 @@ namespace Kanga
             authPlayerId = PlayerPrefs.GetString(PLAYER_ID_KEY, string.Empty);
         }
 
-        /// <summary>
-        /// Takes and saves the ids of a CreateUser answer; an answer without them changes nothing.
-        /// </summary>
+        // Takes and saves the ids of a CreateUser answer; an answer without them changes nothing.
         public void SaveAuth(ResponseObjectHandler response)
         {
             if (response == null || string.IsNullOrEmpty(response.m_authPlayerId))

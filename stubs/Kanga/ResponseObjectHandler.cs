@@ -1,13 +1,12 @@
 // Stand-in for the Kanga SDK's server answer: the hits of a query and the helper objects sent with them.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace Kanga
 {
-    /// <summary>
-    /// Holds copies of the answered documents; each Get maps them into new objects of the asked type.
-    /// </summary>
+    // Holds copies of the answered documents; each Get maps them into new objects of the asked type.
     public class ResponseObjectHandler
     {
         internal readonly List<JsonObject> m_hits = new List<JsonObject>();
@@ -29,10 +28,7 @@ namespace Kanga
 
         internal void AddHelper(string typeName, JsonObject document)
         {
-            if (!m_helpers.ContainsKey(typeName))
-            {
-                m_helpers[typeName] = new List<JsonObject>();
-            }
+            m_helpers[typeName] = m_helpers.GetValueOrDefault(typeName) ?? new List<JsonObject>();
             m_helpers[typeName].Add((JsonObject)document.DeepClone());
         }
 
@@ -46,37 +42,28 @@ namespace Kanga
             return index >= 0 && index < m_hits.Count ? Create<T>(m_hits[index]) : default(T);
         }
 
-        /// <summary>
-        /// The hit whose "objectID" is objectId, default(T) when none.
-        /// </summary>
         public T GetHit<T>(string objectId)
         {
-            JsonObject hit = m_hits.Find(document => objectId != null && objectId == (string)document["objectID"]);
-            return hit == null ? default(T) : Create<T>(hit);
+            return GetHitFromIndex<T>(m_hits.FindIndex(document => objectId != null && objectId == (string)document["objectID"]));
         }
 
         public string[] GetOrder()
         {
-            return m_hits.ConvertAll(document => (string)document["objectID"]).ToArray();
+            return m_hits.Select(document => (string)document["objectID"]).ToArray();
         }
 
-        /// <summary>
-        /// The helper objects of T's type (matched by the type's Name).
-        /// </summary>
+        // The helper objects of T's type (matched by the type's Name).
         public List<T> GetHelperObjects<T>()
         {
-            return m_helpers.TryGetValue(typeof(T).Name, out List<JsonObject> helpers) ? helpers.ConvertAll(Create<T>) : new List<T>();
+            return (m_helpers.GetValueOrDefault(typeof(T).Name) ?? new List<JsonObject>()).ConvertAll(Create<T>);
         }
 
         public T GetHelperObject<T>()
         {
-            List<T> helpers = GetHelperObjects<T>();
-            return helpers.Count > 0 ? helpers[0] : default(T);
+            return GetHelperObjects<T>().FirstOrDefault();
         }
 
-        /// <summary>
-        /// The raw JSON of the hit at that index (for a local cache), null when there is none.
-        /// </summary>
+        // The raw JSON of the hit at that index (for a local cache), null when there is none.
         public string GetHitJson(int index)
         {
             return index >= 0 && index < m_hits.Count ? m_hits[index].ToJsonString() : null;

@@ -4,9 +4,7 @@ using Kanga.StandIn;
 
 namespace Kanga
 {
-    /// <summary>
-    /// Reached as MonoSingleton&lt;Server&gt;.Instance; compares Application.version with the last run's, then saves it.
-    /// </summary>
+    // Reached as MonoSingleton<Server>.Instance.
     public class Server : MonoBehaviour
     {
         private const string VERSION_KEY = "kanga_app_version";
@@ -23,9 +21,7 @@ namespace Kanga
             }
         }
 
-        /// <summary>
-        /// True when this run's version differs from the last run's (also on the first run).
-        /// </summary>
+        // True when this run's version differs from the last run's (also on the first run).
         public bool IsNewVersion
         {
             get

@@ -8,10 +8,7 @@ using System.Text.Json.Nodes;
 
 namespace Kanga
 {
-    /// <summary>
-    /// AddMappings names the server keys (key -> field); FromJson and every answer fill those fields,
-    /// creating nested server objects and arrays. An absent key, or a value that does not fit, leaves the field.
-    /// </summary>
+    // AddMappings names the keys that fill fields (nested objects and arrays too); a missing or unfitting value is skipped.
     [Serializable]
     public class ServerObjectBase
     {
@@ -23,9 +20,7 @@ namespace Kanga
         {
         }
 
-        /// <summary>
-        /// field reads the field to fill, e.g. <c>() => this.gameID</c>; unknownFlag is taken as the SDK takes it.
-        /// </summary>
+        // field reads the field to fill, e.g. () => this.gameID; unknownFlag is not used.
         protected void AddMapping<T>(string key, Expression<Func<T>> field, bool unknownFlag = false)
         {
             Expression body = field.Body is UnaryExpression convert ? convert.Operand : field.Body;
@@ -33,9 +28,7 @@ namespace Kanga
         }
         #endregion
 
-        /// <summary>
-        /// Without other information, any object is newer than none.
-        /// </summary>
+        // Without other information, any object is newer than none.
         public virtual bool IsNewer(ServerObjectBase other)
         {
             return other == null;
@@ -80,20 +73,6 @@ namespace Kanga
                 {
                 }
             }
-        }
-
-        /// <summary>
-        /// The mapped fields as a JSON object, the reverse of Fill.
-        /// </summary>
-        internal JsonObject ToJson()
-        {
-            JsonObject data = new JsonObject();
-            foreach (KeyValuePair<string, FieldInfo> mapping in Mappings())
-            {
-                object value = mapping.Value.GetValue(this);
-                data[mapping.Key] = value is ServerObjectBase serverObject ? serverObject.ToJson() : JsonSerializer.SerializeToNode(value, mapping.Value.FieldType);
-            }
-            return data;
         }
 
         internal static object Convert(JsonNode node, Type type)

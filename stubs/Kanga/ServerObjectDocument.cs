@@ -9,9 +9,7 @@ namespace Kanga
         public string objectID;
         public long updatedAt;
 
-        /// <summary>
-        /// Newer when updated later than the other document; any document is newer than a non-document.
-        /// </summary>
+        // Newer when updated later than the other document; any document is newer than a non-document.
         public override bool IsNewer(ServerObjectBase other)
         {
             ServerObjectDocument document = other as ServerObjectDocument;

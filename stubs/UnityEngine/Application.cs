@@ -136,10 +136,7 @@ namespace UnityEngine
     // A portrait phone screen.
     public sealed class Screen
     {
-        public static int width
-        {
-            get { return 1080; }
-        }
+        public static int width { get; } = 1080;
     }
 
     // Only the back key (Escape), pressed by the host with Engine.Back().

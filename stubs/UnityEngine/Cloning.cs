@@ -7,11 +7,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// Unity's rules: a field is serialized when public or [SerializeField], not static, readonly,
-    /// const or [NonSerialized], and of a serializable type (primitive, enum, string, engine object,
-    /// [Serializable] class or struct, or an array or List of those). Inherited fields count.
-    /// </summary>
+    // Unity's rules: public or [SerializeField] fields (inherited too) of serializable types.
     internal static class Serialization
     {
         private const BindingFlags DECLARED = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -29,18 +25,19 @@ namespace UnityEngine
                 {
                     fields.AddRange(Array.FindAll(t.GetFields(DECLARED), field => !field.IsStatic && !field.IsInitOnly && !field.IsLiteral
                         && !field.IsDefined(typeof(NonSerializedAttribute), false)
-                        && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && IsSerializableType(field.FieldType, true)));
+                        && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && IsSerializableType(field.FieldType)));
                 }
                 s_fields[type] = fields;
             }
             return fields;
         }
 
-        internal static bool IsSerializableType(Type type, bool allowCollection)
+        // An array or List counts by its element type.
+        private static bool IsSerializableType(Type type)
         {
-            if (allowCollection && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+            if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                return IsSerializableType(type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0], false);
+                type = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             }
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
                 || type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type)
@@ -54,10 +51,7 @@ namespace UnityEngine
             return constructor ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
         }
 
-        /// <summary>
-        /// Copies the serialized fields of source into target, deep-copying serializable classes,
-        /// arrays and lists, and replacing references found in map (the cloned hierarchy).
-        /// </summary>
+        // Deep copies, with references found in map (the cloned hierarchy) replaced.
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth)
         {
             foreach (FieldInfo field in SerializedFields(source.GetType()))
@@ -82,20 +76,12 @@ namespace UnityEngine
                 // Unity's depth limit.
                 return null;
             }
-            if (value is IList list)
+            if (value is IList)
             {
-                IList copy = value is Array array ? Array.CreateInstance(array.GetType().GetElementType(), array.Length) : (IList)Activator.CreateInstance(value.GetType());
-                for (int i = 0; i < list.Count; i++)
+                IList copy = value is Array array ? (IList)array.Clone() : (IList)Activator.CreateInstance(value.GetType(), value);
+                for (int i = 0; i < copy.Count; i++)
                 {
-                    object item = CopyValue(list[i], map, depth + 1);
-                    if (copy.IsFixedSize)
-                    {
-                        copy[i] = item;
-                    }
-                    else
-                    {
-                        copy.Add(item);
-                    }
+                    copy[i] = CopyValue(copy[i], map, depth + 1);
                 }
                 return copy;
             }
@@ -107,11 +93,7 @@ namespace UnityEngine
 
     internal static class Cloning
     {
-        /// <summary>
-        /// Builds the copy (components by their constructor, then their serialized fields, with
-        /// references into the hierarchy pointing at the copies), puts it under parent, then sends
-        /// Awake and OnEnable when it is active. Returns the copy of original.
-        /// </summary>
+        // New components get the serialized fields, references into the copy remapped; then Awake.
         internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
         {
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
@@ -137,17 +119,12 @@ namespace UnityEngine
         private static GameObject CopyObject(GameObject source, Transform parent, Dictionary<Object, Object> map)
         {
             GameObject copy = new GameObject(source.name, false, source.transform is RectTransform);
-            copy.m_activeSelf = source.activeSelf;
+            copy.activeSelf = source.activeSelf;
             copy.transform.SetParentInternal(parent);
             map[source] = copy;
             foreach (Component component in source.m_components)
             {
-                Component componentCopy = component is Transform ? copy.transform : (Component)Serialization.CreateInstance(component.GetType());
-                if (!(component is Transform))
-                {
-                    copy.Attach(componentCopy);
-                }
-                map[component] = componentCopy;
+                map[component] = component is Transform ? copy.transform : copy.Attach((Component)Serialization.CreateInstance(component.GetType()));
             }
             foreach (Transform child in source.transform.m_children)
             {

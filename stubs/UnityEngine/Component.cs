@@ -7,28 +7,22 @@ namespace UnityEngine
 {
     public class Component : Object
     {
-        internal GameObject m_gameObject;
-
-        public GameObject gameObject
-        {
-            get { return m_gameObject; }
-        }
+        public GameObject gameObject { get; internal set; }
 
         public Transform transform
         {
-            get { return m_gameObject.transform; }
+            get { return gameObject.transform; }
         }
 
         public T GetComponent<T>()
         {
-            return m_gameObject.GetComponent<T>();
+            return gameObject.GetComponent<T>();
         }
 
         // This object first, then its children depth first; active objects only.
         public T GetComponentInChildren<T>()
         {
-            T[] found = GetComponentsInChildren<T>();
-            return found.Length > 0 ? found[0] : default(T);
+            return GetComponentsInChildren<T>().FirstOrDefault();
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -38,15 +32,12 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            List<GameObject> objects = includeInactive || m_gameObject.IsActiveChain ? Lifecycle.Hierarchy(m_gameObject, !includeInactive) : new List<GameObject>();
+            List<GameObject> objects = includeInactive || gameObject.IsActiveChain ? Lifecycle.Hierarchy(gameObject, !includeInactive) : new List<GameObject>();
             return objects.SelectMany(go => go.m_components).OfType<T>().ToArray();
         }
     }
 
-    /// <summary>
-    /// The engine sends it the Unity messages its class declares (Awake, OnEnable, Start, Update,
-    /// OnGUI, OnDisable, OnDestroy, OnApplicationPause).
-    /// </summary>
+    // The engine sends it the messages its class declares (see Lifecycle).
     public class Behaviour : Component
     {
         [SerializeField]

@@ -7,10 +7,7 @@ using UnityEngine.UI;
 
 namespace UnityEngine.StandIn
 {
-    /// <summary>
-    /// What the host (a test or the example) does in place of the Unity player: sets the device,
-    /// runs frames, sends the pause and back key, clicks buttons and reads the screen as text.
-    /// </summary>
+    // What the host (a test or the example) does in place of the Unity player.
     public static class Engine
     {
         private const float FRAME_SECONDS = 1.0f / 60.0f;
@@ -56,11 +53,7 @@ namespace UnityEngine.StandIn
         }
 
         #region Driving
-        /// <summary>
-        /// A fresh engine on the device folder: every object destroyed at once (no messages),
-        /// coroutines, invokes, loaded assets, input and GUI records dropped, time at 0, settings
-        /// back to their defaults, PlayerPrefs read from the new folder.
-        /// </summary>
+        // A fresh engine on a device folder: the scene destroyed at once (no messages), defaults back.
         public static void Reset(string persistentDataPath)
         {
             Lifecycle.Clear();
@@ -89,10 +82,6 @@ namespace UnityEngine.StandIn
             s_appFolder = null;
         }
 
-        /// <summary>
-        /// Start for new behaviours, Update, due coroutines and Invokes, OnGUI, then the end of the
-        /// frame (WaitForEndOfFrame, queued destroys).
-        /// </summary>
         public static void Frame(float seconds = FRAME_SECONDS)
         {
             FrameCount++;
@@ -161,10 +150,7 @@ namespace UnityEngine.StandIn
             Input.s_backQueued = true;
         }
 
-        /// <summary>
-        /// Invokes onClick of the active, interactable Button at path (names from a root joined by
-        /// '/'); else clicks a button OnGUI drew with that label. False when there is neither.
-        /// </summary>
+        // The active, interactable Button at path (e.g. "Canvas/Popup/Ok"), else a button OnGUI drew.
         public static bool Click(string path)
         {
             foreach (GameObject go in Lifecycle.ActiveObjects())
@@ -186,10 +172,7 @@ namespace UnityEngine.StandIn
             return GUILayout.QueueClick(path);
         }
 
-        /// <summary>
-        /// The active hierarchy, a line per object indented two spaces per depth, with `: "text"`
-        /// for an active Text; then what OnGUI drew in the last frame.
-        /// </summary>
+        // The active hierarchy (with each active Text), then what OnGUI drew in the last frame.
         public static string Show()
         {
             StringBuilder text = new StringBuilder();

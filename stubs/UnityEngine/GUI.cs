@@ -30,11 +30,7 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>
-    /// Records the labels, buttons, text areas and selection-grid entries OnGUI draws (printed by
-    /// Engine.Show()); a host click on a drawn label makes that Button or grid entry answer it on
-    /// the next OnGUI.
-    /// </summary>
+    // Records what OnGUI draws; a host click on a drawn label is answered on the next OnGUI.
     public class GUILayout
     {
         internal static List<string> s_lastDraws = new List<string>();

@@ -1,17 +1,14 @@
 // Stand-in for the Unity engine: GameObject (its components, active state, AddComponent)
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// Its first component is always its Transform. A template (an object of a loaded prefab) is
-    /// never in the scene nor awakened.
-    /// </summary>
+    // The first component is the Transform. A template (of a loaded prefab) is never in the scene.
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_components = new List<Component>();
-        internal bool m_activeSelf = true;
         internal readonly bool m_isTemplate;
 
         public GameObject(string name) : this(name, false, false)
@@ -40,10 +37,7 @@ namespace UnityEngine
             get { return (Transform)m_components[0]; }
         }
 
-        public bool activeSelf
-        {
-            get { return m_activeSelf; }
-        }
+        public bool activeSelf { get; internal set; } = true;
 
         public bool activeInHierarchy
         {
@@ -53,27 +47,20 @@ namespace UnityEngine
         // Active itself and below active parents, in the scene or not.
         internal bool IsActiveChain
         {
-            get { return m_activeSelf && (ReferenceEquals(transform.parent, null) || transform.parent.gameObject.IsActiveChain); }
+            get { return activeSelf && (ReferenceEquals(transform.parent, null) || transform.parent.gameObject.IsActiveChain); }
         }
 
         // Sends OnEnable (and Awake the first time) or OnDisable where the active state changes.
         public void SetActive(bool value)
         {
             bool wasActive = activeInHierarchy;
-            m_activeSelf = value;
+            activeSelf = value;
             Lifecycle.ActiveChanged(this, wasActive);
         }
 
         public T GetComponent<T>()
         {
-            foreach (Component component in m_components)
-            {
-                if (component is T found)
-                {
-                    return found;
-                }
-            }
-            return default(T);
+            return m_components.OfType<T>().FirstOrDefault();
         }
 
         internal Component GetComponent(Type type)
@@ -89,8 +76,7 @@ namespace UnityEngine
             {
                 UseRectTransform();
             }
-            T component = (T)Activator.CreateInstance(typeof(T), true);
-            Attach(component);
+            T component = (T)Attach((Component)Activator.CreateInstance(typeof(T), true));
             if (component is Behaviour behaviour && activeInHierarchy)
             {
                 Lifecycle.Enable(behaviour);
@@ -98,10 +84,11 @@ namespace UnityEngine
             return component;
         }
 
-        internal void Attach(Component component)
+        internal Component Attach(Component component)
         {
-            component.m_gameObject = this;
+            component.gameObject = this;
             m_components.Add(component);
+            return component;
         }
 
         // Swaps the Transform for a RectTransform that keeps its place and values.
@@ -111,7 +98,7 @@ namespace UnityEngine
             if (!(plain is RectTransform))
             {
                 RectTransform rect = new RectTransform();
-                rect.m_gameObject = this;
+                rect.gameObject = this;
                 plain.MoveInto(rect);
                 m_components[0] = rect;
                 plain.m_destroyed = true;

@@ -48,35 +48,17 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public static Color white
-        {
-            get { return new Color(1, 1, 1, 1); }
-        }
+        public static Color white { get; } = new Color(1, 1, 1, 1);
 
-        public static Color black
-        {
-            get { return new Color(0, 0, 0, 1); }
-        }
+        public static Color black { get; } = new Color(0, 0, 0, 1);
 
-        public static Color red
-        {
-            get { return new Color(1, 0, 0, 1); }
-        }
+        public static Color red { get; } = new Color(1, 0, 0, 1);
 
-        public static Color green
-        {
-            get { return new Color(0, 1, 0, 1); }
-        }
+        public static Color green { get; } = new Color(0, 1, 0, 1);
 
-        public static Color blue
-        {
-            get { return new Color(0, 0, 1, 1); }
-        }
+        public static Color blue { get; } = new Color(0, 0, 1, 1);
 
-        public static Color yellow
-        {
-            get { return new Color(1, 0.92156863f, 0.015686275f, 1); }
-        }
+        public static Color yellow { get; } = new Color(1, 0.92156863f, 0.015686275f, 1);
     }
 
     [Serializable]
@@ -106,10 +88,7 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 zero
-        {
-            get { return new Vector3(0, 0, 0); }
-        }
+        public static Vector3 zero { get; } = new Vector3(0, 0, 0);
     }
 
     [Serializable]

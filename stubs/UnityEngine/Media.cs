@@ -99,10 +99,7 @@ namespace UnityEngine.Video
         AudioSource,
     }
 
-    /// <summary>
-    /// Plays any source as a blank clip of CLIP_FRAMES frames: Prepare is done on the next frame,
-    /// and a playing video moves one frame per engine frame, then stops.
-    /// </summary>
+    // Any source is a blank clip: prepared on the next frame, then one clip frame per engine frame.
     public sealed class VideoPlayer : Behaviour
     {
         private const int CLIP_FRAMES = 60;

@@ -1,9 +1,7 @@
 // Stand-in for the Unity engine: Object, the base of every engine object (identity, name, Destroy, Instantiate, Unity-style null)
 namespace UnityEngine
 {
-    /// <summary>
-    /// A destroyed object compares equal to null and is false as a bool, as in Unity.
-    /// </summary>
+    // A destroyed object equals null and is false as a bool, as in Unity.
     public class Object
     {
         private static int s_nextInstanceId;
@@ -62,7 +60,7 @@ namespace UnityEngine
 
         public static bool operator ==(Object x, Object y)
         {
-            return IsAlive(x) || IsAlive(y) ? ReferenceEquals(x, y) : true;
+            return ReferenceEquals(x, y) || !IsAlive(x) && !IsAlive(y);
         }
 
         public static bool operator !=(Object x, Object y)

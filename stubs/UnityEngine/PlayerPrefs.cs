@@ -6,10 +6,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// Each key holds an int or a string; the file (one JSON object) is rewritten on every change
-    /// and read again when the device folder changes.
-    /// </summary>
+    // Ints and strings; the file is rewritten on every change, read again when the folder changes.
     public class PlayerPrefs
     {
         private static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();

@@ -2,21 +2,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// A prefab file: { "name", "active" (default true), "components": [ { "type": full type name,
-    /// field or engine property: value, ... } ], "children": [ objects ] }. A string for an engine
-    /// object field is a path inside the prefab ("" the root, "A/B" child B of child A); a Button's
-    /// onClick (any UnityEvent) is a list of { "target": path, "method": name, "arg": value }.
-    /// Objects get a RectTransform unless they list a "UnityEngine.Transform" component.
-    /// </summary>
+    // { name, active, components: [ { type, field: value } ], children }; RectTransforms unless a Transform is listed.
     internal static class Prefab
     {
         internal static GameObject Load(string file)
@@ -24,17 +19,14 @@ namespace UnityEngine
             JsonDocumentOptions options = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
             using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file), options))
             {
-                List<KeyValuePair<Component, JsonElement>> components = new List<KeyValuePair<Component, JsonElement>>();
+                List<(Component, JsonElement)> components = new List<(Component, JsonElement)>();
                 GameObject root = Build(document.RootElement, null, components);
-                foreach (KeyValuePair<Component, JsonElement> pair in components)
-                {
-                    Apply(pair.Key, pair.Value, root);
-                }
+                components.ForEach(pair => Apply(pair.Item1, pair.Item2, root));
                 return root;
             }
         }
 
-        private static GameObject Build(JsonElement element, Transform parent, List<KeyValuePair<Component, JsonElement>> components)
+        private static GameObject Build(JsonElement element, Transform parent, List<(Component, JsonElement)> components)
         {
             JsonElement value;
             List<JsonElement> entries = new List<JsonElement>();
@@ -44,16 +36,12 @@ namespace UnityEngine
             }
             List<Type> types = entries.ConvertAll(entry => FindType(entry.GetProperty("type").GetString()));
             GameObject go = new GameObject(element.TryGetProperty("name", out value) ? value.GetString() : "GameObject", true, !types.Contains(typeof(Transform)));
-            go.m_activeSelf = !element.TryGetProperty("active", out value) || value.GetBoolean();
+            go.activeSelf = !element.TryGetProperty("active", out value) || value.GetBoolean();
             go.transform.SetParentInternal(parent);
             for (int i = 0; i < entries.Count; i++)
             {
-                Component component = typeof(Transform).IsAssignableFrom(types[i]) ? go.transform : (Component)Serialization.CreateInstance(types[i]);
-                if (!(component is Transform))
-                {
-                    go.Attach(component);
-                }
-                components.Add(new KeyValuePair<Component, JsonElement>(component, entries[i]));
+                Component component = typeof(Transform).IsAssignableFrom(types[i]) ? go.transform : go.Attach((Component)Serialization.CreateInstance(types[i]));
+                components.Add((component, entries[i]));
             }
             if (element.TryGetProperty("children", out value))
             {
@@ -102,17 +90,10 @@ namespace UnityEngine
             {
                 return Reference(value.GetString(), type, root);
             }
-            if (type == typeof(string) || type == typeof(bool))
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string))
             {
-                return type == typeof(bool) ? value.GetBoolean() : value.GetString();
-            }
-            if (type.IsEnum)
-            {
-                return value.ValueKind == JsonValueKind.String ? Enum.Parse(type, value.GetString(), true) : Enum.ToObject(type, value.GetInt64());
-            }
-            if (type.IsPrimitive)
-            {
-                return System.Convert.ChangeType(type == typeof(float) || type == typeof(double) ? (object)value.GetDouble() : value.GetInt64(), type, CultureInfo.InvariantCulture);
+                // An enum by name or number.
+                return value.Deserialize(type, new JsonSerializerOptions { Converters = { new JsonStringEnumConverter() } });
             }
             if (typeof(UnityEventBase).IsAssignableFrom(type))
             {
@@ -167,13 +148,10 @@ namespace UnityEngine
         {
             for (int pass = 0; pass < 2; pass++)
             {
-                foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(fullName, false)).FirstOrDefault(found => found != null);
+                if (type != null)
                 {
-                    Type type = assembly.GetType(fullName, false);
-                    if (type != null)
-                    {
-                        return type;
-                    }
+                    return type;
                 }
                 foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
                 {

@@ -6,11 +6,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// Loads from &lt;AppFolder&gt;/Resources: "&lt;path&gt;.prefab.json" as a template GameObject,
-    /// "&lt;path&gt;.json" or ".txt" as a TextAsset. The same path gives the same asset until
-    /// Engine.Reset; a missing one gives null.
-    /// </summary>
+    // AppFolder/Resources/<path>.prefab.json, else .json or .txt as a TextAsset; cached until Reset.
     public sealed class Resources
     {
         internal static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();

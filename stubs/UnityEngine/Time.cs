@@ -8,10 +8,7 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; private set; }
 
-        public static float fixedDeltaTime
-        {
-            get { return 0.02f; }
-        }
+        public static float fixedDeltaTime { get; } = 0.02f;
 
         public static float timeScale { get; set; } = 1;
 

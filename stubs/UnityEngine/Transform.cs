@@ -5,10 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>
-    /// Parent, children in order, local position and scale. The world position is the parent's
-    /// plus the local one (no rotation or scale: nothing is drawn).
-    /// </summary>
+    // The world position is the parent's plus the local one (nothing is drawn: no rotation).
     public class Transform : Component, IEnumerable
     {
         private Transform m_parent;

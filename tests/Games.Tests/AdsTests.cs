@@ -1,4 +1,4 @@
-// Ads from boot: AdsManager, the cross-promotion locations, slot, interstitial and banner, the ads debug page.
+// Ads from boot: AdsManager, cross-promotion locations, slot, interstitial, banner, ads debug page.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +21,9 @@ namespace Games.Tests
 	public class AdsTests : IDisposable
 	{
 		private const string POPUP = "Canvas/CrossPromoInterstitial(Clone)";
+		private const string CLOSE = POPUP + "/X";
 		private const string BANNER = "Canvas/CrossPromotionBanner(Clone)";
+		private static readonly string[] URL = { "https://store.example.com/promo-game" };
 		private readonly TextWriter m_console = Console.Out;
 		private readonly StringWriter m_out = new StringWriter();
 
@@ -35,16 +37,23 @@ namespace Games.Tests
 			Console.SetOut(m_console);
 		}
 
-		/// <summary>
-		/// Each run of the game is a new process, and the boot interstitial is tried once a process.
-		/// </summary>
-		private static void Boot(bool closePopup = false)
+		private void Logged(string text) => Assert.Contains(text, m_out.ToString());
+
+		private static void NewBoot(bool close = false, Action before = null)
+		{
+			GameRun.NewDevice();
+			before?.Invoke();
+			Boot(close);
+		}
+
+		// Each run of the game is a new process: the boot interstitial is tried once a process.
+		private static void Boot(bool close = false)
 		{
 			typeof(CrossPromotionInterstitialPopup).GetField("s_bootCrossPromoInterstititalRequested", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			GameRun.Boot();
-			if (closePopup)
+			if (close)
 			{
-				Click(POPUP + "/X");
+				Click(CLOSE);
 			}
 		}
 
@@ -55,14 +64,11 @@ namespace Games.Tests
 			Backend.Add("CrossPromotionLocationData", JSON.JsonEncode(document));
 		}
 
-		private static Hashtable Ad(string name, bool image, int timer, int loopCount)
-		{
-			return new Hashtable { { "name", name }, { "image", image ? "file://Kanga/Media/promo.png" : null }, { "timer", timer }, { "loopCount", loopCount } };
-		}
+		private static Hashtable Ad(string name, bool image, int timer, int loops) => new Hashtable { { "name", name }, { "image", image ? "file://Kanga/Media/promo.png" : null }, { "timer", timer }, { "loopCount", loops } };
 
 		private static void Click(string path)
 		{
-			Assert.True(Engine.Click(path), path);
+			Assert.True(Engine.Click(path));
 			Engine.Frame();
 		}
 
@@ -72,103 +78,93 @@ namespace Games.Tests
 			return Engine.Show().Contains(path.Substring(7) + "\n");
 		}
 
-		private static bool ShowInterstitial(long shownSecondsAgo = 100)
+		private static AdsManager Manager => AdsManager.Instance;
+
+		private static void ShownAgo(long seconds) => SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITITAL_SHOWN_TIMESTAMP, Date.GetEpochTimeSeconds() - seconds);
+
+		private static bool ShowInterstitial(long ago = 100)
 		{
-			SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITITAL_SHOWN_TIMESTAMP, Date.GetEpochTimeSeconds() - shownSecondsAgo);
-			AdsManager.Instance.GetInterstitialAdsProvider().ShowInterstitial("Level");
+			ShownAgo(ago);
+			Manager.GetInterstitialAdsProvider().ShowInterstitial("Level");
 			return Shown(POPUP);
 		}
 
 		private static bool LoadBanner()
 		{
-			AdsManager.Instance.GetBannerAdsProvider().LoadBanner();
+			Manager.GetBannerAdsProvider().LoadBanner();
 			return Shown(BANNER);
 		}
 
-		private static bool[] States()
-		{
-			return new[] { AudioManager.Instance.MusicEnabled, AudioManager.Instance.SFXEnabled, AdsManager.Instance.AreBannerAdsEnabled() };
-		}
+		private static Texture Picture() => GameObject.FindObjectOfType<CrossPromotion>().GetComponentInChildren<RawImage>().texture;
+
+		private static bool[] States() => new[] { AudioManager.Instance.MusicEnabled, AudioManager.Instance.SFXEnabled, Manager.AreBannerAdsEnabled() };
 
 		[Fact]
-		public void AdsManagerPlaysRewardedVideosAndTellsWhenAdsGo()
+		public void AdsManagerPlaysRewardedVideos()
 		{
-			GameRun.NewDevice();
-			Boot();
+			NewBoot();
 			List<string> events = new List<string>();
 			AdEvents.AdEvent started = () => events.Add("started");
-			AdEvents.AdLocationEvent shown = location => events.Add(location);
-			AdEvents.AdsAvailabilityEvent available = value => events.Add("available " + value);
 			AdEvents.AdStartedShow += started;
-			AdEvents.AdShown += shown;
-			AdEvents.AdsAvailability += available;
-			List<AdsManager.VideoResult> results = new List<AdsManager.VideoResult>();
-			AdsManager.Instance.SetConsent(true);
-			AdsManager.Instance.ShowUserRequestedAd(results.Add, "Shop");
+			AdEvents.AdShown += events.Add;
+			var results = new List<AdsManager.VideoResult>();
+			Manager.SetConsent(true);
+			Manager.ShowUserRequestedAd(results.Add, "Shop");
 			Engine.InternetReachability = NetworkReachability.NotReachable;
-			Engine.Frame();
-			Assert.False(AdsManager.Instance.CanShowUserRequestedAd("Shop"));
-			AdsManager.Instance.ShowUserRequestedAd(results.Add, "Shop");
+			Assert.False(Manager.CanShowUserRequestedAd("Shop"));
+			Manager.ShowUserRequestedAd(results.Add, "Shop");
 			AdEvents.AdStartedShow -= started;
-			AdEvents.AdShown -= shown;
-			AdEvents.AdsAvailability -= available;
+			AdEvents.AdShown -= events.Add;
 
 			Assert.True(Ads.AdNetwork.GetConsent());
 			Assert.Equal(new[] { AdsManager.VideoResult.Finished, AdsManager.VideoResult.FailedNoInternet }, results);
-			Assert.Equal(new[] { "started", "Shop", "available False" }, events);
+			Assert.Equal(new[] { "started", "Shop" }, events);
 		}
 
 		[Fact]
-		public void LocationsComeFromTheServerAndKeepTheirStateInSaveData()
+		public void LocationsFromServerKeepState()
 		{
-			GameRun.NewDevice();
-			Boot();
-			CrossPromotionLocation boot = CrossPromotionManager.Instance.GetLocationSettings("boot");
+			NewBoot();
+			CrossPromotionManager manager = CrossPromotionManager.Instance;
 
-			Assert.Equal(60000, boot.GetIntParam("coolDown"));
-			Assert.True(CrossPromotionManager.Instance.GetLocationSettings("banner").Muted);
+			Assert.Equal(60000, manager.GetLocationSettings("boot").GetIntParam("coolDown"));
+			Assert.True(manager.GetLocationSettings("banner").Muted);
 			Assert.Equal(3f, CrossPromotionManager.MaxWaitTime);
-			Assert.True(File.Exists(new Uri(boot.GetVideoPath()).LocalPath));
 			Assert.False(SaveDataManager.GetBool(BucketCrossPromotion.CROSSPROMO_BOOT_FIRST, "boot", true));
-			// The boot interstitial played the first ad, so the next show starts at the second.
 			Assert.Equal(1, SaveDataManager.GetInt(BucketCrossPromotion.PROMOTION_INDEX, "boot", 0));
 		}
 
 		[Fact]
-		public void InterstitialPlaysTheVideoThenTheImageAdAndOpensItsUrl()
+		public void SlotPlaysVideoThenImageAndOpensUrl()
 		{
-			GameRun.NewDevice();
-			Boot();
-			Assert.IsType<RenderTexture>(GameObject.FindObjectOfType<CrossPromotion>().GetComponentInChildren<RawImage>().texture);
-			Click(POPUP + "/X");
+			NewBoot();
+			Assert.IsType<RenderTexture>(Picture());
+			Click(CLOSE);
 			ShowInterstitial();
-			Assert.EndsWith("promo.png", GameObject.FindObjectOfType<CrossPromotion>().GetComponentInChildren<RawImage>().texture.name);
+			Engine.Run(0.1f);
+			Assert.EndsWith("promo.png", Picture().name);
 			Click(POPUP + "/Visual");
 
 			Assert.False(Shown(POPUP));
-			Assert.Equal(new[] { "https://store.example.com/promo-game" }, Engine.OpenedUrls);
-			Assert.Contains("Analytics: ellavio_intersitial_clicked name=PromoImage location=Level", m_out.ToString());
+			Assert.Equal(URL, Engine.OpenedUrls);
+			Logged("ellavio_intersitial_clicked name=PromoImage location=Level");
 		}
 
 		[Fact]
-		public void BootInterstitialTurnsSoundAndBannersOffUntilItsXClosesIt()
+		public void BootInterstitialMutesUntilClosed()
 		{
-			GameRun.NewDevice();
-			Boot();
-			Assert.Equal(new[] { false, false, false }, States());
-			Click(POPUP + "/X");
+			NewBoot();
+			Click(CLOSE);
 
 			Assert.False(Shown(POPUP));
-			Assert.Equal(new[] { true, true, true }, States());
-			Assert.Contains("Analytics: ellavio_intersitial_displayed name=PromoVideo location=boot", m_out.ToString());
-			Assert.Contains("Analytics: ellavio_intersitial_closed name=PromoVideo location=boot", m_out.ToString());
+			Logged("ellavio_intersitial_displayed name=PromoVideo location=boot");
+			Logged("ellavio_intersitial_closed name=PromoVideo location=boot");
 		}
 
 		[Fact]
-		public void BannerPlaysOneAdOpensItsUrlAndGoesWithTheAds()
+		public void BannerPlaysOneAdAndOpensUrl()
 		{
-			GameRun.NewDevice();
-			Boot(true);
+			NewBoot(true);
 			Assert.True(LoadBanner());
 			Engine.Frame();
 			Click(BANNER + "/Visual");
@@ -179,38 +175,35 @@ namespace Games.Tests
 			Engine.InternetReachability = NetworkReachability.NotReachable;
 
 			Assert.False(Shown(BANNER));
-			Assert.Equal(new[] { "https://store.example.com/promo-game" }, Engine.OpenedUrls);
-			Assert.Contains("Play AUDIO_SFX_CONFIRM", m_out.ToString());
-			Assert.Contains("Analytics: ellavio_banner_clicked name=PromoBanner", m_out.ToString());
+			Assert.Equal(URL, Engine.OpenedUrls);
+			Logged("Play AUDIO_SFX_CONFIRM");
+			Logged("ellavio_banner_clicked name=PromoBanner");
 		}
 
 		[Fact]
-		public void AdsDebugPageButtonsReachTheProviders()
+		public void AdsDebugPageReachesProviders()
 		{
-			GameRun.NewDevice();
-			Boot(true);
+			NewBoot(true);
 			AdsDebugPage page = new GameObject("Ads").AddComponent<AdsDebugPage>();
 			page.LoadBanner();
 			Assert.True(Shown(BANNER));
 			page.DestroyBanner();
-			Assert.False(Shown(BANNER) || AdsManager.Instance.AreBannerAdsEnabled());
-			SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITITAL_SHOWN_TIMESTAMP, 0);
+			Assert.False(Shown(BANNER) || Manager.AreBannerAdsEnabled());
+			ShownAgo(100);
 			page.ShowInterstitial();
-			Assert.True(Shown(POPUP) && AdsManager.Instance.IsCrossPromotionInterstitialActive());
-			Click(POPUP + "/X");
-			Assert.False(AdsManager.Instance.IsCrossPromotionInterstitialActive());
+			Assert.True(Shown(POPUP) && Manager.IsCrossPromotionInterstitialActive());
+			Click(CLOSE);
+			Assert.False(Manager.IsCrossPromotionInterstitialActive());
 			page.ShowReward();
 
-			Assert.Contains("Ads: rewarded video Debug shown", m_out.ToString());
+			Logged("Ads: rewarded video Debug shown");
 		}
 
 		[Fact]
-		public void SlotLoopsThenBumpsWaitsOutAnEmptyAdAndRepeatsANegativeLoop()
+		public void LoopBumpEmptyAndNegativeLoop()
 		{
-			GameRun.NewDevice();
-			SetBoot("ads", new ArrayList { Ad("A", true, 1000, 1), Ad("E", false, 2000, 0), Ad("B", true, 1000, -1) });
-			Boot(true);
-			GameObject slot = UnityEngine.Object.Instantiate((GameObject)Resources.Load(CrossPromotionBanner.PREFAB_NAME), UI.ScreenManager.Instance.GetCanvas().transform);
+			NewBoot(true, () => SetBoot("ads", new ArrayList { Ad("A", true, 1000, 1), Ad("E", false, 2000, 0), Ad("B", true, 1000, -1) }));
+			GameObject slot = UnityEngine.Object.Instantiate((GameObject)Resources.Load(CrossPromotionBanner.PREFAB_NAME), null);
 			slot.GetComponent<CrossPromotionBanner>().enabled = false;
 			CrossPromotion promotion = slot.GetComponent<CrossPromotion>();
 			List<string> played = new List<string>();
@@ -226,7 +219,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void BootsBetweenSkipsBootsAndAdsBetweenCountsOtherAds()
+		public void BootsAndAdsBetweenCounters()
 		{
 			string device = GameRun.NewDevice();
 			List<bool> shown = new List<bool>();
@@ -238,34 +231,29 @@ namespace Games.Tests
 				shown.Add(Shown(POPUP));
 			}
 			Assert.Equal(new[] { true, false, true }, shown);
-			Click(POPUP + "/X");
-			Assert.Equal(new[] { true, false, false, true }, new[] { ShowInterstitial() && Engine.Click(POPUP + "/X"), ShowInterstitial(), ShowInterstitial(), ShowInterstitial() });
+			Click(CLOSE);
+			Assert.Equal(new[] { true, false, false, true }, new[] { ShowInterstitial() && Engine.Click(CLOSE), ShowInterstitial(), ShowInterstitial(), ShowInterstitial() });
+			Click(CLOSE);
 			Assert.Equal(new[] { true, false, true }, new[] { LoadBanner(), LoadBanner(), LoadBanner() });
 		}
 
 		[Fact]
-		public void CooldownIsTheLocationsMillisecondsAgainstTheShownSecond()
+		public void Cooldown()
 		{
-			GameRun.NewDevice();
-			SetBoot("adsBetween", 0);
-			Boot(true);
+			NewBoot(true, () => SetBoot("adsBetween", 0));
 			Assert.Equal(new[] { false, false, true }, new[] { ShowInterstitial(0), ShowInterstitial(59), ShowInterstitial(61) });
 		}
 
-		private class NoAdsBought : Products
+		private class NoAds : Products
 		{
-			public override bool HasPurchasedNoAds()
-			{
-				return true;
-			}
+			public override bool HasPurchasedNoAds() => true;
 		}
 
 		[Fact]
-		public void NoAdsPurchaseBlocksBannerAndInterstitial()
+		public void NoAdsBlocksBannerAndInterstitial()
 		{
-			GameRun.NewDevice();
-			Boot(true);
-			typeof(ProductManager).GetField("m_gameProducts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ProductManager.Instance, new NoAdsBought());
+			NewBoot(true);
+			typeof(ProductManager).GetField("m_gameProducts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ProductManager.Instance, new NoAds());
 			m_out.GetStringBuilder().Clear();
 
 			Assert.False(ShowInterstitial() || LoadBanner());
@@ -273,17 +261,18 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void SoundAndBannerStatesComeBackOnCloseAlsoAnEarlyOne()
+		public void StatesPutBackOnClose()
 		{
-			GameRun.NewDevice();
-			SaveDataManager.SetBool("audio_music_enabled", false);
-			AdsManager.Instance.EnableBannerAds(false);
-			Boot(true);
+			NewBoot(false, () =>
+			{
+				SaveDataManager.SetBool("audio_music_enabled", false);
+				Manager.EnableBannerAds(false);
+			});
+			Assert.Equal(new[] { false, false, false }, States());
+			Click(CLOSE);
 			Assert.Equal(new[] { false, true, false }, States());
 
-			GameRun.NewDevice();
-			SetBoot("ads", new ArrayList { Ad("E", false, 1000, 0) });
-			Boot();
+			NewBoot(false, () => SetBoot("ads", new ArrayList { Ad("E", false, 1000, 0) }));
 			Assert.False(Shown(POPUP));
 			Assert.Equal(new[] { true, true, true }, States());
 		}

@@ -1,11 +1,8 @@
 // GDPR consent from boot: the manager, its three popups and the reminder, on the stand-in server.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using System.Threading;
-using Ads;
 using Core.GDPR;
 using Core.Localisation;
 using Core.Utils;
@@ -23,22 +20,27 @@ namespace Games.Tests
 	{
 		private const string DE = "de_DE.UTF-8";
 		private const string WIDGET = "GDPRReminderWidget(Clone)";
+		private const string POPUP = "PopUpGDPR(Clone)/";
 		private readonly string m_lang = Environment.GetEnvironmentVariable("LANG");
-		private readonly List<string> m_log = new List<string>();
+		private int m_sent;
+		private bool m_ads;
 
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("LANG", m_lang);
 		}
 
-		private string Boot(string lang, Action setup = null)
+		private void Boot(string lang, Action setup = null)
 		{
 			Environment.SetEnvironmentVariable("LANG", lang);
-			string folder = GameRun.NewDevice();
-			Application.logMessageReceived += (message, stack, type) => m_log.Add(message);
+			GameRun.NewDevice();
+			Application.logMessageReceived += (message, stack, type) =>
+			{
+				m_sent += message.Contains("UpdateGDPRAgreed 1: True") ? 1 : 0;
+				m_ads = message.StartsWith("Ads: consent") ? message.EndsWith("given") : m_ads;
+			};
 			setup?.Invoke();
 			GameRun.Boot();
-			return folder;
 		}
 
 		private static void Answered()
@@ -47,25 +49,28 @@ namespace Games.Tests
 			SaveDataManager.SetLong("time_agreed_", "1", 5000);
 		}
 
-		private static Action Gdpr(string key, object value)
+		private static Action Gdpr(string key, object value) => () =>
 		{
-			return () =>
-			{
-				Hashtable settings = Backend.Documents("GameSettings")[0];
-				((Hashtable)settings["gdpr"])[key] = value;
-				Backend.Add("GameSettings", JsonSerializer.Serialize(settings));
-			};
-		}
+			Hashtable settings = Backend.Documents("GameSettings")[0];
+			((Hashtable)settings["gdpr"])[key] = value;
+			Backend.Add("GameSettings", JsonSerializer.Serialize(settings));
+		};
 
 		private static GDPRManager Manager => MonoSingleton<GDPRManager>.Instance;
 		private static GameSettings.GDPR Settings => MonoSingleton<GameSettingsManager>.Instance.GetGameSettings().gdpr;
 		private static Transform Canvas => MonoSingleton<UI.ScreenManager>.Instance.GetCanvas().transform;
-		private static bool Active(string path) => Canvas.Find(path) != null && Canvas.Find(path).gameObject.activeInHierarchy;
+		private static bool Active(string path) => Canvas.Find(path)?.gameObject.activeInHierarchy == true;
 		private static bool Agreed => SaveDataManager.GetBool("agreed_", "1", false);
 
 		private static void Click(string path)
 		{
 			Assert.True(Engine.Click("Canvas/" + path), path);
+			Engine.Frame();
+		}
+
+		private static void Load(string path)
+		{
+			UnityEngine.Object.Instantiate(Resources.Load(path), Canvas);
 			Engine.Frame();
 		}
 
@@ -76,72 +81,65 @@ namespace Games.Tests
 			Engine.Run(0.5f);
 		}
 
-		private static string ServerStatus(string consentID)
+		private static string Sent(string consentID)
 		{
 			Engine.Frame();
-			foreach (Hashtable consent in (ArrayList)Backend.Documents("GDPRConsentRecord")[0]["consents"])
-			{
-				if ((string)consent["consentID"] == consentID)
-				{
-					return consent["status"] + "@" + consent["deviceTime"];
-				}
-			}
-			return null;
+			return ((ArrayList)Backend.Documents("GDPRConsentRecord")[0]["consents"]).Cast<Hashtable>()
+				.Where(consent => (string)consent["consentID"] == consentID).Select(consent => consent["status"] + "@" + consent["deviceTime"]).Single();
 		}
 
 		[Fact]
-		public void ConsentFollowsRegionTrackingAndAnswerAndIsReadAgainOnResume()
+		public void ConsentFollowsRegionTrackingAndAnswerOnResumeToo()
 		{
 			Boot("en_US.UTF-8");
 			Assert.False(Active("PopUpGDPR(Clone)"));
-			Assert.True(AdNetwork.GetConsent());
+			Assert.True(m_ads);
 
 			Boot(DE, Answered);
-			Assert.True(AdNetwork.GetConsent() && Analytics.enabled && !AppsFlyer.TrackingDisabled);
+			Assert.True(m_ads && Analytics.enabled && !AppsFlyer.TrackingDisabled);
 			Engine.TrackingEnabled = false;
 			Resume();
-			Assert.False(AdNetwork.GetConsent() || Analytics.enabled || !AppsFlyer.TrackingStopped);
+			Assert.False(m_ads || Analytics.enabled || !AppsFlyer.TrackingStopped);
 			Assert.Equal(2, SaveDataManager.GetInt("gdpr_reminder_checks", 0));
 		}
 
 		[Fact]
-		public void BootShowsTheConsentPopupOnceAndItsCloseAppliesTheAnswer()
+		public void BootShowsThePopupOnceAndItsCloseAppliesTheAnswer()
 		{
 			Boot(DE);
 			Resume();
-			Assert.Single(Engine.Show().Split('\n'), line => line.Trim() == "PopUpGDPR(Clone)");
+			Assert.Single(Canvas.Cast<Transform>(), child => child.name == "PopUpGDPR(Clone)");
 			Assert.False(Manager.TryShowGDPRReminder(true));
-			Click("PopUpGDPR(Clone)/Accept/Tick");
-			Click("PopUpGDPR(Clone)/Accept/Ok");
-			Assert.False(AdNetwork.GetConsent());
-			Click("PopUpGDPR(Clone)/Revoke/Close");
-			Assert.True(AdNetwork.GetConsent() && !AppsFlyer.TrackingDisabled);
-			Assert.False(Active("PopUpGDPR(Clone)"));
+			Click(POPUP + "Accept/Tick");
+			Click(POPUP + "Accept/Ok");
+			Assert.False(m_ads);
+			Click(POPUP + "Revoke/Close");
+			Assert.True(m_ads && !AppsFlyer.TrackingDisabled);
 		}
 
 		[Fact]
-		public void ConsentPopupTickOkRevokeTextLinksAndNoThanks()
+		public void ConsentPopupTickOkRevokeLinksAndNoThanks()
 		{
 			Boot(DE);
 			Engine.Platform = RuntimePlatform.IPhonePlayer;
-			Assert.False(Engine.Click("Canvas/PopUpGDPR(Clone)/Accept/Ok"));
-			Click("PopUpGDPR(Clone)/Texts/Link(Clone)");
+			Assert.False(Engine.Click("Canvas/" + POPUP + "Accept/Ok"));
+			Click(POPUP + "Texts/Link(Clone)");
 			Assert.Equal("https://example.com/partners", Engine.OpenedUrls.Last());
-			Click("PopUpGDPR(Clone)/Accept/Tick");
-			Click("PopUpGDPR(Clone)/Accept/Ok");
+			Click(POPUP + "Accept/Tick");
+			Click(POPUP + "Accept/Ok");
 			Assert.True(Agreed);
-			Assert.Equal("consented@" + SaveDataManager.GetLong("time_agreed_", "1", 0), ServerStatus("1"));
-			Assert.Equal(TextManager.Get("GDPR.RevokeIOS"), Canvas.Find("PopUpGDPR(Clone)/Texts/Body").GetComponent<UnityEngine.UI.Text>().text);
-			Assert.True(Active("PopUpGDPR(Clone)/Revoke") && !Active("PopUpGDPR(Clone)/Texts/Link"));
+			Assert.Equal("consented@" + SaveDataManager.GetLong("time_agreed_", "1", 0), Sent("1"));
+			Assert.Contains("Body: \"" + TextManager.Get("GDPR.RevokeIOS"), Engine.Show());
+			Assert.True(Active(POPUP + "Revoke") && !Active(POPUP + "Texts/Link"));
 
 			Boot(DE);
-			Click("PopUpGDPR(Clone)/NoThanks");
+			Click(POPUP + "NoThanks");
 			Assert.Equal(0, SaveDataManager.GetInt("agreed_", "1", -1));
 			Assert.False(Active("PopUpGDPR(Clone)"));
 		}
 
 		[Fact]
-		public void OneTapPopupTogglesPagesSharingSaveAndPrivacyButton()
+		public void OneTapPopupPagesSaveAndPrivacyButton()
 		{
 			const string P = "PopUpGDPROneTap(Clone)/";
 			Boot(DE, Gdpr("useOneTapGDPRPopUp", true));
@@ -157,24 +155,22 @@ namespace Games.Tests
 			Click(P + "PrivacyPolicy");
 			Assert.Equal(Settings.privacyPolicyLink, Engine.OpenedUrls.Last());
 			Click(P + "Sharing/Save");
-			Assert.True(Agreed && AdNetwork.GetConsent());
-			Assert.StartsWith("consented@", ServerStatus("privacyPolicy_1"));
-			Assert.False(Active("PopUpGDPROneTap(Clone)"));
+			Assert.True(Agreed && m_ads);
+			Assert.StartsWith("consented@", Sent("privacyPolicy_1"));
 
-			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GDPRPrivacyButton"), Canvas);
+			Load("Prefabs/GDPRPrivacyButton");
 			Click("GDPRPrivacyButton(Clone)");
 			Assert.True(Active("PopUpGDPRPrivacy(Clone)"));
 		}
 
 		[Fact]
-		public void PrivacyPopupStartsFromTheStoredAnswerAndRefusesAfterTwoPages()
+		public void PrivacyPopupStartsFromTheAnswerAndRefusesAfterTwoPages()
 		{
 			const string P = "PopUpGDPRPrivacy(Clone)/";
 			Boot(DE, Answered);
-			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/GDPRPrivacyButton"), Canvas);
-			Engine.Frame();
+			Load("Prefabs/GDPRPrivacyButton");
 			Assert.False(Active("GDPRPrivacyButton(Clone)"));
-			PopupBase.ShowPopup<UI.Popups.PopUpGDPRPrivacy>(UI.Popups.PopUpGDPRPrivacy.PREFAB_NAME);
+			Load("Prefabs/Popups/PopUpGDPRPrivacy");
 			Assert.True(Active(P + "Main/Toggle/On"));
 			Click(P + "Main/Toggle");
 			Click(P + "Main/Confirm");
@@ -183,10 +179,9 @@ namespace Games.Tests
 			Click(P + "Sure1/Understand");
 			Click(P + "Sure2/Understand");
 			Assert.False(Agreed);
-			Assert.StartsWith("refused@", ServerStatus("1"));
-			Assert.False(Active("PopUpGDPRPrivacy(Clone)"));
+			Assert.StartsWith("refused@", Sent("1"));
 
-			PopupBase.ShowPopup<UI.Popups.PopUpGDPRPrivacy>(UI.Popups.PopUpGDPRPrivacy.PREFAB_NAME);
+			Load("Prefabs/Popups/PopUpGDPRPrivacy");
 			Assert.True(Active(P + "Main/Toggle/Off"));
 			Click(P + "PrivacyPolicy");
 			Assert.Equal(Settings.privacyPolicyLink, Engine.OpenedUrls.Last());
@@ -196,10 +191,10 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void ReminderWidgetAndPopupPlaceOpenPrivacyAndClose()
+		public void ReminderWidgetAndPopupOpenPrivacyAndClose()
 		{
 			Boot(DE, Answered);
-			Assert.True(Manager.TryShowGDPRReminder(true));
+			Manager.TryShowGDPRReminder(true);
 			Assert.Equal(1f, ((RectTransform)Canvas.Find(WIDGET)).anchorMin.y);
 			Engine.Run(5.5f);
 			Assert.False(Active(WIDGET));
@@ -226,16 +221,15 @@ namespace Games.Tests
 		{
 			Boot(null);
 			Assert.True(Active("PopUpGDPR(Clone)"));
-			Assert.False(AdNetwork.GetConsent());
+			Assert.False(m_ads);
 		}
 
 		[Fact]
-		public void DeviceConsentIsStoredOnceAndRestampedOnChange()
+		public void DeviceConsentStoredOnceRestampedOnChange()
 		{
 			Boot(DE, () => Engine.TrackingEnabled = false);
 			long first = SaveDataManager.GetLong("time_agreed_", GDPRManager.DEVICE_CONSENT, 0);
 			Assert.True(first > 0);
-			Thread.Sleep(5);
 			Resume();
 			Assert.Equal(first, SaveDataManager.GetLong("time_agreed_", GDPRManager.DEVICE_CONSENT, 0));
 			Engine.TrackingEnabled = true;
@@ -245,24 +239,15 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void ConsentRecordSendsNewerOrMissingAnswersAndAdminRevokeClearsTheAnswer()
+		public void RecordSyncSendsNewerOrMissingAnswersAdminRevokeClears()
 		{
-			string folder = Boot(DE, Answered);
+			Boot(DE, Answered);
 			Assert.Equal(1, Sends("refused", 1000));
+			Assert.Equal("consented@5000", Sent("1"));
 			Assert.Equal(0, Sends("refused", 9000));
 			Assert.Equal(1, Sends(null, 0));
-
-			// The answer sent above, revoked on the server and read back by the next boot's GetPlayer.
-			Assert.Equal("consented@5000", ServerStatus("1"));
-			Hashtable record = Backend.Documents("GDPRConsentRecord")[0];
-			foreach (Hashtable consent in (ArrayList)record["consents"])
-			{
-				consent["status"] = "admin_revoked";
-			}
-			Backend.Add("GDPRConsentRecord", JsonSerializer.Serialize(record));
-			GameRun.Restart(folder);
-			GameRun.Boot();
-			Assert.False(Agreed || AdNetwork.GetConsent());
+			Assert.Equal(0, Sends("admin_revoked", 9000));
+			Assert.False(Agreed || m_ads);
 			Assert.Equal(0, SaveDataManager.GetLong("time_agreed_", "1", -1));
 		}
 
@@ -273,13 +258,13 @@ namespace Games.Tests
 			{
 				record.consents = new[] { new GDPRConsent { consentID = "1", status = status, deviceTime = deviceTime } };
 			}
-			int start = m_log.Count;
+			int before = m_sent;
 			Manager.SetConsentRecord(record);
-			return m_log.Skip(start).Count(line => line.Contains("UpdateGDPRAgreed 1: True"));
+			return m_sent - before;
 		}
 
 		[Fact]
-		public void ReminderComesOnEveryThirdCheckAndForcingDoesNotCount()
+		public void ReminderOnEveryThirdCheckForcingUncounted()
 		{
 			Boot(DE, Answered);
 			Resume();

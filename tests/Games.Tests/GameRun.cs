@@ -49,8 +49,7 @@ namespace Games.Tests
 		}
 
 		/// <summary>
-		/// Puts the postcard prefab in the bundle cache for the postcard at that server path, so no
-		/// run reaches the remote postcard host; returns the cached file.
+		/// Caches the postcard bundle of that server path (no run reaches the postcard host).
 		/// </summary>
 		public static string CachePostcard(string bundlePath)
 		{

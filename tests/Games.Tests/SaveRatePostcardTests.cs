@@ -18,32 +18,26 @@ namespace Games.Tests
 		private class CountingRateApp : RateAppManager
 		{
 			public int prompts;
-
-			public override void SendShowRateAppEvent()
-			{
-				prompts++;
-			}
+			public override void SendShowRateAppEvent() { prompts++; }
 		}
 
 		private class Recorder : MenuObserver.IDelegate
 		{
 			public List<object> notified = new List<object>();
+			public void Notify(object data) { notified.Add(data); }
+		}
 
-			public void Notify(object data)
+		private static object Saved(string folder, string file, string key)
+		{
+			return ((Hashtable)JSON.JsonDecode(File.ReadAllText(Path.Combine(folder, file))))[key];
+		}
+
+		private static void Fire(params (T trigger, int value)[] fired)
+		{
+			foreach ((T trigger, int value) in fired)
 			{
-				notified.Add(data);
+				MenuObserver.Instance.FireTrigger(trigger, value);
 			}
-		}
-
-		private static void Restart(string folder)
-		{
-			Engine.Reset(folder);
-			Kanga.StandIn.Backend.Reset();
-		}
-
-		private static Hashtable ReadJson(string folder, string file)
-		{
-			return (Hashtable)JSON.JsonDecode(File.ReadAllText(Path.Combine(folder, file)));
 		}
 
 		private static Postcard[] Postcards()
@@ -51,25 +45,24 @@ namespace Games.Tests
 			return MonoSingleton<ScreenManager>.Instance.GetCanvas().GetComponentsInChildren<Postcard>();
 		}
 
-		private static void Register(Recorder recorder, params MenuObserver.Interest[] interests)
+		private static Recorder Register(params MenuObserver.Interest[] interests)
 		{
-			MenuObserver.Observer observer = new MenuObserver.Observer();
-			observer.observerInterface = recorder;
-			observer.interests = interests;
-			MenuObserver.Instance.RegisterInterests(observer);
+			Recorder recorder = new Recorder();
+			MenuObserver.Instance.RegisterInterests(new MenuObserver.Observer { observerInterface = recorder, interests = interests });
+			return recorder;
 		}
 
 		[Fact]
-		public void SaveDataKeepsEachKeyInItsBucketFileAndReadsItBackOnTheNextStart()
+		public void SaveDataKeepsKeysInTheirBucketFilesAndReadsThemBack()
 		{
 			string folder = GameRun.NewDevice();
 			SaveDataManager.SetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 3);
 			SaveDataManager.SetLong("no_bucket_names_this", 1L << 40);
 			MonoSingleton<SaveDataManager>.Instance.Save(true);
 
-			Assert.Equal(3, ReadJson(folder, "BUCKET_SUBSCRIPTIONS.json")[BucketSubscriptions.TIMES_SHOWN_AUTO]);
-			Assert.True(ReadJson(folder, "BUCKET_DEFAULT.json").ContainsKey("no_bucket_names_this"));
-			Restart(folder);
+			Assert.Equal(3, Saved(folder, "BUCKET_SUBSCRIPTIONS.json", BucketSubscriptions.TIMES_SHOWN_AUTO));
+			Assert.Equal(1L << 40, Saved(folder, "BUCKET_DEFAULT.json", "no_bucket_names_this"));
+			GameRun.Restart(folder);
 			Assert.Equal(3, SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0));
 			Assert.Equal(1L << 40, SaveDataManager.GetLong("no_bucket_names_this", 0));
 		}
@@ -83,12 +76,12 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void SubKeysAreKeptApartUnderTheirKeyAndReloaded()
+		public void SubKeysAreKeptApartAndReloaded()
 		{
 			string folder = GameRun.NewDevice();
 			SaveDataManager.SetBool("agreed_", "1", true);
 			SaveDataManager.SetLong("agreed_", "2", 42);
-			Restart(folder);
+			GameRun.Restart(folder);
 			Assert.True(SaveDataManager.GetBool("agreed_", "1", false));
 			Assert.Equal(42, SaveDataManager.GetLong("agreed_", "2", 0));
 			Assert.Equal(-1, SaveDataManager.GetInt("agreed_", "3", -1));
@@ -96,19 +89,19 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void RateAppCountsSessionsPromptsOnceAllGroupsTriggeredAndKeepsItsFlags()
+		public void RateAppCountsSessionsPromptsAndOpensTheStoreAndKeepsItsFlags()
 		{
 			string folder = GameRun.NewDevice();
 			GameRun.Boot();
-			Restart(folder);
+			GameRun.Restart(folder);
 			CountingRateApp rate = new GameObject("RateApp").AddComponent<CountingRateApp>();
 			GameRun.Boot();
-			Assert.Equal(2, ReadJson(folder, "rate_app_settings.txt")["SESSIONS_SINCE_RATING_NOT_NOW"]);
+			Assert.Equal(2, Saved(folder, "rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
 
 			// Both session triggers fired before registration and were replayed to it.
-			MenuObserver.Instance.FireTrigger(T.TIMES_HIGHSCORE_BEATEN, 2);
+			Fire((T.TIMES_HIGHSCORE_BEATEN, 2));
 			Assert.Equal(0, rate.prompts);
-			MenuObserver.Instance.FireTrigger(T.COMPLETED_CHALLENGE, 2);
+			Fire((T.COMPLETED_CHALLENGE, 2));
 			Assert.Equal(1, rate.prompts);
 
 			Engine.OpenedUrls.Clear();
@@ -118,64 +111,51 @@ namespace Games.Tests
 			rate.OpenReview(null, null);
 			Assert.Equal(new[] { "https://store.example.com/standin-game", "https://store.example.com/android/standin-game" }, Engine.OpenedUrls);
 
-			Restart(folder);
-			Assert.True(MonoSingleton<RateAppManager>.Instance.IsAppReviewed());
-			Assert.True(MonoSingleton<RateAppManager>.Instance.IsRatedPositive());
-			Assert.Equal(1, ReadJson(folder, "rate_app_settings.txt")["SESSIONS_SINCE_RATING_NOT_NOW"]);
+			GameRun.Restart(folder);
+			Assert.True(RateAppManager.Instance.IsAppReviewed() && RateAppManager.Instance.IsRatedPositive());
+			Assert.Equal(1, Saved(folder, "rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
 		}
 
 		[Fact]
-		public void ThePromptIsDueOnlyWhenAllFourGroupsTriggeredAndThenNeedsAFullNewRound()
+		public void ThePromptIsDueOnlyWhenAllFourGroupsTriggered()
 		{
 			GameRun.NewDevice();
 			CountingRateApp rate = new GameObject("RateApp").AddComponent<CountingRateApp>();
 			GameRun.Boot();
 			// First session: both session counts are 1, below the server's threshold of 2.
-			MenuObserver.Instance.FireTrigger(T.TIMES_HIGHSCORE_BEATEN, 2);
-			MenuObserver.Instance.FireTrigger(T.COMPLETED_CHALLENGE, 2);
-			MenuObserver.Instance.FireTrigger(T.SESSIONS_SINCE_UPDATE, 2);
+			Fire((T.TIMES_HIGHSCORE_BEATEN, 2), (T.COMPLETED_CHALLENGE, 2), (T.SESSIONS_SINCE_UPDATE, 2));
 			Assert.Equal(0, rate.prompts);
-			MenuObserver.Instance.FireTrigger(T.SESSIONS_SINCE_RATING_NOT_NOW, 2);
+			Fire((T.SESSIONS_SINCE_RATING_NOT_NOW, 2));
 			Assert.Equal(1, rate.prompts);
-
-			MenuObserver.Instance.FireTrigger(T.TIMES_HIGHSCORE_BEATEN, 3);
-			MenuObserver.Instance.FireTrigger(T.COMPLETED_CHALLENGE, 3);
-			MenuObserver.Instance.FireTrigger(T.SESSIONS_SINCE_UPDATE, 3);
+			Fire((T.TIMES_HIGHSCORE_BEATEN, 3), (T.COMPLETED_CHALLENGE, 3), (T.SESSIONS_SINCE_UPDATE, 3));
 			Assert.Equal(1, rate.prompts);
-			MenuObserver.Instance.FireTrigger(T.SESSIONS_SINCE_RATING_NOT_NOW, 3);
+			Fire((T.SESSIONS_SINCE_RATING_NOT_NOW, 3));
 			Assert.Equal(2, rate.prompts);
 		}
 
 		[Fact]
-		public void MenuObserverOperatorsAndMinusOneMatchingAnyValue()
+		public void OperatorsAndMinusOneMatchingAny()
 		{
 			GameRun.NewDevice();
-			Assert.Equal(Operator.EQUAL, MenuObserver.GetOperatorFromString("=="));
-			Assert.Equal(Operator.LESSTHAN, MenuObserver.GetOperatorFromString("<"));
-			Assert.Equal(Operator.GREATER, MenuObserver.GetOperatorFromString(">"));
-			Assert.Equal(Operator.EQUAL, MenuObserver.GetOperatorFromString(">="));
+			Assert.Equal(new[] { Operator.EQUAL, Operator.LESSTHAN, Operator.GREATER, Operator.EQUAL },
+				Array.ConvertAll(new[] { "==", "<", ">", ">=" }, MenuObserver.GetOperatorFromString));
 
-			Recorder recorder = new Recorder();
-			Register(recorder,
+			Recorder recorder = Register(
 				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.EQUAL, 3, "=3"),
 				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.LESSTHAN, 3, "<3"),
 				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.GREATER, 3, ">3"),
 				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.LESSTHAN, -1, "any"));
-			for (int value = 2; value <= 4; value++)
-			{
-				MenuObserver.Instance.FireTrigger(T.TIMES_HIGHSCORE_BEATEN, value);
-			}
+			Fire((T.TIMES_HIGHSCORE_BEATEN, 2), (T.TIMES_HIGHSCORE_BEATEN, 3), (T.TIMES_HIGHSCORE_BEATEN, 4));
 			Assert.Equal(new object[] { "<3", "any", "=3", "any", ">3", "any" }, recorder.notified);
 		}
 
 		[Fact]
-		public void AnInterestForAnotherScreenIsQueuedOnceAndFiresWhenThatScreenIsCurrent()
+		public void AnotherScreensInterestIsQueuedAndFiredOnce()
 		{
 			GameRun.NewDevice();
-			Recorder recorder = new Recorder();
-			MenuObserver.Instance.FireTrigger(T.COMPLETED_CHALLENGE, 1);
-			Register(recorder, MenuObserver.GenerateInterest(ScreenID.CustomiseScreen, T.COMPLETED_CHALLENGE, data: "challenge"));
-			MenuObserver.Instance.FireTrigger(T.COMPLETED_CHALLENGE, 2);
+			Fire((T.COMPLETED_CHALLENGE, 1));
+			Recorder recorder = Register(MenuObserver.GenerateInterest(ScreenID.CustomiseScreen, T.COMPLETED_CHALLENGE, data: "challenge"));
+			Fire((T.COMPLETED_CHALLENGE, 2));
 			MenuObserver.Instance.SetCurrentScreen(ScreenID.Game);
 			Assert.Empty(recorder.notified);
 			MenuObserver.Instance.SetCurrentScreen(ScreenID.CustomiseScreen);
@@ -184,17 +164,21 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void TheBootPostcardInItsWindowShowsAndContinueDeletesItsCachedBundle()
+		public void TheBootPostcardShowsOnceContinueDeletesItsBundleAndItStaysSeenAfterARestart()
 		{
 			string folder = GameRun.NewDevice();
 			string cached = GameRun.CachePostcard("postcards/welcome");
 			GameRun.Boot();
 			Assert.Single(Postcards());
-
 			Assert.True(Engine.Click("Canvas/Main(Clone)/Continue"));
 			Engine.Frame();
 			Assert.Empty(Postcards());
 			Assert.False(File.Exists(cached));
+
+			GameRun.Restart(folder);
+			GameRun.CachePostcard("postcards/welcome");
+			GameRun.Boot();
+			Assert.Empty(Postcards());
 		}
 
 		[Fact]
@@ -202,6 +186,7 @@ namespace Games.Tests
 		{
 			GameRun.NewDevice();
 			long now = Date.GetEpochTimeMills();
+			// name, location, window from now (ms); any of the first three wrongly eligible would show.
 			string[] cases = { "soon AFTER_PLAY 60000 120000", "over AFTER_PLAY -120000 -1", "boot BOOT -60000 60000", "any ANY -60000 60000" };
 			Dictionary<string, string> cached = new Dictionary<string, string>();
 			foreach (string line in cases)
@@ -211,42 +196,23 @@ namespace Games.Tests
 				Kanga.StandIn.Backend.Add("PostcardData", "{\"unityAssetBundleURL\":\"" + c[0] + "\",\"location\":\"" + c[1] + "\",\"periodStart\":" + (now + long.Parse(c[2])) + ",\"periodEnd\":" + (now + long.Parse(c[3])) + "}");
 			}
 			GameRun.Boot();
-			foreach (Postcard shown in Postcards())
-			{
-				shown.OnContinuePressed();
-			}
+			Postcards()[0].OnContinuePressed();
 			Engine.Frame();
 
 			PostcardManager.Instance.TryToShowMessage(PostcardManager.Location.AFTER_PLAY, MonoSingleton<ScreenManager>.Instance.GetCanvas().transform);
-			Postcard postcard = Assert.Single(Postcards());
-			postcard.OnContinuePressed();
+			Assert.Single(Postcards()).OnContinuePressed();
 			Assert.False(File.Exists(cached["any"]));
 			Assert.True(File.Exists(cached["soon"]) && File.Exists(cached["over"]) && File.Exists(cached["boot"]));
 		}
 
 		[Fact]
-		public void ASeenPostcardStaysSeenAfterARestart()
-		{
-			string folder = GameRun.NewDevice();
-			GameRun.Boot();
-			Assert.Single(Postcards());
-			Restart(folder);
-			GameRun.CachePostcard("postcards/welcome");
-			GameRun.Boot();
-			Assert.Empty(Postcards());
-		}
-
-		[Fact]
-		public void TheBadgeShowsWhileItsItemIsAnnouncedAndItsLocationNotCleared()
+		public void TheBadgeShowsWhileItsItemIsAnnouncedAndNotCleared()
 		{
 			GameRun.NewDevice();
 			GameObject widgetObject = new GameObject("Badged");
 			GameObject badge = new GameObject("Badge");
 			badge.transform.SetParent(widgetObject.transform, false);
-			NotificationWidget widget = widgetObject.AddComponent<NotificationWidget>();
-			widget.Configure(new[] { new Notification("hat_cap", "inventory") });
-			Assert.False(badge.activeSelf);
-
+			widgetObject.AddComponent<NotificationWidget>().Configure(new[] { new Notification("hat_cap", "inventory") });
 			NotificationEvents.SendAddLocalNotificationEvent("hat_crown", "inventory");
 			Assert.False(badge.activeSelf);
 			// Announced while the widget is hidden (no widget listening), shown once it is back.

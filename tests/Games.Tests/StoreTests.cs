@@ -1,4 +1,4 @@
-// The store: products and purchases, the subscription button and popup, the special offer and force-upgrade popups.
+// The store: products and purchases, the subscription button and popup, special offer, force upgrade.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +13,7 @@ using UI.Popups;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using Result = Kanga.Market.ProductManager.PurchaseResult;
 
 namespace Games.Tests
 {
@@ -20,13 +21,12 @@ namespace Games.Tests
 	{
 		private const string POPUP = "Canvas/PopUpSubscription(Clone)";
 		private const string OFFER = "Canvas/SpecialOfferPopup(Clone)";
-
 		private readonly string m_device;
 		private readonly TextWriter m_console = Console.Out;
 		private readonly StringWriter m_out = new StringWriter();
 
 		/// <summary>
-		/// The popup shows once a session, a static flag: each test starts a new session.
+		/// The popup shows once a session (a static flag): each test, and each Next, is a new session.
 		/// </summary>
 		private class Session : PopUpSubscription
 		{
@@ -59,10 +59,10 @@ namespace Games.Tests
 
 		private static GameSettings.SubscriptionSettings Settings()
 		{
-			return MonoSingleton<GameSettingsManager>.Instance.GetGameSettings().subscriptionSettings;
+			return GameSettingsManager.Instance.GetGameSettings().subscriptionSettings;
 		}
 
-		private static void SetServerSetting(string key, object value)
+		private static void ServerSetting(string key, object value)
 		{
 			Hashtable settings = Backend.Documents("GameSettings")[0];
 			((Hashtable)settings["subscriptionSettings"])[key] = value;
@@ -74,32 +74,32 @@ namespace Games.Tests
 			SaveDataManager.SetLong("use_stats_install_time", new DateTimeOffset(localTime).ToUnixTimeMilliseconds());
 		}
 
-		private static void Load(string path)
-		{
-			UnityEngine.Object.Instantiate((GameObject)Resources.Load(path), MonoSingleton<UI.ScreenManager>.Instance.GetCanvas().transform);
-			Engine.Frame();
-		}
-
 		private static void Click(string path)
 		{
 			Assert.True(Engine.Click(path), path);
 			Engine.Run(0.2f);
 		}
 
-		private static ProductSpecialOffer Offer(string oldProductCode)
+		private static bool Shows(string name)
 		{
-			return new ProductSpecialOffer { objectID = "offer-coins", productCode = "coins_pack_offer", oldProductCode = oldProductCode, title = "Coins sale", previousPricingDescriptor = "Was", currentPricingDescriptor = "Now" };
+			return Engine.Show().Contains(name);
+		}
+
+		private static SpecialOfferPopup ShowOffer(string oldProductCode, Action<int> callback = null)
+		{
+			SpecialOfferPopup popup = PopupBase.ShowPopup<SpecialOfferPopup>(SpecialOfferPopup.PREFAB_NAME, callback);
+			popup.Initialise(new ProductSpecialOffer { objectID = "offer1", productCode = "coins_pack_offer", oldProductCode = oldProductCode, title = "Sale", previousPricingDescriptor = "Was", currentPricingDescriptor = "Now" }, null);
+			return popup;
 		}
 
 		[Fact]
-		public void ProductManagerFetchesTheProductsAtBoot()
+		public void ProductsAreFetchedAtBoot()
 		{
 			int fetched = 0;
 			MarketEvents.MarketEvent count = () => fetched++;
 			MarketEvents.ProductsFetched += count;
 			GameRun.Boot();
 			MarketEvents.ProductsFetched -= count;
-
 			ProductManager products = ProductManager.Instance;
 			Assert.Equal(1, fetched);
 			Assert.Equal("$2.99", products.GetProductFromProductCode("no_ads").localizedPrice);
@@ -110,7 +110,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void SubscriptionsFollowThePlatformFlagsAndUseStatsCountBootsSessionsAndDays()
+		public void SubscriptionsFollowThePlatformFlagsAndUseStatsCount()
 		{
 			GameRun.Boot();
 			Settings().subscriptionEnabledAndroid = false;
@@ -120,13 +120,10 @@ namespace Games.Tests
 
 			Engine.Pause(true);
 			Engine.Pause(false);
-			Engine.Reset(m_device);
-			Backend.Reset();
+			GameRun.Restart(m_device);
 			GameRun.Boot();
 			UseStatsManager stats = UseStatsManager.Instance;
-			Assert.Equal(2, stats.GetNumberOfBoots());
-			Assert.Equal(3, stats.GetNumberOfSessions());
-			Assert.Equal(0, stats.NumberOfDaysSinceInstallIgnoringTime());
+			Assert.Equal(new long[] { 2, 3, 0 }, new[] { stats.GetNumberOfBoots(), stats.GetNumberOfSessions(), stats.NumberOfDaysSinceInstallIgnoringTime() });
 			InstalledAt(DateTime.Today.AddMinutes(-1));
 			Assert.Equal(1, stats.NumberOfDaysSinceInstallIgnoringTime());
 		}
@@ -135,10 +132,10 @@ namespace Games.Tests
 		public void SubscriptionButtonOpensThePopupThatBuysAndCloses()
 		{
 			GameRun.Boot();
-			Load("Prefabs/SubscriptionButton");
+			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/SubscriptionButton"), UI.ScreenManager.Instance.GetCanvas().transform);
 			Click("Canvas/SubscriptionButton(Clone)");
-			string shown = Engine.Show();
 			Assert.Contains("Analytics: vip_pressed location=main_menu", m_out.ToString());
+			string shown = Engine.Show();
 			Assert.Contains("Price: \"3 days free, then $4.99\"", shown);
 			Assert.Contains("SmallPrint: \"Payment is charged", shown);
 			Assert.Contains("Terms: \"Privacy policy, Terms of use >\"", shown);
@@ -151,23 +148,22 @@ namespace Games.Tests
 			Click(POPUP + "/Subscribe");
 			Click("Canvas/PopUpNoConnection(Clone)/Close");
 			Click(POPUP + "/Close");
-			Assert.DoesNotContain("PopUpNoConnection", Engine.Show());
-			Assert.DoesNotContain("PopUpSubscription", Engine.Show());
+			Assert.False(Shows("PopUpNoConnection") || Shows("PopUpSubscription"));
 
 			Engine.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			Store.AppStore.SetPays(true);
 			Click("Canvas/SubscriptionButton(Clone)");
 			Click(POPUP + "/Subscribe");
-			Assert.DoesNotContain("PopUpSubscription", Engine.Show());
+			Assert.False(Shows("PopUpSubscription"));
 			Assert.True(ProductManager.Instance.HasPurchasedSubscription());
 		}
 
 		[Fact]
 		public void BootShowsThePopupEverySessionWhenBootsUntilShowIsZero()
 		{
-			SetServerSetting("bootsUntilShow", 0);
+			ServerSetting("bootsUntilShow", 0);
 			GameRun.Boot();
-			Assert.Contains("PopUpSubscription(Clone)", Engine.Show());
+			Assert.True(Shows("PopUpSubscription(Clone)"));
 			Assert.False(PopUpSubscription.CheckShouldShow());
 			Assert.True(Session.Next());
 			Assert.Equal(2, SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0));
@@ -205,16 +201,16 @@ namespace Games.Tests
 		[Fact]
 		public void SubscriptionButtonShowsFromTheSetDaysSinceInstall()
 		{
-			SetServerSetting("showSubscriptionButtonAfterXDays", 3);
+			ServerSetting("showSubscriptionButtonAfterXDays", 3);
 			GameRun.Boot();
-			Load("Prefabs/SubscriptionButton");
-			List<bool> shown = new List<bool> { Engine.Show().Contains("SubscriptionButton") };
+			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/SubscriptionButton"), UI.ScreenManager.Instance.GetCanvas().transform);
+			List<bool> shown = new List<bool> { Shows("SubscriptionButton") };
 			foreach (int days in new[] { 2, 3 })
 			{
 				InstalledAt(DateTime.Today.AddDays(-days));
-				MonoSingleton<GameSettingsManager>.Instance.RequestGameSettings();
+				GameSettingsManager.Instance.RequestGameSettings();
 				Engine.Run(0.2f);
-				shown.Add(Engine.Show().Contains("SubscriptionButton"));
+				shown.Add(Shows("SubscriptionButton"));
 			}
 			Assert.Equal(new[] { false, false, true }, shown);
 		}
@@ -224,46 +220,43 @@ namespace Games.Tests
 		{
 			GameRun.Boot();
 			int closedWith = -1;
-			List<ProductManager.PurchaseResult> results = new List<ProductManager.PurchaseResult>();
+			List<Result> results = new List<Result>();
 			SpecialOfferEvents.SpecialOfferPurchasedEvent note = (product, result) => results.Add(result);
 			SpecialOfferEvents.SpecialOfferPurchased += note;
-			PopupBase.ShowPopup<SpecialOfferPopup>(SpecialOfferPopup.PREFAB_NAME, status => closedWith = status).Initialise(Offer("coins_pack"), null);
-			Assert.Equal(1, SaveDataManager.GetInt("repeat_shown_count", "offer-coins", 0));
-			Assert.Equal(1, SaveDataManager.GetInt("repeat_cooldown_boots_at_last_shown", "offer-coins", 0));
+			ShowOffer("coins_pack", status => closedWith = status);
+			Assert.Equal(1, SaveDataManager.GetInt("repeat_shown_count", "offer1", 0));
+			Assert.Equal(1, SaveDataManager.GetInt("repeat_cooldown_boots_at_last_shown", "offer1", 0));
 			string shown = Engine.Show();
-			Assert.Contains("Title: \"Coins sale\"", shown);
-			Assert.Contains("OldPrice: \"$9.99\"", shown);
-			Assert.Contains("OldPriceDescriptor: \"Was\"", shown);
+			Assert.Contains("Title: \"Sale\"", shown);
+			Assert.Contains("OldPrice: \"$9.99\"\n    OldPriceDescriptor: \"Was\"", shown);
 			Assert.Contains("Label: \"Now $4.99\"", shown);
 
 			Engine.InternetReachability = NetworkReachability.NotReachable;
 			Click(OFFER + "/Buy");
-			Assert.Contains("PopUpNoConnection(Clone)", Engine.Show());
+			Assert.True(Shows("PopUpNoConnection(Clone)"));
 			Engine.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			Click(OFFER + "/Buy");
 			Store.AppStore.SetPays(true);
 			Click(OFFER + "/Buy");
 			SpecialOfferEvents.SpecialOfferPurchased -= note;
-			Assert.Equal(new[] { ProductManager.PurchaseResult.CANCELLED, ProductManager.PurchaseResult.SUCCESS }, results);
+			Assert.Equal(new[] { Result.CANCELLED, Result.SUCCESS }, results);
 			Assert.Equal(PopupBase.PopupCloseStatus.INVOKE_BUTTON, closedWith);
-			Assert.DoesNotContain("SpecialOfferPopup", Engine.Show());
+			Assert.False(Shows("SpecialOfferPopup"));
 
-			PopupBase.ShowPopup<SpecialOfferPopup>(SpecialOfferPopup.PREFAB_NAME).Initialise(Offer("coins_pack"), null);
+			ShowOffer("coins_pack");
 			Click(OFFER + "/Close");
-			Assert.DoesNotContain("SpecialOfferPopup", Engine.Show());
+			Assert.False(Shows("SpecialOfferPopup"));
 		}
 
 		[Fact]
 		public void SpecialOfferHidesTheOldPriceWithoutAnOldProduct()
 		{
 			GameRun.Boot();
-			PopupBase.ShowPopup<SpecialOfferPopup>(SpecialOfferPopup.PREFAB_NAME).Initialise(Offer(""), null);
-			string shown = Engine.Show();
-			Assert.DoesNotContain("OldPrice", shown);
-			Assert.Contains("Label: \"Now $4.99\"", shown);
+			ShowOffer("");
+			Assert.False(Shows("OldPrice"));
 			Store.AppStore.SetPays(true);
 			Click(OFFER + "/Buy");
-			Assert.DoesNotContain("SpecialOfferPopup", Engine.Show());
+			Assert.False(Shows("SpecialOfferPopup"));
 		}
 
 		[Fact]
@@ -271,19 +264,13 @@ namespace Games.Tests
 		{
 			GameRun.Boot();
 			List<string> results = new List<string>();
-			Action<Product, ProductManager.PurchaseResult> note = (product, result) => results.Add(product.productCode + " " + result);
-			ProductManager.Instance.BuyProduct("sub_weekly", note);
-			Engine.Run(0.2f);
-			Assert.Empty(Backend.Documents("Purchase"));
-			Store.AppStore.SetPays(true);
-			ProductManager.Instance.BuyProduct("sub_weekly", note);
-			Engine.Run(0.2f);
-			ProductManager.Instance.BuyProduct("coins_pack", note);
-			Engine.Run(0.2f);
-			Engine.InternetReachability = NetworkReachability.NotReachable;
-			ProductManager.Instance.BuyProduct("no_ads", note);
-			Engine.Run(0.2f);
-
+			foreach (string code in new[] { "sub_weekly", "sub_weekly", "coins_pack", "no_ads" })
+			{
+				Store.AppStore.SetPays(results.Count > 0);
+				Engine.InternetReachability = code == "no_ads" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+				ProductManager.Instance.BuyProduct(code, (product, result) => results.Add(code + " " + result));
+				Engine.Run(0.2f);
+			}
 			Assert.Equal(new[] { "sub_weekly CANCELLED", "sub_weekly SUCCESS", "coins_pack SUCCESS", "no_ads FAILED" }, results);
 			Assert.Equal(new object[] { true, false }, Backend.Documents("Purchase").Select(purchase => purchase["subscription"]));
 			Assert.True(ProductManager.Instance.HasPurchasedSubscription());

@@ -4,9 +4,7 @@ namespace KangaRequests
     public class BaseOptions
     {
         public string requestGroupId;
-        /// <summary>
-        /// Milliseconds; 0 asks for no cached answer.
-        /// </summary>
+        // Milliseconds; 0 asks for no cached answer.
         public int cacheTimeOut;
     }
 }

@@ -5,9 +5,7 @@ namespace KangaRequests
 {
     public class CacheSearchCriteria
     {
-        /// <summary>
-        /// Matched against the stored documents by the type's Name (e.g. "Product").
-        /// </summary>
+        // Matched against the stored documents by the type's Name (e.g. "Product").
         public Type type;
         public bool includeInServerResponse = true;
     }

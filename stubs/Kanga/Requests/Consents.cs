@@ -1,6 +1,8 @@
 // Stand-in for the Kanga SDK's consent request: records the player's answer to one consent.
 using System;
 using System.Collections;
+using System.Linq;
+using System.Text.Json.Nodes;
 using Kanga;
 using Kanga.StandIn;
 
@@ -8,12 +10,24 @@ namespace KangaRequests
 {
     public static class Consents
     {
-        /// <summary>
-        /// Stores {consentID, status "consented"/"refused", deviceTime} in the player's GDPRConsentRecord (hit 0).
-        /// </summary>
+        // Puts {consentID, status, deviceTime} in the player's GDPRConsentRecord (hit 0), replacing an earlier one.
         public static void Update(string consentID, bool agreed, long deviceTime, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback)
         {
-            Backend.UpdateConsent(consentID, agreed, deviceTime, failCallback, successCallback);
+            string status = agreed ? "consented" : "refused";
+            Backend.Send("Consents.Update " + consentID + " " + status, () => Backend.WithPlayer(null, player =>
+            {
+                string playerId = (string)player["objectID"];
+                JsonObject record = Backend.Owned("GDPRConsentRecord", playerId).LastOrDefault() ?? new JsonObject { ["objectID"] = Backend.NewId(), ["playerID"] = playerId };
+                if (!(record["consents"] is JsonArray))
+                {
+                    record["consents"] = new JsonArray();
+                }
+                JsonArray consents = (JsonArray)record["consents"];
+                consents.RemoveAll(consent => consentID == (string)consent["consentID"]);
+                consents.Add(new JsonObject { ["consentID"] = consentID, ["status"] = status, ["deviceTime"] = deviceTime });
+                record["updatedAt"] = Backend.Now();
+                return Backend.Answer(Backend.Save("GDPRConsentRecord", record), "player " + playerId);
+            }), failCallback, successCallback);
         }
     }
 }

@@ -8,9 +8,7 @@ namespace KangaRequests
 {
     public static class Documents
     {
-        /// <summary>
-        /// Hits: the stored documents of searchCriteria.type (matched by the type's Name, e.g. "GameSettings").
-        /// </summary>
+        // Hits: the documents of searchCriteria.type (by its Name, e.g. "GameSettings").
         public static void GetDocuments(BaseOptions options, CacheSearchCriteria searchCriteria, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
             Backend.Query("Documents.GetDocuments", options, searchCriteria, null, failCallback, successCallback, cacheSuccessCallback);

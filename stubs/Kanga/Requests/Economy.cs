@@ -20,9 +20,7 @@ namespace KangaRequests
             }
         }
 
-        /// <summary>
-        /// Hits: the authenticated player's (and the shared) documents of searchCriteria.type; helperCriteria add helper objects.
-        /// </summary>
+        // Hits: the player's and the shared documents of searchCriteria.type.
         public static void GetInventory(BaseOptions options, CacheSearchCriteria searchCriteria, CacheSearchCriteria[] helperCriteria, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
             Backend.Query("Economy.GetInventory", options, searchCriteria, helperCriteria, failCallback, successCallback, cacheSuccessCallback);
@@ -33,12 +31,23 @@ namespace KangaRequests
             Backend.Query("Economy.GetInventoryItems", options, searchCriteria, helperCriteria, failCallback, successCallback, cacheSuccessCallback);
         }
 
-        /// <summary>
-        /// Succeeds when the receipt payload is not empty: hit 0 is the stored Purchase record.
-        /// </summary>
         public static void RequestAppStorePurchase(AppStorePurchaseOptions options, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback)
         {
-            Backend.Purchase("Economy.RequestAppStorePurchase", options.m_purchase, failCallback, successCallback);
+            Purchase("Economy.RequestAppStorePurchase", (JsonObject)options.m_purchase.DeepClone(), failCallback, successCallback);
+        }
+
+        // Succeeds with a non-empty receipt payload; hit 0 is the stored Purchase.
+        internal static void Purchase(string request, JsonObject purchase, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback)
+        {
+            Backend.Send(request + " " + purchase["productID"], () => string.IsNullOrEmpty((string)purchase["payload"])
+                ? Backend.Fail("The purchase of " + purchase["productID"] + " has no receipt payload.")
+                : Backend.WithPlayer(null, player =>
+                {
+                    purchase["objectID"] = Backend.NewId();
+                    purchase["playerID"] = (string)player["objectID"];
+                    purchase["purchasedAt"] = Backend.Now();
+                    return Backend.Answer(Backend.Save("Purchase", purchase), "purchase " + purchase["objectID"]);
+                }), failCallback, successCallback);
         }
     }
 }

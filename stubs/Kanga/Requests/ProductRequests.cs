@@ -12,9 +12,7 @@ namespace KangaRequests
         {
         }
 
-        /// <summary>
-        /// Hits: the Product documents; helperCriteria add ProductCategory documents.
-        /// </summary>
+        // Hits: the Product documents; helperCriteria add ProductCategory documents.
         public static void GetProducts(GetProductsOptions options, CacheSearchCriteria searchCriteria, CacheSearchCriteria[] helperCriteria, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
             Backend.Query("ProductRequests.GetProducts", options, searchCriteria, helperCriteria, failCallback, successCallback, cacheSuccessCallback);

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Text.Json.Nodes;
 using Kanga;
-using Kanga.StandIn;
 
 namespace KangaRequests
 {
@@ -19,14 +18,12 @@ namespace KangaRequests
             }
         }
 
-        /// <summary>
-        /// Succeeds when the receipt payload is not empty: hit 0 is the stored Purchase record. Not cached.
-        /// </summary>
+        // Stored as Economy.RequestAppStorePurchase stores a purchase; not cached.
         public static void Purchase(SubscriptionOptions options, string productID, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Action<ResponseObjectHandler> cacheSuccessCallback)
         {
             JsonObject purchase = (JsonObject)options.m_purchase.DeepClone();
             purchase["productID"] = productID;
-            Backend.Purchase("Subscriptions.Purchase", purchase, failCallback, successCallback);
+            Economy.Purchase("Subscriptions.Purchase", purchase, failCallback, successCallback);
         }
     }
 }

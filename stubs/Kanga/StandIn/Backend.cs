@@ -1,4 +1,4 @@
-// Stand-in for the Kanga game server: an in-process document store that answers the SDK's requests.
+// Stand-in for the Kanga game server: an in-process document store and the one path every request is answered on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,32 +11,19 @@ using KangaRequests;
 
 namespace Kanga.StandIn
 {
-    /// <summary>
-    /// Documents (JSON objects with an "objectID") by type name: the seed Kanga/ServerData.json, plus what the server
-    /// made or the host added, saved in "&lt;device folder&gt;.kanga.json". A document with a "playerID" is seen only by
-    /// that player. Answers come one frame later in request order; offline every request fails.
-    /// </summary>
+    // Documents by type name; one with a "playerID" is seen only by that player. Each request's rule is in its request file.
     public static class Backend
     {
-        private const string OBJECT_ID = "objectID";
-        private const string PLAYER_ID = "playerID";
-        private const string PLAYER_TYPE = "Player";
-        private const string CONSENT_RECORD_TYPE = "GDPRConsentRecord";
-
         private static readonly Dictionary<string, List<JsonObject>> s_documents = new Dictionary<string, List<JsonObject>>();
         // The seed's own documents, not saved for the device.
         private static readonly HashSet<JsonObject> s_seed = new HashSet<JsonObject>();
         private static readonly Dictionary<string, ResponseObjectHandler> s_cache = new Dictionary<string, ResponseObjectHandler>();
-        private static string s_gameId = string.Empty;
+        private static string s_gameId;
         private static string s_sessionPlayerId;
-        private static bool s_loaded;
         private static string s_loadedFor;
 
         #region Host API
-        /// <summary>
-        /// Forgets everything (documents, cache, undelivered answers, the session player), reloads the seed, then
-        /// the documents saved beside the device folder.
-        /// </summary>
+        // Forgets everything, then loads the seed and the documents saved beside the device folder.
         public static void Reset()
         {
             s_documents.Clear();
@@ -44,7 +31,6 @@ namespace Kanga.StandIn
             s_cache.Clear();
             Pump.Clear();
             s_sessionPlayerId = null;
-            s_loaded = true;
             s_loadedFor = Application.persistentDataPath;
             JsonObject seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Kanga", "ServerData.json"))).AsObject();
             s_gameId = (string)seed["gameId"];
@@ -55,9 +41,7 @@ namespace Kanga.StandIn
             }
         }
 
-        /// <summary>
-        /// Adds a document, or replaces the one with its objectID.
-        /// </summary>
+        // Adds a document, or replaces the one with its objectID.
         public static void Add(string typeName, string json)
         {
             EnsureLoaded();
@@ -70,9 +54,7 @@ namespace Kanga.StandIn
             return GetList(typeName).ConvertAll(document => (Hashtable)ToPlain(JsonSerializer.SerializeToElement(document)));
         }
 
-        /// <summary>
-        /// Objects become Hashtables, arrays ArrayLists; whole numbers int when they fit, else long, others double.
-        /// </summary>
+        // Objects become Hashtables, arrays ArrayLists, whole numbers int when they fit.
         private static object ToPlain(JsonElement element)
         {
             switch (element.ValueKind)
@@ -98,7 +80,7 @@ namespace Kanga.StandIn
         }
         #endregion
 
-        #region Requests
+        #region Answers
         internal static string GameId
         {
             get
@@ -115,21 +97,18 @@ namespace Kanga.StandIn
             Debug.Log("Kanga: Handler.Initialize -> player " + playerId);
         }
 
-        /// <summary>
-        /// Hits: the documents of searchCriteria.type; helper objects: those of each helper criteria's type.
-        /// </summary>
+        // Hits: the documents of searchCriteria.type; helper objects: those of the helper types.
         internal static void Query(string request, BaseOptions options, CacheSearchCriteria searchCriteria, CacheSearchCriteria[] helperCriteria,
             Action<Hashtable> fail, Action<ResponseObjectHandler> success, Action<ResponseObjectHandler> cacheSuccess)
         {
             EnsureLoaded();
-            string typeName = searchCriteria.type.Name;
             string[] helperTypes = (helperCriteria ?? new CacheSearchCriteria[0]).Select(helper => helper.type.Name).ToArray();
             string playerId = CurrentPlayerId();
-            string label = request + " " + typeName;
+            string label = request + " " + searchCriteria.type.Name;
             Send(label, () =>
             {
                 ResponseObjectHandler answer = new ResponseObjectHandler();
-                Visible(typeName, playerId).ForEach(answer.AddHit);
+                Visible(searchCriteria.type.Name, playerId).ForEach(answer.AddHit);
                 foreach (string helperType in helperTypes)
                 {
                     Visible(helperType, playerId).ForEach(document => answer.AddHelper(helperType, document));
@@ -139,107 +118,8 @@ namespace Kanga.StandIn
             }, fail, success, cacheSuccess, options.cacheTimeOut, label + "|" + string.Join(",", helperTypes) + "|" + playerId);
         }
 
-        internal static void CreateUser(string languageCode, Hashtable abGroup, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
-        {
-            JsonNode abGroupCopy = JsonSerializer.SerializeToNode(abGroup);
-            Send("CreateUser", () =>
-            {
-                JsonObject player = Save(PLAYER_TYPE, new JsonObject { [OBJECT_ID] = NewId(), ["languageCode"] = languageCode, ["createdAt"] = Now(), ["updatedAt"] = Now() });
-                if (abGroupCopy != null)
-                {
-                    player["abGroup"] = abGroupCopy;
-                }
-                ResponseObjectHandler answer = Answer(player, "player " + player[OBJECT_ID]);
-                answer.m_authGameId = s_gameId;
-                answer.m_authPlayerId = (string)player[OBJECT_ID];
-                return answer;
-            }, fail, success);
-        }
-
-        /// <summary>
-        /// Hits: the players asked for; helper objects: their GDPRConsentRecords.
-        /// </summary>
-        internal static void GetUsers(string[] userIds, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
-        {
-            Send("GetUsers " + string.Join(",", userIds), () =>
-            {
-                ResponseObjectHandler answer = new ResponseObjectHandler { m_summary = Count(userIds.Length, "player") };
-                foreach (string id in userIds)
-                {
-                    if (Find(PLAYER_TYPE, id) == null)
-                    {
-                        return Fail("No player " + id + ".");
-                    }
-                    answer.AddHit(Find(PLAYER_TYPE, id));
-                    Owned(CONSENT_RECORD_TYPE, id).ForEach(record => answer.AddHelper(CONSENT_RECORD_TYPE, record));
-                }
-                return answer;
-            }, fail, success);
-        }
-
-        /// <summary>
-        /// Sets the changed keys on the player (the authenticated one when playerId is null).
-        /// </summary>
-        internal static void UpdatePlayer(string label, string playerId, JsonObject changes, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
-        {
-            Send(label, () => WithPlayer(playerId, player =>
-            {
-                foreach (KeyValuePair<string, JsonNode> change in changes)
-                {
-                    player[change.Key] = change.Value?.DeepClone();
-                }
-                player["updatedAt"] = Now();
-                return Answer(Save(PLAYER_TYPE, player), "player " + player[OBJECT_ID]);
-            }), fail, success);
-        }
-
-        /// <summary>
-        /// Stores a Purchase record of the authenticated player when the receipt payload is not empty.
-        /// </summary>
-        internal static void Purchase(string request, JsonObject purchase, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
-        {
-            string productId = (string)purchase["productID"];
-            Send(request + " " + productId, () => string.IsNullOrEmpty((string)purchase["payload"])
-                ? Fail("The purchase of " + productId + " has no receipt payload.")
-                : WithPlayer(null, player =>
-                {
-                    JsonObject record = (JsonObject)purchase.DeepClone();
-                    record[OBJECT_ID] = NewId();
-                    record[PLAYER_ID] = (string)player[OBJECT_ID];
-                    record["purchasedAt"] = Now();
-                    return Answer(Save("Purchase", record), "purchase " + record[OBJECT_ID]);
-                }), fail, success);
-        }
-
-        /// <summary>
-        /// Keeps {consentID, status, deviceTime} in the player's GDPRConsentRecord, replacing an earlier answer.
-        /// </summary>
-        internal static void UpdateConsent(string consentID, bool agreed, long deviceTime, Action<Hashtable> fail, Action<ResponseObjectHandler> success)
-        {
-            string status = agreed ? "consented" : "refused";
-            Send("Consents.Update " + consentID + " " + status, () => WithPlayer(null, player =>
-            {
-                string playerId = (string)player[OBJECT_ID];
-                JsonObject record = Owned(CONSENT_RECORD_TYPE, playerId).LastOrDefault() ?? new JsonObject { [OBJECT_ID] = NewId(), [PLAYER_ID] = playerId };
-                if (!(record["consents"] is JsonArray))
-                {
-                    record["consents"] = new JsonArray();
-                }
-                JsonArray consents = (JsonArray)record["consents"];
-                consents.RemoveAll(consent => consentID == (string)consent["consentID"]);
-                consents.Add(new JsonObject { ["consentID"] = consentID, ["status"] = status, ["deviceTime"] = deviceTime });
-                record["updatedAt"] = Now();
-                return Answer(Save(CONSENT_RECORD_TYPE, record), "player " + playerId);
-            }), fail, success);
-        }
-        #endregion
-
-        #region Answers
-        /// <summary>
-        /// The one answer path: handle runs on the next frame, in request order, and answers through fail or success.
-        /// When the same query was answered within cacheTimeOut ms, cacheSuccess gets that answer first.
-        /// </summary>
-        private static void Send(string label, Func<ResponseObjectHandler> handle, Action<Hashtable> fail, Action<ResponseObjectHandler> success,
+        // The answer path: handle runs next frame in request order; offline it fails; an answer younger than cacheTimeOut goes first.
+        internal static void Send(string label, Func<ResponseObjectHandler> handle, Action<Hashtable> fail, Action<ResponseObjectHandler> success,
             Action<ResponseObjectHandler> cacheSuccess = null, int cacheTimeOut = 0, string cacheKey = null)
         {
             EnsureLoaded();
@@ -270,50 +150,32 @@ namespace Kanga.StandIn
             });
         }
 
-        private static ResponseObjectHandler Fail(string message)
+        internal static ResponseObjectHandler Fail(string message)
         {
             return new ResponseObjectHandler { m_error = new Hashtable { ["message"] = message }, m_summary = "failed: " + message };
         }
 
-        private static ResponseObjectHandler Answer(JsonObject hit, string summary)
+        internal static ResponseObjectHandler Answer(JsonObject hit, string summary)
         {
             ResponseObjectHandler answer = new ResponseObjectHandler { m_summary = summary };
             answer.AddHit(hit);
             return answer;
         }
 
-        /// <summary>
-        /// handle's answer for the player (the one requests act for when playerId is null), a failure when none.
-        /// </summary>
-        private static ResponseObjectHandler WithPlayer(string playerId, Func<JsonObject, ResponseObjectHandler> handle)
+        // handle's answer for the player (null: the session's, else the one this device saved), or a failure.
+        internal static ResponseObjectHandler WithPlayer(string playerId, Func<JsonObject, ResponseObjectHandler> handle)
         {
             string id = playerId ?? CurrentPlayerId();
-            JsonObject player = Find(PLAYER_TYPE, id);
+            JsonObject player = Find("Player", id);
             return player == null ? Fail("No player " + id + ".") : handle(player);
         }
 
-        /// <summary>
-        /// The player given to Handler.Initialize, else the one this device saved.
-        /// </summary>
         private static string CurrentPlayerId()
         {
             return string.IsNullOrEmpty(s_sessionPlayerId) ? PlayerPrefs.GetString(AuthDetails.PLAYER_ID_KEY, string.Empty) : s_sessionPlayerId;
         }
 
-        /// <summary>
-        /// The documents a player may see: shared ones and that player's own.
-        /// </summary>
-        private static List<JsonObject> Visible(string typeName, string playerId)
-        {
-            return GetList(typeName).FindAll(document => document[PLAYER_ID] == null || playerId == (string)document[PLAYER_ID]);
-        }
-
-        private static List<JsonObject> Owned(string typeName, string playerId)
-        {
-            return GetList(typeName).FindAll(document => playerId == (string)document[PLAYER_ID]);
-        }
-
-        private static string Count(int count, string what)
+        internal static string Count(int count, string what)
         {
             return count + " " + what + (count == 1 ? string.Empty : "s");
         }
@@ -323,7 +185,7 @@ namespace Kanga.StandIn
         private static void EnsureLoaded()
         {
             // A new device folder (the engine was reset elsewhere) is a new device.
-            if (!s_loaded || s_loadedFor != Application.persistentDataPath)
+            if (s_loadedFor == null || s_loadedFor != Application.persistentDataPath)
             {
                 Reset();
             }
@@ -338,19 +200,28 @@ namespace Kanga.StandIn
             return s_documents[typeName];
         }
 
-        private static JsonObject Find(string typeName, string objectId)
+        internal static JsonObject Find(string typeName, string objectId)
         {
-            return GetList(typeName).Find(document => !string.IsNullOrEmpty(objectId) && objectId == (string)document[OBJECT_ID]);
+            return GetList(typeName).Find(document => !string.IsNullOrEmpty(objectId) && objectId == (string)document["objectID"]);
         }
 
-        /// <summary>
-        /// Adds the document (a new id when it has none) or replaces the one with its id.
-        /// </summary>
-        private static JsonObject Put(string typeName, JsonObject document)
+        // The documents a player may see: shared ones and that player's own.
+        private static List<JsonObject> Visible(string typeName, string playerId)
         {
-            document[OBJECT_ID] = (string)document[OBJECT_ID] ?? NewId();
+            return GetList(typeName).FindAll(document => document["playerID"] == null || playerId == (string)document["playerID"]);
+        }
+
+        internal static List<JsonObject> Owned(string typeName, string playerId)
+        {
+            return GetList(typeName).FindAll(document => playerId == (string)document["playerID"]);
+        }
+
+        // Adds the document (a new id when it has none) or replaces the one with its id.
+        private static void Put(string typeName, JsonObject document)
+        {
+            document["objectID"] = (string)document["objectID"] ?? NewId();
             List<JsonObject> list = GetList(typeName);
-            int index = list.FindIndex(stored => (string)document[OBJECT_ID] == (string)stored[OBJECT_ID]);
+            int index = list.FindIndex(stored => (string)document["objectID"] == (string)stored["objectID"]);
             if (index < 0)
             {
                 list.Add(document);
@@ -359,12 +230,9 @@ namespace Kanga.StandIn
             {
                 list[index] = document;
             }
-            return document;
         }
 
-        /// <summary>
-        /// Reads typeName: [documents]; a seed document without an id gets a fixed one ("Type-1").
-        /// </summary>
+        // Reads typeName: [documents]; a seed document without an id gets a fixed one ("Type-1").
         private static void Load(JsonObject data, bool seed)
         {
             foreach (KeyValuePair<string, JsonNode> entry in data)
@@ -375,7 +243,7 @@ namespace Kanga.StandIn
                     JsonObject document = (JsonObject)documents[i].DeepClone();
                     if (seed)
                     {
-                        document[OBJECT_ID] = (string)document[OBJECT_ID] ?? entry.Key + "-" + (i + 1);
+                        document["objectID"] = (string)document["objectID"] ?? entry.Key + "-" + (i + 1);
                         s_seed.Add(document);
                     }
                     Put(entry.Key, document);
@@ -388,10 +256,8 @@ namespace Kanga.StandIn
             return Application.persistentDataPath.TrimEnd('/', '\\') + ".kanga.json";
         }
 
-        /// <summary>
-        /// Stores the document, then writes every document the seed does not hold to the device's file.
-        /// </summary>
-        private static JsonObject Save(string typeName, JsonObject document)
+        // Stores the document and writes every non-seed document to "<device folder>.kanga.json".
+        internal static JsonObject Save(string typeName, JsonObject document)
         {
             Put(typeName, document);
             JsonObject file = new JsonObject { ["_about"] = "Stand-in game server data saved for the device folder of the same name" };
@@ -407,12 +273,12 @@ namespace Kanga.StandIn
             return document;
         }
 
-        private static string NewId()
+        internal static string NewId()
         {
             return Guid.NewGuid().ToString("N").Substring(0, 16);
         }
 
-        private static long Now()
+        internal static long Now()
         {
             return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }

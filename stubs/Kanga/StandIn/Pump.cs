@@ -6,10 +6,7 @@ using UnityEngine;
 
 namespace Kanga.StandIn
 {
-    /// <summary>
-    /// A MonoBehaviour on its own object, made again when the engine destroyed it; it also keeps the
-    /// clock (milliseconds of unscaled frame time) for cache ages.
-    /// </summary>
+    // Made again when the engine destroyed it; it also keeps the clock (unscaled ms) for cache ages.
     internal sealed class Pump : MonoBehaviour
     {
         private sealed class Entry
@@ -39,9 +36,7 @@ namespace Kanga.StandIn
             s_instance.StartCoroutine(s_instance.Deliver(entry));
         }
 
-        /// <summary>
-        /// Drops every answer not yet delivered.
-        /// </summary>
+        // Drops every answer not yet delivered.
         internal static void Clear()
         {
             s_pending.Clear();
