@@ -69,7 +69,12 @@ namespace UnityEngine.Events
                         if (parameters.Length == 1)
                         {
                             Type parameterType = parameters[0].ParameterType;
-                            arguments = new[] { m_argument == null ? argument : parameterType.IsEnum ? Enum.Parse(parameterType, m_argument) : System.Convert.ChangeType(m_argument, parameterType, CultureInfo.InvariantCulture) };
+                            object value = argument;
+                            if (m_argument != null)
+                            {
+                                value = parameterType.IsEnum ? Enum.Parse(parameterType, m_argument) : Convert.ChangeType(m_argument, parameterType, CultureInfo.InvariantCulture);
+                            }
+                            arguments = new[] { value };
                         }
                         method.Invoke(component, BindingFlags.DoNotWrapExceptions, null, arguments, null);
                         return;

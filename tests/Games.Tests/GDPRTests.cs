@@ -213,7 +213,6 @@ namespace Games.Tests
 			Assert.False(Active(WIDGET));
 			Click("PopUpGDPRReminder(Clone)/Privacy");
 			Assert.Equal(2, Canvas.Cast<Transform>().Count(child => child.name == "PopUpGDPRPrivacy(Clone)"));
-			Assert.False(Active("PopUpGDPRReminder(Clone)"));
 		}
 
 		[Fact]

@@ -53,10 +53,9 @@ namespace Games.Tests
 		/// </summary>
 		public static string CachePostcard(string bundlePath)
 		{
-			string url = "https://s3-eu-west-1.amazonaws.com/ellavio-dev/" + bundlePath;
-			string cached = Path.Combine(Application.persistentDataPath, "AssetBundles", Core.Utils.StringExtensions.CalculateMD5Hash(url));
+			string cached = Path.Combine(Application.persistentDataPath, "AssetBundles", Core.Utils.StringExtensions.CalculateMD5Hash("https://s3-eu-west-1.amazonaws.com/ellavio-dev/" + bundlePath));
 			Directory.CreateDirectory(Path.GetDirectoryName(cached));
-			File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources", "Prefabs", "Postcard.prefab.json"), cached, true);
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources/Prefabs/Postcard.prefab.json"), cached, true);
 			return cached;
 		}
 

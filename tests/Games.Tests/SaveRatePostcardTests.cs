@@ -27,9 +27,9 @@ namespace Games.Tests
 			public void Notify(object data) { notified.Add(data); }
 		}
 
-		private static object Saved(string folder, string file, string key)
+		private static object Saved(string file, string key)
 		{
-			return ((Hashtable)JSON.JsonDecode(File.ReadAllText(Path.Combine(folder, file))))[key];
+			return ((Hashtable)JSON.JsonDecode(File.ReadAllText(Path.Combine(Application.persistentDataPath, file))))[key];
 		}
 
 		private static void Fire(params (T trigger, int value)[] fired)
@@ -42,7 +42,7 @@ namespace Games.Tests
 
 		private static Postcard[] Postcards()
 		{
-			return MonoSingleton<ScreenManager>.Instance.GetCanvas().GetComponentsInChildren<Postcard>();
+			return ScreenManager.Instance.GetCanvas().GetComponentsInChildren<Postcard>();
 		}
 
 		private static Recorder Register(params MenuObserver.Interest[] interests)
@@ -58,10 +58,10 @@ namespace Games.Tests
 			string folder = GameRun.NewDevice();
 			SaveDataManager.SetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 3);
 			SaveDataManager.SetLong("no_bucket_names_this", 1L << 40);
-			MonoSingleton<SaveDataManager>.Instance.Save(true);
+			SaveDataManager.Instance.Save(true);
 
-			Assert.Equal(3, Saved(folder, "BUCKET_SUBSCRIPTIONS.json", BucketSubscriptions.TIMES_SHOWN_AUTO));
-			Assert.Equal(1L << 40, Saved(folder, "BUCKET_DEFAULT.json", "no_bucket_names_this"));
+			Assert.Equal(3, Saved("BUCKET_SUBSCRIPTIONS.json", BucketSubscriptions.TIMES_SHOWN_AUTO));
+			Assert.Equal(1L << 40, Saved("BUCKET_DEFAULT.json", "no_bucket_names_this"));
 			GameRun.Restart(folder);
 			Assert.Equal(3, SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0));
 			Assert.Equal(1L << 40, SaveDataManager.GetLong("no_bucket_names_this", 0));
@@ -96,9 +96,9 @@ namespace Games.Tests
 			GameRun.Restart(folder);
 			CountingRateApp rate = new GameObject("RateApp").AddComponent<CountingRateApp>();
 			GameRun.Boot();
-			Assert.Equal(2, Saved(folder, "rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
+			Assert.Equal(2, Saved("rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
 
-			// Both session triggers fired before registration and were replayed to it.
+			// The session triggers fired before registration were replayed.
 			Fire((T.TIMES_HIGHSCORE_BEATEN, 2));
 			Assert.Equal(0, rate.prompts);
 			Fire((T.COMPLETED_CHALLENGE, 2));
@@ -113,7 +113,7 @@ namespace Games.Tests
 
 			GameRun.Restart(folder);
 			Assert.True(RateAppManager.Instance.IsAppReviewed() && RateAppManager.Instance.IsRatedPositive());
-			Assert.Equal(1, Saved(folder, "rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
+			Assert.Equal(1, Saved("rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
 		}
 
 		[Fact]
@@ -122,7 +122,7 @@ namespace Games.Tests
 			GameRun.NewDevice();
 			CountingRateApp rate = new GameObject("RateApp").AddComponent<CountingRateApp>();
 			GameRun.Boot();
-			// First session: both session counts are 1, below the server's threshold of 2.
+			// Both session counts are 1, below the threshold of 2.
 			Fire((T.TIMES_HIGHSCORE_BEATEN, 2), (T.COMPLETED_CHALLENGE, 2), (T.SESSIONS_SINCE_UPDATE, 2));
 			Assert.Equal(0, rate.prompts);
 			Fire((T.SESSIONS_SINCE_RATING_NOT_NOW, 2));
@@ -140,11 +140,8 @@ namespace Games.Tests
 			Assert.Equal(new[] { Operator.EQUAL, Operator.LESSTHAN, Operator.GREATER, Operator.EQUAL },
 				Array.ConvertAll(new[] { "==", "<", ">", ">=" }, MenuObserver.GetOperatorFromString));
 
-			Recorder recorder = Register(
-				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.EQUAL, 3, "=3"),
-				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.LESSTHAN, 3, "<3"),
-				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.GREATER, 3, ">3"),
-				MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, Operator.LESSTHAN, -1, "any"));
+			Func<Operator, int, string, MenuObserver.Interest> on = (op, value, data) => MenuObserver.GenerateInterest(ScreenID.NONE, T.TIMES_HIGHSCORE_BEATEN, op, value, data);
+			Recorder recorder = Register(on(Operator.EQUAL, 3, "=3"), on(Operator.LESSTHAN, 3, "<3"), on(Operator.GREATER, 3, ">3"), on(Operator.LESSTHAN, -1, "any"));
 			Fire((T.TIMES_HIGHSCORE_BEATEN, 2), (T.TIMES_HIGHSCORE_BEATEN, 3), (T.TIMES_HIGHSCORE_BEATEN, 4));
 			Assert.Equal(new object[] { "<3", "any", "=3", "any", ">3", "any" }, recorder.notified);
 		}
@@ -186,7 +183,7 @@ namespace Games.Tests
 		{
 			GameRun.NewDevice();
 			long now = Date.GetEpochTimeMills();
-			// name, location, window from now (ms); any of the first three wrongly eligible would show.
+			// name, location, window from now (ms); a wrongly eligible one would show first.
 			string[] cases = { "soon AFTER_PLAY 60000 120000", "over AFTER_PLAY -120000 -1", "boot BOOT -60000 60000", "any ANY -60000 60000" };
 			Dictionary<string, string> cached = new Dictionary<string, string>();
 			foreach (string line in cases)
@@ -199,7 +196,7 @@ namespace Games.Tests
 			Postcards()[0].OnContinuePressed();
 			Engine.Frame();
 
-			PostcardManager.Instance.TryToShowMessage(PostcardManager.Location.AFTER_PLAY, MonoSingleton<ScreenManager>.Instance.GetCanvas().transform);
+			PostcardManager.Instance.TryToShowMessage(PostcardManager.Location.AFTER_PLAY, ScreenManager.Instance.GetCanvas().transform);
 			Assert.Single(Postcards()).OnContinuePressed();
 			Assert.False(File.Exists(cached["any"]));
 			Assert.True(File.Exists(cached["soon"]) && File.Exists(cached["over"]) && File.Exists(cached["boot"]));
@@ -209,16 +206,16 @@ namespace Games.Tests
 		public void TheBadgeShowsWhileItsItemIsAnnouncedAndNotCleared()
 		{
 			GameRun.NewDevice();
-			GameObject widgetObject = new GameObject("Badged");
+			GameObject cell = new GameObject("Badged");
 			GameObject badge = new GameObject("Badge");
-			badge.transform.SetParent(widgetObject.transform, false);
-			widgetObject.AddComponent<NotificationWidget>().Configure(new[] { new Notification("hat_cap", "inventory") });
+			badge.transform.SetParent(cell.transform, false);
+			cell.AddComponent<NotificationWidget>().Configure(new[] { new Notification("hat_cap", "inventory") });
 			NotificationEvents.SendAddLocalNotificationEvent("hat_crown", "inventory");
 			Assert.False(badge.activeSelf);
-			// Announced while the widget is hidden (no widget listening), shown once it is back.
-			widgetObject.SetActive(false);
+			// Announced while no widget listens.
+			cell.SetActive(false);
 			NotificationEvents.SendAddLocalNotificationEvent("hat_cap", "inventory");
-			widgetObject.SetActive(true);
+			cell.SetActive(true);
 			Assert.True(badge.activeSelf);
 			NotificationEvents.SendClearNotificationsLocationEvent("inventory");
 			Assert.False(badge.activeSelf);

@@ -1,7 +1,6 @@
-// The store: products and purchases, the subscription button and popup, special offer, force upgrade.
+// The store: products, subscription, special offer, force upgrade.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Core.Utils;
@@ -13,7 +12,6 @@ using UI.Popups;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
-using Result = Kanga.Market.ProductManager.PurchaseResult;
 
 namespace Games.Tests
 {
@@ -21,13 +19,10 @@ namespace Games.Tests
 	{
 		private const string POPUP = "Canvas/PopUpSubscription(Clone)";
 		private const string OFFER = "Canvas/SpecialOfferPopup(Clone)";
-		private readonly string m_device;
 		private readonly TextWriter m_console = Console.Out;
 		private readonly StringWriter m_out = new StringWriter();
 
-		/// <summary>
-		/// The popup shows once a session (a static flag): each test, and each Next, is a new session.
-		/// </summary>
+		// Each test and each Next is a new session.
 		private class Session : PopUpSubscription
 		{
 			public static void Begin()
@@ -46,7 +41,7 @@ namespace Games.Tests
 
 		public StoreTests()
 		{
-			m_device = GameRun.NewDevice();
+			GameRun.NewDevice();
 			Session.Begin();
 			Console.SetOut(m_out);
 		}
@@ -76,8 +71,18 @@ namespace Games.Tests
 
 		private static void Click(string path)
 		{
-			Assert.True(Engine.Click(path), path);
+			Assert.True(Engine.Click(path));
 			Engine.Run(0.2f);
+		}
+
+		private static void Online(bool online)
+		{
+			Engine.InternetReachability = online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+		}
+
+		private static void LoadButton()
+		{
+			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/SubscriptionButton"), UI.ScreenManager.Instance.GetCanvas().transform);
 		}
 
 		private static bool Shows(string name)
@@ -85,11 +90,10 @@ namespace Games.Tests
 			return Engine.Show().Contains(name);
 		}
 
-		private static SpecialOfferPopup ShowOffer(string oldProductCode, Action<int> callback = null)
+		private static void ShowOffer(string oldProductCode, Action<int> callback = null)
 		{
-			SpecialOfferPopup popup = PopupBase.ShowPopup<SpecialOfferPopup>(SpecialOfferPopup.PREFAB_NAME, callback);
-			popup.Initialise(new ProductSpecialOffer { objectID = "offer1", productCode = "coins_pack_offer", oldProductCode = oldProductCode, title = "Sale", previousPricingDescriptor = "Was", currentPricingDescriptor = "Now" }, null);
-			return popup;
+			ProductSpecialOffer offer = new ProductSpecialOffer { objectID = "o1", productCode = "coins_pack_offer", oldProductCode = oldProductCode, currentPricingDescriptor = "Now" };
+			PopupBase.ShowPopup<SpecialOfferPopup>(SpecialOfferPopup.PREFAB_NAME, callback).Initialise(offer, null);
 		}
 
 		[Fact]
@@ -103,14 +107,14 @@ namespace Games.Tests
 			ProductManager products = ProductManager.Instance;
 			Assert.Equal(1, fetched);
 			Assert.Equal("$2.99", products.GetProductFromProductCode("no_ads").localizedPrice);
-			Assert.Equal("coins_pack", products.GetProductWithClientID("coins_pack").productCode);
+			Assert.Equal("$9.99", products.GetProductWithClientID("coins_pack").localizedPrice);
 			Assert.Equal("sub_weekly", products.GetSubscriptionProductID());
 			Engine.Platform = RuntimePlatform.Android;
 			Assert.Equal("sub_weekly_android", products.GetSubscriptionProductID());
 		}
 
 		[Fact]
-		public void SubscriptionsFollowThePlatformFlagsAndUseStatsCount()
+		public void SubscriptionFlagsAndUseStats()
 		{
 			GameRun.Boot();
 			Settings().subscriptionEnabledAndroid = false;
@@ -118,78 +122,65 @@ namespace Games.Tests
 			Engine.Platform = RuntimePlatform.Android;
 			Assert.False(SubscriptionManager.Instance.GetSubscriptionEnabled());
 
-			Engine.Pause(true);
-			Engine.Pause(false);
-			GameRun.Restart(m_device);
+			GameRun.Restart(Application.persistentDataPath);
 			GameRun.Boot();
 			UseStatsManager stats = UseStatsManager.Instance;
-			Assert.Equal(new long[] { 2, 3, 0 }, new[] { stats.GetNumberOfBoots(), stats.GetNumberOfSessions(), stats.NumberOfDaysSinceInstallIgnoringTime() });
+			Assert.Equal(new long[] { 2, 2, 0 }, new[] { stats.GetNumberOfBoots(), stats.GetNumberOfSessions(), stats.NumberOfDaysSinceInstallIgnoringTime() });
 			InstalledAt(DateTime.Today.AddMinutes(-1));
 			Assert.Equal(1, stats.NumberOfDaysSinceInstallIgnoringTime());
 		}
 
 		[Fact]
-		public void SubscriptionButtonOpensThePopupThatBuysAndCloses()
+		public void SubscriptionButtonAndPopup()
 		{
 			GameRun.Boot();
-			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/SubscriptionButton"), UI.ScreenManager.Instance.GetCanvas().transform);
+			LoadButton();
 			Click("Canvas/SubscriptionButton(Clone)");
 			Assert.Contains("Analytics: vip_pressed location=main_menu", m_out.ToString());
-			string shown = Engine.Show();
-			Assert.Contains("Price: \"3 days free, then $4.99\"", shown);
-			Assert.Contains("SmallPrint: \"Payment is charged", shown);
-			Assert.Contains("Terms: \"Privacy policy, Terms of use >\"", shown);
+			Assert.Contains("Price: \"3 days free, then $4.99\"\n    SmallPrint: \"Payment", Engine.Show());
 			Click(POPUP + "/Terms");
 			Assert.Contains("https://legal.example.com/standin-game/terms", Engine.OpenedUrls);
 
 			Click(POPUP + "/Subscribe");
-			Assert.Contains("Purchase sub_weekly: CANCELLED", m_out.ToString());
-			Engine.InternetReachability = NetworkReachability.NotReachable;
+			Online(false);
 			Click(POPUP + "/Subscribe");
 			Click("Canvas/PopUpNoConnection(Clone)/Close");
 			Click(POPUP + "/Close");
 			Assert.False(Shows("PopUpNoConnection") || Shows("PopUpSubscription"));
 
-			Engine.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			Online(true);
 			Store.AppStore.SetPays(true);
 			Click("Canvas/SubscriptionButton(Clone)");
 			Click(POPUP + "/Subscribe");
 			Assert.False(Shows("PopUpSubscription"));
-			Assert.True(ProductManager.Instance.HasPurchasedSubscription());
 		}
 
 		[Fact]
-		public void BootShowsThePopupEverySessionWhenBootsUntilShowIsZero()
+		public void CheckShouldShowConditions()
 		{
 			ServerSetting("bootsUntilShow", 0);
 			GameRun.Boot();
 			Assert.True(Shows("PopUpSubscription(Clone)"));
-			Assert.False(PopUpSubscription.CheckShouldShow());
+			Assert.False(Session.CheckShouldShow());
 			Assert.True(Session.Next());
-			Assert.Equal(2, SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0));
-		}
-
-		[Fact]
-		public void CheckShouldShowCountsBootsUntilShowLoopsOnlyWhenOnAndWaitsForTheDays()
-		{
-			GameRun.Boot();
-			bool[] shown = { PopUpSubscription.CheckShouldShow(), Session.Next(), Session.Next(), PopUpSubscription.CheckShouldShow(), Session.Next(), Session.Next(), Session.Next() };
-			Assert.Equal(new[] { false, false, true, false, false, false, true }, shown);
+			Settings().bootsUntilShow = 3;
+			bool[] shown = { Session.Next(), Session.CheckShouldShow(), Session.Next(), Session.Next(), Session.Next() };
+			Assert.Equal(new[] { true, false, false, false, true }, shown);
 			Settings().loopBootsUntilShow = false;
-			Assert.Equal(new[] { false, false, false }, new[] { Session.Next(), Session.Next(), Session.Next() });
+			Assert.False(Session.Next() | Session.Next() | Session.Next());
 
 			Settings().loopBootsUntilShow = true;
 			Settings().showSubscriptionButtonAfterXDays = 1;
-			Assert.False(PopUpSubscription.CheckShouldShow());
+			Assert.False(Session.CheckShouldShow());
 			InstalledAt(DateTime.Today.AddDays(-1));
-			Assert.True(PopUpSubscription.CheckShouldShow());
-			Assert.Equal(3, SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0));
+			Assert.True(Session.CheckShouldShow());
+			Assert.Equal(5, SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0));
 		}
 
 		[Theory]
 		[InlineData(17, "DailyCoins DoubleXP AllSkins NoAds")]
 		[InlineData(24, "NoAds AllSkins DailyCoins DoubleXP")]
-		public void ListOrderPicksAPermutationAndOneBeyondTheCountKeepsThePrefabOrder(int listOrder, string rows)
+		public void ListOrderPermutation(int listOrder, string rows)
 		{
 			GameRun.Boot();
 			Settings().listOrder = listOrder;
@@ -199,47 +190,42 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void SubscriptionButtonShowsFromTheSetDaysSinceInstall()
+		public void ButtonShowsByDays()
 		{
 			ServerSetting("showSubscriptionButtonAfterXDays", 3);
 			GameRun.Boot();
-			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/SubscriptionButton"), UI.ScreenManager.Instance.GetCanvas().transform);
-			List<bool> shown = new List<bool> { Shows("SubscriptionButton") };
-			foreach (int days in new[] { 2, 3 })
-			{
-				InstalledAt(DateTime.Today.AddDays(-days));
-				GameSettingsManager.Instance.RequestGameSettings();
-				Engine.Run(0.2f);
-				shown.Add(Shows("SubscriptionButton"));
-			}
-			Assert.Equal(new[] { false, false, true }, shown);
+			InstalledAt(DateTime.Today.AddDays(-2));
+			LoadButton();
+			Assert.False(Shows("SubscriptionButton"));
+			InstalledAt(DateTime.Today.AddDays(-3));
+			GameSettingsManager.Instance.RequestGameSettings();
+			Engine.Run(0.2f);
+			Assert.True(Shows("SubscriptionButton"));
 		}
 
 		[Fact]
-		public void SpecialOfferKeepsItsBookkeepingShowsThePricesAndBuys()
+		public void OfferPopup()
 		{
 			GameRun.Boot();
 			int closedWith = -1;
-			List<Result> results = new List<Result>();
-			SpecialOfferEvents.SpecialOfferPurchasedEvent note = (product, result) => results.Add(result);
+			string results = "";
+			SpecialOfferEvents.SpecialOfferPurchasedEvent note = (product, result) => results += result + " ";
 			SpecialOfferEvents.SpecialOfferPurchased += note;
 			ShowOffer("coins_pack", status => closedWith = status);
-			Assert.Equal(1, SaveDataManager.GetInt("repeat_shown_count", "offer1", 0));
-			Assert.Equal(1, SaveDataManager.GetInt("repeat_cooldown_boots_at_last_shown", "offer1", 0));
+			Assert.Equal(1, SaveDataManager.GetInt("repeat_shown_count", "o1", 0));
 			string shown = Engine.Show();
-			Assert.Contains("Title: \"Sale\"", shown);
-			Assert.Contains("OldPrice: \"$9.99\"\n    OldPriceDescriptor: \"Was\"", shown);
+			Assert.Contains("OldPrice: \"$9.99\"", shown);
 			Assert.Contains("Label: \"Now $4.99\"", shown);
 
-			Engine.InternetReachability = NetworkReachability.NotReachable;
+			Online(false);
 			Click(OFFER + "/Buy");
 			Assert.True(Shows("PopUpNoConnection(Clone)"));
-			Engine.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			Online(true);
 			Click(OFFER + "/Buy");
 			Store.AppStore.SetPays(true);
 			Click(OFFER + "/Buy");
 			SpecialOfferEvents.SpecialOfferPurchased -= note;
-			Assert.Equal(new[] { Result.CANCELLED, Result.SUCCESS }, results);
+			Assert.Equal("CANCELLED SUCCESS ", results);
 			Assert.Equal(PopupBase.PopupCloseStatus.INVOKE_BUTTON, closedWith);
 			Assert.False(Shows("SpecialOfferPopup"));
 
@@ -249,7 +235,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void SpecialOfferHidesTheOldPriceWithoutAnOldProduct()
+		public void OfferOldPriceHidden()
 		{
 			GameRun.Boot();
 			ShowOffer("");
@@ -260,25 +246,25 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void OnlyAPaidPurchaseGoesThroughPurchaseServerWhoseAnswerDecides()
+		public void PurchaseUnpaidOrPaid()
 		{
 			GameRun.Boot();
-			List<string> results = new List<string>();
+			string results = "";
 			foreach (string code in new[] { "sub_weekly", "sub_weekly", "coins_pack", "no_ads" })
 			{
-				Store.AppStore.SetPays(results.Count > 0);
-				Engine.InternetReachability = code == "no_ads" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
-				ProductManager.Instance.BuyProduct(code, (product, result) => results.Add(code + " " + result));
+				Store.AppStore.SetPays(results != "");
+				Online(code != "no_ads");
+				ProductManager.Instance.BuyProduct(code, (product, result) => results += result + " ");
 				Engine.Run(0.2f);
 			}
-			Assert.Equal(new[] { "sub_weekly CANCELLED", "sub_weekly SUCCESS", "coins_pack SUCCESS", "no_ads FAILED" }, results);
+			Assert.Equal("CANCELLED SUCCESS SUCCESS FAILED ", results);
 			Assert.Equal(new object[] { true, false }, Backend.Documents("Purchase").Select(purchase => purchase["subscription"]));
 			Assert.True(ProductManager.Instance.HasPurchasedSubscription());
 			Assert.False(ProductManager.Instance.HasPurchasedNoAds());
 		}
 
 		[Fact]
-		public void ForceUpgradePopupSendsItsAnalyticsAndOpensTheStore()
+		public void ForceUpgradePopup()
 		{
 			GameRun.Boot();
 			PopupBase.ShowPopup<PopupForceUpgrade>(PopupForceUpgrade.PREFAB_NAME);

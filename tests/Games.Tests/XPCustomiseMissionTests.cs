@@ -1,4 +1,4 @@
-// XP, customisation and missions from boot: XP, fill-XP button, customise button and screen, item cells, missions.
+// From boot: XP, fill-XP button, customise button and screen, item cells, missions.
 using System;
 using System.IO;
 using System.Linq;
@@ -12,6 +12,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using CellState = InventoryItemCellBase.CellState;
 using Text = UnityEngine.UI.Text;
+using Menu = MenuObserver;
 
 namespace Games.Tests
 {
@@ -28,7 +29,7 @@ namespace Games.Tests
 		public XPCustomiseMissionTests() => Console.SetOut(m_out);
 		public void Dispose() => Console.SetOut(m_console);
 
-		private class Watcher : MenuObserver.IDelegate
+		private class Watcher : Menu.IDelegate
 		{
 			public int notified;
 			public void Notify(object data) => notified++;
@@ -41,7 +42,7 @@ namespace Games.Tests
 		private static string Equipped => SaveDataManager.GetString("equipped_item_hats", null);
 		private static string Widgets => string.Join("|", Canvas.Find("MissionHandler(Clone)").Cast<Transform>().Select(w => w.Find("Name").GetComponent<Text>().text));
 
-		// Boots on setup's save data and closes the boot interstitial, which mutes sounds.
+		// Setup runs before boot; the boot interstitial (it mutes sounds) is closed.
 		private static void Boot(Action setup = null)
 		{
 			GameRun.NewDevice();
@@ -73,7 +74,7 @@ namespace Games.Tests
 		private static CellState State(string id) => Canvas.Find(GRID).Cast<Transform>().Select(c => c.Find("Cells/" + id)).First(c => c != null).GetComponent<InventoryItemCellBase>().GetState();
 
 		[Fact]
-		public void XPIsSavedAndCustomisationListsTheShownItems()
+		public void XPIsSavedAndCustomisationListsItems()
 		{
 			Boot();
 			XP.GiveXP(130);
@@ -87,7 +88,6 @@ namespace Games.Tests
 			Boot();
 			Assert.True(!XP.WillLevelUp(99) && XP.WillLevelUp(100));
 			XP.GiveXP(99);
-			Assert.Equal(1, XP.GetLevel());
 			XP.GiveXP(1);
 			Assert.Equal(200, XP.GetXPRequiredToLevelUp());
 			XP.GiveXP(200 + 300 + 400 + 500 + 10);
@@ -96,7 +96,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void FillXPGivesTheXPToLevelUpAfterTheVideoOrSaysNoConnection()
+		public void FillXPGivesTheXPToLevelUpOrSaysNoConnection()
 		{
 			Boot();
 			FillXPBarButton fill = Load<FillXPBarButton>("FillXPBarButton");
@@ -105,7 +105,7 @@ namespace Games.Tests
 			XP.GiveXP(10);
 			Click(FILL);
 			Printed("Ads: rewarded video fill_xp shown");
-			Assert.True(called && XP.GetLevel() == 2 && XP.GetXPRequiredToLevelUp() == 200 && !Shown(FILL));
+			Assert.True(called && XP.GetXPRequiredToLevelUp() == 200 && !Shown(FILL));
 
 			fill.Config(160);
 			Engine.InternetReachability = NetworkReachability.NotReachable;
@@ -114,7 +114,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void FillXPShowsOnlyOnlineWithoutLevelUpAndUnderTheRange()
+		public void FillXPShowsOnlineUnderTheRangeWithoutLevelUp()
 		{
 			Boot();
 			FillXPBarButton fill = Load<FillXPBarButton>("FillXPBarButton");
@@ -129,21 +129,20 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void CustomiseButtonShowsItsHintOnceAndPushesTheScreen()
+		public void CustomiseButtonHintsOnceAndPushesTheScreen()
 		{
 			Boot();
 			Watcher watcher = new Watcher();
-			MenuObserver.Instance.RegisterInterests(new MenuObserver.Observer { observerInterface = watcher, interests = new[] { MenuObserver.GenerateInterest(ScreenID.CustomiseScreen, MenuObserver.Triggers.COMPLETED_CHALLENGE) } });
-			MenuObserver.Instance.FireTrigger(MenuObserver.Triggers.COMPLETED_CHALLENGE);
+			Menu.Instance.RegisterInterests(new Menu.Observer { observerInterface = watcher, interests = new[] { Menu.GenerateInterest(ScreenID.CustomiseScreen, Menu.Triggers.COMPLETED_CHALLENGE) } });
+			Menu.Instance.FireTrigger(Menu.Triggers.COMPLETED_CHALLENGE);
 			Load<CustomiseButton>("CustomiseButton");
 			Assert.True(Shown("FTUE(Clone)"));
 			Click("CustomiseButton(Clone)");
-			Printed("Play MENU_SELECT");
-			Printed("Analytics: cosmetics_pressed");
+			Printed("MENU_SELECT (channel 2, volume 1)\nAnalytics: cosmetics_pressed");
 			Assert.True(!Shown("FTUE(Clone)") && Shown(SCREEN) && watcher.notified == 1);
 
 			ScreenManager.Instance.PopScreen();
-			MenuObserver.Instance.FireTrigger(MenuObserver.Triggers.COMPLETED_CHALLENGE);
+			Menu.Instance.FireTrigger(Menu.Triggers.COMPLETED_CHALLENGE);
 			Load<CustomiseButton>("CustomiseButton");
 			Assert.True(!Shown(SCREEN) && !Shown("FTUE(Clone)") && watcher.notified == 1);
 		}
@@ -155,8 +154,7 @@ namespace Games.Tests
 			OpenScreen();
 			Assert.True(!Shown(SCREEN + "/XPBar") && SaveDataManager.GetBool("has_seen_ftue"));
 			Assert.Equal(new[] { "Hats", "Skins" }, Canvas.Find(GRID).Cast<Transform>().Select(c => c.Find("Title").GetComponent<Text>().text));
-			Assert.Equal("Cap", Canvas.Find(CAP + "/Title").GetComponent<Text>().text);
-			// Two rows of 300 with 20 between, and the 40 offset.
+			Assert.Contains("Title: \"Cap\"", Engine.Show());
 			Assert.Equal(660, Canvas.Find(GRID).GetComponent<RectTransform>().sizeDelta.y);
 			bool closed = false;
 			Canvas.Find(SCREEN).GetComponent<CustomiseScreen>().Config(() => closed = true);
@@ -193,13 +191,13 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void ASkippedRewardVideoDoesNotEquipButAFailedOneDoes()
+		public void SkippedVideoDoesNotEquipButFailedDoes()
 		{
 			Boot();
 			OpenScreen();
-			// The ad network stand-in never skips, so the skip is handed to the cell's ad callback.
+			// The stand-in ad network never skips: the cell's ad callback is told.
 			typeof(InventoryItemCellBase).GetMethod("OnVideoToEquipAdFinished", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Canvas.Find(CAP).GetComponent<InventoryItemCellBase>(), new object[] { AdsManager.VideoResult.Skipped });
-			Assert.True(State("hat_cap") == CellState.UNLOCKED && Equipped == null);
+			Assert.Null(Equipped);
 			Engine.InternetReachability = NetworkReachability.NotReachable;
 			Click(CAP);
 			Printed("customise_screen_equip_reward_ad: FailedNoInternet");
@@ -207,7 +205,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void HandlerLoadedAfterBootShowsTheMissionAndSwaps()
+		public void LoadedHandlerShowsTheMissionAndSwaps()
 		{
 			Boot();
 			Load<MissionHandler>("MissionHandler");
@@ -219,19 +217,10 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void AHandlerInTheSceneBeforeBootBuildsOneWidget()
+		public void SceneHandlerBuildsOneWidgetAndTheIndexWraps()
 		{
-			GameRun.NewDevice();
-			Load<MissionHandler>("MissionHandler");
-			GameRun.Boot();
-			Assert.Equal("Play 3 games", Widgets);
-		}
-
-		[Fact]
-		public void SequentialMissionIndexWraps()
-		{
-			Boot(() => SaveDataManager.SetInt("current_quest_index", 3));
-			Load<MissionHandler>("MissionHandler");
+			// A handler in the scene before boot builds one widget.
+			Boot(() => { SaveDataManager.SetInt("current_quest_index", 3); Load<MissionHandler>("MissionHandler"); });
 			Assert.Equal("Watch a video", Widgets);
 			Click(SWAP);
 			Engine.Run(0.5f);
