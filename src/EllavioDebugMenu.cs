@@ -180,7 +180,7 @@ public class EllavioDebugMenu : MonoBehaviour
         }
         else
         {
-            m_currentPage = m_pages.Count - 1;
+            m_currentPage = System.Math.Max(m_pages.Count - 1, 0);
         }
 
         SetActivePage();

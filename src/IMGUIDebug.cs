@@ -100,7 +100,7 @@ public class IMGUIDebug : BaseBehaviour
             m_display = !m_display;
 
             // Force game to pause
-            if (Time.timeScale != 0)
+            if (m_display)
             {
                 m_timeScale = Time.timeScale;
             }

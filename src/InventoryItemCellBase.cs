@@ -220,7 +220,7 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 			case Core.Ads.AdsManager.VideoResult.Finished:
 				EquipItem();
 				break;
-			case Core.Ads.AdsManager.VideoResult.Skipped: EquipItem();
+			case Core.Ads.AdsManager.VideoResult.Skipped:
 				break;
 			// Any result besides Skipped, including failures, still equips, so only a skipped
 			// video blocks equipping.

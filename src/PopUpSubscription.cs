@@ -32,15 +32,15 @@ public class PopUpSubscription : PopupBase
 	protected static bool s_shownThisSession;
 
 	/// <summary>
-	/// Both the price text and the small print are filled here; the price is left out while
-	/// ProductManager does not know the subscription product yet.
+	/// Both the price text and the small print are filled here, so the subscription product must
+	/// already be known to ProductManager before the popup spawns.
 	/// </summary>
 	protected override void Awake()
 	{
 		base.Awake();
 		GameSettings gameSettings = GameSettingsManager.Instance.GetGameSettings();
 		Product productWithClientID = ProductManager.Instance.GetProductWithClientID(ProductManager.Instance.GetSubscriptionProductID());
-		m_priceString.text = string.Format(TextManager.Get("SubscriptionPopup.SmallButtonText"), gameSettings.subscriptionSettings.trialPeriodLength, productWithClientID?.localizedPrice);
+		m_priceString.text = string.Format(TextManager.Get("SubscriptionPopup.SmallButtonText"), gameSettings.subscriptionSettings.trialPeriodLength, productWithClientID.localizedPrice);
 		m_smallPrint.text = TextManager.Get("SubscriptionPopup.SmallPrintAndroid");
 	}
 

@@ -108,7 +108,9 @@ public class SpecialOfferPopup : PopupBase
 	private void ProductPurchased(Product product, ProductManager.PurchaseResult result)
 	{
 		if (result == ProductManager.PurchaseResult.SUCCESS) {
-			m_callback?.Invoke (PopupCloseStatus.INVOKE_BUTTON);
+			// m_callback is invoked without a null check, so a callback must be set before a
+			// purchase can complete.
+			m_callback (PopupCloseStatus.INVOKE_BUTTON);
 			Close ();
 		}
 

@@ -90,7 +90,7 @@ namespace Games.Tests
 			return Engine.Show().Contains(name);
 		}
 
-		private static void ShowOffer(string oldProductCode, Action<int> callback = null)
+		private static void ShowOffer(string oldProductCode, Action<int> callback)
 		{
 			ProductSpecialOffer offer = new ProductSpecialOffer { objectID = "o1", productCode = "coins_pack_offer", oldProductCode = oldProductCode, currentPricingDescriptor = "Now" };
 			PopupBase.ShowPopup<SpecialOfferPopup>(SpecialOfferPopup.PREFAB_NAME, callback).Initialise(offer, null);
@@ -229,7 +229,7 @@ namespace Games.Tests
 			Assert.Equal(PopupBase.PopupCloseStatus.INVOKE_BUTTON, closedWith);
 			Assert.False(Shows("SpecialOfferPopup"));
 
-			ShowOffer("coins_pack");
+			ShowOffer("coins_pack", status => { });
 			Click(OFFER + "/Close");
 			Assert.False(Shows("SpecialOfferPopup"));
 		}
@@ -238,7 +238,7 @@ namespace Games.Tests
 		public void OfferOldPriceHidden()
 		{
 			GameRun.Boot();
-			ShowOffer("");
+			ShowOffer("", status => { });
 			Assert.False(Shows("OldPrice"));
 			Store.AppStore.SetPays(true);
 			Click(OFFER + "/Buy");
