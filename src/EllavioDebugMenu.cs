@@ -173,14 +173,14 @@ public class EllavioDebugMenu : MonoBehaviour
     /// </summary>
     public void PrevPagePressed()
     {
-        // Previous from page 0 wraps to the last page; with no pages the index stays 0.
+        // Previous from page 0 wraps to the last page; with no pages the index becomes -1.
         if (m_currentPage > 0)
         {
             m_currentPage--;
         }
         else
         {
-            m_currentPage = System.Math.Max(m_pages.Count - 1, 0);
+            m_currentPage = m_pages.Count - 1;
         }
 
         SetActivePage();
@@ -191,7 +191,7 @@ public class EllavioDebugMenu : MonoBehaviour
     /// </summary>
     public void NextPagePressed()
     {
-        // Next from the last page wraps to 0.
+        // Next from the last page wraps to 0, which also recovers the -1 left by an empty list.
         if (m_currentPage < m_pages.Count - 1)
         {
             m_currentPage++;

@@ -100,7 +100,7 @@ public class IMGUIDebug : BaseBehaviour
             m_display = !m_display;
 
             // Force game to pause
-            if (m_display)
+            if (Time.timeScale != 0)
             {
                 m_timeScale = Time.timeScale;
             }
