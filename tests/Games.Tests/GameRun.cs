@@ -27,7 +27,6 @@ namespace Games.Tests
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "games-tests", Guid.NewGuid().ToString("N"));
 			Restart(folder);
-			CachePostcard("postcards/welcome");
 			return folder;
 		}
 
@@ -49,13 +48,13 @@ namespace Games.Tests
 		}
 
 		/// <summary>
-		/// Caches the postcard bundle of that server path (no run reaches the postcard host).
+		/// Caches the postcard bundle of that server path as a download would.
 		/// </summary>
 		public static string CachePostcard(string bundlePath)
 		{
 			string cached = Path.Combine(Application.persistentDataPath, "AssetBundles", Core.Utils.StringExtensions.CalculateMD5Hash("https://s3-eu-west-1.amazonaws.com/ellavio-dev/" + bundlePath));
 			Directory.CreateDirectory(Path.GetDirectoryName(cached));
-			File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources/Prefabs/Postcard.prefab.json"), cached, true);
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Kanga/Media/ellavio-dev/postcards/welcome"), cached, true);
 			return cached;
 		}
 

@@ -203,20 +203,19 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void TheBadgeShowsWhileItsItemIsAnnouncedAndNotCleared()
+		public void TheCellsBadgeShowsWhileItsItemIsAnnouncedAndNotCleared()
 		{
 			GameRun.NewDevice();
-			GameObject cell = new GameObject("Badged");
-			GameObject badge = new GameObject("Badge");
-			badge.transform.SetParent(cell.transform, false);
-			cell.AddComponent<NotificationWidget>().Configure(new[] { new Notification("hat_cap", "inventory") });
+			GameRun.Boot();
+			UI.ScreenManager.Instance.PushScreen("CustomiseScreen", false);
+			Engine.Frame();
+			Transform cells = UI.ScreenManager.Instance.GetCanvas().transform.Find("CustomiseScreen(Clone)/Scroll/Grid/Category(Clone)/Cells");
+			GameObject badge = cells.Find("hat_cap/Notification/Badge").gameObject;
 			NotificationEvents.SendAddLocalNotificationEvent("hat_crown", "inventory");
 			Assert.False(badge.activeSelf);
-			// Announced while no widget listens.
-			cell.SetActive(false);
 			NotificationEvents.SendAddLocalNotificationEvent("hat_cap", "inventory");
-			cell.SetActive(true);
 			Assert.True(badge.activeSelf);
+			Assert.False(cells.Find("hat_none/Notification/Badge").gameObject.activeSelf);
 			NotificationEvents.SendClearNotificationsLocationEvent("inventory");
 			Assert.False(badge.activeSelf);
 		}

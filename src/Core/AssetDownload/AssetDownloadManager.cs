@@ -21,6 +21,12 @@ namespace Core.AssetDownload
 
         private static HttpClient s_httpClient;
 
+        /// <summary>
+        /// A folder on this machine (under the app's folder) that bundles are read from, by the URL's
+        /// path, instead of the URL's host; empty downloads from the URL itself.
+        /// </summary>
+        [SerializeField] private string m_downloadMirror;
+
         #region Public
         /// <summary>
         /// Calls successCallback(url, asset) with the asset named assetName, or failureCallback(url)
@@ -55,7 +61,8 @@ namespace Core.AssetDownload
             if (!File.Exists(path))
             {
                 CancellationTokenSource cancel = new CancellationTokenSource();
-                Task download = StartDownload(url, path, cancel.Token);
+                string source = string.IsNullOrEmpty(m_downloadMirror) ? url : Path.Combine(AppContext.BaseDirectory, m_downloadMirror) + new Uri(url).AbsolutePath;
+                Task download = StartDownload(source, path, cancel.Token);
 
                 while (!download.IsCompleted && elapsed < timeout)
                 {
