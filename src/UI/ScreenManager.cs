@@ -98,7 +98,8 @@ namespace UI
 
 		private void Update()
 		{
-			if (Input.GetKeyDown(KeyCode.Escape))
+			// An open popup takes the back key itself.
+			if (Input.GetKeyDown(KeyCode.Escape) && GetCanvas().GetComponentInChildren<Core.Utils.PopupBase>() == null)
 			{
 				Core.Events.GeneralEvents.SendSystemBackPressed();
 			}
