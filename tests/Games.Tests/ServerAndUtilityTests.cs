@@ -19,7 +19,7 @@ namespace Games.Tests
 	{
 		private readonly List<string> m_upgrades = new List<string>();
 
-		public void GotUpgrades(KangaUpgrade[] upgrades, bool cached)
+		void UpgradesServer.IDelegate.GotUpgrades(KangaUpgrade[] upgrades, bool cached)
 		{
 			m_upgrades.Add(cached + ":" + string.Join(",", Array.ConvertAll(upgrades, u => u.upgradeID)));
 		}
