@@ -15,26 +15,32 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string dataFolder = Path.Combine(Path.GetTempPath(), "games-device");
+		string platform = null;
+		bool offline = false;
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--data" && i + 1 < args.Length)
 			{
-				dataFolder = Path.GetFullPath(args[++i]);
+				dataFolder = args[++i];
 			}
 			else if (args[i] == "--platform" && i + 1 < args.Length)
 			{
-				Engine.Platform = Enum.Parse<RuntimePlatform>(args[++i], true);
+				platform = args[++i];
 			}
 			else if (args[i] == "--offline")
 			{
-				Engine.InternetReachability = NetworkReachability.NotReachable;
+				offline = true;
 			}
 		}
-		RuntimePlatform platform = Engine.Platform;
-		NetworkReachability reachability = Engine.InternetReachability;
 		Engine.Reset(dataFolder);
-		Engine.Platform = platform;
-		Engine.InternetReachability = reachability;
+		if (platform != null)
+		{
+			Engine.Platform = Enum.Parse<RuntimePlatform>(platform, true);
+		}
+		if (offline)
+		{
+			Engine.InternetReachability = NetworkReachability.NotReachable;
+		}
 		Kanga.StandIn.Backend.Reset();
 
 		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Bootstrap"), null);
@@ -72,7 +78,7 @@ public static class Program
 						Console.WriteLine("no prefab at " + argument);
 						break;
 					}
-					UnityEngine.Object.Instantiate(prefab, Core.Utils.MonoSingleton<UI.ScreenManager>.Instance.GetCanvas().transform);
+					UnityEngine.Object.Instantiate(prefab, UI.ScreenManager.Instance.GetCanvas().transform);
 					Engine.Frame();
 					break;
 				case "back":

@@ -9,9 +9,6 @@ public class CustomiseFTUE : BaseBehaviour
 {
 	public void Init(GameObject customiseButton, GameObject ftueObject)
 	{
-		if (customiseButton != null && ftueObject != null)
-		{
-			ftueObject.transform.position = customiseButton.transform.position;
-		}
+		ftueObject.transform.position = customiseButton.transform.position;
 	}
 }

@@ -1,6 +1,5 @@
 using Core.Utils;
 using KangaObjects;
-using UnityEngine;
 
 /// <summary>
 /// The game's side of the inventory items: how each is shown, and which item is equipped in each
@@ -12,20 +11,12 @@ public class InventoryItemThemeManager : MonoSingleton<InventoryItemThemeManager
 	private const string KEY_EQUIPPED = "equipped_item_";
 
 	/// <summary>
-	/// Item pictures, each named after the clientID of its item.
+	/// The item's name key and default flag; no picture (the art is a placeholder).
 	/// </summary>
-	[SerializeField] private Sprite[] m_itemImages;
-
 	public InventoryItemAccessor GetItemInformation(InventoryItem item)
 	{
-		if (item == null)
-		{
-			return null;
-		}
-
 		InventoryItemAccessor accessor = new InventoryItemAccessor();
 		accessor.localisationKey = LOCALISATION_PREFIX + item.clientID;
-		accessor.displayImage = FindImage(item.clientID);
 		accessor.isDefault = item.isDefault;
 		return accessor;
 	}
@@ -35,17 +26,12 @@ public class InventoryItemThemeManager : MonoSingleton<InventoryItemThemeManager
 	/// </summary>
 	public void EquipItem(InventoryItem item)
 	{
-		if (item == null)
-		{
-			return;
-		}
-
-		SaveDataManager.SetString(GetEquippedKey(item), item.clientID);
+		SaveDataManager.SetString(KEY_EQUIPPED + item.categoryID, item.clientID);
 	}
 
 	public bool IsItemEquipped(InventoryItem item)
 	{
-		return item != null && GetEquippedClientID(item) == item.clientID;
+		return GetEquippedClientID(item) == item.clientID;
 	}
 
 	/// <summary>
@@ -53,31 +39,11 @@ public class InventoryItemThemeManager : MonoSingleton<InventoryItemThemeManager
 	/// </summary>
 	public bool IsDataForCategory(InventoryItem item)
 	{
-		return item != null && !string.IsNullOrEmpty(GetEquippedClientID(item));
+		return !string.IsNullOrEmpty(GetEquippedClientID(item));
 	}
 
 	private string GetEquippedClientID(InventoryItem item)
 	{
-		return SaveDataManager.GetString(GetEquippedKey(item), string.Empty);
-	}
-
-	private static string GetEquippedKey(InventoryItem item)
-	{
-		return KEY_EQUIPPED + item.categoryID;
-	}
-
-	private Sprite FindImage(string clientID)
-	{
-		if (m_itemImages != null)
-		{
-			foreach (Sprite image in m_itemImages)
-			{
-				if (image != null && image.name == clientID)
-				{
-					return image;
-				}
-			}
-		}
-		return null;
+		return SaveDataManager.GetString(KEY_EQUIPPED + item.categoryID, string.Empty);
 	}
 }

@@ -1,6 +1,5 @@
 using Core.Utils;
 using Kanga;
-using KangaObjects;
 using UnityEngine;
 
 /// <summary>
@@ -13,15 +12,9 @@ public class KangaDebugPage : EllavioDebugPage
     /// </summary>
     protected override void AddTextStringsToList()
     {
-        var auth = MonoSingleton<Server>.Instance.AuthDetails;
-        string playerId = auth != null ? auth.authPlayerId : null;
-        string gameId = auth != null ? auth.authGameId : null;
-
-        GameSettings gameSettings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
-        string abGroup = gameSettings != null ? gameSettings.abGroup : null;
-
-        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("Player ID: " + playerId, Color.black, 14, TextAnchor.MiddleCenter));
-        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("Game ID: " + gameId, Color.black, 14, TextAnchor.MiddleCenter));
-        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("AB Group: " + abGroup, Color.black, 14, TextAnchor.MiddleCenter));
+        AuthDetails auth = MonoSingleton<Server>.Instance.AuthDetails;
+        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("Player ID: " + auth.authPlayerId, Color.black, 14, TextAnchor.MiddleCenter));
+        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("Game ID: " + auth.authGameId, Color.black, 14, TextAnchor.MiddleCenter));
+        m_debugText.Add(new EllavioDebugMenu.DebugTextConfig("AB Group: " + GameSettingsManager.Instance.GetGameSettings().abGroup, Color.black, 14, TextAnchor.MiddleCenter));
     }
 }

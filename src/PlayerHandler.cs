@@ -10,20 +10,19 @@ using KangaServer;
 /// </summary>
 public class PlayerHandler : MonoSingleton<PlayerHandler>, PlayerServer.IDelegateCreate
 {
-    private PlayerServer m_server;
     private Player m_player;
 
     protected override void Init()
     {
-        m_server = new PlayerServer(this);
+        PlayerServer server = new PlayerServer(this);
 
-        if (string.IsNullOrEmpty(MonoSingleton<Server>.Instance.AuthDetails.authPlayerId))
+        if (string.IsNullOrEmpty(GetPlayerID()))
         {
-            m_server.CreatePlayer();
+            server.CreatePlayer();
         }
         else
         {
-            m_server.GetPlayer();
+            server.GetPlayer();
         }
     }
 
@@ -36,16 +35,11 @@ public class PlayerHandler : MonoSingleton<PlayerHandler>, PlayerServer.IDelegat
     }
 
     /// <summary>
-    /// The id the server gave the player: the held player's, else the saved auth details' (empty
-    /// until the player is created).
+    /// The id saved from the server's auth details; empty until the player is created.
     /// </summary>
     public string GetPlayerID()
     {
-        if (m_player != null && !string.IsNullOrEmpty(m_player.objectID))
-        {
-            return m_player.objectID;
-        }
-        return MonoSingleton<Server>.Instance.AuthDetails.authPlayerId ?? string.Empty;
+        return MonoSingleton<Server>.Instance.AuthDetails.authPlayerId;
     }
 
     #region Server delegate

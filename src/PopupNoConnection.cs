@@ -7,10 +7,6 @@ public class PopupNoConnection : PopupBase
 {
 	public void PressedClose()
 	{
-		if (m_callback != null)
-		{
-			m_callback(PopupCloseStatus.CLOSE);
-		}
 		Close();
 	}
 }

@@ -1,5 +1,4 @@
 using Core.Utils;
-using KangaObjects;
 using UnityEngine;
 
 /// <summary>
@@ -11,35 +10,10 @@ public class PopupShareMoment : PopupBase
 	[SerializeField] private ShareCell[] m_cells;
 	[SerializeField] private RenderTextureRig m_renderTextureRig;
 
-	/// <summary>
-	/// Shares the moment of the cell at that index. Without a render rig the link is shared with no
-	/// picture.
-	/// </summary>
 	public void PressedCell(int index)
 	{
-		if (m_cells == null || index < 0 || index >= m_cells.Length || m_cells[index] == null)
-		{
-			Debug.LogWarning("PopupShareMoment: no cell at index " + index);
-			return;
-		}
-
-		Texture2D image = null;
 		RectTransform part = m_cells[index].PartOfCellToBeRendered();
-		if (m_renderTextureRig != null && part != null)
-		{
-			int width = System.Math.Max(1, (int)part.sizeDelta.x);
-			int height = System.Math.Max(1, (int)part.sizeDelta.y);
-			m_renderTextureRig.Init(part.gameObject, width, height);
-			image = m_renderTextureRig.Render();
-		}
-
-		string shareLink = null;
-		GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
-		if (gameSettings != null && gameSettings.links != null)
-		{
-			shareLink = gameSettings.links.shareLink;
-		}
-
-		ShareSheet.Share(image, shareLink);
+		m_renderTextureRig.Init(part.gameObject, (int)part.sizeDelta.x, (int)part.sizeDelta.y);
+		ShareSheet.Share(m_renderTextureRig.Render(), Kanga.GameSettingsManager.Instance.GetGameSettings().links.shareLink);
 	}
 }

@@ -1,5 +1,4 @@
 // Stand-in for the device share sheet: prints each share and keeps the last one.
-using System;
 using UnityEngine;
 
 public static class ShareSheet
@@ -11,6 +10,6 @@ public static class ShareSheet
     {
         LastImage = image;
         LastText = text;
-        Console.WriteLine("ShareSheet: shared " + (image != null ? "an image" : "no image") + " with text " + (text ?? "(none)"));
+        Debug.Log("ShareSheet: shared " + (image != null ? "an image" : "no image") + " with text " + text);
     }
 }

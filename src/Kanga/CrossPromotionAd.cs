@@ -1,9 +1,8 @@
 namespace Kanga
 {
     /// <summary>
-    /// One cross-promotion ad: an image and/or a video (URLs; an ad with neither is an empty slot),
-    /// the URL its press opens, how long an image or empty slot stays (timer, ms) and how many
-    /// extra times it plays before the next ad (loopCount; negative repeats it forever).
+    /// One cross-promotion ad: image and/or video URLs (neither: an empty slot), the URL its press
+    /// opens, how long an image or empty slot stays (timer, ms) and its extra plays (loopCount).
     /// </summary>
     [System.Serializable]
     public class CrossPromotionAd : ServerObjectBase

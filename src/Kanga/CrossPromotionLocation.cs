@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using UnityEngine;
 
 using Core.Utils;
 using KangaObjects;
@@ -9,35 +8,26 @@ using KangaObjects;
 namespace Kanga
 {
     /// <summary>
-    /// One cross-promotion location: its ads in turn and the rules for when it may show. The state
-    /// that must outlive a session is kept in save data under BucketCrossPromotion's keys with the
-    /// location name as sub-key: the boot and ads-between counters with their first flags, and the
-    /// index of the current ad with the hash of the ads list and the day it was stored on (a new
-    /// ads list or a new day starts again from the first ad).
+    /// One cross-promotion location: its ads in turn and when it may show. Its counters and current
+    /// ad index are kept in save data under BucketCrossPromotion's keys, with the location name as
+    /// sub-key; a new ads list or a new day starts again from the first ad.
     /// </summary>
     public class CrossPromotionLocation
     {
         private const string FILE_SCHEME = "file://";
-        private const string VIDEO_CACHE_FOLDER = "CrossPromotionCache";
         private const long SECONDS_PER_DAY = 24 * 60 * 60;
+        private const string VIDEO_CACHE_FOLDER = "CrossPromotionCache";
 
         private readonly CrossPromotionLocationData m_data;
-        private readonly string m_name;
-        private readonly CrossPromotionAd[] m_ads;
         private readonly int m_adsHash;
 
-        /// <summary>
-        /// The ad being played, taken by UpdateAd; BumpIndex moves only the saved index, so the
-        /// played ad's name and action URL stay readable until the next UpdateAd.
-        /// </summary>
+        // Taken by UpdateAd; BumpIndex moves only the saved index.
         private CrossPromotionAd m_currentAd;
 
         internal CrossPromotionLocation(CrossPromotionLocationData data)
         {
             m_data = data;
-            m_name = data.location;
-            m_ads = data.ads == null ? new CrossPromotionAd[0] : Array.FindAll(data.ads, ad => ad != null);
-            m_adsHash = HashAds(m_ads);
+            m_adsHash = HashAds(data.ads);
         }
 
         public bool Muted
@@ -56,23 +46,16 @@ namespace Kanga
         }
 
         /// <summary>
-        /// True when at least one ad has an image or a video; empty slots alone show nothing.
+        /// True when at least one ad has an image or a video.
         /// </summary>
         public bool CanShow()
         {
-            for (int i = 0; i < m_ads.Length; i++)
-            {
-                if (!IsEmpty(m_ads[i]))
-                {
-                    return true;
-                }
-            }
-            return false;
+            return Array.Exists(m_data.ads, ad => !IsEmpty(ad));
         }
 
         public void UpdateAd()
         {
-            m_currentAd = m_ads.Length == 0 ? null : m_ads[LoadIndex()];
+            m_currentAd = m_data.ads.Length == 0 ? null : m_data.ads[LoadIndex()];
         }
 
         public bool IsEmptyAd()
@@ -82,9 +65,9 @@ namespace Kanga
 
         public void BumpIndex()
         {
-            if (m_ads.Length > 0)
+            if (m_data.ads.Length > 0)
             {
-                SaveIndex((LoadIndex() + 1) % m_ads.Length);
+                SaveIndex((LoadIndex() + 1) % m_data.ads.Length);
             }
         }
 
@@ -93,84 +76,50 @@ namespace Kanga
         /// </summary>
         public long GetTimer()
         {
-            CrossPromotionAd ad = GetAd();
-            return ad == null ? 0 : ad.timer;
+            return GetAd().timer;
         }
 
         public int GetLoopCount()
         {
-            CrossPromotionAd ad = GetAd();
-            return ad == null ? 0 : ad.loopCount;
+            return GetAd().loopCount;
         }
 
-        /// <summary>
-        /// The current ad's image URL, null when it has none.
-        /// </summary>
         public string GetImage()
         {
-            CrossPromotionAd ad = GetAd();
-            return ad == null || string.IsNullOrEmpty(ad.image) ? null : ResolveUrl(ad.image);
+            return ResolveUrl(GetAd().image);
         }
 
         /// <summary>
-        /// The current ad's video URL, null when it has none: the cached copy in the device folder
-        /// when CacheNext made one that has not expired, else the ad's own URL.
+        /// The copy CacheNext made when it is still fresh, else the ad's own URL.
         /// </summary>
         public string GetVideoPath()
         {
-            CrossPromotionAd ad = GetAd();
-            if (ad == null || string.IsNullOrEmpty(ad.video))
-            {
-                return null;
-            }
-
-            string cachedPath = GetVideoCachePath(ad.video);
-            if (IsVideoCacheFresh(cachedPath))
-            {
-                return new Uri(cachedPath).AbsoluteUri;
-            }
-            return ResolveUrl(ad.video);
+            string cached = GetVideoCachePath(GetAd().video);
+            return cached != null && File.Exists(cached) ? new Uri(cached).AbsoluteUri : ResolveUrl(GetAd().video);
         }
 
         public string GetActionUrl()
         {
-            CrossPromotionAd ad = GetAd();
-            return ad == null ? null : ad.actionUrl;
+            return GetAd().actionUrl;
         }
 
         /// <summary>
-        /// Copies the next ad's video into the device folder so that it plays from there. Only a
-        /// video that can be read from disk (a file URL) is copied; other URLs play as they are.
+        /// Copies the next ad's video, when it is a file, into the device folder to play from there.
         /// </summary>
         public void CacheNext()
         {
-            if (m_ads.Length == 0)
+            if (m_data.ads.Length == 0)
             {
                 return;
             }
-
-            CrossPromotionAd next = m_ads[(LoadIndex() + 1) % m_ads.Length];
-            if (string.IsNullOrEmpty(next.video))
+            string url = ResolveUrl(m_data.ads[(LoadIndex() + 1) % m_data.ads.Length].video);
+            string cached = GetVideoCachePath(url);
+            if (url != null && url.StartsWith(FILE_SCHEME) && !File.Exists(cached))
             {
-                return;
+                Directory.CreateDirectory(Path.GetDirectoryName(cached));
+                File.Copy(new Uri(url).LocalPath, cached);
+                File.SetLastWriteTimeUtc(cached, DateTime.UtcNow);
             }
-
-            string url = ResolveUrl(next.video);
-            if (!url.StartsWith(FILE_SCHEME, StringComparison.OrdinalIgnoreCase))
-            {
-                return;
-            }
-
-            string source = new Uri(url).LocalPath;
-            string cachedPath = GetVideoCachePath(next.video);
-            if (!File.Exists(source) || IsVideoCacheFresh(cachedPath))
-            {
-                return;
-            }
-
-            Directory.CreateDirectory(Path.GetDirectoryName(cachedPath));
-            File.Copy(source, cachedPath, true);
-            File.SetLastWriteTimeUtc(cachedPath, DateTime.UtcNow);
         }
         #endregion
         //--------------------------------------------------------------------------------------------//
@@ -178,19 +127,17 @@ namespace Kanga
 
         #region Frequency
         /// <summary>
-        /// The first check of the location says yes; after a show it says yes again once
-        /// adsBetween other ads have been counted by IncreaseAdsBetweenCounter. A yes restarts the
-        /// count.
+        /// Yes at the first check, then once adsBetween other ads have been counted since the last yes.
         /// </summary>
         public bool CanShow_AdsBetween()
         {
-            bool first = SaveDataManager.GetBool(BucketCrossPromotion.CROSSPROMO_ADD_FIRST, m_name, true);
-            int counter = SaveDataManager.GetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_name, 0);
+            bool first = SaveDataManager.GetBool(BucketCrossPromotion.CROSSPROMO_ADD_FIRST, m_data.location, true);
+            int counter = SaveDataManager.GetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_data.location, 0);
 
             if (first || counter >= m_data.adsBetween)
             {
-                SaveDataManager.SetBool(BucketCrossPromotion.CROSSPROMO_ADD_FIRST, m_name, false);
-                SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_name, 0);
+                SaveDataManager.SetBool(BucketCrossPromotion.CROSSPROMO_ADD_FIRST, m_data.location, false);
+                SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_data.location, 0);
                 return true;
             }
             return false;
@@ -198,27 +145,26 @@ namespace Kanga
 
         public void IncreaseAdsBetweenCounter()
         {
-            int counter = SaveDataManager.GetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_name, 0);
-            SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_name, counter + 1);
+            int counter = SaveDataManager.GetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_data.location, 0);
+            SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_ADD_COUNTER, m_data.location, counter + 1);
         }
 
         /// <summary>
-        /// Asked once per boot. The first boot says yes; after a yes, bootsBetween boots say no
-        /// (each one counted) before the next yes.
+        /// Asked once per boot: yes at the first boot, then after bootsBetween counted noes.
         /// </summary>
         public bool CanShow_BootsBetween()
         {
-            bool first = SaveDataManager.GetBool(BucketCrossPromotion.CROSSPROMO_BOOT_FIRST, m_name, true);
-            int counter = SaveDataManager.GetInt(BucketCrossPromotion.CROSSPROMO_BOOT_COUNTER, m_name, 0);
+            bool first = SaveDataManager.GetBool(BucketCrossPromotion.CROSSPROMO_BOOT_FIRST, m_data.location, true);
+            int counter = SaveDataManager.GetInt(BucketCrossPromotion.CROSSPROMO_BOOT_COUNTER, m_data.location, 0);
 
             if (first || counter >= m_data.bootsBetween)
             {
-                SaveDataManager.SetBool(BucketCrossPromotion.CROSSPROMO_BOOT_FIRST, m_name, false);
-                SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_BOOT_COUNTER, m_name, 0);
+                SaveDataManager.SetBool(BucketCrossPromotion.CROSSPROMO_BOOT_FIRST, m_data.location, false);
+                SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_BOOT_COUNTER, m_data.location, 0);
                 return true;
             }
 
-            SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_BOOT_COUNTER, m_name, counter + 1);
+            SaveDataManager.SetInt(BucketCrossPromotion.CROSSPROMO_BOOT_COUNTER, m_data.location, counter + 1);
             return false;
         }
 
@@ -227,17 +173,8 @@ namespace Kanga
         /// </summary>
         public int GetIntParam(string key)
         {
-            if (m_data.parameters != null)
-            {
-                foreach (CrossPromotionLocationData.IntParam param in m_data.parameters)
-                {
-                    if (param != null && param.key == key)
-                    {
-                        return param.value;
-                    }
-                }
-            }
-            return 0;
+            CrossPromotionLocationData.IntParam param = Array.Find(m_data.parameters, p => p.key == key);
+            return param == null ? 0 : param.value;
         }
         #endregion
         //--------------------------------------------------------------------------------------------//
@@ -246,20 +183,19 @@ namespace Kanga
         #region Helpers
         private static bool IsEmpty(CrossPromotionAd ad)
         {
-            return ad == null || (string.IsNullOrEmpty(ad.image) && string.IsNullOrEmpty(ad.video));
+            return string.IsNullOrEmpty(ad.image) && string.IsNullOrEmpty(ad.video);
         }
 
         /// <summary>
-        /// The saved index, or 0 (saved) when the ads list or the day differs from the ones saved
-        /// with it.
+        /// The saved index, or 0 (saved) when the ads list or the day differs from the ones saved with it.
         /// </summary>
         private int LoadIndex()
         {
-            int index = SaveDataManager.GetInt(BucketCrossPromotion.PROMOTION_INDEX, m_name, 0);
-            int hash = SaveDataManager.GetInt(BucketCrossPromotion.PROMOTION_HASH, m_name, 0);
-            long day = SaveDataManager.GetLong(BucketCrossPromotion.PROMOTION_DAY, m_name, -1);
+            int index = SaveDataManager.GetInt(BucketCrossPromotion.PROMOTION_INDEX, m_data.location, 0);
+            int hash = SaveDataManager.GetInt(BucketCrossPromotion.PROMOTION_HASH, m_data.location, 0);
+            long day = SaveDataManager.GetLong(BucketCrossPromotion.PROMOTION_DAY, m_data.location, -1);
 
-            if (hash != m_adsHash || day != GetToday() || index < 0 || index >= m_ads.Length)
+            if (hash != m_adsHash || day != GetToday())
             {
                 index = 0;
                 SaveIndex(index);
@@ -269,9 +205,9 @@ namespace Kanga
 
         private void SaveIndex(int index)
         {
-            SaveDataManager.SetInt(BucketCrossPromotion.PROMOTION_INDEX, m_name, index);
-            SaveDataManager.SetInt(BucketCrossPromotion.PROMOTION_HASH, m_name, m_adsHash);
-            SaveDataManager.SetLong(BucketCrossPromotion.PROMOTION_DAY, m_name, GetToday());
+            SaveDataManager.SetInt(BucketCrossPromotion.PROMOTION_INDEX, m_data.location, index);
+            SaveDataManager.SetInt(BucketCrossPromotion.PROMOTION_HASH, m_data.location, m_adsHash);
+            SaveDataManager.SetLong(BucketCrossPromotion.PROMOTION_DAY, m_data.location, GetToday());
         }
 
         private static long GetToday()
@@ -280,42 +216,37 @@ namespace Kanga
         }
 
         /// <summary>
-        /// A file URL with a relative path (file://Kanga/Media/promo.png) names a file shipped
-        /// beside the app: it becomes the absolute file URL of that file. Other URLs are kept.
+        /// A relative file URL (file://Kanga/Media/promo.png) names a file shipped beside the app.
         /// </summary>
         private static string ResolveUrl(string url)
         {
-            if (url.StartsWith(FILE_SCHEME, StringComparison.OrdinalIgnoreCase))
+            if (string.IsNullOrEmpty(url))
             {
-                string path = url.Substring(FILE_SCHEME.Length);
-                if (!path.StartsWith("/"))
-                {
-                    return new Uri(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, path))).AbsoluteUri;
-                }
+                return null;
+            }
+            if (url.StartsWith(FILE_SCHEME) && !url.StartsWith(FILE_SCHEME + "/"))
+            {
+                return new Uri(Path.Combine(AppContext.BaseDirectory, url.Substring(FILE_SCHEME.Length))).AbsoluteUri;
             }
             return url;
         }
 
-        private string GetVideoCachePath(string videoUrl)
-        {
-            string fileName = m_name + "_" + Hash(videoUrl).ToString("x8") + Path.GetExtension(videoUrl);
-            return Path.Combine(Application.persistentDataPath, VIDEO_CACHE_FOLDER, fileName);
-        }
-
         /// <summary>
-        /// A cached video expires videoCacheExpireTime ms after it was copied (0: never).
+        /// Null for no video; a copy older than videoCacheExpireTime ms (0: never) is deleted first.
         /// </summary>
-        private static bool IsVideoCacheFresh(string cachedPath)
+        private static string GetVideoCachePath(string video)
         {
-            if (!File.Exists(cachedPath))
+            if (string.IsNullOrEmpty(video))
             {
-                return false;
+                return null;
             }
-
-            GameSettings.CrossPromotionSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings().crossPromotionSettings;
-            long expireTime = settings == null ? 0 : settings.videoCacheExpireTime;
-            double age = (DateTime.UtcNow - File.GetLastWriteTimeUtc(cachedPath)).TotalMilliseconds;
-            return expireTime <= 0 || age < expireTime;
+            string path = Path.Combine(UnityEngine.Application.persistentDataPath, VIDEO_CACHE_FOLDER, ResolveUrl(video).CalculateMD5Hash() + Path.GetExtension(video));
+            long expireTime = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings().crossPromotionSettings.videoCacheExpireTime;
+            if (expireTime > 0 && File.Exists(path) && (DateTime.UtcNow - File.GetLastWriteTimeUtc(path)).TotalMilliseconds >= expireTime)
+            {
+                File.Delete(path);
+            }
+            return path;
         }
 
         private static int HashAds(CrossPromotionAd[] ads)
@@ -323,27 +254,9 @@ namespace Kanga
             StringBuilder text = new StringBuilder();
             foreach (CrossPromotionAd ad in ads)
             {
-                text.Append(ad.name).Append('|').Append(ad.image).Append('|').Append(ad.video).Append('|')
-                    .Append(ad.actionUrl).Append('|').Append(ad.timer).Append('|').Append(ad.loopCount).Append('\n');
+                text.AppendLine(string.Join("|", ad.name, ad.image, ad.video, ad.actionUrl, ad.timer, ad.loopCount));
             }
-            return Hash(text.ToString());
-        }
-
-        /// <summary>
-        /// FNV-1a: the same text gives the same value in every run (string.GetHashCode does not).
-        /// </summary>
-        private static int Hash(string text)
-        {
-            unchecked
-            {
-                uint hash = 2166136261;
-                foreach (char c in text)
-                {
-                    hash ^= c;
-                    hash *= 16777619;
-                }
-                return (int)hash;
-            }
+            return Convert.ToInt32(text.ToString().CalculateMD5Hash().Substring(0, 8), 16);
         }
         #endregion
     }

@@ -23,22 +23,9 @@ namespace Kanga
 
         protected override void Init()
         {
+            string json = SaveDataManager.GetString(CACHED_SETTINGS_KEY, null) ?? Resources.Load<TextAsset>(DEFAULT_SETTINGS_RESOURCE).text;
             m_gameSettings = new GameSettings();
-
-            string json = SaveDataManager.GetString(CACHED_SETTINGS_KEY, null);
-            if (string.IsNullOrEmpty(json))
-            {
-                TextAsset defaults = Resources.Load<TextAsset>(DEFAULT_SETTINGS_RESOURCE);
-                if (defaults != null)
-                {
-                    json = defaults.text;
-                }
-            }
-
-            if (!string.IsNullOrEmpty(json))
-            {
-                m_gameSettings.FromJson(json);
-            }
+            m_gameSettings.FromJson(json);
         }
 
         public GameSettings GetGameSettings()
@@ -47,8 +34,7 @@ namespace Kanga
         }
 
         /// <summary>
-        /// Asks the server for the settings document; every answer, cached, fresh or failed,
-        /// raises KangaEvents.GameSettingsUpdated (after a failure the settings held stay).
+        /// Every answer, cached, fresh or failed, raises KangaEvents.GameSettingsUpdated.
         /// </summary>
         public void RequestGameSettings()
         {
@@ -62,15 +48,14 @@ namespace Kanga
         }
 
         /// <summary>
-        /// The answer replaces the settings held only when it is newer (GameSettings.IsNewer); the
-        /// adopted answer is cached for the next start.
+        /// A newer answer replaces the settings held and is cached for the next start.
         /// </summary>
         private void GameSettingsSuccessCallback(ResponseObjectHandler objHandler)
         {
             if (objHandler.GetNumHits() > 0)
             {
                 GameSettings received = objHandler.GetHitFromIndex<GameSettings>(0);
-                if (m_gameSettings == null || received.IsNewer(m_gameSettings))
+                if (received.IsNewer(m_gameSettings))
                 {
                     m_gameSettings = received;
                     SaveDataManager.SetString(CACHED_SETTINGS_KEY, objHandler.GetHitJson(0));

@@ -3,13 +3,12 @@ using Kanga;
 namespace KangaObjects
 {
     /// <summary>
-    /// An inventory: the clientIDs of the items it holds. The player owns the items of every
-    /// inventory the server answers with (the player's own and the ones every player has).
+    /// An inventory: the clientIDs of the items it holds.
     /// </summary>
     [System.Serializable]
     public class Inventory : ServerObjectDocument
     {
-        public string[] items;
+        public string[] items = new string[0];
 
         #region Mappings
         protected override void AddMappings()

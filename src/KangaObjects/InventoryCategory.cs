@@ -3,19 +3,10 @@ using Kanga;
 namespace KangaObjects
 {
     /// <summary>
-    /// A customisation category of inventory items (InventoryItem.categoryID), e.g. "hats".
+    /// A customisation category of inventory items (InventoryItem.categoryID), fetched beside the items.
     /// </summary>
     [System.Serializable]
     public class InventoryCategory : ServerObjectDocument
     {
-        public string categoryID;
-
-        #region Mappings
-        protected override void AddMappings()
-        {
-            base.AddMappings();
-            AddMapping<string>("categoryID", () => this.categoryID, false);
-        }
-        #endregion
     }
 }

@@ -3,20 +3,10 @@ using Kanga;
 namespace KangaObjects
 {
     /// <summary>
-    /// A group of inventory items (InventoryItem.groupID), e.g. items kept off the customisation
-    /// screen.
+    /// A group of inventory items (InventoryItem.groupID), fetched beside the items.
     /// </summary>
     [System.Serializable]
     public class InventoryGroup : ServerObjectDocument
     {
-        public string groupID;
-
-        #region Mappings
-        protected override void AddMappings()
-        {
-            base.AddMappings();
-            AddMapping<string>("groupID", () => this.groupID, false);
-        }
-        #endregion
     }
 }

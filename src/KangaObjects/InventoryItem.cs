@@ -13,7 +13,6 @@ namespace KangaObjects
         public string clientID;
         public string groupID;
         public string categoryID;
-        public string rarityID;
         /// <summary>
         /// The item a category starts with; every player owns it.
         /// </summary>
@@ -26,7 +25,6 @@ namespace KangaObjects
             AddMapping<string>("clientID", () => this.clientID, false);
             AddMapping<string>("groupID", () => this.groupID, false);
             AddMapping<string>("categoryID", () => this.categoryID, false);
-            AddMapping<string>("rarityID", () => this.rarityID, false);
             AddMapping<bool>("isDefault", () => this.isDefault, false);
         }
         #endregion

@@ -3,19 +3,10 @@ using Kanga;
 namespace KangaObjects
 {
     /// <summary>
-    /// A rarity level of inventory items (InventoryItem.rarityID).
+    /// A rarity level of inventory items, fetched beside the items.
     /// </summary>
     [System.Serializable]
     public class ItemRarity : ServerObjectDocument
     {
-        public string rarityID;
-
-        #region Mappings
-        protected override void AddMappings()
-        {
-            base.AddMappings();
-            AddMapping<string>("rarityID", () => this.rarityID, false);
-        }
-        #endregion
     }
 }

@@ -3,8 +3,8 @@ using Kanga;
 namespace KangaObjects
 {
     /// <summary>
-    /// The player as the server keeps it: device language and country, the advertising, vendor and
-    /// notification ids, and where the install came from.
+    /// The player as the server keeps it: device language and country, and the advertising, vendor
+    /// and notification ids.
     /// </summary>
     [System.Serializable]
     public class Player : ServerObjectDocument
@@ -14,7 +14,6 @@ namespace KangaObjects
         public string advertisingID;
         public string vendorID;
         public string notificationToken;
-        public Acquisition acquisition;
 
         #region Mappings
         protected override void AddMappings()
@@ -25,7 +24,6 @@ namespace KangaObjects
             AddMapping<string>("advertisingID", () => this.advertisingID, false);
             AddMapping<string>("vendorID", () => this.vendorID, false);
             AddMapping<string>("notificationToken", () => this.notificationToken, false);
-            AddMapping<Acquisition>("acquisition", () => this.acquisition, false);
         }
         #endregion
 
@@ -35,16 +33,7 @@ namespace KangaObjects
         [System.Serializable]
         public class Acquisition : ServerObjectBase
         {
-            public string mediaSource;
             public string campaign;
-
-            #region Mappings
-            protected override void AddMappings()
-            {
-                AddMapping<string>("mediaSource", () => this.mediaSource, false);
-                AddMapping<string>("campaign", () => this.campaign, false);
-            }
-            #endregion
         }
     }
 }

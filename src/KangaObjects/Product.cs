@@ -11,7 +11,6 @@ namespace KangaObjects
     {
         public string productCode;
         public string clientID;
-        public string categoryID;
         public string localizedPrice;
         public string currencyCode;
 
@@ -21,7 +20,6 @@ namespace KangaObjects
             base.AddMappings();
             AddMapping<string>("productCode", () => this.productCode, false);
             AddMapping<string>("clientID", () => this.clientID, false);
-            AddMapping<string>("categoryID", () => this.categoryID, false);
             AddMapping<string>("localizedPrice", () => this.localizedPrice, false);
             AddMapping<string>("currencyCode", () => this.currencyCode, false);
         }

@@ -13,7 +13,7 @@ namespace Quests
             Id = id;
             Name = name;
             Rewards = rewards;
-            m_subQuests = subQuests ?? new SubQuest[0];
+            m_subQuests = subQuests;
         }
 
         public string Id { get; private set; }
@@ -27,35 +27,13 @@ namespace Quests
 
         public bool IsComplete
         {
-            get
-            {
-                if (m_subQuests.Length == 0)
-                {
-                    return false;
-                }
-
-                foreach (SubQuest subQuest in m_subQuests)
-                {
-                    if (!subQuest.IsComplete)
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
+            get { return System.Array.TrueForAll(m_subQuests, subQuest => subQuest.IsComplete); }
         }
 
         public Reward[] Rewards { get; private set; }
 
-        /// <summary>
-        /// The sub-quest at that index, or null when there is none.
-        /// </summary>
         public SubQuest GetSubQuest(int index)
         {
-            if (index < 0 || index >= m_subQuests.Length)
-            {
-                return null;
-            }
             return m_subQuests[index];
         }
     }

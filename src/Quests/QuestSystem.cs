@@ -7,7 +7,7 @@ namespace Quests
 {
     /// <summary>
     /// Hands out the quests of the data file Resources/Quests.json. Quests not yet started wait in a
-    /// queued list in file order; a started quest leaves it and is active until its objectives are
+    /// queued list in file order; a started quest leaves it and is active until its objective is
     /// met, then completed; a reset puts it back in the queue. The queue, the active and completed
     /// quests and their progress are kept in save data.
     /// </summary>
@@ -16,21 +16,12 @@ namespace Quests
         private const string QUESTS_RESOURCE = "Quests";
         private const string KEY_STATE = "quest_system_state";
 
-        /// <summary>
-        /// One entry of the data file: one sub-quest with one target-value objective and one reward.
-        /// </summary>
-        private class QuestDefinition
-        {
-            public string id;
-            public string name;
-            public int reward;
-            public int target;
-            public bool accumulative;
-        }
-
         private static readonly System.Random s_random = new System.Random();
 
-        private List<QuestDefinition> m_definitions = new List<QuestDefinition>();
+        /// <summary>
+        /// The data file's entries, in file order: id, name, reward, target and accumulative.
+        /// </summary>
+        private List<Hashtable> m_definitions = new List<Hashtable>();
         private List<string> m_queue = new List<string>();
         private List<Quest> m_activeQuests = new List<Quest>();
         private List<Quest> m_completedQuests = new List<Quest>();
@@ -42,7 +33,11 @@ namespace Quests
 
         protected override void Init()
         {
-            LoadDefinitions();
+            Hashtable data = (Hashtable)JSON.JsonDecode(Resources.Load<TextAsset>(QUESTS_RESOURCE).text);
+            foreach (Hashtable definition in (IList)data["quests"])
+            {
+                m_definitions.Add(definition);
+            }
             LoadState();
 
             Active = true;
@@ -90,29 +85,24 @@ namespace Quests
 
         public Quest GetActiveQuest(int index)
         {
-            return index >= 0 && index < m_activeQuests.Count ? m_activeQuests[index] : null;
+            return m_activeQuests[index];
         }
 
         public Quest GetCompletedQuest(int index)
         {
-            return index >= 0 && index < m_completedQuests.Count ? m_completedQuests[index] : null;
+            return m_completedQuests[index];
         }
 
         /// <summary>
         /// Drops the quest and its progress and puts it back in the queued list at that index, or at
-        /// the end when the index is -1 or outside the list.
+        /// the end when the index is -1 or outside the list. A quest already queued stays where it is.
         /// </summary>
         public void ResetQuest(Quest quest, int index = -1)
         {
-            if (quest == null)
-            {
-                return;
-            }
-
             m_activeQuests.RemoveAll(q => q.Id == quest.Id);
             m_completedQuests.RemoveAll(q => q.Id == quest.Id);
 
-            if (GetDefinition(quest.Id) != null && !m_queue.Contains(quest.Id))
+            if (!m_queue.Contains(quest.Id))
             {
                 if (index >= 0 && index <= m_queue.Count)
                 {
@@ -129,10 +119,8 @@ namespace Quests
 
         private Quest StartQueuedQuest(int queueIndex)
         {
-            QuestDefinition definition = GetDefinition(m_queue[queueIndex]);
+            Quest quest = CreateQuest(GetDefinition(m_queue[queueIndex]), 0);
             m_queue.RemoveAt(queueIndex);
-
-            Quest quest = CreateQuest(definition, 0);
             AddStartedQuest(quest);
             SaveState();
 
@@ -151,60 +139,18 @@ namespace Quests
             }
         }
 
-        private static Quest CreateQuest(QuestDefinition definition, int progress)
+        private static Quest CreateQuest(Hashtable definition, int progress)
         {
-            List<ObjectiveTargetValue> objectives = new List<ObjectiveTargetValue>();
-            objectives.Add(new ObjectiveTargetValue(definition.target, definition.accumulative, progress));
-
-            Reward[] rewards = new Reward[] { new Reward(definition.reward) };
-            SubQuest[] subQuests = new SubQuest[] { new SubQuest(objectives) };
-
-            return new Quest(definition.id, definition.name, rewards, subQuests);
+            ObjectiveTargetValue objective = new ObjectiveTargetValue((int)definition["target"], (bool)definition["accumulative"], progress);
+            return new Quest((string)definition["id"], (string)definition["name"], new[] { new Reward((int)definition["reward"]) }, new[] { new SubQuest(objective) });
         }
 
-        private QuestDefinition GetDefinition(string id)
+        private Hashtable GetDefinition(string id)
         {
-            return m_definitions.Find(d => d.id == id);
+            return m_definitions.Find(definition => (string)definition["id"] == id);
         }
 
-        #region Loading and saving
-
-        private void LoadDefinitions()
-        {
-            m_definitions.Clear();
-
-            TextAsset asset = Resources.Load<TextAsset>(QUESTS_RESOURCE);
-            if (asset == null)
-            {
-                Debug.LogWarning("QuestSystem: no quest data at Resources/" + QUESTS_RESOURCE);
-                return;
-            }
-
-            Hashtable root = JSON.JsonDecode(asset.text) as Hashtable;
-            IList entries = root != null ? root["quests"] as IList : null;
-            if (entries == null)
-            {
-                Debug.LogWarning("QuestSystem: the quest data holds no quest list");
-                return;
-            }
-
-            foreach (object entry in entries)
-            {
-                Hashtable table = entry as Hashtable;
-                if (table == null || !(table["id"] is string))
-                {
-                    continue;
-                }
-
-                QuestDefinition definition = new QuestDefinition();
-                definition.id = (string)table["id"];
-                definition.name = table["name"] as string ?? definition.id;
-                definition.reward = ToInt(table["reward"]);
-                definition.target = ToInt(table["target"]);
-                definition.accumulative = table["accumulative"] is bool accumulative && accumulative;
-                m_definitions.Add(definition);
-            }
-        }
+        #region Saving
 
         /// <summary>
         /// Reads the saved queue and quests; ids the data file no longer has are dropped and quests it
@@ -212,65 +158,38 @@ namespace Quests
         /// </summary>
         private void LoadState()
         {
-            m_queue.Clear();
-            m_activeQuests.Clear();
-            m_completedQuests.Clear();
+            Hashtable state = (Hashtable)JSON.JsonDecode(SaveDataManager.GetString(KEY_STATE, "{}"));
 
-            string saved = SaveDataManager.GetString(KEY_STATE, null);
-            Hashtable state = string.IsNullOrEmpty(saved) ? null : JSON.JsonDecode(saved) as Hashtable;
-
-            if (state != null)
+            foreach (string id in state["queue"] as IList ?? new ArrayList())
             {
-                IList queue = state["queue"] as IList;
-                if (queue != null)
+                if (GetDefinition(id) != null)
                 {
-                    foreach (object id in queue)
-                    {
-                        string questId = id as string;
-                        if (GetDefinition(questId) != null && !IsKnown(questId))
-                        {
-                            m_queue.Add(questId);
-                        }
-                    }
+                    m_queue.Add(id);
                 }
-
-                LoadStartedQuests(state["active"] as IList);
-                LoadStartedQuests(state["completed"] as IList);
             }
+            LoadStartedQuests(state["active"] as IList);
+            LoadStartedQuests(state["completed"] as IList);
 
-            foreach (QuestDefinition definition in m_definitions)
+            foreach (Hashtable definition in m_definitions)
             {
-                if (!IsKnown(definition.id))
+                string id = (string)definition["id"];
+                if (!m_queue.Contains(id) && !m_activeQuests.Exists(q => q.Id == id) && !m_completedQuests.Exists(q => q.Id == id))
                 {
-                    m_queue.Add(definition.id);
+                    m_queue.Add(id);
                 }
             }
         }
 
         private void LoadStartedQuests(IList entries)
         {
-            if (entries == null)
+            foreach (Hashtable entry in entries ?? new ArrayList())
             {
-                return;
-            }
-
-            foreach (object entry in entries)
-            {
-                Hashtable table = entry as Hashtable;
-                string id = table != null ? table["id"] as string : null;
-                QuestDefinition definition = GetDefinition(id);
-                if (definition != null && !IsKnown(id))
+                Hashtable definition = GetDefinition((string)entry["id"]);
+                if (definition != null)
                 {
-                    AddStartedQuest(CreateQuest(definition, ToInt(table["progress"])));
+                    AddStartedQuest(CreateQuest(definition, System.Convert.ToInt32(entry["progress"])));
                 }
             }
-        }
-
-        private bool IsKnown(string id)
-        {
-            return m_queue.Contains(id)
-                || m_activeQuests.Exists(q => q.Id == id)
-                || m_completedQuests.Exists(q => q.Id == id);
         }
 
         private void SaveState()
@@ -290,26 +209,10 @@ namespace Quests
             {
                 Hashtable entry = new Hashtable();
                 entry["id"] = quest.Id;
-                entry["progress"] = GetProgress(quest);
+                entry["progress"] = quest.GetSubQuest(0).GetFirstObjectiveOfType<ObjectiveTargetValue>().AccumulateValue;
                 list.Add(entry);
             }
             return list;
-        }
-
-        private static int GetProgress(Quest quest)
-        {
-            SubQuest subQuest = quest.GetSubQuest(0);
-            ObjectiveTargetValue objective = subQuest != null ? subQuest.GetFirstObjectiveOfType<ObjectiveTargetValue>() : null;
-            return objective != null ? objective.AccumulateValue : 0;
-        }
-
-        private static int ToInt(object value)
-        {
-            if (value == null || value is string || value is bool)
-            {
-                return 0;
-            }
-            return System.Convert.ToInt32(value);
         }
 
         #endregion

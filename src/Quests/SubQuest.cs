@@ -1,47 +1,28 @@
-using System.Collections.Generic;
-
 namespace Quests
 {
     /// <summary>
-    /// One step of a quest, holding its objectives; it is complete when every objective is met.
+    /// One step of a quest, holding its objective; it is complete when the objective is met.
     /// </summary>
     public class SubQuest
     {
-        private readonly List<ObjectiveTargetValue> m_objectives;
+        private readonly ObjectiveTargetValue m_objective;
 
-        internal SubQuest(List<ObjectiveTargetValue> objectives)
+        internal SubQuest(ObjectiveTargetValue objective)
         {
-            m_objectives = objectives ?? new List<ObjectiveTargetValue>();
+            m_objective = objective;
         }
 
         /// <summary>
-        /// The first objective of that type, or null when the sub-quest has none.
+        /// The objective when it is of that type, else null.
         /// </summary>
         public T GetFirstObjectiveOfType<T>() where T : class
         {
-            foreach (ObjectiveTargetValue objective in m_objectives)
-            {
-                if (objective is T match)
-                {
-                    return match;
-                }
-            }
-            return null;
+            return m_objective as T;
         }
 
         internal bool IsComplete
         {
-            get
-            {
-                foreach (ObjectiveTargetValue objective in m_objectives)
-                {
-                    if (!objective.IsComplete)
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
+            get { return m_objective.IsComplete; }
         }
     }
 }

@@ -19,44 +19,19 @@ namespace UI
 		private List<InventoryItemCellBase> m_cells = new List<InventoryItemCellBase>();
 
 		/// <summary>
-		/// Sets the title and makes the cells. The scroll rect is the screen's, which the row lies in;
-		/// the row itself does not move it.
+		/// Sets the title and makes the cells; the scroll rect is the screen's, which the row does not move.
 		/// </summary>
 		public void Config(List<InventoryItem> items, string title, ScrollRect scrollRect)
 		{
-			if (m_title != null)
-			{
-				m_title.text = title;
-			}
-
-			foreach (InventoryItemCellBase oldCell in m_cells)
-			{
-				if (oldCell != null)
-				{
-					Destroy(oldCell.gameObject);
-				}
-			}
-			m_cells.Clear();
+			m_title.text = title;
 
 			// The template stays in the prefab only to be copied.
 			m_cellTemplate.gameObject.SetActive(false);
 
-			bool watchVideoToEquip = false;
-			GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
-			if (gameSettings != null && gameSettings.xpSystemSettings != null)
-			{
-				watchVideoToEquip = gameSettings.xpSystemSettings.watchVideoToEquip;
-			}
-
-			if (items == null)
-			{
-				return;
-			}
-
-			Transform parent = m_cellContainer != null ? m_cellContainer : transform;
+			bool watchVideoToEquip = Kanga.GameSettingsManager.Instance.GetGameSettings().xpSystemSettings.watchVideoToEquip;
 			foreach (InventoryItem item in items)
 			{
-				InventoryItemCellBase cell = Instantiate(m_cellTemplate, parent);
+				InventoryItemCellBase cell = Instantiate(m_cellTemplate, m_cellContainer);
 				// Named after its item, so each cell has its own path.
 				cell.gameObject.name = item.clientID;
 				cell.gameObject.SetActive(true);
@@ -72,10 +47,7 @@ namespace UI
 		{
 			foreach (InventoryItemCellBase cell in m_cells)
 			{
-				if (cell != null)
-				{
-					cell.Refresh();
-				}
+				cell.Refresh();
 			}
 		}
 	}

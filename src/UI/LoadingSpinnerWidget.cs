@@ -16,11 +16,11 @@ namespace UI
 		public void RequestSent()
 		{
 			m_outstandingRequests++;
-			SetSpinnerVisible(true);
+			m_spinner.SetActive(true);
 		}
 
 		/// <summary>
-		/// A reply with no request outstanding is ignored, so the count never goes below zero.
+		/// CrossPromotion also reports a reply for an image it never asked for; the count stays at zero.
 		/// </summary>
 		public void RequestReceived()
 		{
@@ -28,19 +28,7 @@ namespace UI
 			{
 				m_outstandingRequests--;
 			}
-
-			if (m_outstandingRequests == 0)
-			{
-				SetSpinnerVisible(false);
-			}
-		}
-
-		private void SetSpinnerVisible(bool visible)
-		{
-			if (m_spinner != null)
-			{
-				m_spinner.SetActive(visible);
-			}
+			m_spinner.SetActive(m_outstandingRequests > 0);
 		}
 	}
 }

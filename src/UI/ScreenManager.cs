@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Core.Events;
 using Core.Utils;
 using UnityEngine;
 
@@ -12,62 +13,38 @@ namespace UI
 	public class ScreenManager : MonoSingleton<ScreenManager>
 	{
 		private const string SCREENS_PATH = "Prefabs/Screens/";
-		private const string CANVAS_NAME = "Canvas";
-
-		private class ScreenEntry
-		{
-			public string name;
-			public GameObject screen;
-			public GameObject hiddenBelow;
-		}
 
 		private Canvas m_canvas;
-		private List<ScreenEntry> m_screens = new List<ScreenEntry>();
-
-		protected override void Init()
-		{
-			FindOrCreateCanvas();
-		}
+		private List<string> m_screenNames = new List<string>();
+		private List<GameObject> m_screens = new List<GameObject>();
 
 		/// <summary>
-		/// The scene's canvas when there is one, else the one this manager made.
+		/// The scene's canvas when there is one, else a new one.
 		/// </summary>
-		public Canvas GetCanvas()
+		protected override void Init()
 		{
+			m_canvas = FindObjectOfType<Canvas>();
 			if (m_canvas == null)
 			{
-				FindOrCreateCanvas();
+				GameObject canvasObject = new GameObject("Canvas");
+				m_canvas = canvasObject.AddComponent<Canvas>();
+				DontDestroyOnLoad(canvasObject);
 			}
+		}
+
+		public Canvas GetCanvas()
+		{
 			return m_canvas;
 		}
 
 		/// <summary>
 		/// Puts the screen prefab of that name on the canvas, over the current screen, and makes it the
-		/// current screen. With hideCurrent the screen below is hidden until this one is popped.
+		/// current screen. Every caller passes hideCurrent false: the screen below stays shown.
 		/// </summary>
 		public void PushScreen(string screenName, bool hideCurrent)
 		{
-			GameObject prefab = Resources.Load(SCREENS_PATH + screenName) as GameObject;
-			if (prefab == null)
-			{
-				Debug.LogError("ScreenManager: no screen prefab at " + SCREENS_PATH + screenName);
-				return;
-			}
-
-			RemoveDestroyedScreens();
-
-			ScreenEntry entry = new ScreenEntry();
-			entry.name = screenName;
-
-			if (hideCurrent && m_screens.Count > 0)
-			{
-				entry.hiddenBelow = m_screens[m_screens.Count - 1].screen;
-				entry.hiddenBelow.SetActive(false);
-			}
-
-			entry.screen = Instantiate(prefab, GetCanvas().transform);
-			entry.screen.transform.SetAsLastSibling();
-			m_screens.Add(entry);
+			m_screens.Add(Instantiate(Resources.Load(SCREENS_PATH + screenName) as GameObject, m_canvas.transform));
+			m_screenNames.Add(screenName);
 
 			MenuObserver.Instance.SetCurrentScreen(MenuObserver.GetScreenFromString(screenName));
 		}
@@ -77,47 +54,25 @@ namespace UI
 		/// </summary>
 		public void PopScreen()
 		{
-			RemoveDestroyedScreens();
 			if (m_screens.Count == 0)
 			{
 				return;
 			}
 
-			ScreenEntry top = m_screens[m_screens.Count - 1];
+			Destroy(m_screens[m_screens.Count - 1]);
 			m_screens.RemoveAt(m_screens.Count - 1);
-			Destroy(top.screen);
+			m_screenNames.RemoveAt(m_screenNames.Count - 1);
 
-			if (top.hiddenBelow != null)
-			{
-				top.hiddenBelow.SetActive(true);
-			}
-
-			ScreenID current = m_screens.Count > 0 ? MenuObserver.GetScreenFromString(m_screens[m_screens.Count - 1].name) : ScreenID.NONE;
+			ScreenID current = m_screenNames.Count > 0 ? MenuObserver.GetScreenFromString(m_screenNames[m_screenNames.Count - 1]) : ScreenID.NONE;
 			MenuObserver.Instance.SetCurrentScreen(current);
 		}
 
 		private void Update()
 		{
 			// An open popup takes the back key itself.
-			if (Input.GetKeyDown(KeyCode.Escape) && GetCanvas().GetComponentInChildren<Core.Utils.PopupBase>() == null)
+			if (Input.GetKeyDown(KeyCode.Escape) && m_canvas.GetComponentInChildren<PopupBase>() == null)
 			{
-				Core.Events.GeneralEvents.SendSystemBackPressed();
-			}
-		}
-
-		private void RemoveDestroyedScreens()
-		{
-			m_screens.RemoveAll(entry => entry.screen == null);
-		}
-
-		private void FindOrCreateCanvas()
-		{
-			m_canvas = FindObjectOfType<Canvas>();
-			if (m_canvas == null)
-			{
-				GameObject canvasObject = new GameObject(CANVAS_NAME);
-				m_canvas = canvasObject.AddComponent<Canvas>();
-				DontDestroyOnLoad(canvasObject);
+				GeneralEvents.SendSystemBackPressed();
 			}
 		}
 	}

@@ -6,13 +6,14 @@ using UnityEngine;
 namespace UI
 {
 	/// <summary>
-	/// Plays named UI animations. Every clip lasts m_clipLength seconds; the animation's name is the
+	/// Plays named UI animations. Every clip lasts CLIP_LENGTH seconds; the animation's name is the
 	/// current one until it ends, then its callback runs. Playing a new animation cuts the previous one
 	/// short without its callback.
 	/// </summary>
 	public class UIAnimator : BaseBehaviour
 	{
-		[SerializeField] private float m_clipLength = 0.25f;
+		private const float CLIP_LENGTH = 0.25f;
+
 		[SerializeField] private string m_startAnimation;
 
 		private string m_currentAnim = string.Empty;
@@ -29,27 +30,18 @@ namespace UI
 		}
 
 		/// <summary>
-		/// Plays the animation after the delay, then calls the callback. With ignoreTimeScale the wait
-		/// runs on unscaled time, so it goes on while the game is paused.
+		/// Plays the animation after the delay, then calls the callback. Every caller passes
+		/// ignoreTimeScale false, so the wait always runs on scaled time.
 		/// </summary>
 		public void PlayAnimation(string animName, Action callback = null, float delay = 0, bool ignoreTimeScale = false)
 		{
 			if (m_playing != null)
 			{
 				StopCoroutine(m_playing);
-				m_playing = null;
 			}
 
 			m_currentAnim = animName;
-
-			// An inactive object plays nothing, so the animation ends at once.
-			if (!gameObject.activeInHierarchy)
-			{
-				Finish(callback);
-				return;
-			}
-
-			m_playing = StartCoroutine(Play(callback, delay + m_clipLength, ignoreTimeScale));
+			m_playing = StartCoroutine(Play(callback, delay + CLIP_LENGTH));
 		}
 
 		/// <summary>
@@ -60,28 +52,11 @@ namespace UI
 			return m_currentAnim;
 		}
 
-		private IEnumerator Play(Action callback, float duration, bool ignoreTimeScale)
+		private IEnumerator Play(Action callback, float duration)
 		{
-			if (ignoreTimeScale)
-			{
-				float elapsed = 0;
-				while (elapsed < duration)
-				{
-					yield return null;
-					elapsed += Time.unscaledDeltaTime;
-				}
-			}
-			else
-			{
-				yield return new WaitForSeconds(duration);
-			}
+			yield return new WaitForSeconds(duration);
 
 			m_playing = null;
-			Finish(callback);
-		}
-
-		private void Finish(Action callback)
-		{
 			m_currentAnim = string.Empty;
 
 			if (callback != null)

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace UI
 {
 	/// <summary>
-	/// Base of the screens that sit under the XP bar. A screen can hide its XP bar while it is open and
+	/// Base of the screens that sit under the XP bar: a screen can hide its XP bar while it is open and
 	/// animates through its UIAnimator.
 	/// </summary>
 	public class XPBarScreen : BaseBehaviour
@@ -12,15 +12,9 @@ namespace UI
 		[SerializeField] protected UIAnimator m_uiAnimator;
 		[SerializeField] private GameObject m_xpBar;
 
-		/// <summary>
-		/// Hides or shows the screen's XP bar; a screen without one is left as it is.
-		/// </summary>
 		protected void HideXPBar(bool hide)
 		{
-			if (m_xpBar != null)
-			{
-				m_xpBar.SetActive(!hide);
-			}
+			m_xpBar.SetActive(!hide);
 		}
 	}
 }

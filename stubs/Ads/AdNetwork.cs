@@ -41,11 +41,6 @@ namespace Ads
             s_bannerShown = false;
         }
 
-        public static bool IsBannerShown()
-        {
-            return s_bannerShown;
-        }
-
         public static void ShowInterstitial(string location, Action<bool> finished)
         {
             Show("interstitial " + location, finished);
@@ -59,7 +54,7 @@ namespace Ads
         private static void Show(string what, Action<bool> finished)
         {
             Debug.Log("Ads: " + what + (IsAdAvailable() ? " shown" : " failed"));
-            finished?.Invoke(IsAdAvailable());
+            finished(IsAdAvailable());
         }
     }
 }

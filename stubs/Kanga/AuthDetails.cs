@@ -8,25 +8,20 @@ namespace Kanga
         internal const string GAME_ID_KEY = "kanga_auth_game_id";
         internal const string PLAYER_ID_KEY = "kanga_auth_player_id";
 
-        public string authGameId = string.Empty;
-        public string authPlayerId = string.Empty;
+        public string authGameId;
+        public string authPlayerId;
 
         internal AuthDetails(string gameId)
         {
-            authGameId = PlayerPrefs.GetString(GAME_ID_KEY, gameId ?? string.Empty);
+            authGameId = PlayerPrefs.GetString(GAME_ID_KEY, gameId);
             authPlayerId = PlayerPrefs.GetString(PLAYER_ID_KEY, string.Empty);
         }
 
-        // Takes and saves the ids of a CreateUser answer; an answer without them changes nothing.
+        // Takes and saves the ids of a CreateUser answer.
         public void SaveAuth(ResponseObjectHandler response)
         {
-            if (response == null || string.IsNullOrEmpty(response.m_authPlayerId))
-            {
-                Debug.LogWarning("Kanga: SaveAuth got an answer without auth details");
-                return;
-            }
             authPlayerId = response.m_authPlayerId;
-            authGameId = response.m_authGameId ?? authGameId;
+            authGameId = response.m_authGameId;
             PlayerPrefs.SetString(GAME_ID_KEY, authGameId);
             PlayerPrefs.SetString(PLAYER_ID_KEY, authPlayerId);
             PlayerPrefs.Save();

@@ -8,7 +8,7 @@ using System.Text.Json.Nodes;
 
 namespace Kanga
 {
-    // AddMappings names the keys that fill fields (nested objects and arrays too); a missing or unfitting value is skipped.
+    // AddMappings names the keys that fill fields (nested objects and arrays too); a missing key is skipped.
     [Serializable]
     public class ServerObjectBase
     {
@@ -23,8 +23,7 @@ namespace Kanga
         // field reads the field to fill, e.g. () => this.gameID; unknownFlag is not used.
         protected void AddMapping<T>(string key, Expression<Func<T>> field, bool unknownFlag = false)
         {
-            Expression body = field.Body is UnaryExpression convert ? convert.Operand : field.Body;
-            m_mappings.Add(new KeyValuePair<string, FieldInfo>(key, (FieldInfo)((MemberExpression)body).Member));
+            m_mappings.Add(new KeyValuePair<string, FieldInfo>(key, (FieldInfo)((MemberExpression)field.Body).Member));
         }
         #endregion
 
@@ -40,37 +39,15 @@ namespace Kanga
         }
 
         #region Stand-in mapping
-        private List<KeyValuePair<string, FieldInfo>> Mappings()
-        {
-            if (m_mappings == null)
-            {
-                m_mappings = new List<KeyValuePair<string, FieldInfo>>();
-                AddMappings();
-            }
-            return m_mappings;
-        }
-
         private void Fill(JsonObject data)
         {
-            foreach (KeyValuePair<string, FieldInfo> mapping in Mappings())
+            m_mappings = new List<KeyValuePair<string, FieldInfo>>();
+            AddMappings();
+            foreach (KeyValuePair<string, FieldInfo> mapping in m_mappings)
             {
-                if (!data.TryGetPropertyValue(mapping.Key, out JsonNode node))
+                if (data.TryGetPropertyValue(mapping.Key, out JsonNode node))
                 {
-                    continue;
-                }
-                try
-                {
-                    object value = Convert(node, mapping.Value.FieldType);
-                    if (value != null || !mapping.Value.FieldType.IsValueType)
-                    {
-                        mapping.Value.SetValue(this, value);
-                    }
-                }
-                catch (JsonException)
-                {
-                }
-                catch (InvalidOperationException)
-                {
+                    mapping.Value.SetValue(this, Convert(node, mapping.Value.FieldType));
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace Store
             {
                 string transactionId = s_pays ? "standin-" + Guid.NewGuid().ToString("N") : null;
                 Debug.Log("AppStore: purchase " + productId + (s_pays ? " paid, transaction " + transactionId : " cancelled"));
-                callback?.Invoke(s_pays, s_pays ? "{\"Store\":\"StandInStore\",\"Payload\":\"" + productId + ":" + transactionId + "\"}" : null, transactionId);
+                callback(s_pays, s_pays ? "{\"Store\":\"StandInStore\",\"Payload\":\"" + productId + ":" + transactionId + "\"}" : null, transactionId);
             });
         }
 

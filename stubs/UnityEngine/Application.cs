@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: Application, Debug, Screen and Input (device facts set by the host, log output, the back key)
 using System;
 using System.Diagnostics;
-using System.IO;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -55,12 +54,12 @@ namespace UnityEngine
 
         public static string persistentDataPath
         {
-            get { return Directory.CreateDirectory(Engine.PersistentDataPath).FullName; }
+            get { return Engine.PersistentDataPath; }
         }
 
         public static string version
         {
-            get { return Engine.Version; }
+            get { return "1.0.0"; }
         }
 
         // Nothing leaves the machine: the URL is printed and kept in Engine.OpenedUrls.
@@ -70,15 +69,10 @@ namespace UnityEngine
             Engine.OpenedUrls.Add(url);
         }
 
-        // Answers at once with this device's stand-in id (kept in PlayerPrefs) and Engine.TrackingEnabled.
+        // Answers at once with a stand-in id and Engine.TrackingEnabled.
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod)
         {
-            string id = PlayerPrefs.GetString("UnityStandIn.AdvertisingIdentifier", string.Empty);
-            if (id.Length == 0)
-            {
-                PlayerPrefs.SetString("UnityStandIn.AdvertisingIdentifier", id = Guid.NewGuid().ToString());
-            }
-            delegateMethod(id, Engine.TrackingEnabled, null);
+            delegateMethod("00000000-0000-0000-0000-000000000001", Engine.TrackingEnabled, null);
             return true;
         }
 

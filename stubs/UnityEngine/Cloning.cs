@@ -94,11 +94,11 @@ namespace UnityEngine
     internal static class Cloning
     {
         // New components get the serialized fields, references into the copy remapped; then Awake.
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            GameObject clone = CopyObject(source, null, map);
+            GameObject clone = CopyObject(source, parent, map);
             clone.name = source.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map)
             {
@@ -106,11 +106,6 @@ namespace UnityEngine
                 {
                     Serialization.CopyFields(pair.Key, pair.Value, map, 0);
                 }
-            }
-            clone.transform.SetParentInternal(parent);
-            if (worldPositionStays)
-            {
-                clone.transform.position = source.transform.position;
             }
             Lifecycle.ActiveChanged(clone, false);
             return map[original];

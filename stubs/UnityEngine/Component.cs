@@ -32,7 +32,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            List<GameObject> objects = includeInactive || gameObject.IsActiveChain ? Lifecycle.Hierarchy(gameObject, !includeInactive) : new List<GameObject>();
+            List<GameObject> objects = includeInactive || gameObject.activeInHierarchy ? Lifecycle.Hierarchy(gameObject, !includeInactive) : new List<GameObject>();
             return objects.SelectMany(go => go.m_components).OfType<T>().ToArray();
         }
     }

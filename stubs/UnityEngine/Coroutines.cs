@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: coroutines (YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame) and Invoke
+// Stand-in for the Unity engine: coroutines (Coroutine, WaitForSeconds, WaitForEndOfFrame) and Invoke
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,32 +7,26 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    // Yield it from another coroutine to wait until it ends.
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_routine;
-        internal readonly bool m_nested;
+        // The routine and the IEnumerators it yielded, the innermost on top.
+        internal readonly Stack<IEnumerator> m_routines = new Stack<IEnumerator>();
         internal bool m_done;
-        // What it waits for: null (a later frame), WaitForSeconds, WaitForEndOfFrame or a Coroutine.
-        internal object m_wait;
+        // What it waits for: a later frame (and m_resumeTime), or the end of the frame.
+        internal bool m_endOfFrame;
         internal int m_waitFrame;
         internal float m_resumeTime;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, bool nested)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_owner = owner;
-            m_routine = routine;
-            m_nested = nested;
+            m_routines.Push(routine);
         }
     }
 
     // Scaled time.
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float m_seconds;
 
@@ -43,7 +37,7 @@ namespace UnityEngine
     }
 
     // After OnGUI, before the destroys.
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
@@ -59,70 +53,53 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            return Run(new Coroutine(owner, routine, false));
-        }
-
-        private static Coroutine Run(Coroutine coroutine)
-        {
+            Coroutine coroutine = new Coroutine(owner, routine);
             s_running.Add(coroutine);
             Step(coroutine);
             return coroutine;
         }
 
-        // Runs to the next yield and records what it waits for.
+        // Runs to the next yield and records what it waits for; a yielded IEnumerator runs inside it at once.
         private static void Step(Coroutine coroutine)
         {
-            bool more;
-            try
+            while (!coroutine.m_done && coroutine.m_routines.Count > 0)
             {
-                more = coroutine.m_routine.MoveNext();
-            }
-            catch (Exception exception)
-            {
-                Debug.LogException(exception);
-                more = false;
-            }
-            if (coroutine.m_done)
-            {
-                // Stopped from inside its own step.
-                return;
-            }
-            if (!more)
-            {
-                coroutine.m_done = true;
-                s_running.Remove(coroutine);
-                foreach (Coroutine waiting in s_running.ToArray())
+                IEnumerator routine = coroutine.m_routines.Peek();
+                bool more;
+                try
                 {
-                    if (!waiting.m_done && waiting.m_wait == coroutine)
-                    {
-                        Step(waiting);
-                    }
+                    more = routine.MoveNext();
                 }
-                return;
+                catch (Exception exception)
+                {
+                    Debug.LogException(exception);
+                    more = false;
+                }
+                if (!more)
+                {
+                    coroutine.m_routines.Pop();
+                }
+                else if (routine.Current is IEnumerator nested)
+                {
+                    coroutine.m_routines.Push(nested);
+                }
+                else
+                {
+                    coroutine.m_endOfFrame = routine.Current is WaitForEndOfFrame;
+                    coroutine.m_waitFrame = Engine.FrameCount;
+                    coroutine.m_resumeTime = Time.time + (routine.Current is WaitForSeconds wait ? wait.m_seconds : 0);
+                    return;
+                }
             }
-            object current = coroutine.m_routine.Current;
-            coroutine.m_waitFrame = Engine.FrameCount;
-            coroutine.m_resumeTime = Time.time + (current is WaitForSeconds wait ? wait.m_seconds : 0);
-            coroutine.m_wait = current is Coroutine other && other.m_done ? null : current;
-            if (current is IEnumerator nested)
-            {
-                // It starts at once; when it ends, this one goes on at once.
-                Coroutine inner = new Coroutine(coroutine.m_owner, nested, true);
-                coroutine.m_wait = inner;
-                Run(inner);
-            }
+            Stop(coroutine);
         }
 
         internal static void Stop(Coroutine coroutine)
         {
-            if (coroutine != null && !coroutine.m_done)
+            if (coroutine != null)
             {
                 coroutine.m_done = true;
                 s_running.Remove(coroutine);
-                if (coroutine.m_wait is Coroutine inner && inner.m_nested)
-                {
-                    Stop(inner);
-                }
             }
         }
 
@@ -131,7 +108,7 @@ namespace UnityEngine
             s_running.FindAll(coroutine => ReferenceEquals(coroutine.m_owner, owner)).ForEach(Stop);
         }
 
-        // After Update: resumes what waits for a later frame, elapsed seconds or a stopped coroutine.
+        // After Update: resumes what waits for a later frame or elapsed seconds.
         internal static void RunFrame()
         {
             foreach (Coroutine coroutine in s_running.ToArray())
@@ -140,8 +117,7 @@ namespace UnityEngine
                 {
                     Stop(coroutine);
                 }
-                else if (!coroutine.m_done && !(coroutine.m_wait is WaitForEndOfFrame)
-                    && (coroutine.m_wait is Coroutine inner ? inner.m_done : Engine.FrameCount > coroutine.m_waitFrame && Time.time >= coroutine.m_resumeTime))
+                else if (!coroutine.m_done && !coroutine.m_endOfFrame && Engine.FrameCount > coroutine.m_waitFrame && Time.time >= coroutine.m_resumeTime)
                 {
                     Step(coroutine);
                 }
@@ -152,7 +128,7 @@ namespace UnityEngine
         {
             foreach (Coroutine coroutine in s_running.ToArray())
             {
-                if (!coroutine.m_done && coroutine.m_wait is WaitForEndOfFrame)
+                if (!coroutine.m_done && coroutine.m_endOfFrame)
                 {
                     Step(coroutine);
                 }

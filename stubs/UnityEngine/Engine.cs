@@ -12,17 +12,7 @@ namespace UnityEngine.StandIn
     {
         private const float FRAME_SECONDS = 1.0f / 60.0f;
 
-        private static string s_persistentDataPath;
-        private static string s_appFolder;
-
         #region Settings
-        // Application.persistentDataPath, where PlayerPrefs are kept.
-        public static string PersistentDataPath
-        {
-            get { return s_persistentDataPath ?? (PersistentDataPath = Path.Combine(AppContext.BaseDirectory, "PersistentData")); }
-            set { Directory.CreateDirectory(s_persistentDataPath = Path.GetFullPath(value)); }
-        }
-
         public static RuntimePlatform Platform { get; set; }
 
         public static NetworkReachability InternetReachability { get; set; }
@@ -32,17 +22,11 @@ namespace UnityEngine.StandIn
         // Answered by Application.RequestAdvertisingIdentifierAsync.
         public static bool TrackingEnabled { get; set; }
 
-        public static string Version { get; set; }
-
-        // The folder that holds Resources/.
-        public static string AppFolder
-        {
-            get { return s_appFolder ?? AppContext.BaseDirectory; }
-            set { s_appFolder = value; }
-        }
-
         // Every Application.OpenURL since the last Reset.
         public static List<string> OpenedUrls { get; } = new List<string>();
+
+        // Application.persistentDataPath, where PlayerPrefs are kept; set by Reset.
+        internal static string PersistentDataPath { get; private set; }
 
         internal static int FrameCount { get; private set; }
         #endregion
@@ -58,7 +42,6 @@ namespace UnityEngine.StandIn
         {
             Lifecycle.Clear();
             Scheduler.Clear();
-            Resources.s_cache.Clear();
             Time.Reset();
             Input.s_backQueued = Input.s_backDown = false;
             GUILayout.Reset();
@@ -68,8 +51,8 @@ namespace UnityEngine.StandIn
             FrameCount = 0;
             OpenedUrls.Clear();
             Defaults();
-            PersistentDataPath = persistentDataPath;
-            PlayerPrefs.Reload();
+            PersistentDataPath = Directory.CreateDirectory(persistentDataPath).FullName;
+            PlayerPrefs.Load();
         }
 
         private static void Defaults()
@@ -78,14 +61,12 @@ namespace UnityEngine.StandIn
             InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             IsDebugBuild = true;
             TrackingEnabled = true;
-            Version = "1.0.0";
-            s_appFolder = null;
         }
 
-        public static void Frame(float seconds = FRAME_SECONDS)
+        public static void Frame()
         {
             FrameCount++;
-            Time.Advance(seconds);
+            Time.Advance(FRAME_SECONDS);
             Input.s_backDown = Input.s_backQueued;
             Input.s_backQueued = false;
 
@@ -128,7 +109,7 @@ namespace UnityEngine.StandIn
         {
             for (int i = (int)Math.Ceiling(seconds / FRAME_SECONDS - 0.001); i > 0; i--)
             {
-                Frame(FRAME_SECONDS);
+                Frame();
             }
         }
 

@@ -16,11 +16,11 @@ namespace UnityEngine.Events
         [SerializeField]
         internal List<PersistentCall> m_persistentCalls = new List<PersistentCall>();
 
-        protected void InvokePersistentCalls(Type argumentType, object argument)
+        protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in m_persistentCalls.ToArray())
             {
-                call.Invoke(argumentType, argument);
+                call.Invoke();
             }
         }
     }
@@ -33,7 +33,7 @@ namespace UnityEngine.Events
         private GameObject m_target;
         [SerializeField]
         private string m_methodName;
-        // Its text (an int, float, bool or string); null for none: the event's own argument goes.
+        // Its text (an int, float, bool or string); null for none.
         [SerializeField]
         private string m_argument;
 
@@ -44,53 +44,28 @@ namespace UnityEngine.Events
             m_argument = argument;
         }
 
-        private PersistentCall()
-        {
-        }
-
-        internal void Invoke(Type argumentType, object argument)
+        internal void Invoke()
         {
             if (!m_target)
             {
                 return;
             }
+            int count = m_argument == null ? 0 : 1;
             foreach (Component component in m_target.m_components.ToArray())
             {
                 for (Type type = component.GetType(); type != null; type = type.BaseType)
                 {
-                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    MethodInfo method = Array.Find(type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                        m => m.Name == m_methodName && m.GetParameters().Length == count);
+                    if (method != null)
                     {
-                        ParameterInfo[] parameters = method.GetParameters();
-                        if (method.Name != m_methodName || !Accepts(parameters, argumentType))
-                        {
-                            continue;
-                        }
-                        object[] arguments = null;
-                        if (parameters.Length == 1)
-                        {
-                            Type parameterType = parameters[0].ParameterType;
-                            object value = argument;
-                            if (m_argument != null)
-                            {
-                                value = parameterType.IsEnum ? Enum.Parse(parameterType, m_argument) : Convert.ChangeType(m_argument, parameterType, CultureInfo.InvariantCulture);
-                            }
-                            arguments = new[] { value };
-                        }
+                        object[] arguments = count == 0 ? null : new[] { Convert.ChangeType(m_argument, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
                         method.Invoke(component, BindingFlags.DoNotWrapExceptions, null, arguments, null);
                         return;
                     }
                 }
             }
             Debug.LogError("Persistent call: no component of " + m_target.name + " has a method " + m_methodName + " for this argument.");
-        }
-
-        private bool Accepts(ParameterInfo[] parameters, Type argumentType)
-        {
-            if (m_argument != null)
-            {
-                return parameters.Length == 1;
-            }
-            return parameters.Length == 0 || parameters.Length == 1 && argumentType != null && parameters[0].ParameterType.IsAssignableFrom(argumentType);
         }
     }
 
@@ -106,7 +81,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            InvokePersistentCalls(null, null);
+            InvokePersistentCalls();
             foreach (UnityAction listener in m_listeners.ToArray())
             {
                 listener();
@@ -126,7 +101,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            InvokePersistentCalls(typeof(T0), arg0);
+            InvokePersistentCalls();
             foreach (UnityAction<T0> listener in m_listeners.ToArray())
             {
                 listener(arg0);

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public enum TextAnchor
     {
-        UpperLeft,
         MiddleLeft,
         MiddleCenter,
     }
@@ -17,12 +16,12 @@ namespace UnityEngine
 
     public sealed class GUISkin
     {
-        public GUIStyle button { get; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
+        public GUIStyle button { get; } = new GUIStyle();
     }
 
     public class GUI
     {
-        public static GUISkin skin { get; internal set; } = new GUISkin();
+        public static GUISkin skin { get; } = new GUISkin();
     }
 
     // A size hint; nothing is laid out.
@@ -69,11 +68,6 @@ namespace UnityEngine
             return new GUILayoutOption();
         }
 
-        public static void Label(string text, params GUILayoutOption[] options)
-        {
-            s_draws.Add("[GUI label] " + text);
-        }
-
         public static string TextArea(string text, params GUILayoutOption[] options)
         {
             s_draws.Add("[GUI text area] " + text);
@@ -83,7 +77,7 @@ namespace UnityEngine
         // True once, on the OnGUI after the host clicked a button with this label.
         public static bool Button(string text, params GUILayoutOption[] options)
         {
-            return Clickable("[GUI button] ", text ?? string.Empty);
+            return Clickable("[GUI button] ", text);
         }
 
         // The index of a clicked entry, else selected.
@@ -92,7 +86,7 @@ namespace UnityEngine
             int answer = selected;
             for (int i = 0; i < texts.Length; i++)
             {
-                if (Clickable(i == selected ? "[GUI grid, selected] " : "[GUI grid] ", texts[i] ?? string.Empty))
+                if (Clickable(i == selected ? "[GUI grid, selected] " : "[GUI grid] ", texts[i]))
                 {
                     answer = i;
                 }
@@ -140,7 +134,6 @@ namespace UnityEngine
         {
             BeginFrame();
             EndFrame();
-            GUI.skin = new GUISkin();
         }
     }
 }

@@ -41,13 +41,7 @@ namespace UnityEngine
 
         public bool activeInHierarchy
         {
-            get { return !m_destroyed && !m_isTemplate && IsActiveChain; }
-        }
-
-        // Active itself and below active parents, in the scene or not.
-        internal bool IsActiveChain
-        {
-            get { return activeSelf && (ReferenceEquals(transform.parent, null) || transform.parent.gameObject.IsActiveChain); }
+            get { return !m_destroyed && !m_isTemplate && activeSelf && (ReferenceEquals(transform.parent, null) || transform.parent.gameObject.activeInHierarchy); }
         }
 
         // Sends OnEnable (and Awake the first time) or OnDisable where the active state changes.
@@ -71,13 +65,8 @@ namespace UnityEngine
         // Awake and OnEnable run at once when the object is active in the hierarchy.
         public T AddComponent<T>() where T : Component
         {
-            // UI components live on a RectTransform.
-            if (typeof(T).Namespace == "UnityEngine.UI" || typeof(T) == typeof(Canvas) || typeof(T) == typeof(CanvasGroup))
-            {
-                UseRectTransform();
-            }
             T component = (T)Attach((Component)Activator.CreateInstance(typeof(T), true));
-            if (component is Behaviour behaviour && activeInHierarchy)
+            if (component is Behaviour behaviour)
             {
                 Lifecycle.Enable(behaviour);
             }
@@ -89,20 +78,6 @@ namespace UnityEngine
             component.gameObject = this;
             m_components.Add(component);
             return component;
-        }
-
-        // Swaps the Transform for a RectTransform that keeps its place and values.
-        private void UseRectTransform()
-        {
-            Transform plain = transform;
-            if (!(plain is RectTransform))
-            {
-                RectTransform rect = new RectTransform();
-                rect.gameObject = this;
-                plain.MoveInto(rect);
-                m_components[0] = rect;
-                plain.m_destroyed = true;
-            }
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: the scene's root objects, the script messages (found by reflection) and the end-of-frame destroys
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -26,7 +25,7 @@ namespace UnityEngine
         // Every object active in the scene, in hierarchy order.
         internal static List<GameObject> ActiveObjects()
         {
-            return Roots.ToArray().Where(root => root.gameObject.activeSelf).SelectMany(root => Hierarchy(root.gameObject, true)).ToList();
+            return Roots.Where(root => root.gameObject.activeSelf).SelectMany(root => Hierarchy(root.gameObject, true)).ToList();
         }
 
         internal static List<Behaviour> ActiveBehaviours()
@@ -60,13 +59,9 @@ namespace UnityEngine
         // An exception is logged, as Unity does, and the caller goes on.
         internal static void Send(Behaviour behaviour, string message, params object[] args)
         {
-            MethodInfo method = FindMethod(behaviour.GetType(), message);
             try
             {
-                if (method?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null) is IEnumerator routine && message == "Start")
-                {
-                    ((MonoBehaviour)behaviour).StartCoroutine(routine);
-                }
+                FindMethod(behaviour.GetType(), message)?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null);
             }
             catch (Exception exception)
             {
@@ -102,7 +97,7 @@ namespace UnityEngine
             }
         }
 
-        // After go's active state or parent changed; deactivated objects' coroutines stop.
+        // After go's active state changed or go was cloned; deactivated objects' coroutines stop.
         internal static void ActiveChanged(GameObject go, bool wasActive)
         {
             bool isActive = go.activeInHierarchy;
@@ -128,10 +123,7 @@ namespace UnityEngine
         #region Destroy
         internal static void QueueDestroy(Object obj)
         {
-            if (Object.IsAlive(obj) && !s_destroyQueue.Contains(obj))
-            {
-                s_destroyQueue.Add(obj);
-            }
+            s_destroyQueue.Add(obj);
         }
 
         // The end of the frame: destroys what was queued, and what their OnDestroy queued.
@@ -151,9 +143,7 @@ namespace UnityEngine
         // OnDisable for all, then per component its coroutines and Invokes stop and OnDestroy.
         private static void DestroyNow(Object obj)
         {
-            List<Object> objects = obj is GameObject go
-                ? Hierarchy(go, false).SelectMany(target => target.m_components.Cast<Object>().Prepend(target)).ToList()
-                : new List<Object> { obj };
+            List<Object> objects = obj is GameObject go ? WithComponents(go) : new List<Object> { obj };
             objects.OfType<Behaviour>().ToList().ForEach(Disable);
             foreach (Behaviour behaviour in objects.OfType<Behaviour>())
             {
@@ -178,16 +168,16 @@ namespace UnityEngine
             objects.ForEach(target => target.m_destroyed = true);
         }
 
-        // At once, without messages.
-        internal static void MarkDestroyed(GameObject root)
+        // go, its descendants and their components.
+        private static List<Object> WithComponents(GameObject go)
         {
-            Hierarchy(root, false).SelectMany(go => go.m_components.Cast<Object>().Prepend(go)).ToList().ForEach(target => target.m_destroyed = true);
+            return Hierarchy(go, false).SelectMany(target => target.m_components.Cast<Object>().Prepend(target)).ToList();
         }
 
-        // Reset: every object of the scene is destroyed at once.
+        // Reset: every object of the scene is destroyed at once, without messages.
         internal static void Clear()
         {
-            Roots.ForEach(root => MarkDestroyed(root.gameObject));
+            Roots.SelectMany(root => WithComponents(root.gameObject)).ToList().ForEach(target => target.m_destroyed = true);
             Roots.Clear();
             s_destroyQueue.Clear();
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Mathf and the value types (Color, Vector2, Vector3, Rect, Keyframe, AnimationCurve)
+// Stand-in for the Unity engine: Mathf and the value types (Color, Vector2, Vector3, Rect) and a linear AnimationCurve
 using System;
 
 namespace UnityEngine
@@ -87,8 +87,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
-
-        public static Vector3 zero { get; } = new Vector3(0, 0, 0);
     }
 
     [Serializable]
@@ -108,47 +106,23 @@ namespace UnityEngine
         }
     }
 
-    [Serializable]
-    public struct Keyframe
-    {
-        public float time;
-        public float value;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-        }
-    }
-
-    // Straight between its keys (no tangents), flat before the first and after the last.
+    // Straight from its first key to its last, flat outside them.
     [Serializable]
     public class AnimationCurve
     {
         [SerializeField]
-        private Keyframe[] m_keys;
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            m_keys = (Keyframe[])keys.Clone();
-            Array.Sort(m_keys, (left, right) => left.time.CompareTo(right.time));
-        }
+        private Vector2 m_start;
+        [SerializeField]
+        private Vector2 m_end;
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+            return new AnimationCurve { m_start = new Vector2(timeStart, valueStart), m_end = new Vector2(timeEnd, valueEnd) };
         }
 
         public float Evaluate(float time)
         {
-            int i = Array.FindIndex(m_keys, key => key.time >= time);
-            if (i <= 0)
-            {
-                return i == 0 ? m_keys[0].value : m_keys.Length == 0 ? 0 : m_keys[m_keys.Length - 1].value;
-            }
-            Keyframe left = m_keys[i - 1];
-            Keyframe right = m_keys[i];
-            return left.value + (right.value - left.value) * (time - left.time) / (right.time - left.time);
+            return Mathf.Lerp(m_start.y, m_end.y, (time - m_start.x) / (m_end.x - m_start.x));
         }
     }
 }

@@ -51,9 +51,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        internal Sprite()
-        {
-        }
     }
 
     public sealed class Camera : Behaviour
@@ -89,7 +86,6 @@ namespace UnityEngine.Video
 {
     public enum VideoSource
     {
-        VideoClip,
         Url,
     }
 
@@ -105,7 +101,6 @@ namespace UnityEngine.Video
         private const int CLIP_FRAMES = 60;
 
         private int m_prepareFrame = -1;
-        private bool m_playWhenPrepared;
 
         public bool playOnAwake { get; set; } = true;
 
@@ -113,7 +108,7 @@ namespace UnityEngine.Video
 
         public VideoSource source { get; set; }
 
-        public string url { get; set; } = string.Empty;
+        public string url { get; set; }
 
         public bool isPrepared { get; private set; }
 
@@ -146,33 +141,23 @@ namespace UnityEngine.Video
             }
         }
 
-        // At once when prepared, else once prepared.
+        // From the first frame; the game calls it once prepared.
         public void Play()
         {
-            m_playWhenPrepared = !isPrepared;
-            Prepare();
-            if (isPrepared && !isPlaying)
+            if (isPrepared)
             {
                 isPlaying = true;
-                frame = frame < 0 || frame >= CLIP_FRAMES - 1 ? 0 : frame;
+                frame = 0;
             }
         }
 
         // Releases the clip: it must be prepared again.
         public void Stop()
         {
-            isPlaying = isPrepared = m_playWhenPrepared = false;
+            isPlaying = isPrepared = false;
             m_prepareFrame = -1;
             frame = -1;
             texture = null;
-        }
-
-        private void OnEnable()
-        {
-            if (playOnAwake && source == VideoSource.Url && url.Length > 0)
-            {
-                Play();
-            }
         }
 
         private void OnDisable()
@@ -186,10 +171,6 @@ namespace UnityEngine.Video
             {
                 isPrepared = true;
                 texture = new RenderTexture(640, 360, 0);
-                if (m_playWhenPrepared)
-                {
-                    Play();
-                }
             }
             else if (isPlaying)
             {

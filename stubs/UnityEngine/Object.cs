@@ -40,12 +40,13 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return Instantiate(original, parent, false);
+            return (T)Cloning.Instantiate(original, parent);
         }
 
+        // The game passes false: the copy keeps its local position.
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            return (T)Cloning.Instantiate(original, parent, worldPositionStays);
+            return Instantiate(original, parent);
         }
 
         public static T FindObjectOfType<T>() where T : Object

@@ -6,70 +6,56 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    // Ints and strings; the file is rewritten on every change, read again when the folder changes.
+    // Ints and strings; the file is rewritten on every change and read by Engine.Reset.
     public class PlayerPrefs
     {
         private static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
-        private static string s_loadedFrom;
 
         public static int GetInt(string key, int defaultValue)
         {
-            return Values.TryGetValue(key, out object value) && value is int number ? number : defaultValue;
+            return s_values.TryGetValue(key, out object value) && value is int number ? number : defaultValue;
         }
 
         public static string GetString(string key, string defaultValue)
         {
-            return Values.TryGetValue(key, out object value) && value is string text ? text : defaultValue;
+            return s_values.TryGetValue(key, out object value) && value is string text ? text : defaultValue;
         }
 
         public static void SetInt(string key, int value)
         {
-            Values[key] = value;
+            s_values[key] = value;
             Save();
         }
 
         public static void SetString(string key, string value)
         {
-            Values[key] = value ?? string.Empty;
+            s_values[key] = value ?? string.Empty;
             Save();
         }
 
         public static void Save()
         {
-            File.WriteAllText(FilePath, JsonSerializer.Serialize(Values, new JsonSerializerOptions { WriteIndented = true }));
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(s_values));
         }
 
-        internal static void Reload()
+        internal static void Load()
         {
-            s_loadedFrom = null;
+            s_values.Clear();
+            if (File.Exists(FilePath))
+            {
+                using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(FilePath)))
+                {
+                    foreach (JsonProperty property in document.RootElement.EnumerateObject())
+                    {
+                        s_values[property.Name] = property.Value.ValueKind == JsonValueKind.Number ? (object)property.Value.GetInt32() : property.Value.GetString();
+                    }
+                }
+            }
         }
 
         private static string FilePath
         {
             get { return Path.Combine(Engine.PersistentDataPath, "PlayerPrefs.json"); }
-        }
-
-        private static Dictionary<string, object> Values
-        {
-            get
-            {
-                if (s_loadedFrom != Engine.PersistentDataPath)
-                {
-                    s_loadedFrom = Engine.PersistentDataPath;
-                    s_values.Clear();
-                    if (File.Exists(FilePath))
-                    {
-                        using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(FilePath)))
-                        {
-                            foreach (JsonProperty property in document.RootElement.EnumerateObject())
-                            {
-                                s_values[property.Name] = property.Value.ValueKind == JsonValueKind.Number ? (object)property.Value.GetInt32() : property.Value.GetString();
-                            }
-                        }
-                    }
-                }
-                return s_values;
-            }
         }
     }
 }

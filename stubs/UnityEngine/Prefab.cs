@@ -6,18 +6,16 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    // { name, active, components: [ { type, field: value } ], children }; RectTransforms unless a Transform is listed.
+    // { name, active, components: [ { type, field: value } ], children }; each object has a RectTransform.
     internal static class Prefab
     {
         internal static GameObject Load(string file)
         {
-            JsonDocumentOptions options = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
-            using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file), options))
+            using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
             {
                 List<(Component, JsonElement)> components = new List<(Component, JsonElement)>();
                 GameObject root = Build(document.RootElement, null, components);
@@ -29,19 +27,16 @@ namespace UnityEngine
         private static GameObject Build(JsonElement element, Transform parent, List<(Component, JsonElement)> components)
         {
             JsonElement value;
-            List<JsonElement> entries = new List<JsonElement>();
-            if (element.TryGetProperty("components", out value))
-            {
-                entries.AddRange(value.EnumerateArray());
-            }
-            List<Type> types = entries.ConvertAll(entry => FindType(entry.GetProperty("type").GetString()));
-            GameObject go = new GameObject(element.TryGetProperty("name", out value) ? value.GetString() : "GameObject", true, !types.Contains(typeof(Transform)));
+            GameObject go = new GameObject(element.TryGetProperty("name", out value) ? value.GetString() : "GameObject", true, true);
             go.activeSelf = !element.TryGetProperty("active", out value) || value.GetBoolean();
             go.transform.SetParentInternal(parent);
-            for (int i = 0; i < entries.Count; i++)
+            if (element.TryGetProperty("components", out value))
             {
-                Component component = typeof(Transform).IsAssignableFrom(types[i]) ? go.transform : go.Attach((Component)Serialization.CreateInstance(types[i]));
-                components.Add((component, entries[i]));
+                foreach (JsonElement entry in value.EnumerateArray())
+                {
+                    Type type = FindType(entry.GetProperty("type").GetString());
+                    components.Add((typeof(Transform).IsAssignableFrom(type) ? go.transform : go.Attach((Component)Serialization.CreateInstance(type)), entry));
+                }
             }
             if (element.TryGetProperty("children", out value))
             {
@@ -82,18 +77,13 @@ namespace UnityEngine
 
         private static object Convert(JsonElement value, Type type, GameObject root)
         {
-            if (value.ValueKind == JsonValueKind.Null)
-            {
-                return type.IsValueType ? Activator.CreateInstance(type) : null;
-            }
             if (typeof(Object).IsAssignableFrom(type))
             {
                 return Reference(value.GetString(), type, root);
             }
             if (type.IsPrimitive || type.IsEnum || type == typeof(string))
             {
-                // An enum by name or number.
-                return value.Deserialize(type, new JsonSerializerOptions { Converters = { new JsonStringEnumConverter() } });
+                return value.Deserialize(type);
             }
             if (typeof(UnityEventBase).IsAssignableFrom(type))
             {
@@ -123,49 +113,29 @@ namespace UnityEngine
                 list.CopyTo(array, 0);
                 return array;
             }
-            // A [Serializable] class or struct; an omitted alpha of a Color is opaque.
-            object instance = type == typeof(Color) ? new Color(0, 0, 0, 1) : Serialization.CreateInstance(type);
+            // A [Serializable] class or struct.
+            object instance = Serialization.CreateInstance(type);
             Apply(instance, value, root);
             return instance;
         }
 
-        // The GameObject at path, or its component of the field's type; art is a blank placeholder.
+        // The GameObject at path, or its component of the field's type; a texture is a blank placeholder.
         private static Object Reference(string path, Type type, GameObject root)
         {
-            if (typeof(Texture).IsAssignableFrom(type) || type == typeof(Sprite))
+            if (typeof(Texture).IsAssignableFrom(type))
             {
-                Object art = type == typeof(Sprite) ? new Sprite() : (Object)new Texture2D(1, 1, TextureFormat.RGB24, false);
-                art.name = path;
-                return art;
+                return new Texture2D(1, 1, TextureFormat.RGB24, false) { name = path };
             }
             Transform found = path.Length == 0 ? root.transform : root.transform.Find(path);
             Object reference = ReferenceEquals(found, null) ? null : type.IsAssignableFrom(typeof(GameObject)) ? found.gameObject : found.gameObject.GetComponent(type);
             return reference ?? throw new InvalidDataException("No " + type.Name + " at '" + path + "' in prefab " + root.name);
         }
 
-        // A type of the loaded assemblies, else of the app's assemblies once loaded.
+        // A type of the loaded assemblies (the host has loaded the game's).
         private static Type FindType(string fullName)
         {
-            for (int pass = 0; pass < 2; pass++)
-            {
-                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(fullName, false)).FirstOrDefault(found => found != null);
-                if (type != null)
-                {
-                    return type;
-                }
-                foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-                {
-                    try
-                    {
-                        Assembly.Load(AssemblyName.GetAssemblyName(file));
-                    }
-                    catch (Exception)
-                    {
-                        // Not a managed assembly of the app.
-                    }
-                }
-            }
-            throw new InvalidDataException("No type " + fullName);
+            return AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(fullName, false)).FirstOrDefault(found => found != null)
+                ?? throw new InvalidDataException("No type " + fullName);
         }
     }
 }

@@ -1,16 +1,12 @@
 // Stand-in for the Unity engine: Resources, TextAsset and AssetBundle (prefab and text files read from the app folder)
 using System;
-using System.Collections.Generic;
 using System.IO;
-using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    // AppFolder/Resources/<path>.prefab.json, else .json or .txt as a TextAsset; cached until Reset.
+    // Resources/<path>.prefab.json beside the app, else <path>.json as a TextAsset.
     public sealed class Resources
     {
-        internal static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
-
         private Resources()
         {
         }
@@ -22,24 +18,12 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object
         {
-            string basePath = Path.Combine(Engine.AppFolder, "Resources", path);
-            Object prefab = typeof(T) == typeof(TextAsset) ? null : Cached(basePath + ".prefab.json", Prefab.Load);
-            return (prefab ?? Cached(basePath + ".json", ReadText) ?? Cached(basePath + ".txt", ReadText)) as T;
-        }
-
-        private static Object ReadText(string file)
-        {
-            return new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file) };
-        }
-
-        private static Object Cached(string file, Func<string, Object> read)
-        {
-            Object asset;
-            if ((!s_cache.TryGetValue(file, out asset) || !asset) && File.Exists(file))
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
+            if (typeof(T) != typeof(TextAsset) && File.Exists(file + ".prefab.json"))
             {
-                s_cache[file] = asset = read(file);
+                return Prefab.Load(file + ".prefab.json") as T;
             }
-            return asset;
+            return File.Exists(file + ".json") ? new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file + ".json") } as T : null;
         }
     }
 
@@ -66,22 +50,14 @@ namespace UnityEngine
             return File.Exists(path) ? new AssetBundle { m_prefab = Prefab.Load(path) } : null;
         }
 
-        // The prefab when name (without folders or extension, any case) is its name; else null.
         public Object LoadAsset(string name)
         {
-            bool match = m_prefab && string.Equals(Path.GetFileName(name).Split('.')[0], m_prefab.name, StringComparison.OrdinalIgnoreCase);
-            return match ? m_prefab : null;
+            return name == m_prefab.name ? m_prefab : null;
         }
 
-        // Closes the bundle; with unloadAllLoadedObjects its prefab is destroyed too.
+        // The file is not held open: nothing to close.
         public void Unload(bool unloadAllLoadedObjects)
         {
-            if (unloadAllLoadedObjects)
-            {
-                Lifecycle.MarkDestroyed(m_prefab);
-            }
-            m_prefab = null;
-            m_destroyed = true;
         }
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_parent; }
-            set { SetParent(value, true); }
         }
 
         public Vector3 position
@@ -43,26 +42,10 @@ namespace UnityEngine
             return m_children[index];
         }
 
-        // Moves to the end of parent's children (null: a root); activity changes send their messages.
-        public void SetParent(Transform parent, bool worldPositionStays)
-        {
-            bool wasActive = gameObject.activeInHierarchy;
-            Vector3 world = position;
-            SetParentInternal(parent);
-            if (worldPositionStays)
-            {
-                position = world;
-            }
-            Lifecycle.ActiveChanged(gameObject, wasActive);
-        }
-
         public void SetSiblingIndex(int index)
         {
-            List<Transform> siblings = Siblings;
-            if (siblings.Remove(this))
-            {
-                siblings.Insert(Math.Clamp(index, 0, siblings.Count), this);
-            }
+            Siblings.Remove(this);
+            Siblings.Insert(Math.Clamp(index, 0, Siblings.Count), this);
         }
 
         public void SetAsLastSibling()
@@ -103,24 +86,6 @@ namespace UnityEngine
             }
         }
 
-        // Hands this transform's place, values and children to replacement.
-        internal void MoveInto(Transform replacement)
-        {
-            replacement.m_parent = m_parent;
-            replacement.localPosition = localPosition;
-            replacement.localScale = localScale;
-            int index = Siblings.IndexOf(this);
-            if (index >= 0)
-            {
-                Siblings[index] = replacement;
-            }
-            foreach (Transform child in m_children)
-            {
-                child.m_parent = replacement;
-            }
-            replacement.m_children.AddRange(m_children);
-        }
-
         private static Vector3 Add(Vector3 a, Vector3 b, float sign)
         {
             return new Vector3(a.x + sign * b.x, a.y + sign * b.y, a.z + sign * b.z);
@@ -136,9 +101,6 @@ namespace UnityEngine
 
         [field: SerializeField]
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-
-        [field: SerializeField]
-        public Vector2 anchoredPosition { get; set; }
 
         [field: SerializeField]
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);

@@ -1,19 +1,12 @@
 // Stand-in for the Unity engine: the uGUI components (Graphic, Text, Image, RawImage, Button, InputField, ScrollRect, layout groups), Canvas and CanvasGroup; they hold values, nothing is drawn
-using System;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
     public abstract class Graphic : MonoBehaviour
     {
-        [SerializeField]
-        private Color m_color = Color.white;
-
-        public Color color
-        {
-            get { return m_color; }
-            set { m_color = value; }
-        }
+        [field: SerializeField]
+        public Color color { get; set; } = Color.white;
     }
 
     // Engine.Show() prints the text of each active one.
@@ -47,80 +40,38 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
     }
 
-    public class Selectable : MonoBehaviour
-    {
-        [SerializeField]
-        private bool m_interactable = true;
-
-        public bool interactable
-        {
-            get { return m_interactable; }
-            set { m_interactable = value; }
-        }
-    }
-
     // Engine.Click(path) invokes onClick of an active, interactable one.
-    public class Button : Selectable
+    public class Button : MonoBehaviour
     {
-        [Serializable]
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
+        [field: SerializeField]
+        public bool interactable { get; set; } = true;
 
-        [SerializeField]
-        private ButtonClickedEvent m_onClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick
-        {
-            get { return m_onClick; }
-            set { m_onClick = value; }
-        }
+        [field: SerializeField]
+        public UnityEvent onClick { get; set; } = new UnityEvent();
     }
 
-    public class InputField : Selectable
+    public class InputField : MonoBehaviour
     {
         public enum ContentType
         {
             Standard,
         }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
-        [SerializeField]
-        private string m_text = string.Empty;
-        [SerializeField]
-        private SubmitEvent m_onEndEdit = new SubmitEvent();
-
-        public string text
-        {
-            get { return m_text; }
-            set { m_text = value ?? string.Empty; }
-        }
+        [field: SerializeField]
+        public string text { get; set; } = string.Empty;
 
         [field: SerializeField]
         public ContentType contentType { get; set; }
 
-        public SubmitEvent onEndEdit
-        {
-            get { return m_onEndEdit; }
-            set { m_onEndEdit = value; }
-        }
+        [field: SerializeField]
+        public UnityEvent<string> onEndEdit { get; set; } = new UnityEvent<string>();
     }
 
     public class ScrollRect : MonoBehaviour
     {
-        [SerializeField]
-        private float m_verticalNormalizedPosition = 1.0f;
-
-        // 0 is the bottom, 1 the top.
-        public float verticalNormalizedPosition
-        {
-            get { return m_verticalNormalizedPosition; }
-            set { m_verticalNormalizedPosition = Mathf.Clamp(value, 0, 1); }
-        }
+        // 1 is the top.
+        [field: SerializeField]
+        public float verticalNormalizedPosition { get; set; } = 1;
     }
 
     public class VerticalLayoutGroup : MonoBehaviour

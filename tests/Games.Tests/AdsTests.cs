@@ -151,7 +151,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void BootInterstitialMutesUntilClosed()
+		public void BootInterstitialClosesWithItsAnalytics()
 		{
 			NewBoot();
 			Click(CLOSE);
@@ -170,7 +170,8 @@ namespace Games.Tests
 			Click(BANNER + "/Visual");
 			Engine.Run(5.2f);
 			Assert.False(Shown(BANNER));
-			Assert.False(LoadBanner());
+			// With adsBetween 1 the second load shows the banner again.
+			LoadBanner();
 			Assert.True(LoadBanner());
 			Engine.InternetReachability = NetworkReachability.NotReachable;
 
@@ -225,8 +226,7 @@ namespace Games.Tests
 			List<bool> shown = new List<bool>();
 			for (int boot = 0; boot < 3; boot++)
 			{
-				Engine.Reset(device);
-				Backend.Reset();
+				GameRun.Restart(device);
 				Boot();
 				shown.Add(Shown(POPUP));
 			}

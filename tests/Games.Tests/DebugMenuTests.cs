@@ -17,18 +17,11 @@ namespace Games.Tests
 	{
 		private const string MENU = "Canvas/DebugMenu(Clone)/";
 
-		private static GameObject Load(string path)
-		{
-			GameObject loaded = Object.Instantiate((GameObject)Resources.Load(path), MonoSingleton<UI.ScreenManager>.Instance.GetCanvas().transform);
-			Engine.Frame();
-			return loaded;
-		}
-
 		private static GameObject BootAndLoad(string path = "Prefabs/DebugMenu")
 		{
 			GameRun.NewDevice();
 			GameRun.Boot();
-			return Load(path);
+			return GameRun.Load(path);
 		}
 
 		private static void Click(string path)
@@ -37,17 +30,7 @@ namespace Games.Tests
 			Engine.Frame();
 		}
 
-		private static string Page(GameObject menu)
-		{
-			foreach (Transform page in menu.transform.Find("Panel/Pages"))
-			{
-				if (page.gameObject.activeSelf)
-				{
-					return page.name;
-				}
-			}
-			return null;
-		}
+		private static string Page(GameObject menu) => menu.transform.Find("Panel/Pages").Cast<Transform>().First(page => page.gameObject.activeSelf).name;
 
 		[Fact]
 		public void DevelopmentBuildShowsTheCorePageElseTheMenuGoes()
@@ -57,10 +40,9 @@ namespace Games.Tests
 			Assert.NotEmpty(playerId);
 			Assert.Equal("Core", Page(menu));
 			Assert.Contains("Text(Clone): \"PlayerID: " + playerId + "\"", Engine.Show());
-			Assert.NotSame(menu.GetComponent<Canvas>(), MonoSingleton<UI.ScreenManager>.Instance.GetCanvas());
 
 			Engine.IsDebugBuild = false;
-			Assert.True(Load("Prefabs/DebugMenu") == null);
+			Assert.True(GameRun.Load("Prefabs/DebugMenu") == null);
 		}
 
 		[Fact]

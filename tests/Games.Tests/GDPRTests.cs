@@ -68,12 +68,6 @@ namespace Games.Tests
 			Engine.Frame();
 		}
 
-		private static void Load(string path)
-		{
-			UnityEngine.Object.Instantiate(Resources.Load(path), Canvas);
-			Engine.Frame();
-		}
-
 		private static void Resume()
 		{
 			Engine.Pause(true);
@@ -158,7 +152,7 @@ namespace Games.Tests
 			Assert.True(Agreed && m_ads);
 			Assert.StartsWith("consented@", Sent("privacyPolicy_1"));
 
-			Load("Prefabs/GDPRPrivacyButton");
+			GameRun.Load("Prefabs/GDPRPrivacyButton");
 			Click("GDPRPrivacyButton(Clone)");
 			Assert.True(Active("PopUpGDPRPrivacy(Clone)"));
 		}
@@ -168,9 +162,9 @@ namespace Games.Tests
 		{
 			const string P = "PopUpGDPRPrivacy(Clone)/";
 			Boot(DE, Answered);
-			Load("Prefabs/GDPRPrivacyButton");
+			GameRun.Load("Prefabs/GDPRPrivacyButton");
 			Assert.False(Active("GDPRPrivacyButton(Clone)"));
-			Load("Prefabs/Popups/PopUpGDPRPrivacy");
+			GameRun.Load("Prefabs/Popups/PopUpGDPRPrivacy");
 			Assert.True(Active(P + "Main/Toggle/On"));
 			Click(P + "Main/Toggle");
 			Click(P + "Main/Confirm");
@@ -181,7 +175,7 @@ namespace Games.Tests
 			Assert.False(Agreed);
 			Assert.StartsWith("refused@", Sent("1"));
 
-			Load("Prefabs/Popups/PopUpGDPRPrivacy");
+			GameRun.Load("Prefabs/Popups/PopUpGDPRPrivacy");
 			Assert.True(Active(P + "Main/Toggle/Off"));
 			Click(P + "PrivacyPolicy");
 			Assert.Equal(Settings.privacyPolicyLink, Engine.OpenedUrls.Last());

@@ -10,19 +10,14 @@ namespace Games.Tests
 {
 	public static class GameRun
 	{
-		/// <summary>
-		/// Tests run in a locale outside the EU (no consent popup at boot) whatever the machine's,
-		/// unless a test sets LANG itself.
-		/// </summary>
+		// A locale outside the EU (no consent popup at boot) whatever the machine's, unless a test sets LANG.
 		[System.Runtime.CompilerServices.ModuleInitializer]
 		internal static void FixLocale()
 		{
 			Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
 		}
 
-		/// <summary>
-		/// A new device folder, the stand-ins reset, and nothing started yet.
-		/// </summary>
+		// A new device folder, the stand-ins reset, nothing started.
 		public static string NewDevice()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "games-tests", Guid.NewGuid().ToString("N"));
@@ -30,11 +25,8 @@ namespace Games.Tests
 			return folder;
 		}
 
-		/// <summary>
-		/// The stand-ins reset on that device folder (a second run finds its player), nothing started
-		/// yet. The last run's objects go first with their OnDestroy (Engine.Reset sends none), so
-		/// their handlers leave the game's static events.
-		/// </summary>
+		// The stand-ins reset on that folder; the last run's objects go first with their OnDestroy, which
+		// Engine.Reset does not send, so their handlers leave the game's static events.
 		public static void Restart(string folder)
 		{
 			for (Transform root; (root = UnityEngine.Object.FindObjectOfType<Transform>()) != null; )
@@ -47,9 +39,7 @@ namespace Games.Tests
 			Kanga.StandIn.Backend.Reset();
 		}
 
-		/// <summary>
-		/// Caches the postcard bundle of that server path as a download would.
-		/// </summary>
+		// Caches the postcard bundle of that server path as a download would.
 		public static string CachePostcard(string bundlePath)
 		{
 			string cached = Path.Combine(Application.persistentDataPath, "AssetBundles", Core.Utils.StringExtensions.CalculateMD5Hash("https://s3-eu-west-1.amazonaws.com/ellavio-dev/" + bundlePath));
@@ -58,13 +48,19 @@ namespace Games.Tests
 			return cached;
 		}
 
-		/// <summary>
-		/// Puts the Bootstrap prefab in the scene on the current device and runs the given time.
-		/// </summary>
+		// The Bootstrap prefab put in the scene, then the given time run.
 		public static void Boot(float seconds = 1f)
 		{
 			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Bootstrap"), null);
 			Engine.Run(seconds);
+		}
+
+		// A prefab put on the screen canvas, as the example's `load` does, then one frame run.
+		public static GameObject Load(string path)
+		{
+			GameObject loaded = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(path), UI.ScreenManager.Instance.GetCanvas().transform);
+			Engine.Frame();
+			return loaded;
 		}
 	}
 }

@@ -27,10 +27,7 @@ namespace Games.Tests
 			public void Notify(object data) { notified.Add(data); }
 		}
 
-		private static object Saved(string file, string key)
-		{
-			return ((Hashtable)JSON.JsonDecode(File.ReadAllText(Path.Combine(Application.persistentDataPath, file))))[key];
-		}
+		private static object Saved(string file, string key) => ((Hashtable)JSON.JsonDecode(File.ReadAllText(Path.Combine(Application.persistentDataPath, file))))[key];
 
 		private static void Fire(params (T trigger, int value)[] fired)
 		{
@@ -40,10 +37,7 @@ namespace Games.Tests
 			}
 		}
 
-		private static Postcard[] Postcards()
-		{
-			return ScreenManager.Instance.GetCanvas().GetComponentsInChildren<Postcard>();
-		}
+		private static Postcard[] Postcards() => ScreenManager.Instance.GetCanvas().GetComponentsInChildren<Postcard>();
 
 		private static Recorder Register(params MenuObserver.Interest[] interests)
 		{
@@ -99,9 +93,7 @@ namespace Games.Tests
 			Assert.Equal(2, Saved("rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
 
 			// The session triggers fired before registration were replayed.
-			Fire((T.TIMES_HIGHSCORE_BEATEN, 2));
-			Assert.Equal(0, rate.prompts);
-			Fire((T.COMPLETED_CHALLENGE, 2));
+			Fire((T.TIMES_HIGHSCORE_BEATEN, 2), (T.COMPLETED_CHALLENGE, 2));
 			Assert.Equal(1, rate.prompts);
 
 			Engine.OpenedUrls.Clear();

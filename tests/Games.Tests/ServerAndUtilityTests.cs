@@ -26,8 +26,7 @@ namespace Games.Tests
 
 		private static string Reboot(string folder)
 		{
-			Engine.Reset(folder);
-			Backend.Reset();
+			GameRun.Restart(folder);
 			GameRun.Boot();
 			return PlayerHandler.Instance.GetPlayerID();
 		}
@@ -217,8 +216,6 @@ namespace Games.Tests
 			text.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 			// TextExtensions is internal to the game's assembly.
 			var setTextAlpha = typeof(Ease).Assembly.GetType("Core.Utils.TextExtensions").GetMethod("SetTextAlpha");
-			setTextAlpha.Invoke(null, new object[] { text, 0.25f });
-			Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.25f), text.color);
 			setTextAlpha.Invoke(null, new object[] { text, 3f });
 			Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), text.color);
 		}

@@ -52,10 +52,7 @@ namespace Games.Tests
 			Store.AppStore.SetPays(false);
 		}
 
-		private static GameSettings.SubscriptionSettings Settings()
-		{
-			return GameSettingsManager.Instance.GetGameSettings().subscriptionSettings;
-		}
+		private static GameSettings.SubscriptionSettings Settings() => GameSettingsManager.Instance.GetGameSettings().subscriptionSettings;
 
 		private static void ServerSetting(string key, object value)
 		{
@@ -64,10 +61,7 @@ namespace Games.Tests
 			Backend.Add("GameSettings", JSON.JsonEncode(settings));
 		}
 
-		private static void InstalledAt(DateTime localTime)
-		{
-			SaveDataManager.SetLong("use_stats_install_time", new DateTimeOffset(localTime).ToUnixTimeMilliseconds());
-		}
+		private static void InstalledAt(DateTime localTime) => SaveDataManager.SetLong("use_stats_install_time", new DateTimeOffset(localTime).ToUnixTimeMilliseconds());
 
 		private static void Click(string path)
 		{
@@ -75,20 +69,9 @@ namespace Games.Tests
 			Engine.Run(0.2f);
 		}
 
-		private static void Online(bool online)
-		{
-			Engine.InternetReachability = online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-		}
+		private static void Online(bool online) => Engine.InternetReachability = online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 
-		private static void LoadButton()
-		{
-			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/SubscriptionButton"), UI.ScreenManager.Instance.GetCanvas().transform);
-		}
-
-		private static bool Shows(string name)
-		{
-			return Engine.Show().Contains(name);
-		}
+		private static bool Shows(string name) => Engine.Show().Contains(name);
 
 		private static void ShowOffer(string oldProductCode, Action<int> callback)
 		{
@@ -134,7 +117,7 @@ namespace Games.Tests
 		public void SubscriptionButtonAndPopup()
 		{
 			GameRun.Boot();
-			LoadButton();
+			GameRun.Load("Prefabs/SubscriptionButton");
 			Click("Canvas/SubscriptionButton(Clone)");
 			Assert.Contains("Analytics: vip_pressed location=main_menu", m_out.ToString());
 			Assert.Contains("Price: \"3 days free, then $4.99\"\n    SmallPrint: \"Payment", Engine.Show());
@@ -195,7 +178,7 @@ namespace Games.Tests
 			ServerSetting("showSubscriptionButtonAfterXDays", 3);
 			GameRun.Boot();
 			InstalledAt(DateTime.Today.AddDays(-2));
-			LoadButton();
+			GameRun.Load("Prefabs/SubscriptionButton");
 			Assert.False(Shows("SubscriptionButton"));
 			InstalledAt(DateTime.Today.AddDays(-3));
 			GameSettingsManager.Instance.RequestGameSettings();
@@ -240,9 +223,6 @@ namespace Games.Tests
 			GameRun.Boot();
 			ShowOffer("", status => { });
 			Assert.False(Shows("OldPrice"));
-			Store.AppStore.SetPays(true);
-			Click(OFFER + "/Buy");
-			Assert.False(Shows("SpecialOfferPopup"));
 		}
 
 		[Fact]

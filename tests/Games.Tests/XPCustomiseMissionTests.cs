@@ -54,7 +54,7 @@ namespace Games.Tests
 
 		private static T Load<T>(string name) where T : Component
 		{
-			GameObject go = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + name), Canvas) as GameObject;
+			GameObject go = GameRun.Load("Prefabs/" + name);
 			Engine.Run(0.2f);
 			return go.GetComponent<T>();
 		}

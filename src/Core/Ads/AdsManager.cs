@@ -12,17 +12,13 @@ namespace Core.Ads
     /// CrossPromotionBanner and CrossPromotionInterstitialPopup register) when it can show, an ad
     /// network ad otherwise. Also holds the banner switch, the ad consent and the ads availability.
     /// </summary>
-    public class AdsManager : MonoSingleton<AdsManager>
+    public class AdsManager : MonoSingleton<AdsManager>, IBannerAdsProvider, IInterstitialAdsProvider
     {
         public enum VideoResult { Finished, Skipped, Failed, FailedNoInternet }
 
-        private BannerAdsProvider m_bannerProvider;
-        private InterstitialAdsProvider m_interstitialProvider;
-
         private bool m_bannerAdsEnabled = true;
-        // A banner asked for or taken down while banners were off is shown when they are back on.
-        private bool m_reloadBannerOnEnable = false;
         private bool m_adsAvailable = false;
+        private bool m_crossPromotionInterstitialActive = false;
 
         private Action<Action, Action> m_crossPromotionBannerShow;
         private Func<bool> m_crossPromotionBannerCanShow;
@@ -33,19 +29,21 @@ namespace Core.Ads
         private Action m_otherInterstitialShown;
         private Func<bool> m_crossPromotionInterstitialCoolingDown;
 
-        private bool m_crossPromotionInterstitialActive = false;
-
         #region Overrides
         protected override void Init()
         {
-            m_bannerProvider = new BannerAdsProvider(this);
-            m_interstitialProvider = new InterstitialAdsProvider(this);
             m_adsAvailable = AdNetwork.IsAdAvailable();
         }
 
+        // Raises AdEvents.AdsAvailability whenever the ad network starts or stops having ads.
         private void Update()
         {
-            CheckAdsAvailability();
+            bool available = AdNetwork.IsAdAvailable();
+            if (available != m_adsAvailable)
+            {
+                m_adsAvailable = available;
+                AdEvents.SendAdsAvailability(available);
+            }
         }
         #endregion
         //--------------------------------------------------------------------------------------------//
@@ -53,28 +51,14 @@ namespace Core.Ads
 
         #region Banner
         /// <summary>
-        /// Switching banners off takes down the banner on screen; switching them back on shows it
-        /// again.
+        /// Switching banners off takes down the banner on screen.
         /// </summary>
         public void EnableBannerAds(bool enable)
         {
-            if (enable == m_bannerAdsEnabled)
-            {
-                return;
-            }
-
             m_bannerAdsEnabled = enable;
-
             if (!enable)
             {
-                bool bannerShown = m_bannerProvider.IsBannerShown();
-                m_bannerProvider.DestroyBanner();
-                m_reloadBannerOnEnable = bannerShown;
-            }
-            else if (m_reloadBannerOnEnable)
-            {
-                m_reloadBannerOnEnable = false;
-                m_bannerProvider.LoadBanner();
+                DestroyBanner();
             }
         }
 
@@ -85,7 +69,7 @@ namespace Core.Ads
 
         public IBannerAdsProvider GetBannerAdsProvider()
         {
-            return m_bannerProvider;
+            return this;
         }
 
         public void SetCrossPromotionBannerDelegates(Action<Action, Action> show, Func<bool> canShow, Action destroy)
@@ -94,6 +78,42 @@ namespace Core.Ads
             m_crossPromotionBannerCanShow = canShow;
             m_crossPromotionBannerDestroy = destroy;
         }
+
+        /// <summary>
+        /// The cross-promotion banner when it can show (it plays one ad and removes itself; when it
+        /// fails a network banner takes its place), otherwise a network banner.
+        /// </summary>
+        void IBannerAdsProvider.LoadBanner()
+        {
+            if (!m_bannerAdsEnabled || !GetAdsEnabled())
+            {
+                return;
+            }
+
+            DestroyBanner();
+            if (m_crossPromotionBannerCanShow != null && m_crossPromotionBannerCanShow())
+            {
+                m_crossPromotionBannerShow(() => { }, () => AdNetwork.LoadBanner(null));
+            }
+            else
+            {
+                AdNetwork.LoadBanner(null);
+            }
+        }
+
+        void IBannerAdsProvider.DestroyBanner()
+        {
+            DestroyBanner();
+        }
+
+        private void DestroyBanner()
+        {
+            if (m_crossPromotionBannerDestroy != null)
+            {
+                m_crossPromotionBannerDestroy();
+            }
+            AdNetwork.DestroyBanner();
+        }
         #endregion
         //--------------------------------------------------------------------------------------------//
 
@@ -101,7 +121,7 @@ namespace Core.Ads
         #region Interstitial and rewarded video
         public IInterstitialAdsProvider GetInterstitialAdsProvider()
         {
-            return m_interstitialProvider;
+            return this;
         }
 
         /// <summary>
@@ -117,29 +137,53 @@ namespace Core.Ads
         }
 
         /// <summary>
-        /// True from the moment the cross-promotion interstitial is shown until it reports it has
-        /// finished.
+        /// True from the moment the cross-promotion interstitial is shown until its onFinish.
         /// </summary>
         public bool IsCrossPromotionInterstitialActive()
         {
             return m_crossPromotionInterstitialActive;
         }
 
-        public void ShowUserRequestedAd(Action<VideoResult> callback, string location)
+        /// <summary>
+        /// The cross-promotion interstitial when it can show and is not cooling down, otherwise a
+        /// network interstitial.
+        /// </summary>
+        void IInterstitialAdsProvider.ShowInterstitial(string location)
         {
-            PlayRewardedVideo(location, callback);
+            // canShow is asked first: it picks the location whose cooldown is then checked.
+            if (m_crossPromotionInterstitialCanShow != null && m_crossPromotionInterstitialCanShow() && !m_crossPromotionInterstitialCoolingDown())
+            {
+                m_crossPromotionInterstitialActive = true;
+                m_crossPromotionInterstitialShow(() => m_crossPromotionInterstitialActive = false, location);
+                return;
+            }
+
+            if (!GetAdsEnabled())
+            {
+                return;
+            }
+
+            AdEvents.SendAdStartedShow();
+            AdNetwork.ShowInterstitial(location, (bool shown) =>
+            {
+                AdEvents.SendAdShown(location);
+                if (shown && m_otherInterstitialShown != null)
+                {
+                    m_otherInterstitialShown();
+                }
+            });
         }
 
-        public bool CanShowUserRequestedAd(string location)
+        void IInterstitialAdsProvider.ShowRewardedVideo(string location)
         {
-            return AdNetwork.IsAdAvailable();
+            ShowUserRequestedAd(null, location);
         }
 
         /// <summary>
-        /// Plays a network rewarded video and reports how it went. The network plays a video to
-        /// its end or fails, so Skipped is never reported here.
+        /// Plays a network rewarded video; the network plays it to its end or fails, so Skipped is
+        /// never reported here.
         /// </summary>
-        private void PlayRewardedVideo(string location, Action<VideoResult> callback)
+        public void ShowUserRequestedAd(Action<VideoResult> callback, string location)
         {
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
@@ -155,14 +199,15 @@ namespace Core.Ads
             });
         }
 
-        private void ReportVideoResult(string location, VideoResult result, Action<VideoResult> callback)
+        private static void ReportVideoResult(string location, VideoResult result, Action<VideoResult> callback)
         {
             Debug.Log("AdsManager: rewarded video at " + location + ": " + result);
+            callback?.Invoke(result);
+        }
 
-            if (callback != null)
-            {
-                callback(result);
-            }
+        public bool CanShowUserRequestedAd(string location)
+        {
+            return AdNetwork.IsAdAvailable();
         }
         #endregion
         //--------------------------------------------------------------------------------------------//
@@ -186,193 +231,11 @@ namespace Core.Ads
         }
 
         /// <summary>
-        /// Free ad time (a period in which a player sees no ads) has no rule in the game settings,
-        /// so no player has any.
+        /// The game settings have no free ad time, so no player has any.
         /// </summary>
         public bool DoesUserHaveFreeAdTime()
         {
             return false;
-        }
-
-        /// <summary>
-        /// Raises AdEvents.AdsAvailability whenever the ad network starts or stops having ads.
-        /// </summary>
-        private void CheckAdsAvailability()
-        {
-            bool available = AdNetwork.IsAdAvailable();
-            if (available != m_adsAvailable)
-            {
-                m_adsAvailable = available;
-                AdEvents.SendAdsAvailability(available);
-            }
-        }
-        #endregion
-        //--------------------------------------------------------------------------------------------//
-
-
-        #region Providers
-        /// <summary>
-        /// One banner at a time: the cross-promotion banner when banners are on and it can show,
-        /// otherwise (or when it fails) a network banner.
-        /// </summary>
-        private class BannerAdsProvider : IBannerAdsProvider
-        {
-            private AdsManager m_manager;
-            private bool m_crossPromotionBannerShown = false;
-            // Raised by every load and destroy, so callbacks of a banner that was removed or
-            // replaced are ignored.
-            private int m_bannerRequest = 0;
-
-            public BannerAdsProvider(AdsManager manager)
-            {
-                m_manager = manager;
-            }
-
-            public bool IsBannerShown()
-            {
-                return m_crossPromotionBannerShown || AdNetwork.IsBannerShown();
-            }
-
-            public void LoadBanner()
-            {
-                if (!m_manager.m_bannerAdsEnabled)
-                {
-                    m_manager.m_reloadBannerOnEnable = true;
-                    return;
-                }
-
-                if (!m_manager.GetAdsEnabled())
-                {
-                    return;
-                }
-
-                DestroyBanner();
-                int request = m_bannerRequest;
-
-                if (m_manager.m_crossPromotionBannerShow != null &&
-                    m_manager.m_crossPromotionBannerCanShow != null &&
-                    m_manager.m_crossPromotionBannerCanShow())
-                {
-                    m_crossPromotionBannerShown = true;
-                    m_manager.m_crossPromotionBannerShow(() => CrossPromotionBannerEnded(request, false),
-                                                         () => CrossPromotionBannerEnded(request, true));
-                }
-                else
-                {
-                    LoadNetworkBanner();
-                }
-            }
-
-            public void DestroyBanner()
-            {
-                ++m_bannerRequest;
-                m_manager.m_reloadBannerOnEnable = false;
-
-                m_crossPromotionBannerShown = false;
-                if (m_manager.m_crossPromotionBannerDestroy != null)
-                {
-                    m_manager.m_crossPromotionBannerDestroy();
-                }
-
-                if (AdNetwork.IsBannerShown())
-                {
-                    AdNetwork.DestroyBanner();
-                }
-            }
-
-            /// <summary>
-            /// The cross-promotion banner plays one ad and removes itself; when it fails, a network
-            /// banner takes its place.
-            /// </summary>
-            private void CrossPromotionBannerEnded(int request, bool failed)
-            {
-                if (request != m_bannerRequest)
-                {
-                    return;
-                }
-
-                m_crossPromotionBannerShown = false;
-
-                if (failed)
-                {
-                    LoadNetworkBanner();
-                }
-            }
-
-            private void LoadNetworkBanner()
-            {
-                AdNetwork.LoadBanner((bool loaded) =>
-                {
-                    m_manager.CheckAdsAvailability();
-                });
-            }
-        }
-
-        /// <summary>
-        /// Interstitials: the cross-promotion one when it can show and is not cooling down,
-        /// otherwise a network interstitial. Rewarded videos always come from the network.
-        /// </summary>
-        private class InterstitialAdsProvider : IInterstitialAdsProvider
-        {
-            private AdsManager m_manager;
-
-            public InterstitialAdsProvider(AdsManager manager)
-            {
-                m_manager = manager;
-            }
-
-            public void ShowInterstitial(string location)
-            {
-                if (CanShowCrossPromotionInterstitial())
-                {
-                    m_manager.m_crossPromotionInterstitialActive = true;
-                    m_manager.m_crossPromotionInterstitialShow(CrossPromotionInterstitialFinished, location);
-                    return;
-                }
-
-                if (!m_manager.GetAdsEnabled())
-                {
-                    return;
-                }
-
-                AdEvents.SendAdStartedShow();
-                AdNetwork.ShowInterstitial(location, (bool shown) =>
-                {
-                    AdEvents.SendAdShown(location);
-
-                    if (shown && m_manager.m_otherInterstitialShown != null)
-                    {
-                        m_manager.m_otherInterstitialShown();
-                    }
-                });
-            }
-
-            public void ShowRewardedVideo(string location)
-            {
-                m_manager.PlayRewardedVideo(location, null);
-            }
-
-            /// <summary>
-            /// canShow is asked first: it picks the location that the show delegate opens, and the
-            /// cooldown check needs that location to exist.
-            /// </summary>
-            private bool CanShowCrossPromotionInterstitial()
-            {
-                if (m_manager.m_crossPromotionInterstitialShow == null ||
-                    m_manager.m_crossPromotionInterstitialCanShow == null ||
-                    !m_manager.m_crossPromotionInterstitialCanShow())
-                {
-                    return false;
-                }
-
-                return m_manager.m_crossPromotionInterstitialCoolingDown == null ||
-                       !m_manager.m_crossPromotionInterstitialCoolingDown();
-            }
-
-            private void CrossPromotionInterstitialFinished()
-            {
-                m_manager.m_crossPromotionInterstitialActive = false;
-            }
         }
         #endregion
     }

@@ -35,21 +35,10 @@ namespace Core.Analytics
 
         public static void SendEvent(string eventName, params Param[] parameters)
         {
-            StringBuilder line = new StringBuilder("Analytics: ");
-            line.Append(eventName);
-            if (parameters != null)
+            StringBuilder line = new StringBuilder("Analytics: " + eventName);
+            foreach (Param parameter in parameters)
             {
-                foreach (Param parameter in parameters)
-                {
-                    if (parameter == null)
-                    {
-                        continue;
-                    }
-                    line.Append(' ');
-                    line.Append(parameter.m_name);
-                    line.Append('=');
-                    line.Append(FormatValue(parameter.m_value));
-                }
+                line.Append(' ').Append(parameter.m_name).Append('=').Append(Convert.ToString(parameter.m_value, CultureInfo.InvariantCulture));
             }
             Console.Out.WriteLine(line.ToString());
         }
@@ -57,19 +46,6 @@ namespace Core.Analytics
         public static void SendEvent(string eventName, string paramName, object paramValue)
         {
             SendEvent(eventName, new Param(paramName, paramValue));
-        }
-
-        private static string FormatValue(object value)
-        {
-            if (value == null)
-            {
-                return "null";
-            }
-            if (value is bool)
-            {
-                return (bool)value ? "true" : "false";
-            }
-            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
     }
 }

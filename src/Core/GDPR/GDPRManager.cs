@@ -436,10 +436,6 @@ namespace Core.GDPR
             }
 
             GDPRReminderWidget widget = GDPRReminderWidget.Show();
-            if (widget == null)
-            {
-                return false;
-            }
             RectTransform rect = widget.transform as RectTransform;
             float y = IsReminderLocationTop() ? 1f : 0f;
             rect.anchorMin = new Vector2(0f, y);

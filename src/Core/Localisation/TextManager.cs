@@ -1,5 +1,4 @@
 using System.Collections;
-using Core.Debugging;
 using Core.Utils;
 using UnityEngine;
 
@@ -19,23 +18,10 @@ namespace Core.Localisation
         {
             if (s_texts == null)
             {
-                s_texts = LoadTable();
+                s_texts = (Hashtable)JSON.JsonDecode(Resources.Load<TextAsset>(TABLE_PATH).text);
             }
-
-            string text = key != null ? s_texts[key] as string : null;
-            return text ?? key;
-        }
-
-        private static Hashtable LoadTable()
-        {
-            TextAsset asset = Resources.Load<TextAsset>(TABLE_PATH);
-            Hashtable table = asset != null ? JSON.JsonDecode(asset.text) as Hashtable : null;
-            if (table == null)
-            {
-                Debugger.Log("No localisation table at Resources/" + TABLE_PATH + "; keys are shown as they are", Debugger.Severity.ERROR, Debugger.Category.GENERAL);
-                return new Hashtable();
-            }
-            return table;
+            // Keys can come from data and be missing.
+            return key != null && s_texts[key] is string ? (string)s_texts[key] : key;
         }
     }
 }

@@ -5,9 +5,9 @@ using Core.Utils;
 namespace Core.Notifications
 {
     /// <summary>
-    /// Shows a badge while NotificationEvents has announced one of its notifications
+    /// Shows m_badge while NotificationEvents has announced one of its notifications
     /// (AddLocalNotification) and has not cleared that notification's location since
-    /// (ClearNotificationsLocation). The badge is m_badge, or the first child when m_badge is unset.
+    /// (ClearNotificationsLocation).
     /// </summary>
     public class NotificationWidget : BaseBehaviour
     {
@@ -16,8 +16,8 @@ namespace Core.Notifications
         private Notification[] m_notifications = new Notification[0];
 
         /// <summary>
-        /// Announced notifications not cleared yet (item ids by location), recorded from the first
-        /// use of the type on, so a widget enabled after an announcement still shows its badge.
+        /// Announced item ids by location, kept from the first use of the type on, so a widget
+        /// enabled after an announcement still shows its badge.
         /// </summary>
         private static Dictionary<string, HashSet<string>> s_announced = new Dictionary<string, HashSet<string>>();
 
@@ -48,7 +48,7 @@ namespace Core.Notifications
         #region Public
         public void Configure(Notification[] notifications)
         {
-            m_notifications = notifications != null ? notifications : new Notification[0];
+            m_notifications = notifications;
             RefreshBadge();
         }
         #endregion
@@ -58,20 +58,16 @@ namespace Core.Notifications
         #region Events
         private static void RecordNotification(string item, string location)
         {
-            string key = location != null ? location : string.Empty;
-
-            HashSet<string> items;
-            if (!s_announced.TryGetValue(key, out items))
+            if (!s_announced.ContainsKey(location))
             {
-                items = new HashSet<string>();
-                s_announced[key] = items;
+                s_announced[location] = new HashSet<string>();
             }
-            items.Add(item);
+            s_announced[location].Add(item);
         }
 
         private static void ClearLocation(string location)
         {
-            s_announced.Remove(location != null ? location : string.Empty);
+            s_announced.Remove(location);
         }
 
         // Subscribed after the static record, so the record is up to date when these run.
@@ -104,42 +100,20 @@ namespace Core.Notifications
                 return;
             }
 
-            GameObject badge = GetBadge();
-            if (badge != null)
-            {
-                badge.SetActive(HasAnnouncedNotification());
-            }
+            m_badge.SetActive(HasAnnouncedNotification());
         }
 
         private bool HasAnnouncedNotification()
         {
-            for (int i = 0; i < m_notifications.Length; ++i)
+            foreach (Notification notification in m_notifications)
             {
-                Notification notification = m_notifications[i];
-                if (notification == null)
-                {
-                    continue;
-                }
-
                 HashSet<string> items;
-                string key = notification.location != null ? notification.location : string.Empty;
-                if (s_announced.TryGetValue(key, out items) && notification.id != null && items.Contains(notification.id))
+                if (s_announced.TryGetValue(notification.location, out items) && items.Contains(notification.id))
                 {
                     return true;
                 }
             }
-
             return false;
-        }
-
-        private GameObject GetBadge()
-        {
-            if (m_badge != null)
-            {
-                return m_badge;
-            }
-
-            return transform.childCount > 0 ? transform.GetChild(0).gameObject : null;
         }
         #endregion
     }

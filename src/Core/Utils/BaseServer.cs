@@ -1,5 +1,3 @@
-using System.Threading;
-
 namespace Core.Utils
 {
     /// <summary>
@@ -18,14 +16,7 @@ namespace Core.Utils
 
         protected BaseServer(RequestBaseBehaviour requester)
         {
-            if (requester != null)
-            {
-                m_requestGroup = requester.GetInstanceID().ToString();
-            }
-            else
-            {
-                m_requestGroup = "server_" + Interlocked.Increment(ref s_serverCount);
-            }
+            m_requestGroup = requester != null ? requester.GetInstanceID().ToString() : "server_" + (++s_serverCount);
         }
 
         protected string GetRequestGroup()

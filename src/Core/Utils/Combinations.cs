@@ -15,11 +15,6 @@ namespace Core.Utils
         public List<int[]> GetPer(int[] list)
         {
             List<int[]> permutations = new List<int[]>();
-            if (list == null)
-            {
-                return permutations;
-            }
-
             int[] current = new int[list.Length];
             bool[] used = new bool[list.Length];
             AddPermutations(list, current, used, 0, permutations);

@@ -10,8 +10,6 @@ namespace Core.Utils
     {
         private static T s_instance;
 
-        private bool m_initialised = false;
-
         /// <summary>
         /// A destroyed instance counts as missing (the engine's null), so the next read finds or
         /// creates a new one.
@@ -27,13 +25,7 @@ namespace Core.Utils
                 if ((Object)s_instance == null)
                 {
                     GameObject singletonObject = new GameObject(typeof(T).Name);
-                    // AddComponent runs Awake at once, and Awake already sets the instance of a
-                    // MonoSingleton; a plain MonoBehaviour is set here.
-                    T component = singletonObject.AddComponent<T>();
-                    if ((Object)s_instance == null)
-                    {
-                        s_instance = component;
-                    }
+                    s_instance = singletonObject.AddComponent<T>();
                     DontDestroyOnLoad(singletonObject);
                 }
                 return s_instance;
@@ -44,33 +36,15 @@ namespace Core.Utils
         {
             base.Awake();
 
-            T self = this as T;
-            if (ReferenceEquals(self, null))
-            {
-                return;
-            }
-
             // A second copy (for example a scene object after Instance created one) keeps the
             // first as the instance and is not set up.
             if ((Object)s_instance == null)
             {
-                s_instance = self;
+                s_instance = this as T;
             }
-
-            if (ReferenceEquals(s_instance, self) && !m_initialised)
-            {
-                m_initialised = true;
-                Init();
-            }
-        }
-
-        protected override void OnDestroy()
-        {
-            base.OnDestroy();
-
             if (ReferenceEquals(s_instance, this))
             {
-                s_instance = null;
+                Init();
             }
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Debugging;
 using UnityEngine;
 
 namespace Core.Utils
@@ -28,28 +27,13 @@ namespace Core.Utils
         protected System.Action<int> m_callback;
 
         /// <summary>
-        /// Loads the prefab at prefabPath from Resources, puts a copy on the screen manager's
-        /// canvas and returns its T, or null (logged) when the prefab or its T is missing.
+        /// Puts a copy of the prefab at prefabPath (Resources) on the screen manager's canvas and
+        /// returns its T.
         /// </summary>
         public static T ShowPopup<T>(string prefabPath, System.Action<int> callback = null) where T : PopupBase
         {
             GameObject prefab = Resources.Load(prefabPath) as GameObject;
-            if (prefab == null)
-            {
-                Debugger.Log("No popup prefab at " + prefabPath, Debugger.Severity.ERROR, Debugger.Category.POPUP);
-                return null;
-            }
-
-            Transform canvas = global::UI.ScreenManager.Instance.GetCanvas().transform;
-            GameObject popupObject = Instantiate(prefab, canvas);
-            T popup = popupObject.GetComponent<T>();
-            if (popup == null)
-            {
-                Debugger.Log("The popup prefab at " + prefabPath + " has no " + typeof(T).Name, Debugger.Severity.ERROR, Debugger.Category.POPUP);
-                Destroy(popupObject);
-                return null;
-            }
-
+            T popup = Instantiate(prefab, global::UI.ScreenManager.Instance.GetCanvas().transform).GetComponent<T>();
             UIEvents.SendPopUpOpening();
             popup.m_callback = callback;
             return popup;
@@ -60,19 +44,12 @@ namespace Core.Utils
             base.OnEnable();
             // Popups destroyed without messages (the engine's null) are dropped here.
             s_openPopups.RemoveAll(popup => popup == null);
-            s_openPopups.Remove(this);
             s_openPopups.Add(this);
         }
 
         protected override void OnDisable()
         {
             base.OnDisable();
-            s_openPopups.Remove(this);
-        }
-
-        protected override void OnDestroy()
-        {
-            base.OnDestroy();
             s_openPopups.Remove(this);
         }
 

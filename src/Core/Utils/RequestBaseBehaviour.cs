@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -10,250 +11,129 @@ using UnityEngine;
 namespace Core.Utils
 {
     /// <summary>
-    /// Component base with the image download: a file:// URL or a local path is read from disk,
-    /// http(s) goes through HttpClient off the main thread, and the callbacks always run on a
-    /// later frame of the engine.
+    /// Component base with the downloads: a local path or file:// URL is read from disk, an http(s)
+    /// URL goes through HttpClient off the main thread.
     /// </summary>
     public class RequestBaseBehaviour : BaseBehaviour
     {
-        private static HttpClient s_httpClient;
+        private static readonly HttpClient s_httpClient = new HttpClient();
 
         /// <summary>
-        /// Latest request number per request id: an answer to an older request with the same id
-        /// is dropped, so the callbacks only hear the newest one.
+        /// Loads the PNG or JPEG image at url on a later frame: success gets the texture, error the
+        /// reason. No caller sends headers, and requestId is not needed: one request at a time per slot.
         /// </summary>
-        private Dictionary<string, int> m_requestNumbers;
-
-        /// <summary>
-        /// Loads the image at url. success gets the texture; error gets the reason (missing file,
-        /// HTTP status, not an image, or a wait longer than maxWaitTime seconds). headers are
-        /// added to an HTTP request and may be null.
-        /// </summary>
-        protected void ImageRequest(string url, System.Action<WebImage.WebImage.ServerImage> successCallback, System.Action<string> errorCallback, Dictionary<string, string> headers, string requestId, float maxWaitTime)
+        protected void ImageRequest(string url, Action<WebImage.WebImage.ServerImage> successCallback, Action<string> errorCallback, Dictionary<string, string> headers, string requestId, float maxWaitTime)
         {
-            if (m_requestNumbers == null)
-            {
-                m_requestNumbers = new Dictionary<string, int>();
-            }
-
-            int requestNumber = 0;
-            if (!string.IsNullOrEmpty(requestId))
-            {
-                m_requestNumbers.TryGetValue(requestId, out requestNumber);
-                requestNumber++;
-                m_requestNumbers[requestId] = requestNumber;
-            }
-
-            StartCoroutine(LoadImage(url, successCallback, errorCallback, headers, requestId, requestNumber, maxWaitTime));
+            StartCoroutine(LoadImage(url, successCallback, errorCallback, maxWaitTime));
         }
 
-        private IEnumerator LoadImage(string url, System.Action<WebImage.WebImage.ServerImage> successCallback, System.Action<string> errorCallback, Dictionary<string, string> headers, string requestId, int requestNumber, float maxWaitTime)
+        /// <summary>
+        /// Reads the bytes at url for at most timeout seconds, then done(bytes, null) or
+        /// done(null, reason).
+        /// </summary>
+        protected IEnumerator ReadUrl(string url, float timeout, Action<byte[], string> done)
+        {
+            Uri uri = new Uri(url);
+            if (uri.IsFile)
+            {
+                if (File.Exists(uri.LocalPath))
+                {
+                    done(File.ReadAllBytes(uri.LocalPath), null);
+                }
+                else
+                {
+                    done(null, "no file " + uri.LocalPath);
+                }
+                yield break;
+            }
+
+            CancellationTokenSource cancel = new CancellationTokenSource();
+            Task<byte[]> download = s_httpClient.GetByteArrayAsync(uri, cancel.Token);
+            for (float waited = 0f; !download.IsCompleted && waited < timeout; waited += Time.unscaledDeltaTime)
+            {
+                yield return null;
+            }
+
+            if (!download.IsCompleted)
+            {
+                cancel.Cancel();
+                done(null, "timed out after " + timeout + " s");
+            }
+            else if (download.IsFaulted)
+            {
+                done(null, download.Exception.GetBaseException().Message);
+            }
+            else
+            {
+                done(download.Result, null);
+            }
+        }
+
+        private IEnumerator LoadImage(string url, Action<WebImage.WebImage.ServerImage> successCallback, Action<string> errorCallback, float maxWaitTime)
         {
             // The answer never comes inside the call, as with the engine's own web requests.
             yield return null;
 
             byte[] data = null;
             string error = null;
-
-            if (string.IsNullOrEmpty(url))
+            yield return ReadUrl(url, maxWaitTime, (byte[] bytes, string reason) =>
             {
-                error = "no url";
-            }
-            else if (IsHttpUrl(url))
-            {
-                CancellationTokenSource cancellation = new CancellationTokenSource();
-                if (maxWaitTime > 0f)
-                {
-                    cancellation.CancelAfter(System.TimeSpan.FromSeconds(maxWaitTime));
-                }
-                Task<byte[]> download = Download(url, headers, cancellation.Token);
+                data = bytes;
+                error = reason;
+            });
 
-                float waited = Time.unscaledDeltaTime;
-                while (!download.IsCompleted && waited < maxWaitTime)
-                {
-                    yield return null;
-                    waited += Time.unscaledDeltaTime;
-                }
-
-                if (!download.IsCompleted || download.IsCanceled)
-                {
-                    cancellation.Cancel();
-                    error = "timed out after " + maxWaitTime + " s: " + url;
-                }
-                else if (download.IsFaulted)
-                {
-                    System.Exception exception = download.Exception.GetBaseException();
-                    error = exception is TaskCanceledException ? "timed out after " + maxWaitTime + " s: " + url : exception.Message;
-                }
-                else
-                {
-                    data = download.Result;
-                }
-            }
-            else
+            int width = 0;
+            int height = 0;
+            if (error == null && !ReadImageSize(data, out width, out height))
             {
-                string path = GetLocalPath(url);
-                try
-                {
-                    data = File.ReadAllBytes(path);
-                }
-                catch (System.Exception exception)
-                {
-                    error = "cannot read " + path + ": " + exception.Message;
-                }
-            }
-
-            // A newer request with the same id replaced this one.
-            if (!string.IsNullOrEmpty(requestId) && m_requestNumbers[requestId] != requestNumber)
-            {
-                yield break;
-            }
-
-            Texture2D texture = null;
-            if (error == null)
-            {
-                int width;
-                int height;
-                if (ReadImageSize(data, out width, out height))
-                {
-                    texture = new Texture2D(width, height, TextureFormat.RGB24, false);
-                    texture.name = url;
-                }
-                else
-                {
-                    error = "not an image: " + url;
-                }
+                error = "not an image";
             }
 
             if (error != null)
             {
-                Debugger.Log("Image request failed: " + error, Debugger.Severity.WARNING, Debugger.Category.NETWORK);
-                if (errorCallback != null)
-                {
-                    errorCallback(error);
-                }
-            }
-            else if (successCallback != null)
-            {
-                WebImage.WebImage.ServerImage image = new WebImage.WebImage.ServerImage();
-                image.texture = texture;
-                successCallback(image);
-            }
-        }
-
-        private static bool IsHttpUrl(string url)
-        {
-            return url.StartsWith("http://", System.StringComparison.OrdinalIgnoreCase) ||
-                   url.StartsWith("https://", System.StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static string GetLocalPath(string url)
-        {
-            if (url.StartsWith("file:", System.StringComparison.OrdinalIgnoreCase))
-            {
-                System.Uri uri;
-                if (System.Uri.TryCreate(url, System.UriKind.Absolute, out uri))
-                {
-                    return uri.LocalPath;
-                }
-            }
-            return url;
-        }
-
-        private static async Task<byte[]> Download(string url, Dictionary<string, string> headers, CancellationToken cancellation)
-        {
-            if (s_httpClient == null)
-            {
-                s_httpClient = new HttpClient();
+                Debugger.Log("Image request failed: " + url + ": " + error, Debugger.Severity.WARNING, Debugger.Category.NETWORK);
+                errorCallback(error);
+                yield break;
             }
 
-            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url))
-            {
-                if (headers != null)
-                {
-                    foreach (KeyValuePair<string, string> header in headers)
-                    {
-                        request.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                    }
-                }
-
-                using (HttpResponseMessage response = await s_httpClient.SendAsync(request, cancellation).ConfigureAwait(false))
-                {
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        throw new HttpRequestException("HTTP " + (int)response.StatusCode + ": " + url);
-                    }
-                    return await response.Content.ReadAsByteArrayAsync(cancellation).ConfigureAwait(false);
-                }
-            }
+            WebImage.WebImage.ServerImage image = new WebImage.WebImage.ServerImage();
+            image.texture = new Texture2D(width, height, TextureFormat.RGB24, false);
+            image.texture.name = url;
+            successCallback(image);
         }
 
         /// <summary>
-        /// Reads the pixel size from a PNG, JPEG, GIF or BMP header; false for anything else.
+        /// Reads the pixel size from a PNG or JPEG header (the formats the engine loads).
         /// </summary>
         private static bool ReadImageSize(byte[] data, out int width, out int height)
         {
             width = 0;
             height = 0;
-            if (data == null)
-            {
-                return false;
-            }
 
             // PNG: signature, then the IHDR chunk with big-endian width and height.
             if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
             {
                 width = ReadBigEndian(data, 16, 4);
                 height = ReadBigEndian(data, 20, 4);
-                return width > 0 && height > 0;
             }
-
-            // GIF: "GIF8", then little-endian 16-bit width and height.
-            if (data.Length >= 10 && data[0] == 'G' && data[1] == 'I' && data[2] == 'F' && data[3] == '8')
-            {
-                width = data[6] | (data[7] << 8);
-                height = data[8] | (data[9] << 8);
-                return width > 0 && height > 0;
-            }
-
-            // BMP: "BM", then little-endian 32-bit width and height at 18 and 22 (height may be
-            // negative for a top-down bitmap).
-            if (data.Length >= 26 && data[0] == 'B' && data[1] == 'M')
-            {
-                width = System.BitConverter.ToInt32(data, 18);
-                height = System.Math.Abs(System.BitConverter.ToInt32(data, 22));
-                return width > 0 && height > 0;
-            }
-
             // JPEG: walk the segments to the first start-of-frame marker.
-            if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8)
+            else if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8)
             {
                 int position = 2;
-                while (position + 9 < data.Length)
+                while (position + 9 < data.Length && data[position] == 0xFF)
                 {
-                    if (data[position] != 0xFF)
-                    {
-                        return false;
-                    }
                     byte marker = data[position + 1];
-                    if (marker == 0xFF)
-                    {
-                        position++;
-                        continue;
-                    }
-                    int length = ReadBigEndian(data, position + 2, 2);
-                    bool startOfFrame = marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC;
-                    if (startOfFrame)
+                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
                     {
                         height = ReadBigEndian(data, position + 5, 2);
                         width = ReadBigEndian(data, position + 7, 2);
-                        return width > 0 && height > 0;
+                        break;
                     }
-                    position += 2 + length;
+                    position += 2 + ReadBigEndian(data, position + 2, 2);
                 }
             }
 
-            return false;
+            return width > 0 && height > 0;
         }
 
         private static int ReadBigEndian(byte[] data, int offset, int count)

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Core.Debugging;
 using UnityEngine;
 
 namespace Core.Utils
@@ -18,90 +17,43 @@ namespace Core.Utils
         private const string FILE_EXTENSION = ".json";
 
         private Dictionary<string, BucketBase> m_keyBuckets;
-        private List<BucketBase> m_buckets;
         private BucketBase m_defaultBucket;
         private Dictionary<BucketBase, Hashtable> m_values;
-        private HashSet<BucketBase> m_unsavedBuckets;
-        private string m_folder;
 
         #region Setup
 
         /// <summary>
-        /// A key registered by two buckets makes AddKeys throw (Dictionary.Add) and stops the
-        /// registration there.
+        /// A key registered by two buckets makes AddKeys throw (Dictionary.Add).
         /// </summary>
         protected override void Init()
         {
-            m_folder = Application.persistentDataPath;
             m_keyBuckets = new Dictionary<string, BucketBase>();
-            m_buckets = new List<BucketBase>();
             m_values = new Dictionary<BucketBase, Hashtable>();
-            m_unsavedBuckets = new HashSet<BucketBase>();
 
             m_defaultBucket = new BucketBase();
-            AddBucket(m_defaultBucket);
+            m_values[m_defaultBucket] = LoadBucket(m_defaultBucket);
 
-            // Sorted by name so the registration order does not depend on reflection order.
-            List<Type> bucketTypes = new List<Type>();
             foreach (Type type in typeof(BucketBase).Assembly.GetTypes())
             {
-                if (type.IsSubclassOf(typeof(BucketBase)) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
+                if (type.IsSubclassOf(typeof(BucketBase)))
                 {
-                    bucketTypes.Add(type);
+                    BucketBase bucket = (BucketBase)Activator.CreateInstance(type);
+                    bucket.AddKeys(m_keyBuckets);
+                    m_values[bucket] = LoadBucket(bucket);
                 }
-            }
-            bucketTypes.Sort((a, b) => string.CompareOrdinal(a.FullName, b.FullName));
-
-            foreach (Type type in bucketTypes)
-            {
-                BucketBase bucket = (BucketBase)Activator.CreateInstance(type);
-                bucket.AddKeys(m_keyBuckets);
-                AddBucket(bucket);
             }
         }
 
-        private void AddBucket(BucketBase bucket)
-        {
-            string bucketKey = bucket.GetBucketKey();
-            foreach (BucketBase other in m_buckets)
-            {
-                if (other.GetBucketKey() == bucketKey)
-                {
-                    throw new InvalidOperationException("Two save data buckets use the bucket key " + bucketKey + ": " + other.GetType().Name + " and " + bucket.GetType().Name);
-                }
-            }
-
-            m_buckets.Add(bucket);
-            m_values[bucket] = LoadBucket(bucket);
-        }
-
-        private Hashtable LoadBucket(BucketBase bucket)
+        private static Hashtable LoadBucket(BucketBase bucket)
         {
             string path = GetBucketPath(bucket);
-            if (!File.Exists(path))
-            {
-                return new Hashtable();
-            }
-
-            try
-            {
-                Hashtable values = JSON.JsonDecode(File.ReadAllText(path)) as Hashtable;
-                if (values != null)
-                {
-                    return values;
-                }
-                Debugger.Log("Save data " + path + " is not a JSON object; starting the bucket empty", Debugger.Severity.ERROR, Debugger.Category.SAVE_DATA);
-            }
-            catch (IOException exception)
-            {
-                Debugger.Log("Cannot read save data " + path + ": " + exception.Message, Debugger.Severity.ERROR, Debugger.Category.SAVE_DATA);
-            }
-            return new Hashtable();
+            Hashtable values = File.Exists(path) ? JSON.JsonDecode(File.ReadAllText(path)) as Hashtable : null;
+            return values ?? new Hashtable();
         }
 
-        private string GetBucketPath(BucketBase bucket)
+        private static string GetBucketPath(BucketBase bucket)
         {
-            return Path.Combine(m_folder, bucket.GetBucketKey() + FILE_EXTENSION);
+            return Path.Combine(Application.persistentDataPath, bucket.GetBucketKey() + FILE_EXTENSION);
         }
 
         #endregion
@@ -109,38 +61,20 @@ namespace Core.Utils
         #region Save
 
         /// <summary>
-        /// Writes every bucket with changes not yet on disk (a Set whose write failed); force
-        /// writes every bucket.
+        /// Writes every bucket. Each Set already writes its own bucket, so force changes nothing.
         /// </summary>
         public void Save(bool force)
         {
-            foreach (BucketBase bucket in m_buckets)
+            foreach (BucketBase bucket in m_values.Keys)
             {
-                if ((force || m_unsavedBuckets.Contains(bucket)) && WriteBucket(bucket))
-                {
-                    m_unsavedBuckets.Remove(bucket);
-                }
+                WriteBucket(bucket);
             }
         }
 
-        private bool WriteBucket(BucketBase bucket)
+        private void WriteBucket(BucketBase bucket)
         {
-            string path = GetBucketPath(bucket);
-            string tempPath = path + ".tmp";
-            try
-            {
-                Directory.CreateDirectory(m_folder);
-                // Written beside the file and then moved over it, so a failed write leaves the
-                // last good file.
-                File.WriteAllText(tempPath, JSON.JsonEncode(m_values[bucket]));
-                File.Move(tempPath, path, true);
-                return true;
-            }
-            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
-            {
-                Debugger.Log("Cannot write save data " + path + ": " + exception.Message, Debugger.Severity.ERROR, Debugger.Category.SAVE_DATA);
-                return false;
-            }
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(GetBucketPath(bucket), JSON.JsonEncode(m_values[bucket]));
         }
 
         #endregion
@@ -150,11 +84,7 @@ namespace Core.Utils
         private BucketBase GetBucket(string key)
         {
             BucketBase bucket;
-            if (m_keyBuckets.TryGetValue(key, out bucket))
-            {
-                return bucket;
-            }
-            return m_defaultBucket;
+            return m_keyBuckets.TryGetValue(key, out bucket) ? bucket : m_defaultBucket;
         }
 
         /// <summary>
@@ -168,7 +98,7 @@ namespace Core.Utils
                 return value;
             }
             Hashtable subValues = value as Hashtable;
-            return subValues != null ? subValues[subKey ?? string.Empty] : null;
+            return subValues != null ? subValues[subKey] : null;
         }
 
         private void SetValue(string key, bool hasSubKey, string subKey, object value)
@@ -181,74 +111,35 @@ namespace Core.Utils
             }
             else
             {
-                Hashtable subValues = values[key] as Hashtable;
-                if (subValues == null)
+                if (!(values[key] is Hashtable))
                 {
-                    subValues = new Hashtable();
-                    values[key] = subValues;
+                    values[key] = new Hashtable();
                 }
-                subValues[subKey ?? string.Empty] = value;
+                ((Hashtable)values[key])[subKey] = value;
             }
-
-            m_unsavedBuckets.Add(bucket);
-            Save(false);
+            WriteBucket(bucket);
         }
-
-        // A value is read as the type asked for: a bool reads as int 1 or 0, a number as a bool
-        // when not 0; a value that does not fit gives the default.
 
         private static bool ToBool(object value, bool defaultValue)
         {
-            if (value is bool)
-            {
-                return (bool)value;
-            }
-            if (value is int || value is long)
-            {
-                return Convert.ToInt64(value) != 0;
-            }
-            if (value is double)
-            {
-                return (double)value != 0;
-            }
-            bool parsed;
-            if (value is string && bool.TryParse((string)value, out parsed))
-            {
-                return parsed;
-            }
-            return defaultValue;
+            return value is bool ? (bool)value : defaultValue;
         }
 
+        /// <summary>
+        /// A bool reads as 1 or 0, so GetInt(key, -1) tells whether a bool was stored (GDPRManager).
+        /// </summary>
         private static long ToLong(object value, long defaultValue)
         {
-            if (value is int || value is long)
-            {
-                return Convert.ToInt64(value);
-            }
             if (value is bool)
             {
                 return (bool)value ? 1 : 0;
             }
-            if (value is double && (double)value >= long.MinValue && (double)value <= long.MaxValue)
-            {
-                return (long)(double)value;
-            }
-            long parsed;
-            if (value is string && long.TryParse((string)value, out parsed))
-            {
-                return parsed;
-            }
-            return defaultValue;
+            return value is int || value is long ? Convert.ToInt64(value) : defaultValue;
         }
 
         private static int ToInt(object value, int defaultValue)
         {
-            long longValue = ToLong(value, long.MinValue);
-            if (longValue == long.MinValue || longValue < int.MinValue || longValue > int.MaxValue)
-            {
-                return defaultValue;
-            }
-            return (int)longValue;
+            return (int)ToLong(value, defaultValue);
         }
 
         #endregion

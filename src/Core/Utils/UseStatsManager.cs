@@ -14,18 +14,15 @@ namespace Core.Utils
 
         private int m_boots;
         private int m_sessions;
-        private long m_installTime;
 
         /// <summary>
         /// The first start records the install time; every start counts one boot and one session.
         /// </summary>
         protected override void Init()
         {
-            m_installTime = SaveDataManager.GetLong(INSTALL_TIME_KEY, 0L);
-            if (m_installTime == 0L)
+            if (SaveDataManager.GetLong(INSTALL_TIME_KEY, 0L) == 0L)
             {
-                m_installTime = Date.GetEpochTimeMills();
-                SaveDataManager.SetLong(INSTALL_TIME_KEY, m_installTime);
+                SaveDataManager.SetLong(INSTALL_TIME_KEY, Date.GetEpochTimeMills());
             }
 
             m_boots = SaveDataManager.GetInt(BOOTS_KEY, 0) + 1;
@@ -64,8 +61,7 @@ namespace Core.Utils
         /// </summary>
         public long NumberOfDaysSinceInstallIgnoringTime()
         {
-            long installTime = SaveDataManager.GetLong(INSTALL_TIME_KEY, m_installTime);
-            DateTime installDay = DateTimeOffset.FromUnixTimeMilliseconds(installTime).LocalDateTime.Date;
+            DateTime installDay = DateTimeOffset.FromUnixTimeMilliseconds(SaveDataManager.GetLong(INSTALL_TIME_KEY, 0L)).LocalDateTime.Date;
             DateTime today = DateTime.Now.Date;
             return (long)(today - installDay).TotalDays;
         }

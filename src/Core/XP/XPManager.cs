@@ -22,13 +22,11 @@ namespace Core.XP
         }
 
         /// <summary>
-        /// The XP still missing to finish the current level, e.g. 30 of 100 gained gives 70. It is 0
-        /// when no level settings exist.
+        /// The XP still missing to finish the current level, e.g. 30 of 100 gained gives 70.
         /// </summary>
         public int GetXPRequiredToLevelUp()
         {
-            int xpToComplete = GetXPToComplete(GetLevel());
-            return System.Math.Max(0, xpToComplete - GetXP());
+            return System.Math.Max(0, GetXPToComplete(GetLevel()) - GetXP());
         }
 
         /// <summary>
@@ -46,11 +44,6 @@ namespace Core.XP
         /// </summary>
         public void GiveXP(int xp)
         {
-            if (xp <= 0)
-            {
-                return;
-            }
-
             int level = GetLevel();
             int current = GetXP() + xp;
             int xpToComplete = GetXPToComplete(level);
@@ -73,36 +66,8 @@ namespace Core.XP
         /// </summary>
         public List<InventoryItem> GetAllInventoryItemsForCustomisation(string category)
         {
-            List<InventoryItem> result = new List<InventoryItem>();
-            IEnumerable<InventoryItem> allItems = InventoryItemManager.Instance.GetInventoryItems();
-            if (allItems == null)
-            {
-                return result;
-            }
-
-            string[] excludedGroups = null;
-            GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
-            if (gameSettings != null && gameSettings.xpSystemSettings != null)
-            {
-                excludedGroups = gameSettings.xpSystemSettings.groupIDsToExcludeFromCustomisationScreen;
-            }
-
-            foreach (InventoryItem item in allItems)
-            {
-                if (item == null || item.categoryID != category)
-                {
-                    continue;
-                }
-
-                if (excludedGroups != null && System.Array.IndexOf(excludedGroups, item.groupID) >= 0)
-                {
-                    continue;
-                }
-
-                result.Add(item);
-            }
-
-            return result;
+            string[] excludedGroups = GetSettings().groupIDsToExcludeFromCustomisationScreen ?? new string[0];
+            return InventoryItemManager.Instance.GetInventoryItems().FindAll(item => item.categoryID == category && System.Array.IndexOf(excludedGroups, item.groupID) < 0);
         }
 
         private int GetXP()
@@ -110,35 +75,31 @@ namespace Core.XP
             return SaveDataManager.GetInt(KEY_XP, 0);
         }
 
+        private static GameSettings.XPSystemSettings GetSettings()
+        {
+            return Kanga.GameSettingsManager.Instance.GetGameSettings().xpSystemSettings;
+        }
+
         /// <summary>
-        /// The xpToComplete of the entry whose levelNumber is the level; a level without its own entry
-        /// (e.g. past the end of the list) takes the last entry's value. 0 when there are no level
-        /// settings.
+        /// The xpToComplete of the entry whose levelNumber is the level; a level past the end of the
+        /// list takes the last entry's value. 0 before the level settings arrive.
         /// </summary>
         private int GetXPToComplete(int level)
         {
-            GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
-            if (gameSettings == null || gameSettings.xpSystemSettings == null)
-            {
-                return 0;
-            }
-
-            GameSettings.XPLevelSettings[] levels = gameSettings.xpSystemSettings.xpLevelSettings;
+            GameSettings.XPLevelSettings[] levels = GetSettings().xpLevelSettings;
             if (levels == null || levels.Length == 0)
             {
                 return 0;
             }
 
-            for (int i = 0; i < levels.Length; i++)
+            foreach (GameSettings.XPLevelSettings levelSettings in levels)
             {
-                if (levels[i] != null && levels[i].levelNumber == level)
+                if (levelSettings.levelNumber == level)
                 {
-                    return levels[i].xpToComplete;
+                    return levelSettings.xpToComplete;
                 }
             }
-
-            GameSettings.XPLevelSettings last = levels[levels.Length - 1];
-            return last != null ? last.xpToComplete : 0;
+            return levels[levels.Length - 1].xpToComplete;
         }
     }
 }

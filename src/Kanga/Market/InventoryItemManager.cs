@@ -9,8 +9,7 @@ namespace Kanga.Market
 {
     /// <summary>
     /// Holds the inventory items (with their groups, categories and rarities) and the player's
-    /// inventory, both fetched when the manager is first asked for. A cached inventory answer may
-    /// come first; the fresh one then replaces it.
+    /// inventory, both fetched when the manager is first asked for.
     /// </summary>
     public class InventoryItemManager : MonoSingleton<InventoryItemManager>, InventoryServer.IDelegate
     {
@@ -19,28 +18,21 @@ namespace Kanga.Market
         /// </summary>
         private const int CACHE_TIME = 5 * 60 * 1000;
 
-        private InventoryServer m_server;
-
         private List<InventoryItem> m_inventoryItems = new List<InventoryItem>();
         private List<InventoryGroup> m_inventoryGroups = new List<InventoryGroup>();
         private List<InventoryCategory> m_inventoryCategories = new List<InventoryCategory>();
         private List<ItemRarity> m_itemRarities = new List<ItemRarity>();
 
-        /// <summary>
-        /// clientIDs of the items the player owns; null until the inventory arrives.
-        /// </summary>
-        private HashSet<string> m_ownedItems;
+        // The clientIDs of the items the player owns.
+        private readonly HashSet<string> m_ownedItems = new HashSet<string>();
 
         protected override void Init()
         {
-            m_server = new InventoryServer(this);
-            m_server.GetInventoryItems(CACHE_TIME);
-            m_server.GetInventory(CACHE_TIME);
+            InventoryServer server = new InventoryServer(this);
+            server.GetInventoryItems(CACHE_TIME);
+            server.GetInventory(CACHE_TIME);
         }
 
-        /// <summary>
-        /// Every inventory item the server lists, in its order.
-        /// </summary>
         public List<InventoryItem> GetInventoryItems()
         {
             return m_inventoryItems;
@@ -63,7 +55,7 @@ namespace Kanga.Market
 
         public bool GetPlayerOwnsInventoryItem(InventoryItem item)
         {
-            return item != null && m_ownedItems != null && item.clientID != null && m_ownedItems.Contains(item.clientID);
+            return m_ownedItems.Contains(item.clientID);
         }
 
         #region Server delegate
@@ -84,10 +76,10 @@ namespace Kanga.Market
 
         public void SetInventoryItems(List<InventoryItem> inventoryitems, List<InventoryGroup> inventoryGroups, List<InventoryCategory> inventoryCategories, List<ItemRarity> itemRarities)
         {
-            m_inventoryItems = inventoryitems ?? new List<InventoryItem>();
-            m_inventoryGroups = inventoryGroups ?? new List<InventoryGroup>();
-            m_inventoryCategories = inventoryCategories ?? new List<InventoryCategory>();
-            m_itemRarities = itemRarities ?? new List<ItemRarity>();
+            m_inventoryItems = inventoryitems;
+            m_inventoryGroups = inventoryGroups;
+            m_inventoryCategories = inventoryCategories;
+            m_itemRarities = itemRarities;
         }
 
         public void FailedInventoryItems()
@@ -96,30 +88,15 @@ namespace Kanga.Market
         }
 
         /// <summary>
-        /// The player owns the items of every Inventory the answer holds (hits, else helper
-        /// objects): the ones every player has and the player's own.
+        /// The player owns the items of every Inventory answered: the shared ones and the player's own.
         /// </summary>
         private void SetInventory(ResponseObjectHandler responseObjectHandler)
         {
-            List<Inventory> inventories = new List<Inventory>();
+            m_ownedItems.Clear();
             for (int i = 0; i < responseObjectHandler.GetNumHits(); i++)
             {
-                inventories.Add(responseObjectHandler.GetHitFromIndex<Inventory>(i));
+                m_ownedItems.UnionWith(responseObjectHandler.GetHitFromIndex<Inventory>(i).items);
             }
-            if (inventories.Count == 0)
-            {
-                inventories = responseObjectHandler.GetHelperObjects<Inventory>();
-            }
-
-            List<string> items = new List<string>();
-            foreach (Inventory inventory in inventories)
-            {
-                if (inventory != null && inventory.items != null)
-                {
-                    items.AddRange(inventory.items);
-                }
-            }
-            m_ownedItems = new HashSet<string>(items);
         }
         #endregion
     }

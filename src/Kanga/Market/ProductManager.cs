@@ -24,34 +24,24 @@ namespace Kanga.Market
             CANCELLED
         }
 
-        /// <summary>
-        /// Save data key of a bought product; the sub-key is its product code (and its client ID).
-        /// </summary>
+        // Save data key of a bought product; the sub-keys are its product code and client ID.
         private const string PURCHASED_KEY = "purchased_product";
 
-        private ProductServer m_productServer;
         private PurchaseServer m_purchaseServer;
 
-        /// <summary>
-        /// The game's own product set, asked whether no ads are bought and for the subscription
-        /// product when the settings name none.
-        /// </summary>
+        // The game's own product set.
         private Products m_gameProducts = new Products();
 
-        private List<Product> m_products = new List<Product>();
+        private readonly List<Product> m_products = new List<Product>();
 
-        /// <summary>
-        /// One purchase at a time: the server's answer carries no product, so the pending one is
-        /// kept here until PurchaseSuccess or PurchaseFail.
-        /// </summary>
+        // One purchase at a time: the server's answer does not name the product.
         private Product m_pendingProduct;
         private Action<Product, PurchaseResult> m_pendingCallback;
 
         protected override void Init()
         {
-            m_productServer = new ProductServer(this);
             m_purchaseServer = new PurchaseServer(this);
-            m_productServer.GetProducts();
+            new ProductServer(this).GetProducts();
         }
 
         #region Products
@@ -72,11 +62,7 @@ namespace Kanga.Market
         public string GetSubscriptionProductID()
         {
             GameSettings.SubscriptionSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings().subscriptionSettings;
-            string productID = null;
-            if (settings != null)
-            {
-                productID = Application.platform == RuntimePlatform.Android ? settings.androidProductID : settings.productID;
-            }
+            string productID = Application.platform == RuntimePlatform.Android ? settings.androidProductID : settings.productID;
             return string.IsNullOrEmpty(productID) ? m_gameProducts.GetSubscriptionProductID() : productID;
         }
 
@@ -85,9 +71,6 @@ namespace Kanga.Market
             return IsPurchased(GetSubscriptionProductID());
         }
 
-        /// <summary>
-        /// The game's product set answers whether its no-ads product is bought.
-        /// </summary>
         public bool HasPurchasedNoAds()
         {
             return m_gameProducts.HasPurchasedNoAds();
@@ -98,20 +81,17 @@ namespace Kanga.Market
 
         #region Purchase
         /// <summary>
-        /// productId is a product code or a client ID. The callback gets CANCELLED when the store
-        /// is not paid, SUCCESS or FAILED by the server's answer on the receipt, and FAILED at once
-        /// for an unknown product or while another purchase is pending.
+        /// productId is a product code or a client ID. The callback gets CANCELLED when the store is
+        /// not paid, else the server's answer on the receipt; FAILED at once for an unknown product
+        /// or while another purchase is pending.
         /// </summary>
         public void BuyProduct(string productId, Action<Product, PurchaseResult> callback)
         {
             Product product = GetProductFromProductCode(productId) ?? GetProductWithClientID(productId);
-            if (product == null || m_pendingCallback != null)
+            if (product == null || m_pendingProduct != null)
             {
                 Debugger.Log("BuyProduct refused: " + productId, Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
-                if (callback != null)
-                {
-                    callback(product, PurchaseResult.FAILED);
-                }
+                callback(product, PurchaseResult.FAILED);
                 return;
             }
 
@@ -141,11 +121,8 @@ namespace Kanga.Market
 
         public void PurchaseSuccess(ResponseObjectHandler objHandler)
         {
-            if (m_pendingProduct != null)
-            {
-                SetPurchased(m_pendingProduct.productCode);
-                SetPurchased(m_pendingProduct.clientID);
-            }
+            SetPurchased(m_pendingProduct.productCode);
+            SetPurchased(m_pendingProduct.clientID);
             FinishPurchase(PurchaseResult.SUCCESS);
         }
 
@@ -161,11 +138,8 @@ namespace Kanga.Market
             m_pendingProduct = null;
             m_pendingCallback = null;
 
-            Debugger.Log("Purchase " + (product == null ? "?" : product.productCode) + ": " + result, Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
-            if (callback != null)
-            {
-                callback(product, result);
-            }
+            Debugger.Log("Purchase " + product.productCode + ": " + result, Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
+            callback(product, result);
         }
 
         private bool IsPurchased(string productId)
@@ -202,16 +176,11 @@ namespace Kanga.Market
 
         private void SetProducts(ResponseObjectHandler objHandler)
         {
-            List<Product> products = new List<Product>();
+            m_products.Clear();
             for (int i = 0; i < objHandler.GetNumHits(); i++)
             {
-                Product product = objHandler.GetHitFromIndex<Product>(i);
-                if (product != null)
-                {
-                    products.Add(product);
-                }
+                m_products.Add(objHandler.GetHitFromIndex<Product>(i));
             }
-            m_products = products;
             MarketEvents.SendProductsFetched();
         }
         #endregion

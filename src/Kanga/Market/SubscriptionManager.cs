@@ -17,7 +17,7 @@ namespace Kanga.Market
         public bool GetSubscriptionEnabled()
         {
             GameSettings.SubscriptionSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings().subscriptionSettings;
-            if (settings == null || !settings.subscriptionEnabled)
+            if (!settings.subscriptionEnabled)
             {
                 return false;
             }

@@ -21,12 +21,7 @@ namespace UI.Popups
         public void Config(bool status, string description, Action<bool> callback)
         {
             m_callback = callback;
-
-            if (m_description != null)
-            {
-                m_description.text = description;
-            }
-
+            m_description.text = description;
             SetStatus(status);
         }
 
@@ -38,26 +33,14 @@ namespace UI.Popups
         public void OnTogglePressed()
         {
             SetStatus(!m_status);
-
-            if (m_callback != null)
-            {
-                m_callback(m_status);
-            }
+            m_callback(m_status);
         }
 
         private void SetStatus(bool status)
         {
             m_status = status;
-
-            if (m_onIndicator != null)
-            {
-                m_onIndicator.SetActive(status);
-            }
-
-            if (m_offIndicator != null)
-            {
-                m_offIndicator.SetActive(!status);
-            }
+            m_onIndicator.SetActive(status);
+            m_offIndicator.SetActive(!status);
         }
     }
 }

@@ -17,11 +17,7 @@ namespace KangaRequests
             Backend.Send("Consents.Update " + consentID + " " + status, () => Backend.WithPlayer(null, player =>
             {
                 string playerId = (string)player["objectID"];
-                JsonObject record = Backend.Owned("GDPRConsentRecord", playerId).LastOrDefault() ?? new JsonObject { ["objectID"] = Backend.NewId(), ["playerID"] = playerId };
-                if (!(record["consents"] is JsonArray))
-                {
-                    record["consents"] = new JsonArray();
-                }
+                JsonObject record = Backend.Owned("GDPRConsentRecord", playerId).LastOrDefault() ?? new JsonObject { ["playerID"] = playerId, ["consents"] = new JsonArray() };
                 JsonArray consents = (JsonArray)record["consents"];
                 consents.RemoveAll(consent => consentID == (string)consent["consentID"]);
                 consents.Add(new JsonObject { ["consentID"] = consentID, ["status"] = status, ["deviceTime"] = deviceTime });

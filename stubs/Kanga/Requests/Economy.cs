@@ -43,7 +43,6 @@ namespace KangaRequests
                 ? Backend.Fail("The purchase of " + purchase["productID"] + " has no receipt payload.")
                 : Backend.WithPlayer(null, player =>
                 {
-                    purchase["objectID"] = Backend.NewId();
                     purchase["playerID"] = (string)player["objectID"];
                     purchase["purchasedAt"] = Backend.Now();
                     return Backend.Answer(Backend.Save("Purchase", purchase), "purchase " + purchase["objectID"]);

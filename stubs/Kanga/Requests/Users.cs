@@ -47,17 +47,12 @@ namespace KangaRequests
             }
         }
 
-        // Hit 0 is the new Player; the answer carries its auth details for AuthDetails.SaveAuth.
+        // Hit 0 is the new Player; the answer carries its auth details for AuthDetails.SaveAuth. abGroup is not kept.
         public static void CreateUser(string languageCode, Action<Hashtable> failCallback, Action<ResponseObjectHandler> successCallback, Hashtable abGroup = null)
         {
-            JsonNode abGroupCopy = JsonSerializer.SerializeToNode(abGroup);
             Backend.Send("CreateUser", () =>
             {
-                JsonObject player = new JsonObject { ["objectID"] = Backend.NewId(), ["languageCode"] = languageCode, ["createdAt"] = Backend.Now(), ["updatedAt"] = Backend.Now() };
-                if (abGroupCopy != null)
-                {
-                    player["abGroup"] = abGroupCopy;
-                }
+                JsonObject player = new JsonObject { ["languageCode"] = languageCode, ["updatedAt"] = Backend.Now() };
                 ResponseObjectHandler answer = Backend.Answer(Backend.Save("Player", player), "player " + player["objectID"]);
                 answer.m_authGameId = Backend.GameId;
                 answer.m_authPlayerId = (string)player["objectID"];
@@ -70,7 +65,7 @@ namespace KangaRequests
         {
             Backend.Send("GetUsers " + string.Join(",", options.m_userIds), () =>
             {
-                ResponseObjectHandler answer = new ResponseObjectHandler { m_summary = Backend.Count(options.m_userIds.Length, "player") };
+                ResponseObjectHandler answer = new ResponseObjectHandler { m_summary = "players: " + options.m_userIds.Length };
                 foreach (string id in options.m_userIds)
                 {
                     if (Backend.Find("Player", id) == null)
@@ -94,7 +89,7 @@ namespace KangaRequests
         {
             // Acquisition's keys are its field names.
             JsonObject changes = new JsonObject { ["acquisition"] = JsonSerializer.SerializeToNode(options.m_acquisition, options.m_acquisition.GetType(), new JsonSerializerOptions { IncludeFields = true }) };
-            UpdatePlayer("UpdatePlayerAcquisitionData " + options.m_playerID, options.m_playerID ?? string.Empty, changes, failCallback, successCallback);
+            UpdatePlayer("UpdatePlayerAcquisitionData " + options.m_playerID, options.m_playerID, changes, failCallback, successCallback);
         }
 
         // Sets the keys on the player (null: the session's); hit 0 is the player.

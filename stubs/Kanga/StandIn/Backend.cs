@@ -18,9 +18,9 @@ namespace Kanga.StandIn
         // The seed's own documents, not saved for the device.
         private static readonly HashSet<JsonObject> s_seed = new HashSet<JsonObject>();
         private static readonly Dictionary<string, ResponseObjectHandler> s_cache = new Dictionary<string, ResponseObjectHandler>();
-        private static string s_gameId;
         private static string s_sessionPlayerId;
-        private static string s_loadedFor;
+
+        internal static string GameId { get; private set; }
 
         #region Host API
         // Forgets everything, then loads the seed and the documents saved beside the device folder.
@@ -31,26 +31,24 @@ namespace Kanga.StandIn
             s_cache.Clear();
             Pump.Clear();
             s_sessionPlayerId = null;
-            s_loadedFor = Application.persistentDataPath;
             JsonObject seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Kanga", "ServerData.json"))).AsObject();
-            s_gameId = (string)seed["gameId"];
-            Load(seed, true);
+            GameId = (string)seed["gameId"];
+            Load(seed);
+            s_seed.UnionWith(s_documents.Values.SelectMany(list => list));
             if (File.Exists(StorePath()))
             {
-                Load(JsonNode.Parse(File.ReadAllText(StorePath())).AsObject(), false);
+                Load(JsonNode.Parse(File.ReadAllText(StorePath())).AsObject());
             }
         }
 
         // Adds a document, or replaces the one with its objectID.
         public static void Add(string typeName, string json)
         {
-            EnsureLoaded();
             Save(typeName, JsonNode.Parse(json).AsObject());
         }
 
         public static List<Hashtable> Documents(string typeName)
         {
-            EnsureLoaded();
             return GetList(typeName).ConvertAll(document => (Hashtable)ToPlain(JsonSerializer.SerializeToElement(document)));
         }
 
@@ -81,18 +79,8 @@ namespace Kanga.StandIn
         #endregion
 
         #region Answers
-        internal static string GameId
-        {
-            get
-            {
-                EnsureLoaded();
-                return s_gameId;
-            }
-        }
-
         internal static void SetSessionPlayer(string playerId)
         {
-            EnsureLoaded();
             s_sessionPlayerId = playerId;
             Debug.Log("Kanga: Handler.Initialize -> player " + playerId);
         }
@@ -101,7 +89,6 @@ namespace Kanga.StandIn
         internal static void Query(string request, BaseOptions options, CacheSearchCriteria searchCriteria, CacheSearchCriteria[] helperCriteria,
             Action<Hashtable> fail, Action<ResponseObjectHandler> success, Action<ResponseObjectHandler> cacheSuccess)
         {
-            EnsureLoaded();
             string[] helperTypes = (helperCriteria ?? new CacheSearchCriteria[0]).Select(helper => helper.type.Name).ToArray();
             string playerId = CurrentPlayerId();
             string label = request + " " + searchCriteria.type.Name;
@@ -113,7 +100,7 @@ namespace Kanga.StandIn
                 {
                     Visible(helperType, playerId).ForEach(document => answer.AddHelper(helperType, document));
                 }
-                answer.m_summary = Count(answer.m_hits.Count, "hit") + string.Concat(answer.m_helpers.Select(pair => ", " + Count(pair.Value.Count, pair.Key)));
+                answer.m_summary = "hits: " + answer.m_hits.Count + string.Concat(answer.m_helpers.Select(pair => ", " + pair.Key + ": " + pair.Value.Count));
                 return answer;
             }, fail, success, cacheSuccess, options.cacheTimeOut, label + "|" + string.Join(",", helperTypes) + "|" + playerId);
         }
@@ -122,7 +109,6 @@ namespace Kanga.StandIn
         internal static void Send(string label, Func<ResponseObjectHandler> handle, Action<Hashtable> fail, Action<ResponseObjectHandler> success,
             Action<ResponseObjectHandler> cacheSuccess = null, int cacheTimeOut = 0, string cacheKey = null)
         {
-            EnsureLoaded();
             ResponseObjectHandler cached;
             if (cacheSuccess != null && cacheTimeOut > 0 && s_cache.TryGetValue(cacheKey, out cached) && Pump.NowMs - cached.m_answeredAtMs <= cacheTimeOut)
             {
@@ -174,23 +160,9 @@ namespace Kanga.StandIn
         {
             return string.IsNullOrEmpty(s_sessionPlayerId) ? PlayerPrefs.GetString(AuthDetails.PLAYER_ID_KEY, string.Empty) : s_sessionPlayerId;
         }
-
-        internal static string Count(int count, string what)
-        {
-            return count + " " + what + (count == 1 ? string.Empty : "s");
-        }
         #endregion
 
         #region Store
-        private static void EnsureLoaded()
-        {
-            // A new device folder (the engine was reset elsewhere) is a new device.
-            if (s_loadedFor == null || s_loadedFor != Application.persistentDataPath)
-            {
-                Reset();
-            }
-        }
-
         private static List<JsonObject> GetList(string typeName)
         {
             if (!s_documents.ContainsKey(typeName))
@@ -232,21 +204,14 @@ namespace Kanga.StandIn
             }
         }
 
-        // Reads typeName: [documents]; a seed document without an id gets a fixed one ("Type-1").
-        private static void Load(JsonObject data, bool seed)
+        // Reads typeName: [documents]; other keys are skipped.
+        private static void Load(JsonObject data)
         {
             foreach (KeyValuePair<string, JsonNode> entry in data)
             {
-                JsonArray documents = entry.Value as JsonArray;
-                for (int i = 0; documents != null && i < documents.Count; ++i)
+                foreach (JsonNode document in entry.Value as JsonArray ?? new JsonArray())
                 {
-                    JsonObject document = (JsonObject)documents[i].DeepClone();
-                    if (seed)
-                    {
-                        document["objectID"] = (string)document["objectID"] ?? entry.Key + "-" + (i + 1);
-                        s_seed.Add(document);
-                    }
-                    Put(entry.Key, document);
+                    Put(entry.Key, (JsonObject)document.DeepClone());
                 }
             }
         }
@@ -260,7 +225,7 @@ namespace Kanga.StandIn
         internal static JsonObject Save(string typeName, JsonObject document)
         {
             Put(typeName, document);
-            JsonObject file = new JsonObject { ["_about"] = "Stand-in game server data saved for the device folder of the same name" };
+            JsonObject file = new JsonObject();
             foreach (string name in s_documents.Keys.OrderBy(name => name, StringComparer.Ordinal))
             {
                 JsonNode[] saved = s_documents[name].Where(stored => !s_seed.Contains(stored)).Select(stored => stored.DeepClone()).ToArray();
@@ -273,7 +238,7 @@ namespace Kanga.StandIn
             return document;
         }
 
-        internal static string NewId()
+        private static string NewId()
         {
             return Guid.NewGuid().ToString("N").Substring(0, 16);
         }

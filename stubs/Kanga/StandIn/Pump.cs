@@ -9,54 +9,41 @@ namespace Kanga.StandIn
     // Made again when the engine destroyed it; it also keeps the clock (unscaled ms) for cache ages.
     internal sealed class Pump : MonoBehaviour
     {
-        private sealed class Entry
-        {
-            public Action action;
-        }
-
         private static Pump s_instance;
-        private static readonly List<Entry> s_pending = new List<Entry>();
-        private static double s_clockMs;
+        private static readonly Queue<Action> s_pending = new Queue<Action>();
 
-        internal static double NowMs
-        {
-            get { return s_clockMs; }
-        }
+        internal static double NowMs { get; private set; }
 
         internal static void NextFrame(Action action)
         {
             if (s_instance == null)
             {
                 s_instance = new GameObject("KangaStandInServer").AddComponent<Pump>();
-                // Answers queued on a destroyed pump go out from the new one.
-                s_pending.ForEach(pending => s_instance.StartCoroutine(s_instance.Deliver(pending)));
             }
-            Entry entry = new Entry { action = action };
-            s_pending.Add(entry);
-            s_instance.StartCoroutine(s_instance.Deliver(entry));
+            s_pending.Enqueue(action);
+            s_instance.StartCoroutine(Deliver());
         }
 
         // Drops every answer not yet delivered.
         internal static void Clear()
         {
             s_pending.Clear();
+            if (s_instance != null)
+            {
+                s_instance.StopAllCoroutines();
+            }
         }
 
-        private IEnumerator Deliver(Entry entry)
+        // One coroutine per answer; they resume in the order they started.
+        private static IEnumerator Deliver()
         {
             yield return null;
-            // Earlier entries go first, so the answers keep the order of the requests.
-            while (s_pending.Contains(entry))
-            {
-                Entry next = s_pending[0];
-                s_pending.RemoveAt(0);
-                next.action();
-            }
+            s_pending.Dequeue()();
         }
 
         private void Update()
         {
-            s_clockMs += Time.unscaledDeltaTime * 1000.0;
+            NowMs += Time.unscaledDeltaTime * 1000.0;
         }
     }
 }
