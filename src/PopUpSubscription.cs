@@ -72,11 +72,11 @@ public class PopUpSubscription : PopupBase
 			children[i] = m_listItems.transform.GetChild(i);
 		}
 		// All children are read into the array first, because SetSiblingIndex moves a child and
-		// would shift GetChild results if it ran inside the same loop. Place j gets child order[j],
-		// filled from the top so each move leaves the places above it as set.
+		// would shift GetChild results if it ran inside the same loop. Child j goes to place order[j];
+		// places are filled from the top so each move leaves the places above it as set.
 		for (int j = 0; j < m_listItems.transform.childCount; j++)
 		{
-			children[order[j]].SetSiblingIndex(j);
+			children[System.Array.IndexOf(order, j)].SetSiblingIndex(j);
 		}
 		if (m_termsAndPrivacyLink != null)
 		{

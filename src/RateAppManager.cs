@@ -260,7 +260,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
 
     public virtual void SendShowRateAppEvent()
     {
-        
+        PopupBase.ShowPopup<UI.Popups.PopupRateApp>(UI.Popups.PopupRateApp.PREFAB_NAME, PopupClosed);
     }
     
     

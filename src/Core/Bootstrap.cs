@@ -29,6 +29,7 @@ namespace Core
             base.Start();
             MonoSingleton<GDPRManager>.Instance.SetGDPRData(m_gdprData);
             KangaEvents.GameSettingsUpdated += HandleGameSettingsUpdated;
+            Notifications.NotificationWidget.StartRecording();
 
             // Each of these starts its own server request or bookkeeping when first created.
             _ = MonoSingleton<PlayerHandler>.Instance;

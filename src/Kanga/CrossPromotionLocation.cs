@@ -114,7 +114,7 @@ namespace Kanga
             }
             string url = ResolveUrl(m_data.ads[(LoadIndex() + 1) % m_data.ads.Length].video);
             string cached = GetVideoCachePath(url);
-            if (url != null && url.StartsWith(FILE_SCHEME) && !File.Exists(cached))
+            if (url != null && url.StartsWith(FILE_SCHEME) && !File.Exists(cached) && File.Exists(new Uri(url).LocalPath))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(cached));
                 File.Copy(new Uri(url).LocalPath, cached);

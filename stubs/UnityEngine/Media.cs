@@ -95,7 +95,8 @@ namespace UnityEngine.Video
         AudioSource,
     }
 
-    // Any source is a blank clip: prepared on the next frame, then one clip frame per engine frame.
+    // Any source is a blank clip: prepared on the next frame, then one clip frame per engine frame; a
+    // file:// url whose file is missing never becomes prepared.
     public sealed class VideoPlayer : Behaviour
     {
         private const int CLIP_FRAMES = 60;
@@ -135,7 +136,8 @@ namespace UnityEngine.Video
 
         public void Prepare()
         {
-            if (!isPrepared && m_prepareFrame < 0)
+            bool missingFile = url != null && url.StartsWith("file://") && !System.IO.File.Exists(new System.Uri(url).LocalPath);
+            if (!isPrepared && m_prepareFrame < 0 && !missingFile)
             {
                 m_prepareFrame = Engine.FrameCount;
             }

@@ -64,7 +64,7 @@ namespace Games.Tests
 			Backend.Add("CrossPromotionLocationData", JSON.JsonEncode(document));
 		}
 
-		private static Hashtable Ad(string name, bool image, int timer, int loops) => new Hashtable { { "name", name }, { "image", image ? "file://Kanga/Media/promo.png" : null }, { "timer", timer }, { "loopCount", loops } };
+		private static Hashtable Ad(string name, bool image, int timer, int loops, string video = null) => new Hashtable { { "name", name }, { "image", image ? "file://Kanga/Media/promo.png" : null }, { "video", video }, { "timer", timer }, { "loopCount", loops } };
 
 		private static void Click(string path)
 		{
@@ -162,6 +162,17 @@ namespace Games.Tests
 		}
 
 		[Fact]
+		public void AMissingNextVideoLetsTheCurrentAdPlayAndFallsBackToItsImage()
+		{
+			NewBoot(false, () => SetBoot("ads", new ArrayList { Ad("A", false, 3000, 0, "file://Kanga/Media/promo.mp4"), Ad("Gone", true, 3000, 0, "file://Kanga/Media/gone.mp4") }));
+			Assert.IsType<RenderTexture>(Picture());
+			Click(CLOSE);
+			ShowInterstitial();
+			Engine.Run(3.5f);
+			Assert.EndsWith("promo.png", Picture().name);
+		}
+
+		[Fact]
 		public void BannerPlaysOneAdAndOpensUrl()
 		{
 			NewBoot(true);
@@ -244,16 +255,14 @@ namespace Games.Tests
 			Assert.Equal(new[] { false, false, true }, new[] { ShowInterstitial(0), ShowInterstitial(59), ShowInterstitial(61) });
 		}
 
-		private class NoAds : Products
-		{
-			public override bool HasPurchasedNoAds() => true;
-		}
-
 		[Fact]
 		public void NoAdsBlocksBannerAndInterstitial()
 		{
 			NewBoot(true);
-			typeof(ProductManager).GetField("m_gameProducts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ProductManager.Instance, new NoAds());
+			Store.AppStore.SetPays(true);
+			ProductManager.Instance.BuyProduct("no_ads", (product, result) => Assert.Equal(ProductManager.PurchaseResult.SUCCESS, result));
+			Engine.Run(0.2f);
+			Store.AppStore.SetPays(false);
 			m_out.GetStringBuilder().Clear();
 
 			Assert.False(ShowInterstitial() || LoadBanner());

@@ -172,8 +172,10 @@ namespace Games.Tests
 			Click(P + "Main/Confirm");
 			Click(P + "Sure1/Understand");
 			Click(P + "Sure2/Understand");
-			Assert.False(Agreed);
+			Assert.False(Agreed || m_ads);
 			Assert.StartsWith("refused@", Sent("1"));
+			Resume();
+			Assert.False(m_ads);
 
 			GameRun.Load("Prefabs/Popups/PopUpGDPRPrivacy");
 			Assert.True(Active(P + "Main/Toggle/Off"));
@@ -181,7 +183,7 @@ namespace Games.Tests
 			Assert.Equal(Settings.privacyPolicyLink, Engine.OpenedUrls.Last());
 			Click(P + "Main/Toggle");
 			Click(P + "Main/Confirm");
-			Assert.True(Agreed);
+			Assert.True(Agreed && m_ads);
 		}
 
 		[Fact]
@@ -207,6 +209,15 @@ namespace Games.Tests
 			Assert.False(Active(WIDGET));
 			Click("PopUpGDPRReminder(Clone)/Privacy");
 			Assert.Equal(2, Canvas.Cast<Transform>().Count(child => child.name == "PopUpGDPRPrivacy(Clone)"));
+		}
+
+		[Fact]
+		public void AReminderIntervalUnderOneShowsNoReminderAndBootGoesOn()
+		{
+			Boot(DE, () => { Answered(); Gdpr("showGDPRReminderEveryX", 0)(); GameRun.CachePostcard("postcards/welcome"); });
+			Assert.False(Active(WIDGET));
+			// The postcard is the last boot step.
+			Assert.True(Active("Main(Clone)"));
 		}
 
 		[Fact]

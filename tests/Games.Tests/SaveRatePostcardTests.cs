@@ -15,12 +15,6 @@ namespace Games.Tests
 {
 	public class SaveRatePostcardTests
 	{
-		private class CountingRateApp : RateAppManager
-		{
-			public int prompts;
-			public override void SendShowRateAppEvent() { prompts++; }
-		}
-
 		private class Recorder : MenuObserver.IDelegate
 		{
 			public List<object> notified = new List<object>();
@@ -36,6 +30,8 @@ namespace Games.Tests
 				MenuObserver.Instance.FireTrigger(trigger, value);
 			}
 		}
+
+		private static int RatePrompts() => ScreenManager.Instance.GetCanvas().GetComponentsInChildren<UI.Popups.PopupRateApp>().Length;
 
 		private static Postcard[] Postcards() => ScreenManager.Instance.GetCanvas().GetComponentsInChildren<Postcard>();
 
@@ -83,25 +79,27 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void RateAppCountsSessionsPromptsAndOpensTheStoreAndKeepsItsFlags()
+		public void RatePromptOpensOnTheTriggersAndItsButtonsWaitOrOpenTheStore()
 		{
+			const string RATE = "Canvas/PopupRateApp(Clone)/";
 			string folder = GameRun.NewDevice();
 			GameRun.Boot();
 			GameRun.Restart(folder);
-			CountingRateApp rate = new GameObject("RateApp").AddComponent<CountingRateApp>();
 			GameRun.Boot();
 			Assert.Equal(2, Saved("rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
 
 			// The session triggers fired before registration were replayed.
 			Fire((T.TIMES_HIGHSCORE_BEATEN, 2), (T.COMPLETED_CHALLENGE, 2));
-			Assert.Equal(1, rate.prompts);
+			Assert.True(Engine.Click(RATE + "NotNow"));
+			Engine.Frame();
+			Assert.Equal(0, RatePrompts());
+			Assert.Equal(0, Saved("rate_app_settings.txt", "SESSIONS_SINCE_RATING_NOT_NOW"));
 
+			Fire((T.SESSIONS_SINCE_UPDATE, 2), (T.SESSIONS_SINCE_RATING_NOT_NOW, 2), (T.TIMES_HIGHSCORE_BEATEN, 3), (T.COMPLETED_CHALLENGE, 3));
 			Engine.OpenedUrls.Clear();
-			rate.GoToRateUsPage();
 			Engine.Platform = RuntimePlatform.Android;
-			rate.SetAppRatedPositiveNotNow();
-			rate.OpenReview(null, null);
-			Assert.Equal(new[] { "https://store.example.com/standin-game", "https://store.example.com/android/standin-game" }, Engine.OpenedUrls);
+			Assert.True(Engine.Click(RATE + "Rate"));
+			Assert.Equal(new[] { "https://store.example.com/android/standin-game" }, Engine.OpenedUrls);
 
 			GameRun.Restart(folder);
 			Assert.True(RateAppManager.Instance.IsAppReviewed() && RateAppManager.Instance.IsRatedPositive());
@@ -112,17 +110,16 @@ namespace Games.Tests
 		public void ThePromptIsDueOnlyWhenAllFourGroupsTriggered()
 		{
 			GameRun.NewDevice();
-			CountingRateApp rate = new GameObject("RateApp").AddComponent<CountingRateApp>();
 			GameRun.Boot();
 			// Both session counts are 1, below the threshold of 2.
 			Fire((T.TIMES_HIGHSCORE_BEATEN, 2), (T.COMPLETED_CHALLENGE, 2), (T.SESSIONS_SINCE_UPDATE, 2));
-			Assert.Equal(0, rate.prompts);
+			Assert.Equal(0, RatePrompts());
 			Fire((T.SESSIONS_SINCE_RATING_NOT_NOW, 2));
-			Assert.Equal(1, rate.prompts);
+			Assert.Equal(1, RatePrompts());
 			Fire((T.TIMES_HIGHSCORE_BEATEN, 3), (T.COMPLETED_CHALLENGE, 3), (T.SESSIONS_SINCE_UPDATE, 3));
-			Assert.Equal(1, rate.prompts);
+			Assert.Equal(1, RatePrompts());
 			Fire((T.SESSIONS_SINCE_RATING_NOT_NOW, 3));
-			Assert.Equal(2, rate.prompts);
+			Assert.Equal(2, RatePrompts());
 		}
 
 		[Fact]
@@ -199,16 +196,17 @@ namespace Games.Tests
 		{
 			GameRun.NewDevice();
 			GameRun.Boot();
+			// Announced before the screen first opens.
+			NotificationEvents.SendAddLocalNotificationEvent("hat_cap", "inventory");
 			UI.ScreenManager.Instance.PushScreen("CustomiseScreen", false);
 			Engine.Frame();
 			Transform cells = UI.ScreenManager.Instance.GetCanvas().transform.Find("CustomiseScreen(Clone)/Scroll/Grid/Category(Clone)/Cells");
 			GameObject badge = cells.Find("hat_cap/Notification/Badge").gameObject;
-			NotificationEvents.SendAddLocalNotificationEvent("hat_crown", "inventory");
-			Assert.False(badge.activeSelf);
-			NotificationEvents.SendAddLocalNotificationEvent("hat_cap", "inventory");
 			Assert.True(badge.activeSelf);
 			Assert.False(cells.Find("hat_none/Notification/Badge").gameObject.activeSelf);
 			NotificationEvents.SendClearNotificationsLocationEvent("inventory");
+			Assert.False(badge.activeSelf);
+			NotificationEvents.SendAddLocalNotificationEvent("hat_crown", "inventory");
 			Assert.False(badge.activeSelf);
 		}
 	}

@@ -114,11 +114,9 @@ namespace Games.Tests
 			GameRun.NewDevice();
 			GameRun.Boot();
 			PopupShareMoment popup = PopupBase.ShowPopup<PopupShareMoment>("Prefabs/Popups/PopupShareMoment");
-			ShareCell[] cells = popup.GetComponentsInChildren<ShareCell>(true);
 			Texture2D shot = new Texture2D(4, 4, TextureFormat.RGB24, false);
-			cells[0].Init(popup, 0, shot, null, null, null, "Joey", 42, null);
-			cells[1].Init(popup, 1, null, null, null, "Roo", null, 7, null);
-			Transform part = cells[0].PartOfCellToBeRendered();
+			popup.Init(shot, null, null, null, "Joey", 42);
+			Transform part = popup.transform.Find("Cell0/Part");
 			Assert.Same(shot, part.Find("Shot").GetComponent<RawImage>().texture);
 			Assert.Equal("Kanga 42", part.Find("Name").GetComponent<Text>().text + " " + part.Find("Score").GetComponent<Text>().text);
 

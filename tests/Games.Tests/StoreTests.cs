@@ -97,6 +97,18 @@ namespace Games.Tests
 		}
 
 		[Fact]
+		public void AnOfflineStartKnowsTheLastAnsweredProducts()
+		{
+			GameRun.Boot();
+			GameRun.Restart(Application.persistentDataPath);
+			Online(false);
+			GameRun.Boot();
+			GameRun.Load("Prefabs/SubscriptionButton");
+			Click("Canvas/SubscriptionButton(Clone)");
+			Assert.Contains("Price: \"3 days free, then $4.99\"", Engine.Show());
+		}
+
+		[Fact]
 		public void SubscriptionFlagsAndUseStats()
 		{
 			GameRun.Boot();
@@ -161,7 +173,7 @@ namespace Games.Tests
 		}
 
 		[Theory]
-		[InlineData(17, "DailyCoins DoubleXP AllSkins NoAds")]
+		[InlineData(17, "DoubleXP DailyCoins NoAds AllSkins")]
 		[InlineData(24, "NoAds AllSkins DailyCoins DoubleXP")]
 		public void ListOrderPermutation(int listOrder, string rows)
 		{

@@ -423,7 +423,8 @@ namespace Core.GDPR
             {
                 int checks = SaveDataManager.GetInt(REMINDER_CHECKS, 0) + 1;
                 SaveDataManager.SetInt(REMINDER_CHECKS, checks);
-                if (checks % ShowReminderEveryX() != 0)
+                // An interval under 1 means no reminder.
+                if (ShowReminderEveryX() < 1 || checks % ShowReminderEveryX() != 0)
                 {
                     return false;
                 }

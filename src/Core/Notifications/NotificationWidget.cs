@@ -16,12 +16,12 @@ namespace Core.Notifications
         private Notification[] m_notifications = new Notification[0];
 
         /// <summary>
-        /// Announced item ids by location, kept from the first use of the type on, so a widget
-        /// enabled after an announcement still shows its badge.
+        /// Announced item ids by location, kept from boot on (StartRecording), so a widget enabled
+        /// after an announcement still shows its badge.
         /// </summary>
         private static Dictionary<string, HashSet<string>> s_announced = new Dictionary<string, HashSet<string>>();
 
-        static NotificationWidget()
+        public static void StartRecording()
         {
             NotificationEvents.AddLocalNotification += RecordNotification;
             NotificationEvents.ClearNotificationsLocation += ClearLocation;

@@ -27,10 +27,13 @@ namespace Kanga.Market
         // Save data key of a bought product; the sub-keys are its product code and client ID.
         private const string PURCHASED_KEY = "purchased_product";
 
+        // The last products answer, one product's JSON a line, so an offline start knows them.
+        private const string CACHED_PRODUCTS_KEY = "cached_products";
+
         private PurchaseServer m_purchaseServer;
 
         // The game's own product set.
-        private Products m_gameProducts = new Products();
+        private Products m_gameProducts = new GameProducts();
 
         private readonly List<Product> m_products = new List<Product>();
 
@@ -41,6 +44,16 @@ namespace Kanga.Market
         protected override void Init()
         {
             m_purchaseServer = new PurchaseServer(this);
+            string cached = SaveDataManager.GetString(CACHED_PRODUCTS_KEY, null);
+            if (!string.IsNullOrEmpty(cached))
+            {
+                foreach (string json in cached.Split('\n'))
+                {
+                    Product product = new Product();
+                    product.FromJson(json);
+                    m_products.Add(product);
+                }
+            }
             new ProductServer(this).GetProducts();
         }
 
@@ -142,7 +155,7 @@ namespace Kanga.Market
             callback(product, result);
         }
 
-        private bool IsPurchased(string productId)
+        public bool IsPurchased(string productId)
         {
             return !string.IsNullOrEmpty(productId) && SaveDataManager.GetBool(PURCHASED_KEY, productId, false);
         }
@@ -177,10 +190,13 @@ namespace Kanga.Market
         private void SetProducts(ResponseObjectHandler objHandler)
         {
             m_products.Clear();
+            string[] jsons = new string[objHandler.GetNumHits()];
             for (int i = 0; i < objHandler.GetNumHits(); i++)
             {
                 m_products.Add(objHandler.GetHitFromIndex<Product>(i));
+                jsons[i] = objHandler.GetHitJson(i);
             }
+            SaveDataManager.SetString(CACHED_PRODUCTS_KEY, string.Join("\n", jsons));
             MarketEvents.SendProductsFetched();
         }
         #endregion

@@ -95,6 +95,7 @@ namespace UI.Popups
             SaveDataManager.SetBool("agreed_", data.version, agreed);
             SaveDataManager.SetLong("time_agreed_", data.version, epoch);
             MonoSingleton<SaveDataManager>.Instance.Save(false);
+            MonoSingleton<GDPRManager>.Instance.SetGDPRData(data);
 
             //Update server database
             m_server.UpdateGDPRAgreed(data.version, agreed, epoch);
