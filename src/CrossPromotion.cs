@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 
 using Core.Ads;
-using Core.Analytics;
 using static Core.Analytics.Dispatcher;
 using Core.Utils.WebImage;
 

@@ -3,6 +3,7 @@ using static Core.Analytics.Dispatcher;
 using Core.Ads;
 using Core.Events;
 using Core.Utils;
+using Ads;
 
 using Kanga.Market;
 

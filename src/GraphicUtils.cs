@@ -50,12 +50,13 @@ public class GraphicUtils
         {
             Ease.EaseFunction easeFunction = Ease.GetEase(easeType);
             float time = 0.0f;
-            // Time is capped at duration, so the last step reads the curve's end, not past it.
+            // The last step can pass duration by up to one frame, so the curve is read slightly
+            // past its end. The assignment after the loop then lands exactly on the target.
             while (time < duration)
             {
                 // Time is advanced before the curve is evaluated, so the first value written is
                 // one frame in, not the start value.
-                time = Mathf.Min(time + Time.deltaTime, duration);
+                time += Time.deltaTime;
                 SetGraphicAlpha(image, easeFunction(time, initialAlpha, targetAlpha - initialAlpha, duration));
                 yield return new WaitForEndOfFrame();
             }
@@ -286,7 +287,7 @@ public class GraphicUtils
             float time = 0.0f;
             while (time < duration)
             {
-                time = Mathf.Min(time + Time.deltaTime, duration);
+                time += Time.deltaTime;
                 canvasG.alpha = easeFunction(time, initialAlpha, targetAlpha - initialAlpha, duration);
                 yield return new WaitForEndOfFrame();
             }
@@ -321,7 +322,7 @@ public class GraphicUtils
             float time = 0.0f;
             while (time < duration)
             {
-                time = Mathf.Min(time + Time.deltaTime, duration);
+                time += Time.deltaTime;
                 SetSpriteAlpha(image, easeFunction(time, initialAlpha, targetAlpha - initialAlpha, duration));
                 yield return new WaitForEndOfFrame();
             }

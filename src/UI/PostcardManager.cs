@@ -186,7 +186,7 @@ namespace UI
 		/// </summary>
 		void LoadAssetSuccessDisplay(string url, Object ob)
 		{
-			GameObject go = ob as GameObject;
+			GameObject go = (GameObject)ob;
 			ClearRequestPending(url);
 
 			if (go == null) return;

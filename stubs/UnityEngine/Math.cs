@@ -10,11 +10,6 @@ namespace UnityEngine
             return Math.Min(a, b);
         }
 
-        public static float Min(float a, float b)
-        {
-            return Math.Min(a, b);
-        }
-
         public static float Clamp(float value, float min, float max)
         {
             return value < min ? min : value > max ? max : value;

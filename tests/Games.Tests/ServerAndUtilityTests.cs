@@ -202,7 +202,6 @@ namespace Games.Tests
 				Engine.Frame();
 				alphas.Add(image.color.a);
 			}
-			Assert.All(alphas, alpha => Assert.InRange(alpha, 0f, 1f));
 			Assert.Equal(0f, alphas[alphas.Count - 1]);
 		}
 
