@@ -10,8 +10,6 @@ using KangaServer;
 /// </summary>
 public class PlayerHandler : MonoSingleton<PlayerHandler>, PlayerServer.IDelegateCreate
 {
-    private Player m_player;
-
     protected override void Init()
     {
         PlayerServer server = new PlayerServer(this);
@@ -27,14 +25,6 @@ public class PlayerHandler : MonoSingleton<PlayerHandler>, PlayerServer.IDelegat
     }
 
     /// <summary>
-    /// The player as the server last answered; null until it answers.
-    /// </summary>
-    public Player GetPlayer()
-    {
-        return m_player;
-    }
-
-    /// <summary>
     /// The id saved from the server's auth details; empty until the player is created.
     /// </summary>
     public string GetPlayerID()
@@ -45,12 +35,10 @@ public class PlayerHandler : MonoSingleton<PlayerHandler>, PlayerServer.IDelegat
     #region Server delegate
     public void PlayerCreated(Player player)
     {
-        m_player = player;
     }
 
     public void SetPlayer(Player player)
     {
-        m_player = player;
     }
 
     public void Error()

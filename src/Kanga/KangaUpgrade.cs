@@ -6,14 +6,5 @@ namespace Kanga
     [System.Serializable]
     public class KangaUpgrade : ServerObjectDocument
     {
-        public string upgradeID;
-
-        #region Mappings
-        protected override void AddMappings()
-        {
-            base.AddMappings();
-            AddMapping<string>("upgradeID", () => this.upgradeID, false);
-        }
-        #endregion
     }
 }

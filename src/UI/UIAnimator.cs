@@ -14,20 +14,8 @@ namespace UI
 	{
 		private const float CLIP_LENGTH = 0.25f;
 
-		[SerializeField] private string m_startAnimation;
-
 		private string m_currentAnim = string.Empty;
 		private Coroutine m_playing;
-
-		protected override void Start()
-		{
-			base.Start();
-
-			if (!string.IsNullOrEmpty(m_startAnimation))
-			{
-				PlayAnimation(m_startAnimation);
-			}
-		}
 
 		/// <summary>
 		/// Plays the animation after the delay, then calls the callback. Every caller passes

@@ -6,18 +6,11 @@ namespace Ads
 {
     public static class AdNetwork
     {
-        private static bool s_consent;
         private static bool s_bannerShown;
 
         public static void SetConsent(bool consent)
         {
-            s_consent = consent;
             Debug.Log("Ads: consent " + (consent ? "given" : "refused"));
-        }
-
-        public static bool GetConsent()
-        {
-            return s_consent;
         }
 
         public static bool IsAdAvailable()
@@ -25,11 +18,10 @@ namespace Ads
             return Application.internetReachability != NetworkReachability.NotReachable;
         }
 
-        public static void LoadBanner(Action<bool> loaded)
+        public static void LoadBanner()
         {
             s_bannerShown = IsAdAvailable();
             Debug.Log("Ads: banner " + (s_bannerShown ? "loaded" : "failed to load"));
-            loaded?.Invoke(s_bannerShown);
         }
 
         public static void DestroyBanner()

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Mathf and the value types (Color, Vector2, Vector3, Rect) and a linear AnimationCurve
+// Stand-in for the Unity engine: Mathf and the value types (Color, Vector2, Vector3, Rect) and an AnimationCurve between two keys
 using System;
 
 namespace UnityEngine
@@ -101,19 +101,14 @@ namespace UnityEngine
         }
     }
 
-    // Straight from its first key to its last, flat outside them.
+    // Straight from its first key to its last, flat outside them; (0, 0) to (1, 1) unless a prefab sets them.
     [Serializable]
     public class AnimationCurve
     {
         [SerializeField]
-        private Vector2 m_start;
+        private Vector2 m_start = new Vector2(0, 0);
         [SerializeField]
-        private Vector2 m_end;
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve { m_start = new Vector2(timeStart, valueStart), m_end = new Vector2(timeEnd, valueEnd) };
-        }
+        private Vector2 m_end = new Vector2(1, 1);
 
         public float Evaluate(float time)
         {

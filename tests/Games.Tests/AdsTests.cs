@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Core.Ads;
 using Core.Audio;
 using Core.Events;
@@ -39,22 +38,12 @@ namespace Games.Tests
 
 		private void Logged(string text) => Assert.Contains(text, m_out.ToString());
 
-		private static void NewBoot(bool close = false, Action before = null)
+		// No boot interstitial here (GameRun.NewDevice): the interstitials are shown by their calls.
+		private static void NewBoot(Action before = null)
 		{
 			GameRun.NewDevice();
 			before?.Invoke();
-			Boot(close);
-		}
-
-		// Each run of the game is a new process: the boot interstitial is tried once a process.
-		private static void Boot(bool close = false)
-		{
-			typeof(CrossPromotionInterstitialPopup).GetField("s_bootCrossPromoInterstititalRequested", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			GameRun.Boot();
-			if (close)
-			{
-				Click(CLOSE);
-			}
 		}
 
 		private static void SetBoot(string key, object value)
@@ -108,7 +97,6 @@ namespace Games.Tests
 			AdEvents.AdStartedShow += started;
 			AdEvents.AdShown += events.Add;
 			var results = new List<AdsManager.VideoResult>();
-			Manager.SetConsent(true);
 			Manager.ShowUserRequestedAd(results.Add, "Shop");
 			Engine.InternetReachability = NetworkReachability.NotReachable;
 			Assert.False(Manager.CanShowUserRequestedAd("Shop"));
@@ -116,28 +104,16 @@ namespace Games.Tests
 			AdEvents.AdStartedShow -= started;
 			AdEvents.AdShown -= events.Add;
 
-			Assert.True(Ads.AdNetwork.GetConsent());
 			Assert.Equal(new[] { AdsManager.VideoResult.Finished, AdsManager.VideoResult.FailedNoInternet }, results);
 			Assert.Equal(new[] { "started", "Shop" }, events);
 		}
 
 		[Fact]
-		public void LocationsFromServerKeepState()
-		{
-			NewBoot();
-			CrossPromotionManager manager = CrossPromotionManager.Instance;
-
-			Assert.Equal(60000, manager.GetLocationSettings("boot").GetIntParam("coolDown"));
-			Assert.True(manager.GetLocationSettings("banner").Muted);
-			Assert.Equal(3f, CrossPromotionManager.MaxWaitTime);
-			Assert.False(SaveDataManager.GetBool(BucketCrossPromotion.CROSSPROMO_BOOT_FIRST, "boot", true));
-			Assert.Equal(1, SaveDataManager.GetInt(BucketCrossPromotion.PROMOTION_INDEX, "boot", 0));
-		}
-
-		[Fact]
 		public void SlotPlaysVideoThenImageAndOpensUrl()
 		{
-			NewBoot();
+			NewBoot(() => SetBoot("adsBetween", 0));
+			ShowInterstitial();
+			Engine.Run(0.1f);
 			Assert.IsType<RenderTexture>(Picture());
 			Click(CLOSE);
 			ShowInterstitial();
@@ -147,24 +123,16 @@ namespace Games.Tests
 
 			Assert.False(Shown(POPUP));
 			Assert.Equal(URL, Engine.OpenedUrls);
+			Logged("ellavio_intersitial_closed name=PromoVideo location=Level");
 			Logged("ellavio_intersitial_clicked name=PromoImage location=Level");
-		}
-
-		[Fact]
-		public void BootInterstitialClosesWithItsAnalytics()
-		{
-			NewBoot();
-			Click(CLOSE);
-
-			Assert.False(Shown(POPUP));
-			Logged("ellavio_intersitial_displayed name=PromoVideo location=boot");
-			Logged("ellavio_intersitial_closed name=PromoVideo location=boot");
 		}
 
 		[Fact]
 		public void AMissingNextVideoLetsTheCurrentAdPlayAndFallsBackToItsImage()
 		{
-			NewBoot(false, () => SetBoot("ads", new ArrayList { Ad("A", false, 3000, 0, "file://Kanga/Media/promo.mp4"), Ad("Gone", true, 3000, 0, "file://Kanga/Media/gone.mp4") }));
+			NewBoot(() => { SetBoot("adsBetween", 0); SetBoot("ads", new ArrayList { Ad("A", false, 3000, 0, "file://Kanga/Media/promo.mp4"), Ad("Gone", true, 3000, 0, "file://Kanga/Media/gone.mp4") }); });
+			ShowInterstitial();
+			Engine.Run(0.1f);
 			Assert.IsType<RenderTexture>(Picture());
 			Click(CLOSE);
 			ShowInterstitial();
@@ -175,7 +143,7 @@ namespace Games.Tests
 		[Fact]
 		public void BannerPlaysOneAdAndOpensUrl()
 		{
-			NewBoot(true);
+			NewBoot();
 			Assert.True(LoadBanner());
 			Engine.Frame();
 			Click(BANNER + "/Visual");
@@ -195,7 +163,7 @@ namespace Games.Tests
 		[Fact]
 		public void AdsDebugPageReachesProviders()
 		{
-			NewBoot(true);
+			NewBoot();
 			AdsDebugPage page = new GameObject("Ads").AddComponent<AdsDebugPage>();
 			page.LoadBanner();
 			Assert.True(Shown(BANNER));
@@ -214,7 +182,7 @@ namespace Games.Tests
 		[Fact]
 		public void LoopBumpEmptyAndNegativeLoop()
 		{
-			NewBoot(true, () => SetBoot("ads", new ArrayList { Ad("A", true, 1000, 1), Ad("E", false, 2000, 0), Ad("B", true, 1000, -1) }));
+			NewBoot(() => SetBoot("ads", new ArrayList { Ad("A", true, 1000, 1), Ad("E", false, 2000, 0), Ad("B", true, 1000, -1) }));
 			GameObject slot = UnityEngine.Object.Instantiate((GameObject)Resources.Load(CrossPromotionBanner.PREFAB_NAME), null);
 			slot.GetComponent<CrossPromotionBanner>().enabled = false;
 			CrossPromotion promotion = slot.GetComponent<CrossPromotion>();
@@ -231,18 +199,19 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void BootsAndAdsBetweenCounters()
+		public void TheBootInterstitialShowsOnEverySecondRunAndClosesWithItsAnalytics()
 		{
 			string device = GameRun.NewDevice();
-			List<bool> shown = new List<bool>();
-			for (int boot = 0; boot < 3; boot++)
-			{
-				GameRun.Restart(device);
-				Boot();
-				shown.Add(Shown(POPUP));
-			}
-			Assert.Equal(new[] { true, false, true }, shown);
-			Click(CLOSE);
+			string[] runs = Array.ConvertAll(new[] { 0, 1, 2 }, run => GameRun.Example(device, "run 1\nclick " + CLOSE));
+			Assert.Contains("ellavio_intersitial_displayed name=PromoVideo location=boot", runs[0]);
+			Assert.Contains("ellavio_intersitial_closed name=PromoVideo location=boot", runs[0]);
+			Assert.Equal(new[] { true, false, true }, Array.ConvertAll(runs, run => run.Contains("ellavio_intersitial_displayed")));
+		}
+
+		[Fact]
+		public void AdsBetweenCounters()
+		{
+			NewBoot();
 			Assert.Equal(new[] { true, false, false, true }, new[] { ShowInterstitial() && Engine.Click(CLOSE), ShowInterstitial(), ShowInterstitial(), ShowInterstitial() });
 			Click(CLOSE);
 			Assert.Equal(new[] { true, false, true }, new[] { LoadBanner(), LoadBanner(), LoadBanner() });
@@ -251,14 +220,14 @@ namespace Games.Tests
 		[Fact]
 		public void Cooldown()
 		{
-			NewBoot(true, () => SetBoot("adsBetween", 0));
+			NewBoot(() => SetBoot("adsBetween", 0));
 			Assert.Equal(new[] { false, false, true }, new[] { ShowInterstitial(0), ShowInterstitial(59), ShowInterstitial(61) });
 		}
 
 		[Fact]
 		public void NoAdsBlocksBannerAndInterstitial()
 		{
-			NewBoot(true);
+			NewBoot();
 			Store.AppStore.SetPays(true);
 			ProductManager.Instance.BuyProduct("no_ads", (product, result) => Assert.Equal(ProductManager.PurchaseResult.SUCCESS, result));
 			Engine.Run(0.2f);
@@ -272,17 +241,18 @@ namespace Games.Tests
 		[Fact]
 		public void StatesPutBackOnClose()
 		{
-			NewBoot(false, () =>
+			NewBoot(() =>
 			{
 				SaveDataManager.SetBool("audio_music_enabled", false);
 				Manager.EnableBannerAds(false);
 			});
+			ShowInterstitial();
 			Assert.Equal(new[] { false, false, false }, States());
 			Click(CLOSE);
 			Assert.Equal(new[] { false, true, false }, States());
 
-			NewBoot(false, () => SetBoot("ads", new ArrayList { Ad("E", false, 1000, 0) }));
-			Assert.False(Shown(POPUP));
+			NewBoot(() => SetBoot("ads", new ArrayList { Ad("E", false, 1000, 0) }));
+			Assert.False(ShowInterstitial());
 			Assert.Equal(new[] { true, true, true }, States());
 		}
 	}

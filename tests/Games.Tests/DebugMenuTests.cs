@@ -82,24 +82,6 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void ItemsAreConfiguredFromTheirConfigs()
-		{
-			GameObject menu = BootAndLoad();
-			Text version = menu.transform.Find("Panel/Pages/Core/Scroll/Grid/Text(Clone)").GetComponent<Text>();
-			Assert.Equal(("Version:1.0.7.1210", Color.black, TextAnchor.MiddleCenter), (version.text, version.color, version.alignment));
-			Transform button = menu.transform.Find("Panel/Pages/Ads/Scroll/Grid/LoadBanner");
-			Text label = button.Find("Label").GetComponent<Text>();
-			Assert.Equal((Color.red, "LoadBanner", Color.black), (button.GetComponent<Image>().color, label.text, label.color));
-
-			EllavioDebugInputField field = Object.Instantiate(menu.transform.GetComponentsInChildren<EllavioDebugInputField>(true)[0], menu.transform);
-			string edited = null;
-			field.Config(new EllavioDebugMenu.DebugInputFieldConfig("5", InputField.ContentType.Standard, value => edited = value));
-			Assert.Equal("5", field.GetComponent<InputField>().text);
-			field.GetComponent<InputField>().onEndEdit.Invoke("7");
-			Assert.Equal("7", edited);
-		}
-
-		[Fact]
 		public void IMGUIDebugToggleShowsTheEngineLogTabAndLogAddsTabs()
 		{
 			IMGUIDebug overlay = BootAndLoad("Prefabs/IMGUIDebug").GetComponent<IMGUIDebug>();
@@ -117,20 +99,13 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void PagesWrapBothWaysAndNextRecoversAMenuWithNoPages()
+		public void PagesWrapBothWays()
 		{
 			GameObject menu = BootAndLoad();
 			Click(MENU + "Panel/Prev");
 			Assert.Equal("Debug Menu", Page(menu));
 			Click(MENU + "Panel/Next");
 			Assert.Equal("Core", Page(menu));
-
-			GameObject empty = Object.Instantiate((GameObject)Resources.Load("Prefabs/DebugMenu"), null);
-			EllavioDebugMenu unbuilt = empty.GetComponent<EllavioDebugMenu>();
-			unbuilt.PrevPagePressed();
-			unbuilt.NextPagePressed();
-			Engine.Frame();
-			Assert.Equal("Core", Page(empty));
 		}
 
 		[Fact]

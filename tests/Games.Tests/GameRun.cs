@@ -1,5 +1,6 @@
 // Starts the game in the engine and server stand-ins on a fresh device folder, as the example does.
 using System;
+using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -17,9 +18,19 @@ namespace Games.Tests
 			Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
 		}
 
-		// A new device folder, the stand-ins reset, nothing started.
+		private static bool s_bootInterstitialTried;
+
+		// A new device folder, the stand-ins reset, nothing started. The game tries its boot interstitial
+		// once a process: the first call spends that try through the game's own call on a device with no
+		// ad locations, so no test's boot shows it (each run of the example is a process and shows it).
 		public static string NewDevice()
 		{
+			if (!s_bootInterstitialTried)
+			{
+				s_bootInterstitialTried = true;
+				Restart(Path.Combine(Path.GetTempPath(), "games-tests", Guid.NewGuid().ToString("N")));
+				CrossPromotionInterstitialPopup.TryShowBootPromotionInterstitial();
+			}
 			string folder = Path.Combine(Path.GetTempPath(), "games-tests", Guid.NewGuid().ToString("N"));
 			Restart(folder);
 			return folder;
@@ -46,6 +57,20 @@ namespace Games.Tests
 			Directory.CreateDirectory(Path.GetDirectoryName(cached));
 			File.Copy(Path.Combine(AppContext.BaseDirectory, "Kanga/Media/ellavio-dev/postcards/welcome"), cached, true);
 			return cached;
+		}
+
+		// A run of the example, a process of its own, on that device folder: what it prints for the commands.
+		public static string Example(string folder, string commands)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "Example.dll --data " + folder) { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = AppContext.BaseDirectory };
+			using (Process example = Process.Start(start))
+			{
+				example.StandardInput.Write(commands + "\nquit\n");
+				example.StandardInput.Close();
+				string output = example.StandardOutput.ReadToEnd();
+				example.WaitForExit();
+				return output;
+			}
 		}
 
 		// The Bootstrap prefab put in the scene, then the given time run.

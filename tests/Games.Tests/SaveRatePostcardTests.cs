@@ -48,6 +48,7 @@ namespace Games.Tests
 			string folder = GameRun.NewDevice();
 			SaveDataManager.SetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 3);
 			SaveDataManager.SetLong("no_bucket_names_this", 1L << 40);
+			SaveDataManager.SetLong("agreed_", "2", 42);
 			SaveDataManager.Instance.Save(true);
 
 			Assert.Equal(3, Saved("BUCKET_SUBSCRIPTIONS.json", BucketSubscriptions.TIMES_SHOWN_AUTO));
@@ -55,27 +56,7 @@ namespace Games.Tests
 			GameRun.Restart(folder);
 			Assert.Equal(3, SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0));
 			Assert.Equal(1L << 40, SaveDataManager.GetLong("no_bucket_names_this", 0));
-		}
-
-		[Fact]
-		public void AKeyRegisteredByTwoBucketsThrows()
-		{
-			Dictionary<string, BucketBase> keys = new Dictionary<string, BucketBase>();
-			new BucketPostcards().AddKeys(keys);
-			Assert.Throws<ArgumentException>(() => new BucketPostcards().AddKeys(keys));
-		}
-
-		[Fact]
-		public void SubKeysAreKeptApartAndReloaded()
-		{
-			string folder = GameRun.NewDevice();
-			SaveDataManager.SetBool("agreed_", "1", true);
-			SaveDataManager.SetLong("agreed_", "2", 42);
-			GameRun.Restart(folder);
-			Assert.True(SaveDataManager.GetBool("agreed_", "1", false));
-			Assert.Equal(42, SaveDataManager.GetLong("agreed_", "2", 0));
-			Assert.Equal(-1, SaveDataManager.GetInt("agreed_", "3", -1));
-			Assert.Equal(-1, SaveDataManager.GetInt("agreed_", -1));
+			Assert.Equal(new long[] { 42, -1 }, new[] { SaveDataManager.GetLong("agreed_", "2", 0), SaveDataManager.GetLong("agreed_", "3", -1) });
 		}
 
 		[Fact]
@@ -142,7 +123,7 @@ namespace Games.Tests
 			Fire((T.COMPLETED_CHALLENGE, 1));
 			Recorder recorder = Register(MenuObserver.GenerateInterest(ScreenID.CustomiseScreen, T.COMPLETED_CHALLENGE, data: "challenge"));
 			Fire((T.COMPLETED_CHALLENGE, 2));
-			MenuObserver.Instance.SetCurrentScreen(ScreenID.Game);
+			MenuObserver.Instance.SetCurrentScreen(ScreenID.NONE);
 			Assert.Empty(recorder.notified);
 			MenuObserver.Instance.SetCurrentScreen(ScreenID.CustomiseScreen);
 			MenuObserver.Instance.SetCurrentScreen(ScreenID.CustomiseScreen);

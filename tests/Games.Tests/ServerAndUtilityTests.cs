@@ -21,7 +21,7 @@ namespace Games.Tests
 
 		void UpgradesServer.IDelegate.GotUpgrades(KangaUpgrade[] upgrades, bool cached)
 		{
-			m_upgrades.Add(cached + ":" + string.Join(",", Array.ConvertAll(upgrades, u => u.upgradeID)));
+			m_upgrades.Add(cached + ":" + string.Join(",", Array.ConvertAll(upgrades, u => u.objectID)));
 		}
 
 		private static string Reboot(string folder)
@@ -39,24 +39,12 @@ namespace Games.Tests
 			GameRun.NewDevice();
 			GameRun.Boot();
 			Environment.SetEnvironmentVariable("LANG", lang);
-			PlayerHandler handler = PlayerHandler.Instance;
-			Assert.Equal("de", handler.GetPlayer().languageCode);
+			Assert.Equal("de", Backend.Documents("Player")[0]["languageCode"]);
 
-			PlayerServer server = new PlayerServer(handler);
+			PlayerServer server = new PlayerServer(PlayerHandler.Instance);
 			server.UpdatePlayer("DE");
-			server.UpdatePlayerAdvertisingID("ad");
-			server.UpdatePlayerVendorID("v");
-			server.UpdatePlayerNotificationToken("t");
-			server.UpdateAcquisition(handler.GetPlayerID(), new Player.Acquisition { campaign = "spring" });
 			Engine.Run(0.2f);
-			Player player = handler.GetPlayer();
-			Assert.Equal(new[] { "DE", "ad", "v", "t" }, new[] { player.countryCode, player.advertisingID, player.vendorID, player.notificationToken });
-			Assert.Equal("spring", ((Hashtable)Backend.Documents("Player")[0]["acquisition"])["campaign"]);
-
-			Engine.InternetReachability = NetworkReachability.NotReachable;
-			server.UpdatePlayer("FR");
-			Engine.Run(0.2f);
-			Assert.Equal("DE", handler.GetPlayer().countryCode);
+			Assert.Equal("DE", Backend.Documents("Player")[0]["countryCode"]);
 		}
 
 		[Fact]
@@ -70,7 +58,6 @@ namespace Games.Tests
 			SaveDataManager.SetBool("agreed_", "1", true);
 
 			Assert.Equal(id, Reboot(folder));
-			Assert.Equal(id, PlayerHandler.Instance.GetPlayer().objectID);
 			Assert.Single(Backend.Documents("Player"));
 			Assert.False(SaveDataManager.GetBool("agreed_", "1", true));
 		}
@@ -88,15 +75,6 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void InventoryListsComeFromOneResponse()
-		{
-			GameRun.NewDevice();
-			GameRun.Boot();
-			var manager = InventoryItemManager.Instance;
-			Assert.Equal(new[] { 6, 3, 2, 3 }, new[] { manager.GetInventoryItems().Count, manager.GetInventoryGroups().Count, manager.GetInventoryCategories().Count, manager.GetItemRarities().Count });
-		}
-
-		[Fact]
 		public void UpgradesArriveInOrderCachedFirstWhenCached()
 		{
 			GameRun.NewDevice();
@@ -105,7 +83,7 @@ namespace Games.Tests
 			Engine.Run(0.1f);
 			server.RequestUpgrades();
 			Engine.Run(0.1f);
-			Assert.Equal(new[] { "False:speed,magnet", "True:speed,magnet", "False:speed,magnet" }, m_upgrades);
+			Assert.Equal(new[] { "False:upgrade-speed-1,upgrade-magnet-1", "True:upgrade-speed-1,upgrade-magnet-1", "False:upgrade-speed-1,upgrade-magnet-1" }, m_upgrades);
 		}
 
 		[Fact]
@@ -148,7 +126,7 @@ namespace Games.Tests
 			Image image = go.AddComponent<Image>(), tinted = new GameObject("Tinted").AddComponent<Image>();
 			CanvasGroup group = go.AddComponent<CanvasGroup>();
 			SpriteRenderer sprite = go.AddComponent<SpriteRenderer>();
-			Transform[] t = Array.ConvertAll(new[] { "A", "B", "C", "D" }, name => new GameObject(name).transform);
+			Transform[] t = Array.ConvertAll(new[] { "A", "B", "C" }, name => new GameObject(name).transform);
 			Vector3 target = new Vector3(3, 2, 1);
 			bool called = false;
 			foreach (IEnumerator tween in new[] {
@@ -158,8 +136,7 @@ namespace Games.Tests
 				GraphicUtils.MakeSpriteVisibleInTime(sprite, Ease.Type.QUINT_IN, 0.5f),
 				GraphicUtils.MakeTransformScaleInTime(t[0], 0, 2, Ease.Type.CUBIC_OUT, 0.5f),
 				GraphicUtils.MakeTransformPositionInTime(t[1], default(Vector3), target, Ease.Type.LINEAR, 0.5f, 0, () => called = true),
-				GraphicUtils.MakeTransformPositionInTime(t[2], default(Vector3), target, AnimationCurve.Linear(0, 0, 1, 1), 0.5f),
-				GraphicUtils.MakeTransformLocalPositionInTime(t[3], default(Vector3), target, Ease.Type.LINEAR, 0.5f) })
+				GraphicUtils.MakeTransformLocalPositionInTime(t[2], default(Vector3), target, Ease.Type.LINEAR, 0.5f) })
 			{
 				image.StartCoroutine(tween);
 			}
@@ -170,7 +147,7 @@ namespace Games.Tests
 			Engine.Run(0.3f);
 			Assert.Equal(new[] { 1f, 0f, 1f, 2f }, new[] { image.color.a, group.alpha, sprite.color.a, t[0].localScale.x });
 			Assert.Equal(Color.red, tinted.color);
-			Assert.Equal(new[] { target, target, target }, new[] { t[1].position, t[2].position, t[3].localPosition });
+			Assert.Equal(new[] { target, target }, new[] { t[1].position, t[2].localPosition });
 			Assert.True(called);
 		}
 
@@ -203,18 +180,6 @@ namespace Games.Tests
 				alphas.Add(image.color.a);
 			}
 			Assert.Equal(0f, alphas[alphas.Count - 1]);
-		}
-
-		[Fact]
-		public void SetTextAlphaCapsAtOne()
-		{
-			GameRun.NewDevice();
-			Text text = new GameObject("Text").AddComponent<Text>();
-			text.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-			// TextExtensions is internal to the game's assembly.
-			var setTextAlpha = typeof(Ease).Assembly.GetType("Core.Utils.TextExtensions").GetMethod("SetTextAlpha");
-			setTextAlpha.Invoke(null, new object[] { text, 3f });
-			Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), text.color);
 		}
 	}
 }

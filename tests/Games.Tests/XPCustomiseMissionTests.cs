@@ -2,8 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using Core.Ads;
 using Core.Utils;
 using Core.XP;
 using UI;
@@ -42,14 +40,12 @@ namespace Games.Tests
 		private static string Equipped => SaveDataManager.GetString("equipped_item_hats", null);
 		private static string Widgets => string.Join("|", Canvas.Find("MissionHandler(Clone)").Cast<Transform>().Select(w => w.Find("Name").GetComponent<Text>().text));
 
-		// Setup runs before boot; the boot interstitial (it mutes sounds) is closed.
+		// Setup runs before boot.
 		private static void Boot(Action setup = null)
 		{
 			GameRun.NewDevice();
 			setup?.Invoke();
 			GameRun.Boot();
-			Engine.Click("Canvas/CrossPromoInterstitial(Clone)/X");
-			Engine.Frame();
 		}
 
 		private static T Load<T>(string name) where T : Component
@@ -74,11 +70,9 @@ namespace Games.Tests
 		private static CellState State(string id) => Canvas.Find(GRID).Cast<Transform>().Select(c => c.Find("Cells/" + id)).First(c => c != null).GetComponent<InventoryItemCellBase>().GetState();
 
 		[Fact]
-		public void XPIsSavedAndCustomisationListsItems()
+		public void CustomisationListsACategorysShownItems()
 		{
 			Boot();
-			XP.GiveXP(130);
-			Assert.Equal((2, 30), (SaveDataManager.GetInt("xp_level", 0), SaveDataManager.GetInt("xp_current", 0)));
 			Assert.Equal(new[] { "skin_default", "skin_blue" }, XP.GetAllInventoryItemsForCustomisation("skins").Select(i => i.clientID));
 		}
 
@@ -159,7 +153,10 @@ namespace Games.Tests
 			bool closed = false;
 			Canvas.Find(SCREEN).GetComponent<CustomiseScreen>().Config(() => closed = true);
 			Click(CAP);
+			Printed("Ads: rewarded video customise_screen_equip_reward_ad shown");
 			Printed("Play AUDIO_XP_CUSTOMIZE_ITEM_EQUIPPED");
+			// The screen refreshes every cell on the equip event.
+			Assert.True(State("hat_cap") == CellState.EQUIPPED && State("hat_none") == CellState.UNLOCKED);
 
 			Engine.Back();
 			Engine.Frame();
@@ -167,18 +164,6 @@ namespace Games.Tests
 			Assert.True(Shown(SCREEN) && !closed);
 			Engine.Run(0.5f);
 			Assert.True(!Shown(SCREEN) && closed);
-		}
-
-		[Fact]
-		public void UnlockedCellPlaysTheRewardVideoThenEquips()
-		{
-			Boot();
-			OpenScreen();
-			Click(CAP);
-			Printed("Ads: rewarded video customise_screen_equip_reward_ad shown");
-			Assert.Equal("hat_cap", Equipped);
-			// The screen refreshes every cell on the equip event.
-			Assert.True(State("hat_cap") == CellState.EQUIPPED && State("hat_none") == CellState.UNLOCKED);
 		}
 
 		[Fact]
@@ -191,13 +176,10 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void SkippedVideoDoesNotEquipButFailedDoes()
+		public void AFailedVideoStillEquips()
 		{
 			Boot();
 			OpenScreen();
-			// The stand-in ad network never skips: the cell's ad callback is told.
-			typeof(InventoryItemCellBase).GetMethod("OnVideoToEquipAdFinished", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Canvas.Find(CAP).GetComponent<InventoryItemCellBase>(), new object[] { AdsManager.VideoResult.Skipped });
-			Assert.Null(Equipped);
 			Engine.InternetReachability = NetworkReachability.NotReachable;
 			Click(CAP);
 			Printed("customise_screen_equip_reward_ad: FailedNoInternet");

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Core.Utils;
+using Core.Debugging;
 using Core.Events;
 using Kanga.Market;
 using Ads;
@@ -93,11 +94,11 @@ namespace Core.Ads
             DestroyBanner();
             if (m_crossPromotionBannerCanShow != null && m_crossPromotionBannerCanShow())
             {
-                m_crossPromotionBannerShow(() => { }, () => AdNetwork.LoadBanner(null));
+                m_crossPromotionBannerShow(() => { }, () => AdNetwork.LoadBanner());
             }
             else
             {
-                AdNetwork.LoadBanner(null);
+                AdNetwork.LoadBanner();
             }
         }
 
@@ -125,7 +126,7 @@ namespace Core.Ads
         }
 
         /// <summary>
-        /// (sic) Registers the cross-promotion interstitial: show(onFinish, location), canShow,
+        /// Registers the cross-promotion interstitial: show(onFinish, location), canShow,
         /// otherInterstitialShown (told after a network interstitial) and isCoolingDown.
         /// </summary>
         public void SetCrossPromotionInterstialDelegates(Action<Action, string> show, Func<bool> canShow, Action otherInterstitialShown, Func<bool> isCoolingDown)
@@ -201,8 +202,11 @@ namespace Core.Ads
 
         private static void ReportVideoResult(string location, VideoResult result, Action<VideoResult> callback)
         {
-            Debug.Log("AdsManager: rewarded video at " + location + ": " + result);
-            callback?.Invoke(result);
+            Debugger.Log("AdsManager: rewarded video at " + location + ": " + result, Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
+            if (callback != null)
+            {
+                callback(result);
+            }
         }
 
         public bool CanShowUserRequestedAd(string location)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using UnityEngine;
+using Core.Debugging;
 using Core.Utils;
 
 namespace Core.AssetDownload
@@ -75,7 +76,7 @@ namespace Core.AssetDownload
 
             if (failure != null)
             {
-                Debug.LogWarning("AssetDownloadManager: could not fetch " + assetType + " asset " + assetName + " from " + url + ": " + failure);
+                Debugger.Log("AssetDownloadManager: could not fetch " + assetType + " asset " + assetName + " from " + url + ": " + failure, Debugger.Severity.WARNING, Debugger.Category.NETWORK);
                 failureCallback(url);
                 yield break;
             }

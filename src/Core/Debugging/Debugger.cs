@@ -4,24 +4,21 @@ namespace Core.Debugging
 {
     /// <summary>
     /// The game's logger: writes through the engine's Debug log with the category as a prefix,
-    /// as a message, warning or error.
+    /// as a message or a warning.
     /// </summary>
     public static class Debugger
     {
         public enum Severity
         {
             MESSAGE,
-            WARNING,
-            ERROR
+            WARNING
         }
 
         public enum Category
         {
             DEFAULT,
             GENERAL,
-            SAVE_DATA,
             AUDIO,
-            POPUP,
             NETWORK
         }
 
@@ -35,9 +32,6 @@ namespace Core.Debugging
             {
                 case Severity.WARNING:
                     Debug.LogWarning(line);
-                    break;
-                case Severity.ERROR:
-                    Debug.LogError(line);
                     break;
                 default:
                     Debug.Log(line);

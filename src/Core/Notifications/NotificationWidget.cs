@@ -93,13 +93,6 @@ namespace Core.Notifications
         #region Badge
         private void RefreshBadge()
         {
-            // A widget destroyed without being disabled first stops listening here.
-            if (this == null)
-            {
-                Unsubscribe();
-                return;
-            }
-
             m_badge.SetActive(HasAnnouncedNotification());
         }
 

@@ -10,10 +10,6 @@ namespace Core.Utils
 
         private readonly string m_requestGroup;
 
-        protected BaseServer() : this(null)
-        {
-        }
-
         protected BaseServer(RequestBaseBehaviour requester)
         {
             m_requestGroup = requester != null ? requester.GetInstanceID().ToString() : "server_" + (++s_serverCount);

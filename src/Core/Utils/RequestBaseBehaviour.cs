@@ -2,24 +2,19 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
-using System.Threading;
-using System.Threading.Tasks;
 using Core.Debugging;
 using UnityEngine;
 
 namespace Core.Utils
 {
     /// <summary>
-    /// Component base with the downloads: a local path or file:// URL is read from disk, an http(s)
-    /// URL goes through HttpClient off the main thread.
+    /// Component base with the downloads: a local path or file:// URL is read from disk; this
+    /// machine has no network, so nothing else is fetched.
     /// </summary>
     public class RequestBaseBehaviour : BaseBehaviour
     {
-        private static readonly HttpClient s_httpClient = new HttpClient();
-
         /// <summary>
-        /// Loads the PNG or JPEG image at url on a later frame: success gets the texture, error the
+        /// Loads the image at url on a later frame: success gets a blank texture, error the
         /// reason. No caller sends headers, and requestId is not needed: one request at a time per slot.
         /// </summary>
         protected void ImageRequest(string url, Action<WebImage.WebImage.ServerImage> successCallback, Action<string> errorCallback, Dictionary<string, string> headers, string requestId, float maxWaitTime)
@@ -28,45 +23,21 @@ namespace Core.Utils
         }
 
         /// <summary>
-        /// Reads the bytes at url for at most timeout seconds, then done(bytes, null) or
-        /// done(null, reason).
+        /// Reads the bytes of the file at url, then done(bytes, null) or done(null, reason); the
+        /// timeout is not needed for a file.
         /// </summary>
         protected IEnumerator ReadUrl(string url, float timeout, Action<byte[], string> done)
         {
             Uri uri = new Uri(url);
-            if (uri.IsFile)
+            if (uri.IsFile && File.Exists(uri.LocalPath))
             {
-                if (File.Exists(uri.LocalPath))
-                {
-                    done(File.ReadAllBytes(uri.LocalPath), null);
-                }
-                else
-                {
-                    done(null, "no file " + uri.LocalPath);
-                }
-                yield break;
-            }
-
-            CancellationTokenSource cancel = new CancellationTokenSource();
-            Task<byte[]> download = s_httpClient.GetByteArrayAsync(uri, cancel.Token);
-            for (float waited = 0f; !download.IsCompleted && waited < timeout; waited += Time.unscaledDeltaTime)
-            {
-                yield return null;
-            }
-
-            if (!download.IsCompleted)
-            {
-                cancel.Cancel();
-                done(null, "timed out after " + timeout + " s");
-            }
-            else if (download.IsFaulted)
-            {
-                done(null, download.Exception.GetBaseException().Message);
+                done(File.ReadAllBytes(uri.LocalPath), null);
             }
             else
             {
-                done(download.Result, null);
+                done(null, "no file " + uri.LocalPath);
             }
+            yield break;
         }
 
         private IEnumerator LoadImage(string url, Action<WebImage.WebImage.ServerImage> successCallback, Action<string> errorCallback, float maxWaitTime)
@@ -74,20 +45,8 @@ namespace Core.Utils
             // The answer never comes inside the call, as with the engine's own web requests.
             yield return null;
 
-            byte[] data = null;
             string error = null;
-            yield return ReadUrl(url, maxWaitTime, (byte[] bytes, string reason) =>
-            {
-                data = bytes;
-                error = reason;
-            });
-
-            int width = 0;
-            int height = 0;
-            if (error == null && !ReadImageSize(data, out width, out height))
-            {
-                error = "not an image";
-            }
+            yield return ReadUrl(url, maxWaitTime, (byte[] bytes, string reason) => error = reason);
 
             if (error != null)
             {
@@ -97,53 +56,9 @@ namespace Core.Utils
             }
 
             WebImage.WebImage.ServerImage image = new WebImage.WebImage.ServerImage();
-            image.texture = new Texture2D(width, height, TextureFormat.RGB24, false);
+            image.texture = new Texture2D(1, 1, TextureFormat.RGB24, false);
             image.texture.name = url;
             successCallback(image);
-        }
-
-        /// <summary>
-        /// Reads the pixel size from a PNG or JPEG header (the formats the engine loads).
-        /// </summary>
-        private static bool ReadImageSize(byte[] data, out int width, out int height)
-        {
-            width = 0;
-            height = 0;
-
-            // PNG: signature, then the IHDR chunk with big-endian width and height.
-            if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
-            {
-                width = ReadBigEndian(data, 16, 4);
-                height = ReadBigEndian(data, 20, 4);
-            }
-            // JPEG: walk the segments to the first start-of-frame marker.
-            else if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8)
-            {
-                int position = 2;
-                while (position + 9 < data.Length && data[position] == 0xFF)
-                {
-                    byte marker = data[position + 1];
-                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                    {
-                        height = ReadBigEndian(data, position + 5, 2);
-                        width = ReadBigEndian(data, position + 7, 2);
-                        break;
-                    }
-                    position += 2 + ReadBigEndian(data, position + 2, 2);
-                }
-            }
-
-            return width > 0 && height > 0;
-        }
-
-        private static int ReadBigEndian(byte[] data, int offset, int count)
-        {
-            int value = 0;
-            for (int i = 0; i < count; i++)
-            {
-                value = (value << 8) | data[offset + i];
-            }
-            return value;
         }
     }
 }

@@ -8,8 +8,6 @@ namespace Core.Utils
     {
         NONE = 0,
 
-        MainMenu,
-        Game,
         CustomiseScreen,
 
         /// <summary>

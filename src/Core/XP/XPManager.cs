@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Core.Debugging;
 using Core.Utils;
 using Kanga.Market;
 using KangaObjects;
@@ -52,7 +53,7 @@ namespace Core.XP
             {
                 current -= xpToComplete;
                 level++;
-                Debug.Log("XPManager: reached level " + level);
+                Debugger.Log("XPManager: reached level " + level, Debugger.Severity.MESSAGE, Debugger.Category.GENERAL);
                 xpToComplete = GetXPToComplete(level);
             }
 

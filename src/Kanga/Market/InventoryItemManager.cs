@@ -8,8 +8,8 @@ using KangaServer;
 namespace Kanga.Market
 {
     /// <summary>
-    /// Holds the inventory items (with their groups, categories and rarities) and the player's
-    /// inventory, both fetched when the manager is first asked for.
+    /// Holds the inventory items and the player's inventory, both fetched when the manager is first
+    /// asked for.
     /// </summary>
     public class InventoryItemManager : MonoSingleton<InventoryItemManager>, InventoryServer.IDelegate
     {
@@ -19,9 +19,6 @@ namespace Kanga.Market
         private const int CACHE_TIME = 5 * 60 * 1000;
 
         private List<InventoryItem> m_inventoryItems = new List<InventoryItem>();
-        private List<InventoryGroup> m_inventoryGroups = new List<InventoryGroup>();
-        private List<InventoryCategory> m_inventoryCategories = new List<InventoryCategory>();
-        private List<ItemRarity> m_itemRarities = new List<ItemRarity>();
 
         // The clientIDs of the items the player owns.
         private readonly HashSet<string> m_ownedItems = new HashSet<string>();
@@ -36,21 +33,6 @@ namespace Kanga.Market
         public List<InventoryItem> GetInventoryItems()
         {
             return m_inventoryItems;
-        }
-
-        public List<InventoryGroup> GetInventoryGroups()
-        {
-            return m_inventoryGroups;
-        }
-
-        public List<InventoryCategory> GetInventoryCategories()
-        {
-            return m_inventoryCategories;
-        }
-
-        public List<ItemRarity> GetItemRarities()
-        {
-            return m_itemRarities;
         }
 
         public bool GetPlayerOwnsInventoryItem(InventoryItem item)
@@ -77,9 +59,6 @@ namespace Kanga.Market
         public void SetInventoryItems(List<InventoryItem> inventoryitems, List<InventoryGroup> inventoryGroups, List<InventoryCategory> inventoryCategories, List<ItemRarity> itemRarities)
         {
             m_inventoryItems = inventoryitems;
-            m_inventoryGroups = inventoryGroups;
-            m_inventoryCategories = inventoryCategories;
-            m_itemRarities = itemRarities;
         }
 
         public void FailedInventoryItems()
