@@ -5,7 +5,7 @@ using KangaObjects;
 using KangaServer;
 
 /// <summary>
-/// Holds the player: on start it creates one on the server, or, when auth details are saved
+/// Starts the player: on start it creates one on the server, or, when auth details are saved
 /// from an earlier run, fetches that player.
 /// </summary>
 public class PlayerHandler : MonoSingleton<PlayerHandler>, PlayerServer.IDelegateCreate

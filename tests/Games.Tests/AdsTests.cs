@@ -7,7 +7,6 @@ using Core.Ads;
 using Core.Audio;
 using Core.Events;
 using Core.Utils;
-using Kanga;
 using Kanga.Market;
 using Kanga.StandIn;
 using UnityEngine;

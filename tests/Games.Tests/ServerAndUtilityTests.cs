@@ -6,7 +6,6 @@ using Core.Utils;
 using Kanga;
 using Kanga.Market;
 using Kanga.StandIn;
-using KangaObjects;
 using KangaServer;
 using UnityEngine;
 using UnityEngine.StandIn;
