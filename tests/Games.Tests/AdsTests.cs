@@ -47,7 +47,7 @@ namespace Games.Tests
 
 		private static void SetBoot(string key, object value)
 		{
-			Hashtable document = Backend.Documents("CrossPromotionLocationData").Find(d => (string)d["location"] == "boot");
+			Hashtable document = GameRun.Documents("CrossPromotionLocationData").Find(d => (string)d["location"] == "boot");
 			document[key] = value;
 			Backend.Add("CrossPromotionLocationData", JSON.JsonEncode(document));
 		}

@@ -17,7 +17,7 @@ namespace Games.Tests
 			string playerId = MonoSingleton<PlayerHandler>.Instance.GetPlayerID();
 			Assert.False(string.IsNullOrEmpty(playerId));
 			Assert.Equal(playerId, MonoSingleton<Server>.Instance.AuthDetails.authPlayerId);
-			Assert.Single(Kanga.StandIn.Backend.Documents("Player"));
+			Assert.Single(GameRun.Documents("Player"));
 
 			GameSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
 			Assert.Equal(MonoSingleton<Server>.Instance.AuthDetails.authGameId, settings.gameID);

@@ -51,7 +51,7 @@ namespace Games.Tests
 
 		private static Action Gdpr(string key, object value) => () =>
 		{
-			Hashtable settings = Backend.Documents("GameSettings")[0];
+			Hashtable settings = GameRun.Documents("GameSettings")[0];
 			((Hashtable)settings["gdpr"])[key] = value;
 			Backend.Add("GameSettings", JsonSerializer.Serialize(settings));
 		};
@@ -78,7 +78,7 @@ namespace Games.Tests
 		private static string Sent(string consentID)
 		{
 			Engine.Frame();
-			return ((ArrayList)Backend.Documents("GDPRConsentRecord")[0]["consents"]).Cast<Hashtable>()
+			return ((ArrayList)GameRun.Documents("GDPRConsentRecord")[0]["consents"]).Cast<Hashtable>()
 				.Where(consent => (string)consent["consentID"] == consentID).Select(consent => consent["status"] + "@" + consent["deviceTime"]).Single();
 		}
 

@@ -1,5 +1,7 @@
 // Starts the game in the engine and server stand-ins on a fresh device folder, as the example does.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using UnityEngine;
@@ -57,6 +59,12 @@ namespace Games.Tests
 			Directory.CreateDirectory(Path.GetDirectoryName(cached));
 			File.Copy(Path.Combine(AppContext.BaseDirectory, "Kanga/Media/ellavio-dev/postcards/welcome"), cached, true);
 			return cached;
+		}
+
+		// The server stand-in's documents of that type, read with the game's own JSON.
+		public static List<Hashtable> Documents(string typeName)
+		{
+			return Kanga.StandIn.Backend.Documents(typeName).ConvertAll(json => (Hashtable)Core.Utils.JSON.JsonDecode(json));
 		}
 
 		// A run of the example, a process of its own, on that device folder: what it prints for the commands.

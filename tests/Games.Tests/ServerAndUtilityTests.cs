@@ -38,12 +38,12 @@ namespace Games.Tests
 			GameRun.NewDevice();
 			GameRun.Boot();
 			Environment.SetEnvironmentVariable("LANG", lang);
-			Assert.Equal("de", Backend.Documents("Player")[0]["languageCode"]);
+			Assert.Equal("de", GameRun.Documents("Player")[0]["languageCode"]);
 
 			PlayerServer server = new PlayerServer(PlayerHandler.Instance);
 			server.UpdatePlayer("DE");
 			Engine.Run(0.2f);
-			Assert.Equal("DE", Backend.Documents("Player")[0]["countryCode"]);
+			Assert.Equal("DE", GameRun.Documents("Player")[0]["countryCode"]);
 		}
 
 		[Fact]
@@ -52,12 +52,12 @@ namespace Games.Tests
 			string folder = GameRun.NewDevice();
 			GameRun.Boot();
 			string id = PlayerHandler.Instance.GetPlayerID();
-			Backend.Add("GDPRConsentRecord", "{\"objectID\":\"" + Backend.Documents("GDPRConsentRecord")[0]["objectID"] + "\",\"playerID\":\"" + id
+			Backend.Add("GDPRConsentRecord", "{\"objectID\":\"" + GameRun.Documents("GDPRConsentRecord")[0]["objectID"] + "\",\"playerID\":\"" + id
 				+ "\",\"consents\":[{\"consentID\":\"1\",\"status\":\"admin_revoked\",\"deviceTime\":0}]}");
 			SaveDataManager.SetBool("agreed_", "1", true);
 
 			Assert.Equal(id, Reboot(folder));
-			Assert.Single(Backend.Documents("Player"));
+			Assert.Single(GameRun.Documents("Player"));
 			Assert.False(SaveDataManager.GetBool("agreed_", "1", true));
 		}
 

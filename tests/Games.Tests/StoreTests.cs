@@ -56,7 +56,7 @@ namespace Games.Tests
 
 		private static void ServerSetting(string key, object value)
 		{
-			Hashtable settings = Backend.Documents("GameSettings")[0];
+			Hashtable settings = GameRun.Documents("GameSettings")[0];
 			((Hashtable)settings["subscriptionSettings"])[key] = value;
 			Backend.Add("GameSettings", JSON.JsonEncode(settings));
 		}
@@ -241,7 +241,7 @@ namespace Games.Tests
 				Engine.Run(0.2f);
 			}
 			Assert.Equal("CANCELLED SUCCESS SUCCESS FAILED ", results);
-			Assert.Equal(new object[] { true, false }, Backend.Documents("Purchase").Select(purchase => purchase["subscription"]));
+			Assert.Equal(new object[] { true, false }, GameRun.Documents("Purchase").Select(purchase => purchase["subscription"]));
 			Assert.True(ProductManager.Instance.HasPurchasedSubscription());
 			Assert.False(ProductManager.Instance.HasPurchasedNoAds());
 		}

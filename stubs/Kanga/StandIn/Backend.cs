@@ -47,34 +47,10 @@ namespace Kanga.StandIn
             Save(typeName, JsonNode.Parse(json).AsObject());
         }
 
-        public static List<Hashtable> Documents(string typeName)
+        // Each stored document of that type as its JSON (tests decode it with the game's own JSON).
+        public static List<string> Documents(string typeName)
         {
-            return GetList(typeName).ConvertAll(document => (Hashtable)ToPlain(JsonSerializer.SerializeToElement(document)));
-        }
-
-        // Objects become Hashtables, arrays ArrayLists, whole numbers int when they fit.
-        private static object ToPlain(JsonElement element)
-        {
-            switch (element.ValueKind)
-            {
-                case JsonValueKind.Object:
-                    Hashtable table = new Hashtable();
-                    foreach (JsonProperty property in element.EnumerateObject())
-                    {
-                        table[property.Name] = ToPlain(property.Value);
-                    }
-                    return table;
-                case JsonValueKind.Array:
-                    return new ArrayList(element.EnumerateArray().Select(ToPlain).ToArray());
-                case JsonValueKind.String:
-                    return element.GetString();
-                case JsonValueKind.Number:
-                    return element.TryGetInt32(out int intValue) ? intValue : element.TryGetInt64(out long longValue) ? (object)longValue : element.GetDouble();
-                case JsonValueKind.Null:
-                    return null;
-                default:
-                    return element.GetBoolean();
-            }
+            return GetList(typeName).ConvertAll(document => document.ToJsonString());
         }
         #endregion
 
