@@ -166,6 +166,13 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
                 // with the current mute settings.
                 Destroy(m_videoPlayer);
                 m_videoPlayer = null;
+
+                // Its audio source goes with it, also when a timed-out video left it in place.
+                if (m_audioSource != null)
+                {
+                    Destroy(m_audioSource);
+                    m_audioSource = null;
+                }
             }
 
             // A nonzero counter means AfterPlayActions chose to loop the same ad, so the image
@@ -391,7 +398,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
 
         // The image request already showed the spinner, so the video only starts it when no image
         // is involved.
-        if (m_loadingSpinner != null && !m_imageLoading && m_image == null)
+        if (m_loadingSpinner != null && !m_imageLoading && m_adLocation.GetImage() == null)
         {
             Debug.Log("request sent from video");
             m_loadingSpinner.RequestSent();
@@ -444,7 +451,9 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
             yield return null;
         }
 
-        if (m_audioSource != null)
+        // A single play keeps the player for the next PlayAd, and the audio source it plays
+        // through with it.
+        if (m_audioSource != null && m_continuedPlay)
         {
             Destroy(m_audioSource);
             m_audioSource = null;

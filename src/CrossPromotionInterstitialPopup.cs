@@ -211,7 +211,8 @@ public class CrossPromotionInterstitialPopup : PopupBase
     {
         Kanga.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
 
-        long cpCooldownMS = location.GetIntParam("coolDown");
+        // A location without settings has no cooldown.
+        long cpCooldownMS = location != null ? location.GetIntParam("coolDown") : 0;
         long lastShownTimestampSec = Core.Utils.SaveDataManager.GetLong("interstitial_shown_timestamp", 0);
 
         // The cooldown setting is in milliseconds and the timestamp in seconds; for example, 90000

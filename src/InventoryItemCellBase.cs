@@ -48,6 +48,8 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 	{
 		m_item = item;
 		m_watchVideoToEquip = watchVideoToEquip;
+		// A cell configured again with no item keeps no info of its last item.
+		m_itemInfo = null;
 		if(item != null)
 		{
 			m_itemInfo = Core.Utils.MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item);
@@ -73,7 +75,7 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 	private void SetNotificationWidget()
 	{
 		Core.Notifications.NotificationWidget notifWidget = GetComponentInChildren<Core.Notifications.NotificationWidget>();
-		if(notifWidget != null)
+		if(notifWidget != null && m_item != null)
 		{
 			notifWidget.Configure(new Core.Notifications.Notification[]
 			{

@@ -198,6 +198,24 @@ namespace Games.Tests
 		}
 
 		[Fact]
+		public void ASinglePlaySlotPlaysItsSoundedVideoAgain()
+		{
+			NewBoot(() => SetBoot("ads", new ArrayList { Ad("A", false, 3000, 0, "file://Kanga/Media/promo.mp4") }));
+			GameObject slot = UnityEngine.Object.Instantiate((GameObject)Resources.Load(CrossPromotionBanner.PREFAB_NAME), null);
+			slot.GetComponent<CrossPromotionBanner>().enabled = false;
+			CrossPromotion promotion = slot.GetComponent<CrossPromotion>();
+			int played = 0;
+			promotion.Initialize("boot");
+			promotion.PlayAd(() => played++, null, false);
+			Engine.Run(1.5f);
+			promotion.PlayAd(() => played++, null, false);
+			Engine.Run(1.5f);
+
+			Assert.Equal(2, played);
+			Assert.DoesNotContain("Exception", m_out.ToString());
+		}
+
+		[Fact]
 		public void TheBootInterstitialShowsOnEverySecondRunAndClosesWithItsAnalytics()
 		{
 			string device = GameRun.NewDevice();
@@ -221,6 +239,10 @@ namespace Games.Tests
 		{
 			NewBoot(() => SetBoot("adsBetween", 0));
 			Assert.Equal(new[] { false, false, true }, new[] { ShowInterstitial(0), ShowInterstitial(59), ShowInterstitial(61) });
+
+			NewBoot(() => SetBoot("location", "elsewhere"));
+			ShownAgo(0);
+			Assert.False(CrossPromotionInterstitialPopup.IsCrossPromotionCoolingDown());
 		}
 
 		[Fact]

@@ -189,6 +189,10 @@ namespace Games.Tests
 			Assert.False(badge.activeSelf);
 			NotificationEvents.SendAddLocalNotificationEvent("hat_crown", "inventory");
 			Assert.False(badge.activeSelf);
+			// A cell configured with no item keeps its badge's notifications.
+			cells.Find("hat_cap").GetComponent<InventoryItemCellBase>().Config(null);
+			NotificationEvents.SendAddLocalNotificationEvent("hat_cap", "inventory");
+			Assert.True(badge.activeSelf);
 		}
 	}
 }
