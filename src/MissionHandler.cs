@@ -171,8 +171,18 @@ public class MissionHandler :BaseBehaviour
             newQuest = system.StartQuestByIndex(GetCurrentMissionIndex());
         }
 
-        newQuest.IsNew = true;
+        // Starting a quest can return null. The old widget then goes and no new one is built.
+        if (newQuest != null)
+        {
+            newQuest.IsNew = true;
+        }
         m_currentQuest = newQuest;
+
+        // A disabled handler has no widget; OnEnable builds one for the new quest.
+        if (m_widget == null)
+        {
+            return;
+        }
         
         // With m_waitForOutro, the new widget appears only after the old outro ends. Otherwise
         // both exist during the outro. Either way, the old widget destroys itself when its outro
@@ -182,14 +192,14 @@ public class MissionHandler :BaseBehaviour
             m_widget.DoOutroAnimation(()=>
             {
                 Transform parent = m_overrideParentTransform != null ? m_overrideParentTransform : transform;
-                m_widget = MissionWidget.CreateMissionWidget(newQuest, parent);
+                m_widget = newQuest != null ? MissionWidget.CreateMissionWidget(newQuest, parent) : null;
             });
         }
         else
         {
             m_widget.DoOutroAnimation();
             Transform parent = m_overrideParentTransform != null ? m_overrideParentTransform : transform;
-            m_widget = MissionWidget.CreateMissionWidget(newQuest, parent);
+            m_widget = newQuest != null ? MissionWidget.CreateMissionWidget(newQuest, parent) : null;
         }
     }
 

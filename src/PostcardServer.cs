@@ -38,7 +38,7 @@ public class PostcardServer : BaseServer {
     }
 
     public void GetPostcardsFailedCallback(Hashtable error) {
-
+        m_delegate.GetPostcardsFail(error);
     }
 
     public void CacheCallBack(ResponseObjectHandler objHandler) {

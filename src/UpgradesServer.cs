@@ -6,6 +6,7 @@ using Core.Utils;
 public class UpgradesServer : BaseServer {
     public interface IDelegate {
         void GotUpgrades(KangaUpgrade[] upgrades, bool cached);
+        void GetUpgradesFail(System.Collections.Hashtable errorTable);
     }
 
     IDelegate m_delegate;
@@ -43,6 +44,6 @@ public class UpgradesServer : BaseServer {
     }
 
     private void HandleRequestFail(System.Collections.Hashtable errorTable) {
-
+        m_delegate.GetUpgradesFail(errorTable);
     }
 }

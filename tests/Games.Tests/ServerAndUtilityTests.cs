@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Games.Tests
 {
-	public class ServerAndUtilityTests : UpgradesServer.IDelegate
+	public class ServerAndUtilityTests : UpgradesServer.IDelegate, PostcardServer.IDelegate
 	{
 		private readonly List<string> m_upgrades = new List<string>();
 
@@ -22,6 +22,12 @@ namespace Games.Tests
 		{
 			m_upgrades.Add(cached + ":" + string.Join(",", Array.ConvertAll(upgrades, u => u.objectID)));
 		}
+
+		void UpgradesServer.IDelegate.GetUpgradesFail(Hashtable errorTable) => m_upgrades.Add("Fail:" + errorTable["message"]);
+
+		void PostcardServer.IDelegate.GetPostcardsSuccess(ResponseObjectHandler objHandler) => m_upgrades.Add("Postcards");
+
+		void PostcardServer.IDelegate.GetPostcardsFail(Hashtable error) => m_upgrades.Add("Postcards fail:" + error["message"]);
 
 		private static string Reboot(string folder)
 		{
@@ -74,7 +80,7 @@ namespace Games.Tests
 		}
 
 		[Fact]
-		public void UpgradesArriveInOrderCachedFirstWhenCached()
+		public void UpgradesArriveInOrderCachedFirstWhenCachedAndFailuresAreTold()
 		{
 			GameRun.NewDevice();
 			UpgradesServer server = new UpgradesServer(this);
@@ -82,7 +88,12 @@ namespace Games.Tests
 			Engine.Run(0.1f);
 			server.RequestUpgrades();
 			Engine.Run(0.1f);
-			Assert.Equal(new[] { "False:upgrade-speed-1,upgrade-magnet-1", "True:upgrade-speed-1,upgrade-magnet-1", "False:upgrade-speed-1,upgrade-magnet-1" }, m_upgrades);
+			Engine.InternetReachability = NetworkReachability.NotReachable;
+			server.RequestUpgrades();
+			new PostcardServer(this).GetPostcards();
+			Engine.Run(0.1f);
+			Assert.Equal(new[] { "False:upgrade-speed-1,upgrade-magnet-1", "True:upgrade-speed-1,upgrade-magnet-1", "False:upgrade-speed-1,upgrade-magnet-1",
+				"True:upgrade-speed-1,upgrade-magnet-1", "Fail:The server cannot be reached.", "Postcards fail:The server cannot be reached." }, m_upgrades);
 		}
 
 		[Fact]

@@ -1,9 +1,11 @@
 // From boot: XP, fill-XP button, customise button and screen, item cells, missions.
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using Core.Utils;
 using Core.XP;
+using Kanga.StandIn;
 using UI;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -216,12 +218,39 @@ namespace Games.Tests
 			int reward = 0;
 			MissionEvents.MissionIntEvent rewarded = amount => reward = amount;
 			MissionEvents.MissionRewarded += rewarded;
-			Load<MissionHandler>("MissionHandler");
+			MissionHandler handler = Load<MissionHandler>("MissionHandler");
 			MissionEvents.MissionRewarded -= rewarded;
 			Assert.Equal(50, reward);
 			Printed("Analytics: mission_complete mission_id=play_3_games");
 			Engine.Run(0.5f);
 			Assert.Equal("Score 100 in one game", Widgets);
+
+			// Disabled during the complete animation: the swap is made, and enabling builds its widget.
+			Boot(() => SaveDataManager.SetString("quest_system_state", "{\"active\":[{\"id\":\"play_3_games\",\"progress\":3}]}"));
+			handler = Load<MissionHandler>("MissionHandler");
+			handler.enabled = false;
+			Engine.Run(0.5f);
+			handler.enabled = true;
+			Engine.Frame();
+			Assert.Equal("Score 100 in one game", Widgets);
+			Assert.DoesNotContain("Exception", m_out.ToString());
+		}
+
+		[Fact]
+		public void ARandomSwapWithNoQuestLeftRemovesTheWidget()
+		{
+			Boot(() =>
+			{
+				Hashtable settings = GameRun.Documents("GameSettings")[0];
+				((Hashtable)settings["questSettings"])["shouldQuestsBeRandom"] = true;
+				Backend.Add("GameSettings", JSON.JsonEncode(settings));
+				SaveDataManager.SetString("quest_system_state", "{\"active\":[{\"id\":\"play_3_games\"},{\"id\":\"score_100\"},{\"id\":\"collect_20_coins\"},{\"id\":\"watch_1_video\"}]}");
+			});
+			Load<MissionHandler>("MissionHandler");
+			Click(SWAP);
+			Engine.Run(0.5f);
+			Assert.Equal(string.Empty, Widgets);
+			Assert.DoesNotContain("Exception", m_out.ToString());
 		}
 	}
 }
