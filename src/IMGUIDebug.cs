@@ -113,7 +113,8 @@ public class IMGUIDebug : BaseBehaviour
 
     private void ShowBody()
     {
-        var s = GUI.skin.button;
+        // A copy, so the skin's own button style keeps its alignment.
+        var s = new GUIStyle(GUI.skin.button);
         s.alignment = TextAnchor.MiddleLeft;
 
         m_indexToShow = GUILayout.SelectionGrid(m_indexToShow, m_logNames.ToArray(), 3, s);

@@ -28,6 +28,13 @@ public class RenderTextureRig : BaseBehaviour
 		m_camera.targetTexture = m_renderTexture;
 	}
 
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		// The render texture is the rig's own, so it goes with the rig.
+		Destroy(m_renderTexture);
+	}
+
 	/// <summary>
 	/// RenderTexture.active is saved and restored around ReadPixels, because ReadPixels copies from
 	/// whatever target is active.

@@ -37,7 +37,6 @@ namespace UI
 			AudioManager.Instance.PlayOneShot(AUDIO_FILL_XP, 2);
 
 			SendPressedAnalytics();
-			AudioManager.Instance.PlayOneShot(AUDIO_FILL_XP, 2);
 
 			Core.Ads.AdsManager.Instance.ShowUserRequestedAd((Core.Ads.AdsManager.VideoResult result) =>
 			{

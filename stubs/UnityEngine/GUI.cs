@@ -11,12 +11,21 @@ namespace UnityEngine
 
     public class GUIStyle
     {
+        public GUIStyle()
+        {
+        }
+
+        public GUIStyle(GUIStyle other)
+        {
+            alignment = other.alignment;
+        }
+
         public TextAnchor alignment { get; set; }
     }
 
     public sealed class GUISkin
     {
-        public GUIStyle button { get; } = new GUIStyle();
+        public GUIStyle button { get; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
     }
 
     public class GUI
