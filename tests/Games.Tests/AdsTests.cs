@@ -275,6 +275,11 @@ namespace Games.Tests
 			NewBoot(() => SetBoot("ads", new ArrayList { Ad("E", false, 1000, 0) }));
 			Assert.False(ShowInterstitial());
 			Assert.Equal(new[] { true, true, true }, States());
+
+			// The boot interstitial opens for that location, has no video to play and closes at once.
+			string run = GameRun.Example(Application.persistentDataPath, "run 1");
+			Assert.Contains("[AUDIO] Music on", run);
+			Assert.DoesNotContain("[AUDIO] Music off", run);
 		}
 	}
 }
