@@ -16,18 +16,18 @@ namespace Games.Tests
 {
 	public class ServerAndUtilityTests : UpgradesServer.IDelegate, PostcardServer.IDelegate
 	{
-		private readonly List<string> m_upgrades = new List<string>();
+		private readonly List<string> m_answers = new List<string>();
 
 		void UpgradesServer.IDelegate.GotUpgrades(KangaUpgrade[] upgrades, bool cached)
 		{
-			m_upgrades.Add(cached + ":" + string.Join(",", Array.ConvertAll(upgrades, u => u.objectID)));
+			m_answers.Add(cached + ":" + string.Join(",", Array.ConvertAll(upgrades, u => u.objectID)));
 		}
 
-		void UpgradesServer.IDelegate.GetUpgradesFail(Hashtable errorTable) => m_upgrades.Add("Fail:" + errorTable["message"]);
+		void UpgradesServer.IDelegate.GetUpgradesFail(Hashtable errorTable) => m_answers.Add("Fail:" + errorTable["message"]);
 
-		void PostcardServer.IDelegate.GetPostcardsSuccess(ResponseObjectHandler objHandler) => m_upgrades.Add("Postcards");
+		void PostcardServer.IDelegate.GetPostcardsSuccess(ResponseObjectHandler objHandler) => m_answers.Add("Postcards");
 
-		void PostcardServer.IDelegate.GetPostcardsFail(Hashtable error) => m_upgrades.Add("Postcards fail:" + error["message"]);
+		void PostcardServer.IDelegate.GetPostcardsFail(Hashtable error) => m_answers.Add("Postcards fail:" + error["message"]);
 
 		private static string Reboot(string folder)
 		{
@@ -93,7 +93,7 @@ namespace Games.Tests
 			new PostcardServer(this).GetPostcards();
 			Engine.Run(0.1f);
 			Assert.Equal(new[] { "False:upgrade-speed-1,upgrade-magnet-1", "True:upgrade-speed-1,upgrade-magnet-1", "False:upgrade-speed-1,upgrade-magnet-1",
-				"True:upgrade-speed-1,upgrade-magnet-1", "Fail:The server cannot be reached.", "Postcards fail:The server cannot be reached." }, m_upgrades);
+				"True:upgrade-speed-1,upgrade-magnet-1", "Fail:The server cannot be reached.", "Postcards fail:The server cannot be reached." }, m_answers);
 		}
 
 		[Fact]

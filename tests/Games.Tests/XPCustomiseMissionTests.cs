@@ -218,7 +218,7 @@ namespace Games.Tests
 			int reward = 0;
 			MissionEvents.MissionIntEvent rewarded = amount => reward = amount;
 			MissionEvents.MissionRewarded += rewarded;
-			MissionHandler handler = Load<MissionHandler>("MissionHandler");
+			Load<MissionHandler>("MissionHandler");
 			MissionEvents.MissionRewarded -= rewarded;
 			Assert.Equal(50, reward);
 			Printed("Analytics: mission_complete mission_id=play_3_games");
@@ -227,7 +227,7 @@ namespace Games.Tests
 
 			// Disabled during the complete animation: the swap is made, and enabling builds its widget.
 			Boot(() => SaveDataManager.SetString("quest_system_state", "{\"active\":[{\"id\":\"play_3_games\",\"progress\":3}]}"));
-			handler = Load<MissionHandler>("MissionHandler");
+			MissionHandler handler = Load<MissionHandler>("MissionHandler");
 			handler.enabled = false;
 			Engine.Run(0.5f);
 			handler.enabled = true;
