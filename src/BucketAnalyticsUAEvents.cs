@@ -17,7 +17,7 @@ public class BucketAnalyticsUAEvents : BucketBase
 
 	public override string GetBucketKey()
 	{
-		return "ANALYTICS_UA_EVENTS_PROMOTION";
+		return BUCKET_KEY;
 	}
 
 	/// <summary>
@@ -31,7 +31,7 @@ public class BucketAnalyticsUAEvents : BucketBase
 	public override void AddKeys(Dictionary<string, BucketBase> keyBucketDict)
 	{
 		base.AddKeys(keyBucketDict);
-		keyBucketDict.Add("analytics_UA_events_timeStamps", this);
+		keyBucketDict.Add(ANALYTICS_UA_EVENTS_TIMESTAMPS, this);
 		// These six keys are literals with no matching constant, so renaming one means editing the
 		// string here and wherever it is read.
 		keyBucketDict.Add("_Y_SessionsIn_X_Milliseconds", this);

@@ -11,9 +11,9 @@ public class BucketCrossPromotion : BucketBase
 
     public const string CROSSPROMO_BOOT_FIRST = "interstitial_boot_first";
 
-    public const string INTERSTITITAL_SHOWN_TIMESTAMP = "interstitial_shown_timestamp";
+    public const string INTERSTITIAL_SHOWN_TIMESTAMP = "interstitial_shown_timestamp";
 
-    public const string INTERSTITITAL_SHOWN_THIS_SESSION = "interstitial_shown_this_session";
+    public const string INTERSTITIAL_SHOWN_THIS_SESSION = "interstitial_shown_this_session";
 
     public const string CROSSPROMO_ADD_COUNTER = "banner_counter";
 
@@ -27,7 +27,7 @@ public class BucketCrossPromotion : BucketBase
 
     public override string GetBucketKey()
     {
-        return "BUCKET_CROSS_PROMOTION";
+        return BUCKET_KEY;
     }
 
     public override bool GetAllowsCloudSave()
@@ -40,16 +40,14 @@ public class BucketCrossPromotion : BucketBase
         // The base keys are added first; a duplicate anywhere in the dictionary makes Add throw
         // and stops registration of the remaining keys.
         base.AddKeys(keyBucketDict);
-        keyBucketDict.Add("interstitial_boot_counter", this);
-        keyBucketDict.Add("interstitial_boot_first", this);
-        keyBucketDict.Add("interstitial_shown_timestamp", this);
-        keyBucketDict.Add("interstitial_shown_this_session", this);
-        // Order here does not matter for lookup, only that each string matches its constant
-        // exactly.
-        keyBucketDict.Add("banner_first", this);
-        keyBucketDict.Add("banner_counter", this);
-        keyBucketDict.Add("CrossPromotionLocHash", this);
-        keyBucketDict.Add("CrossPromotionLocIndex", this);
-        keyBucketDict.Add("CrossPromotionLocDay", this);
+        keyBucketDict.Add(CROSSPROMO_BOOT_COUNTER, this);
+        keyBucketDict.Add(CROSSPROMO_BOOT_FIRST, this);
+        keyBucketDict.Add(INTERSTITIAL_SHOWN_TIMESTAMP, this);
+        keyBucketDict.Add(INTERSTITIAL_SHOWN_THIS_SESSION, this);
+        keyBucketDict.Add(CROSSPROMO_ADD_FIRST, this);
+        keyBucketDict.Add(CROSSPROMO_ADD_COUNTER, this);
+        keyBucketDict.Add(PROMOTION_HASH, this);
+        keyBucketDict.Add(PROMOTION_INDEX, this);
+        keyBucketDict.Add(PROMOTION_DAY, this);
     }
 }

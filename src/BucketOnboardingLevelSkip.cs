@@ -19,13 +19,12 @@ public class BucketOnboardingLevelSkip : BucketBase
 	public override void AddKeys(Dictionary<string, BucketBase> keyBucketDict)
 	{
 		base.AddKeys(keyBucketDict);
-		// Literals must stay equal to the public constants above.
-		keyBucketDict.Add("DIFFICULTY_ADJUSTED_LEVEL_OFFSET", this);
-		keyBucketDict.Add("CURRENT_LEVEL_FAILS", this);
+		keyBucketDict.Add(DIFFICULTY_ADJUSTED_LEVEL_OFFSET, this);
+		keyBucketDict.Add(CURRENT_LEVEL_FAILS, this);
 	}
 
 	public override string GetBucketKey()
 	{
-		return "BUCKET_ONBOARDING_LEVEL_SKIP";
+		return BUCKET_KEY;
 	}
 }

@@ -213,7 +213,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
 
         // A location without settings has no cooldown.
         long cpCooldownMS = location != null ? location.GetIntParam("coolDown") : 0;
-        long lastShownTimestampSec = Core.Utils.SaveDataManager.GetLong("interstitial_shown_timestamp", 0);
+        long lastShownTimestampSec = Core.Utils.SaveDataManager.GetLong(BucketCrossPromotion.INTERSTITIAL_SHOWN_TIMESTAMP, 0);
 
         // The cooldown setting is in milliseconds and the timestamp in seconds; for example, 90000
         // ms gives a 90 s cooldown.
@@ -259,13 +259,13 @@ public class CrossPromotionInterstitialPopup : PopupBase
     {
         ShowPopup<CrossPromotionInterstitialPopup>(PREFAB_NAME).Init(onFinish, s_currentLocation, analitycsLocation);
         // Stores the display time in seconds; IsCrossPromotionCoolingDown reads it back.
-        Core.Utils.SaveDataManager.SetLong("interstitial_shown_timestamp", Core.Utils.Date.GetEpochTimeSeconds());
+        Core.Utils.SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITIAL_SHOWN_TIMESTAMP, Core.Utils.Date.GetEpochTimeSeconds());
     }
 
 
     public static void Set_LastShown()
     {
-        Core.Utils.SaveDataManager.SetLong("interstitial_shown_timestamp", Core.Utils.Date.GetEpochTimeSeconds());
+        Core.Utils.SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITIAL_SHOWN_TIMESTAMP, Core.Utils.Date.GetEpochTimeSeconds());
     }
     //--------------------------------------------------------------------------------------------//
     #endregion

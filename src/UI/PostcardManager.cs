@@ -247,7 +247,7 @@ namespace UI
 			}
 
 			string hashtableString = JSON.JsonEncode(table);
-			SaveDataManager.SetString("already_seen", hashtableString);
+			SaveDataManager.SetString(BucketPostcards.ALREADY_SEEN, hashtableString);
 		}
 
 		/// <summary>
@@ -256,7 +256,7 @@ namespace UI
 		/// </summary>
 		void LoadState()
 		{
-			string hashtableString = SaveDataManager.GetString("already_seen", null);
+			string hashtableString = SaveDataManager.GetString(BucketPostcards.ALREADY_SEEN, null);
 
 			if (hashtableString != null)
 			{

@@ -68,7 +68,7 @@ namespace Games.Tests
 
 		private static AdsManager Manager => AdsManager.Instance;
 
-		private static void ShownAgo(long seconds) => SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITITAL_SHOWN_TIMESTAMP, Date.GetEpochTimeSeconds() - seconds);
+		private static void ShownAgo(long seconds) => SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITIAL_SHOWN_TIMESTAMP, Date.GetEpochTimeSeconds() - seconds);
 
 		private static bool ShowInterstitial(long ago = 100)
 		{
