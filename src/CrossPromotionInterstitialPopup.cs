@@ -30,7 +30,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
     /// Static, so the boot interstitial is attempted only once per process, whether or not it
     /// actually showed.
     /// </summary>
-    private static bool s_bootCrossPromoInterstititalRequested = false;
+    private static bool s_bootCrossPromoInterstitialRequested = false;
 
     private string m_analyticsLocation;
 
@@ -71,16 +71,16 @@ public class CrossPromotionInterstitialPopup : PopupBase
             // the user dismisses it.
             m_crossPromotion.PlayAd(null, Close, false);
 
-            SendEllavioInterstialEvent("ellavio_intersitial_displayed");
+            SendEllavioInterstitialEvent("ellavio_intersitial_displayed");
         }
     }
 
 
-    public CrossPromotionInterstitialPopup Init(System.Action closedCallback, string location, string analitycsLocation)
+    public CrossPromotionInterstitialPopup Init(System.Action closedCallback, string location, string analyticsLocation)
     {
         m_closedInterstitialCallback = closedCallback;
 
-        m_analyticsLocation = analitycsLocation;
+        m_analyticsLocation = analyticsLocation;
 
         m_crossPromotion = GetComponent<CrossPromotion>();
 
@@ -103,11 +103,11 @@ public class CrossPromotionInterstitialPopup : PopupBase
         Close();
 
         // The event is sent after Close, which still reads the current ad name from the component.
-        SendEllavioInterstialEvent("ellavio_intersitial_clicked");
+        SendEllavioInterstitialEvent("ellavio_intersitial_clicked");
     }
 
 
-    private void SendEllavioInterstialEvent(string eventName)
+    private void SendEllavioInterstitialEvent(string eventName)
     {
         string adName = m_crossPromotion.GetCurrentAdAnalyticName();
         List<Param> eventParams = new List<Param>();
@@ -135,7 +135,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
         MonoSingleton<AudioManager>.Instance.PlayOneShot(AUDIO_SFX_CONFIRM);
         Close();
 
-        SendEllavioInterstialEvent("ellavio_intersitial_closed");
+        SendEllavioInterstitialEvent("ellavio_intersitial_closed");
     }
     #endregion
     //--------------------------------------------------------------------------------------------//
@@ -145,11 +145,11 @@ public class CrossPromotionInterstitialPopup : PopupBase
     /// <summary>
     /// recommended to be called from an init function on game start
     /// </summary>
-    public static void ConfigureCrossPromotionAds(string interstititalLocation, string bootLocation)
+    public static void ConfigureCrossPromotionAds(string interstitialLocation, string bootLocation)
     {
         s_bootLocation = bootLocation;
-        s_interstitialLocation = interstititalLocation;
-        MonoSingleton<AdsManager>.Instance.SetCrossPromotionInterstialDelegates(ShowCrossPromotionInterstitial, CanShowCrossPromotionInterstitial, OtherInsterstitialShown, IsCrossPromotionCoolingDown);
+        s_interstitialLocation = interstitialLocation;
+        MonoSingleton<AdsManager>.Instance.SetCrossPromotionInterstitialDelegates(ShowCrossPromotionInterstitial, CanShowCrossPromotionInterstitial, OtherInterstitialShown, IsCrossPromotionCoolingDown);
     }
     //--------------------------------------------------------------------------------------------//
 
@@ -168,7 +168,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
         bool noAdsGivesBootAds = gameSettings.crossPromotionSettings.noAdsGivesBootAds;
 
         // With the noAdsGivesBootAds setting, a no-ads user can still receive the boot promotion.
-        if (s_bootCrossPromoInterstititalRequested ||
+        if (s_bootCrossPromoInterstitialRequested ||
             !internetAvailable ||
             (userPurchasedNoAds && !noAdsGivesBootAds))
         {
@@ -181,7 +181,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
 
         // Marked before checking canShow, so a refused boot attempt is not retried in this
         // session.
-        s_bootCrossPromoInterstititalRequested = true;
+        s_bootCrossPromoInterstitialRequested = true;
 
         if (canShow)
         {
@@ -195,7 +195,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
     //--------------------------------------------------------------------------------------------//
 
 
-    public static void OtherInsterstitialShown()
+    public static void OtherInterstitialShown()
     {
         Kanga.CrossPromotionLocation location = Core.Utils.MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
 
@@ -255,9 +255,9 @@ public class CrossPromotionInterstitialPopup : PopupBase
     //--------------------------------------------------------------------------------------------//
 
 
-    public static void ShowCrossPromotionInterstitial(System.Action onFinish, string analitycsLocation)
+    public static void ShowCrossPromotionInterstitial(System.Action onFinish, string analyticsLocation)
     {
-        ShowPopup<CrossPromotionInterstitialPopup>(PREFAB_NAME).Init(onFinish, s_currentLocation, analitycsLocation);
+        ShowPopup<CrossPromotionInterstitialPopup>(PREFAB_NAME).Init(onFinish, s_currentLocation, analyticsLocation);
         // Stores the display time in seconds; IsCrossPromotionCoolingDown reads it back.
         Core.Utils.SaveDataManager.SetLong(BucketCrossPromotion.INTERSTITIAL_SHOWN_TIMESTAMP, Core.Utils.Date.GetEpochTimeSeconds());
     }

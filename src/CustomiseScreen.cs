@@ -25,7 +25,7 @@ public class CustomiseScreen : UI.XPBarScreen
 	[SerializeField] private ScrollRect m_scrollview;
 	[SerializeField] private float m_scrollviewOffset;
 
-	private List<Category> m_catagoryCells;
+	private List<Category> m_categoryCells;
 	private Action m_closeCallback;
 	private bool m_hasUserChangedItems = false;
 	private bool m_handledBackPressed = false;
@@ -41,7 +41,7 @@ public class CustomiseScreen : UI.XPBarScreen
 		UIEvents.ItemEquipped += ItemEquipped;
 		Core.Events.GeneralEvents.SystemBackPressed += OnBackButtonPressed;
 
-		m_catagoryCells = new List<Category>();
+		m_categoryCells = new List<Category>();
 
 		GameSettings gameSettings = Kanga.GameSettingsManager.Instance.GetGameSettings();
 		GameSettings.XPSystemSettings levelSettings = gameSettings.xpSystemSettings;
@@ -55,7 +55,7 @@ public class CustomiseScreen : UI.XPBarScreen
 			{
 				List<InventoryItem> allItems = Core.XP.XPManager.Instance.GetAllInventoryItemsForCustomisation(levelSettings.customiseSettings[i].customiseCategories);
 				string title = TextManager.Get(levelSettings.customiseSettings[i].customiseCategoriesLocalisationName);
-				SpawnCatagory(allItems, title);
+				SpawnCategory(allItems, title);
 				ySize += m_horzontalScrollTransform.cellSize.y + m_horzontalScrollTransform.spacing.y;
 			}
 			// Runs only when categories exist, so with no settings the height stays 0 before the
@@ -83,10 +83,10 @@ public class CustomiseScreen : UI.XPBarScreen
 	/// <summary>
 	/// Used to inject the info needed to configure the screen - should only be call once
 	/// </summary>
-	/// <param name="closeCalback"></param>
-	public void Config(System.Action closeCalback)
+	/// <param name="closeCallback"></param>
+	public void Config(System.Action closeCallback)
 	{
-		m_closeCallback = closeCalback;
+		m_closeCallback = closeCallback;
 	}
 
 	protected override void OnDestroy()
@@ -99,13 +99,13 @@ public class CustomiseScreen : UI.XPBarScreen
 		Core.Events.GeneralEvents.SystemBackPressed -= OnBackButtonPressed;
 	}
 
-	private void SpawnCatagory(List<KangaObjects.InventoryItem> items, string title)
+	private void SpawnCategory(List<KangaObjects.InventoryItem> items, string title)
 	{
 		GameObject gameObject = Instantiate(m_catagoryGO, m_horzontalScrollTransform.transform);
 		Category categoryBase = gameObject.GetComponent<Category>();
 		categoryBase.Config(items, title, m_scrollview);
 
-		m_catagoryCells.Add(categoryBase);
+		m_categoryCells.Add(categoryBase);
 	}
 
 	private void ResizeRectTransform(float x, float y)
@@ -119,9 +119,9 @@ public class CustomiseScreen : UI.XPBarScreen
 
 	private void RefreshCategoryList()
 	{
-		for(int i = 0; i < m_catagoryCells.Count; i++)
+		for(int i = 0; i < m_categoryCells.Count; i++)
 		{
-			m_catagoryCells[i].Refresh();
+			m_categoryCells[i].Refresh();
 		}
 	}
 

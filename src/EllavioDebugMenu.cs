@@ -280,8 +280,8 @@ public class EllavioDebugMenu : MonoBehaviour
     
     private void AddAdsPage()
     {
-        GameObject xpPage = Instantiate(m_debugPage, m_pageHolder.transform);
-        AdsDebugPage adsDebugPage = xpPage.AddComponent<AdsDebugPage>();
+        GameObject adsPage = Instantiate(m_debugPage, m_pageHolder.transform);
+        AdsDebugPage adsDebugPage = adsPage.AddComponent<AdsDebugPage>();
         adsDebugPage.Config("Ads");
         m_pages.Add(adsDebugPage);
     }

@@ -267,9 +267,9 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 				if(isItemUnlocked)
 				{
 					// check if item is equipped
-					bool isItemEquiped = InventoryItemThemeManager.Instance.IsItemEquipped(m_item);
+					bool isItemEquipped = InventoryItemThemeManager.Instance.IsItemEquipped(m_item);
 
-					if(isItemEquiped)
+					if(isItemEquipped)
 					{
 						SetEquipped();
 					}
@@ -287,9 +287,9 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 			else
 			{
 				// check if item is equipped
-				bool isItemEquiped = InventoryItemThemeManager.Instance.IsItemEquipped(m_item);
+				bool isItemEquipped = InventoryItemThemeManager.Instance.IsItemEquipped(m_item);
 
-				if(isItemEquiped)
+				if(isItemEquipped)
 				{
 					SetEquipped();
 				}

@@ -29,11 +29,11 @@ public class MissionEvents
     }
 
 
-    public delegate void MissionIntEvent(int ammount);
+    public delegate void MissionIntEvent(int amount);
 
     public static event MissionIntEvent MissionRewarded;
 
-    public static void SendMissionRewardedEventEvent(int reward)
+    public static void SendMissionRewardedEvent(int reward)
     {
         if (MissionRewarded != null)
         {

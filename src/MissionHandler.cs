@@ -208,10 +208,10 @@ public class MissionHandler :BaseBehaviour
         // Reads m_currentQuest before SwapMission replaces it, so the event names the quest being
         // swapped away.
         string questName = m_currentQuest != null ? m_currentQuest.Id : "no quest";
-        int ammount = m_currentQuest != null && m_currentQuest.Rewards != null && m_currentQuest.Rewards.Length > 0 ? m_currentQuest.Rewards[0].Ammount : 0;
+        int amount = m_currentQuest != null && m_currentQuest.Rewards != null && m_currentQuest.Rewards.Length > 0 ? m_currentQuest.Rewards[0].Amount : 0;
         List<Dispatcher.Param> analyticParams = new List<Dispatcher.Param>();
         analyticParams.Add(new Dispatcher.Param("mission_id", questName));
-        analyticParams.Add(new Dispatcher.Param("amount", ammount));
+        analyticParams.Add(new Dispatcher.Param("amount", amount));
         Dispatcher.SendEvent("mission_swap", analyticParams.ToArray());
     }
 }

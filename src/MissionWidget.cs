@@ -66,11 +66,11 @@ public class MissionWidget : BaseBehaviour
     {
         string questId = m_quest != null ? m_quest.Id : "no quest";
         string questName = m_quest != null ? m_quest.Name : "no quest";
-        int ammount = m_quest != null && m_quest.Rewards != null && m_quest.Rewards.Length > 0 ? m_quest.Rewards[0].Ammount : 0;
+        int amount = m_quest != null && m_quest.Rewards != null && m_quest.Rewards.Length > 0 ? m_quest.Rewards[0].Amount : 0;
         List<Dispatcher.Param> analyticParams = new List<Dispatcher.Param>();
         analyticParams.Add(new Dispatcher.Param("mission_id", questId));
         analyticParams.Add(new Dispatcher.Param("name", questName));
-        analyticParams.Add(new Dispatcher.Param("amount", ammount));
+        analyticParams.Add(new Dispatcher.Param("amount", amount));
         analyticParams.Add(new Dispatcher.Param("reward_type", "coin"));
         Dispatcher.SendEvent("mission_complete", analyticParams.ToArray());
     }
@@ -87,9 +87,9 @@ public class MissionWidget : BaseBehaviour
             // Runs on every Init of a completed quest. The reward event is sent, and the
             // animation's end triggers a swap.
             DoCompleteAnimation();
-            int reward = m_quest.Rewards != null && m_quest.Rewards.Length > 0 ? m_quest.Rewards[0].Ammount : 0;
+            int reward = m_quest.Rewards != null && m_quest.Rewards.Length > 0 ? m_quest.Rewards[0].Amount : 0;
             SendMissionCompleteAnalytic();
-            MissionEvents.SendMissionRewardedEventEvent(reward);
+            MissionEvents.SendMissionRewardedEvent(reward);
         }
 
         if (m_quest.IsNew)
@@ -126,7 +126,7 @@ public class MissionWidget : BaseBehaviour
 
         if(rewards != null && rewards.Length >0)
         {
-            m_rewardText.text = rewards[0].Ammount.ToString();
+            m_rewardText.text = rewards[0].Amount.ToString();
         }
         else
         {

@@ -82,13 +82,13 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
     protected override void Awake()
     {
         base.Awake();
-        Kanga.Utils.KangaEvents.GameSettingsUpdated += HandleRecievedGameSettings;
+        Kanga.Utils.KangaEvents.GameSettingsUpdated += HandleReceivedGameSettings;
     }
 
-    void HandleRecievedGameSettings()
+    void HandleReceivedGameSettings()
     {
         // Unsubscribes on the first update so interests are registered only once per run.
-        Kanga.Utils.KangaEvents.GameSettingsUpdated -= HandleRecievedGameSettings;
+        Kanga.Utils.KangaEvents.GameSettingsUpdated -= HandleReceivedGameSettings;
         RetrieveSettings();
     }
 
@@ -110,7 +110,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
         // GREATER with threshold minus one means the count must reach the threshold itself: a
         // setting of 5 compares against 4, so it fires on the fifth session.
         interests[0] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.SESSIONS_SINCE_UPDATE, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingSessionsSinceUpdate - 1, m_triggers[0]);
-        interests[1] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.SESSIONS_SINCE_RATING_NOT_NOW, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingsessionsSinceNotNow - 1, m_triggers[1]);
+        interests[1] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.SESSIONS_SINCE_RATING_NOT_NOW, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingSessionsSinceNotNow - 1, m_triggers[1]);
         interests[2] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.TIMES_HIGHSCORE_BEATEN, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingTimesHighScoreBeaten - 1, m_triggers[2]);
         interests[3] = MenuObserver.GenerateInterest(m_popupScreen, MenuObserver.Triggers.COMPLETED_CHALLENGE, Core.Utils.Operator.GREATER, gameSettings.ratingsSettings.ratingChallenges - 1, m_triggers[3]);
         

@@ -60,7 +60,7 @@ namespace Core
             }
             m_booted = true;
 
-            MonoSingleton<GDPRManager>.Instance.CheckGPDR();
+            MonoSingleton<GDPRManager>.Instance.CheckGDPR();
 
             CrossPromotionBanner.ConfigureCrossPromotionBannerAds(m_bannerLocation);
             CrossPromotionInterstitialPopup.ConfigureCrossPromotionAds(m_interstitialLocation, m_bootLocation);

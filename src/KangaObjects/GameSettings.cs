@@ -53,7 +53,7 @@ namespace KangaObjects
         /// The server key for this field is "analyticsSampling", not the field name, so renaming
         /// the field does not change which key is read.
         /// </summary>
-        public AnalyticsSamplingSettings analitycsSamplingSettings;
+        public AnalyticsSamplingSettings analyticsSamplingSettings;
         public UserAdquisitionsEventsSettings userAdquisitionEventsSettings;
         public long serverProcessingWaitTime = 30000;
 
@@ -91,7 +91,7 @@ namespace KangaObjects
             AddMapping<MutationHistorySettings>("mutationHistorySettings", () => this.mutationHistorySettings, false);
             AddMapping<SlowDeviceCheckSettings>("slowDeviceCheckSettings", () => this.slowDeviceCheckSettings, false);
             // The key "analyticsSampling" differs from the field name.
-            AddMapping<AnalyticsSamplingSettings>("analyticsSampling", () => this.analitycsSamplingSettings, false);
+            AddMapping<AnalyticsSamplingSettings>("analyticsSampling", () => this.analyticsSamplingSettings, false);
             AddMapping<UserAdquisitionsEventsSettings>("userAdquisitionEventsSettings", () => this.userAdquisitionEventsSettings, false);
             AddMapping<GDPR>("gdpr", () => this.gdpr, false);
             AddMapping<SaveDataManagerSettings>("saveDataManagerSettings", () => this.saveDataManagerSettings, false);
@@ -141,11 +141,7 @@ namespace KangaObjects
         {
             public int ratingReviewThreshold = 2;
             public int ratingSessionsSinceUpdate = 2;
-            /// <summary>
-            /// The field name uses lower-case "sessions", but the server key below uses "Sessions".
-            /// Only the key matters for reading data.
-            /// </summary>
-            public int ratingsessionsSinceNotNow = 2;
+            public int ratingSessionsSinceNotNow = 2;
             public int ratingTimesHighScoreBeaten = 2;
             public int ratingChallenges = 2;
             public bool nativeRating;
@@ -158,7 +154,7 @@ namespace KangaObjects
                 // The key is singular "ratingSessionSinceUpdate" while the field is plural.
                 // Changing either side independently breaks the link to the server value.
                 AddMapping<int>("ratingSessionSinceUpdate", () => this.ratingSessionsSinceUpdate, false);
-                AddMapping<int>("ratingSessionsSinceNotNow", () => this.ratingsessionsSinceNotNow, false);
+                AddMapping<int>("ratingSessionsSinceNotNow", () => this.ratingSessionsSinceNotNow, false);
                 AddMapping<int>("ratingTimesHighScoreBeaten", () => this.ratingTimesHighScoreBeaten, false);
                 AddMapping<int>("ratingChallenges", () => this.ratingChallenges, false);
                 AddMapping<bool>("nativeRating", () => this.nativeRating, false);

@@ -5,11 +5,11 @@ namespace Quests
     /// </summary>
     public class Reward
     {
-        internal Reward(int ammount)
+        internal Reward(int amount)
         {
-            Ammount = ammount;
+            Amount = amount;
         }
 
-        public int Ammount { get; private set; }
+        public int Amount { get; private set; }
     }
 }

@@ -339,8 +339,8 @@ namespace UI
 
 			for (int i = 0; i < order.Length; i++)
 			{
-				KangaObjects.PostcardData endUserMessageData = objHandler.GetHit<KangaObjects.PostcardData>(order[i]);
-				AddPostcardRequest(endUserMessageData);
+				KangaObjects.PostcardData postcardData = objHandler.GetHit<KangaObjects.PostcardData>(order[i]);
+				AddPostcardRequest(postcardData);
 			}
 
 			LoadState();

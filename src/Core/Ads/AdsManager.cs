@@ -129,7 +129,7 @@ namespace Core.Ads
         /// Registers the cross-promotion interstitial: show(onFinish, location), canShow,
         /// otherInterstitialShown (told after a network interstitial) and isCoolingDown.
         /// </summary>
-        public void SetCrossPromotionInterstialDelegates(Action<Action, string> show, Func<bool> canShow, Action otherInterstitialShown, Func<bool> isCoolingDown)
+        public void SetCrossPromotionInterstitialDelegates(Action<Action, string> show, Func<bool> canShow, Action otherInterstitialShown, Func<bool> isCoolingDown)
         {
             m_crossPromotionInterstitialShow = show;
             m_crossPromotionInterstitialCanShow = canShow;

@@ -33,7 +33,7 @@ namespace Core.GDPR
 
         private bool m_popupShown = false;
         private bool m_trackingEnabled = false;
-        private bool m_constentGiven = false;
+        private bool m_consentGiven = false;
         private bool m_euCountry = false;
         // we know this now as we've cached a copy of game settings
         private bool m_hasGameSettings = false;
@@ -100,15 +100,15 @@ namespace Core.GDPR
             {
                 // Answers are keyed by form version, so a new version reads as not given until
                 // answered.
-                m_constentGiven = SaveDataManager.GetBool("agreed_", data.version, false);
+                m_consentGiven = SaveDataManager.GetBool("agreed_", data.version, false);
             }
 
             UpdateConsent();
         }
 
-        public void CheckGPDR()
+        public void CheckGDPR()
         {
-            if (IsItTimeForGPDR())
+            if (IsItTimeForGDPR())
             {
                 if (IsGDPROneTap())
                 {
@@ -128,7 +128,7 @@ namespace Core.GDPR
             }
         }
 
-        public bool IsItTimeForGPDR()
+        public bool IsItTimeForGDPR()
         {
             if (!m_popupShown && m_data != null)
             {
@@ -161,7 +161,7 @@ namespace Core.GDPR
         {
             // The answer is reread from storage and the button is ignored; m_data must be set
             // here.
-            m_constentGiven = SaveDataManager.GetBool("agreed_", m_data.version, false);
+            m_consentGiven = SaveDataManager.GetBool("agreed_", m_data.version, false);
             UpdateConsent();
         }
 
@@ -207,18 +207,18 @@ namespace Core.GDPR
         private void UpdateRecord()
         {
             // first - find out whether player has agreed to use all those boxes
-            m_constentGiven = SaveDataManager.GetBool("agreed_", m_data.version, false);
+            m_consentGiven = SaveDataManager.GetBool("agreed_", m_data.version, false);
             long timeStamp = SaveDataManager.GetLong("time_agreed_", m_data.version, 0L);
             long deviceTimeStamp = SaveDataManager.GetLong("time_agreed_", DEVICE_CONSENT, 0L);
 
             // Two consents are synced: the form answer under its version, and the device tracking
             // choice under DEVICE_CONSENT.
-            UpdateConsentRecord(m_record, m_constentGiven, timeStamp, m_data.version);
+            UpdateConsentRecord(m_record, m_consentGiven, timeStamp, m_data.version);
             UpdateConsentRecord(m_record, m_trackingEnabled, deviceTimeStamp, DEVICE_CONSENT);
 
             // Reread because an admin revocation during the sync may have cleared the stored
             // answer.
-            m_constentGiven = SaveDataManager.GetBool("agreed_", m_data.version, false);
+            m_consentGiven = SaveDataManager.GetBool("agreed_", m_data.version, false);
             UpdateConsent();
         }
 
@@ -283,7 +283,7 @@ namespace Core.GDPR
             {
                 Application.RequestAdvertisingIdentifierAsync(GotAdvertisingIdentifier);
 
-                CheckGPDR();
+                CheckGDPR();
             }
         }
 
@@ -291,7 +291,7 @@ namespace Core.GDPR
         {
             // Example: in the region with tracking on but the form refused, this is false and ads
             // get no consent.
-            bool consentOk = !m_euCountry || (m_trackingEnabled && m_constentGiven);
+            bool consentOk = !m_euCountry || (m_trackingEnabled && m_consentGiven);
 
             MonoSingleton<AdsManager>.Instance.SetConsent(consentOk);
 
