@@ -473,7 +473,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
         // the end.
         remaining = Mathf.Min((int)m_videoPlayer.frame, (int)remaining);
         // For example, with a 0.02 s fixed step this gives 25 frames of fade at each end.
-        double normalizedFade = 0.5f / Time.fixedDeltaTime;
+        double normalizedFade = FADE_TIME / Time.fixedDeltaTime;
 
         if (remaining < normalizedFade)
         {
@@ -508,7 +508,7 @@ public class CrossPromotion : Core.Utils.RequestBaseBehaviour
         if (m_visualContainer != null)
             m_visualContainer.SetActive(true);
 
-        if (m_visualDependencies != null && m_visualDependencies != null)
+        if (m_visualDependencies != null)
         {
             foreach (VisualDependency visualDep in m_visualDependencies)
             {

@@ -138,11 +138,9 @@ public class CrossPromotionBanner : BaseBehaviour
     {
         bool internetAvailable = UnityEngine.Application.internetReachability != UnityEngine.NetworkReachability.NotReachable;
 
-        bool userPurchasedNoAds = false;
-
         // Free ad time counts the same as a no-ads purchase.
-        userPurchasedNoAds = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() ||
-                             Core.Utils.MonoSingleton<AdsManager>.Instance.DoesUserHaveFreeAdTime();
+        bool userPurchasedNoAds = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() ||
+                                  Core.Utils.MonoSingleton<AdsManager>.Instance.DoesUserHaveFreeAdTime();
 
         if (!internetAvailable ||
             userPurchasedNoAds)

@@ -160,10 +160,8 @@ public class CrossPromotionInterstitialPopup : PopupBase
 
         bool internetAvailable = UnityEngine.Application.internetReachability != UnityEngine.NetworkReachability.NotReachable;
 
-        bool userPurchasedNoAds = false;
-
-        userPurchasedNoAds = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() ||
-                             Core.Utils.MonoSingleton<AdsManager>.Instance.DoesUserHaveFreeAdTime();
+        bool userPurchasedNoAds = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() ||
+                                  Core.Utils.MonoSingleton<AdsManager>.Instance.DoesUserHaveFreeAdTime();
 
         bool noAdsGivesBootAds = gameSettings.crossPromotionSettings.noAdsGivesBootAds;
 
@@ -227,10 +225,8 @@ public class CrossPromotionInterstitialPopup : PopupBase
     {
         bool internetAvailable = UnityEngine.Application.internetReachability != UnityEngine.NetworkReachability.NotReachable;
 
-        bool userPurchasedNoAds = false;
-
-        userPurchasedNoAds = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() ||
-                             Core.Utils.MonoSingleton<AdsManager>.Instance.DoesUserHaveFreeAdTime();
+        bool userPurchasedNoAds = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() ||
+                                  Core.Utils.MonoSingleton<AdsManager>.Instance.DoesUserHaveFreeAdTime();
 
         if (!internetAvailable ||
             !Core.Utils.MonoSingleton<AdsManager>.Instance.GetAdsEnabled() ||

@@ -142,8 +142,7 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 
 		m_image.color = new Color(m_image.color.r, m_image.color.g, m_image.color.b, 1f);
 
-		bool purchasedRemoveAdsLicense = false;
-		purchasedRemoveAdsLicense = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds();
+		bool purchasedRemoveAdsLicense = Core.Utils.MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds();
 
 		// The video icon shows only if this cell needs a video to equip and no ad removal has been
 		// bought.
@@ -260,9 +259,8 @@ public partial class InventoryItemCellBase : Core.Utils.BaseBehaviour
 
 			if(!isBaseCategory)
 			{
-				bool isItemUnlocked = false;
 				// check if item is unlocked
-				isItemUnlocked = IsItemUnlocked(m_item);
+				bool isItemUnlocked = IsItemUnlocked(m_item);
 
 				if(isItemUnlocked)
 				{

@@ -86,13 +86,13 @@ public class PopUpSubscription : PopupBase
 
 	public void OnClosePressed()
 	{
-		MonoSingleton<AudioManager>.Instance.PlayOneShot("BUTTON_POSITIVE", 2);
+		MonoSingleton<AudioManager>.Instance.PlayOneShot(BUTTON_POSITIVE, 2);
 		Close();
 	}
 
 	public void OnSubscribePressed()
 	{
-		MonoSingleton<AudioManager>.Instance.PlayOneShot("BUTTON_POSITIVE", 2);
+		MonoSingleton<AudioManager>.Instance.PlayOneShot(BUTTON_POSITIVE, 2);
 		if (Application.internetReachability == NetworkReachability.NotReachable)
 		{
 			ShowPopup<PopupNoConnection>("Prefabs/PopUps/PopUpNoConnection");
@@ -143,7 +143,7 @@ public class PopUpSubscription : PopupBase
 					loopReached = numberOfSessions % gameSettings.subscriptionSettings.bootsUntilShow == 0;
 				}
 				loopReached = loopReached && gameSettings.subscriptionSettings.loopBootsUntilShow;
-				bool enoughDays = MonoSingleton<UseStatsManager>.Instance.NumberOfDaysSinceInstallIgnoringTime() >= (long)gameSettings.subscriptionSettings.showSubscriptionButtonAfterXDays;
+				bool enoughDays = MonoSingleton<UseStatsManager>.Instance.NumberOfDaysSinceInstallIgnoringTime() >= gameSettings.subscriptionSettings.showSubscriptionButtonAfterXDays;
 				if ((!shownOnBoot || loopReached) && !hasSubscription && enoughSessions && enoughDays)
 				{
 					return true;
@@ -161,7 +161,7 @@ public class PopUpSubscription : PopupBase
 	protected static void ShowSubPopup()
 	{
 		Dispatcher.SendEvent("vip_shown");
-		ShowPopup<PopUpSubscription>("Prefabs/PopUps/PopUpSubscription");
+		ShowPopup<PopUpSubscription>(PREFAB_NAME);
 		SaveDataManager.SetBool("shown_on_boot", true);
 		int timesShown = SaveDataManager.GetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, 0);
 		SaveDataManager.SetInt(BucketSubscriptions.TIMES_SHOWN_AUTO, ++timesShown);

@@ -21,7 +21,7 @@ public class RenderTextureRig : BaseBehaviour
 		m_resWidth = resWidth;
 		m_resHeight = resHeight;
 
-		GameObject go = Instantiate(gOb, m_camera.transform) as GameObject;
+		GameObject go = Instantiate(gOb, m_camera.transform);
 		go.transform.localPosition = new Vector3(0.0f, 0.0f, 1000.0f);
 
 		m_renderTexture = new RenderTexture(m_resWidth, m_resHeight, 24);

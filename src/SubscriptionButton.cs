@@ -64,6 +64,6 @@ public class SubscriptionButton : BaseBehaviour
         Dispatcher.SendEvent("vip_pressed", "location", m_location);
         AudioManager.Instance.PlayOneShot(BUTTON_POSITIVE, 2, 1f);
 
-        PopupBase.ShowPopup<PopUpSubscription>("Prefabs/PopUps/PopUpSubscription", null);
+        PopupBase.ShowPopup<PopUpSubscription>(PopUpSubscription.PREFAB_NAME, null);
     }
 }

@@ -70,9 +70,6 @@ namespace KangaServer
             searchCriteriaParams[2].type = typeof(ItemRarity);
 
             BaseOptions opts = new BaseOptions();
-            // This 0 is overwritten two lines below by cacheTime, so only cacheTime reaches the
-            // request.
-            opts.cacheTimeOut = 0;
             opts.requestGroupId = GetRequestGroup();
             opts.cacheTimeOut = cacheTime;
             // Both success slots use InventoryItemsSuccessCallback, so cached and fresh results

@@ -102,7 +102,7 @@ namespace UI
 			// is 25. A negative gap clamps to 0.
 			bool hasEnoughXpToDisplay = xpRangeDifToShowButton > Mathf.Clamp(xpRequiredToLevelUp - xpToGive, 0, Single.MaxValue);
 
-			bool hasInternet = Application.internetReachability == NetworkReachability.NotReachable ? false : true;
+			bool hasInternet = Application.internetReachability != NetworkReachability.NotReachable;
 
 			// Also hidden when xpToGive alone already levels the player up, when no ad is
 			// available, or when there is no network.

@@ -224,7 +224,7 @@ namespace UI
 
 		void ShowPostcard(string url, GameObject postcardObject, Transform parent)
 		{
-			GameObject newPostcard = (GameObject)Instantiate(postcardObject, parent);
+			GameObject newPostcard = Instantiate(postcardObject, parent);
             Postcard postcard = newPostcard.GetComponent<Postcard>();
 
 			postcard.Init(url, PostcardClosed);

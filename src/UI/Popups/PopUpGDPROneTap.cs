@@ -132,9 +132,6 @@ namespace UI.Popups
         {
             m_title.text = string.Format(TextManager.Get(m_dataLearnMore.titleKey), TextManager.Get("Generic.GameName"));
 
-            GameSettingsManager gameSettingsManager = MonoSingleton<GameSettingsManager>.Instance;
-            GameSettings settings = gameSettingsManager.GetGameSettings();
-
             UIEvents.SendGDPRPopupDisplayed();
         }
 
@@ -204,9 +201,6 @@ namespace UI.Popups
 
                 //Deativate lets go button
                 m_letsGoButton.gameObject.SetActive(false);
-
-                GameSettingsManager gameSettingsManager = MonoSingleton<GameSettingsManager>.Instance;
-                GameSettings settings = gameSettingsManager.GetGameSettings();
 
                 //Close this popup
                 ClosePopup();
